@@ -1,0 +1,22 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+[RequireComponent(typeof(Camera))]
+[AddComponentMenu("Space Graphics Toolkit/SGT Depth Texture Mode")]
+public class SgtDepthTextureMode : MonoBehaviour
+{
+	public DepthTextureMode DepthMode;
+
+	private Camera thisCamera;
+
+	protected virtual void Update()
+	{
+		if (thisCamera == null)
+		{
+			thisCamera = GetComponent<Camera>();
+		}
+
+		// Applied every frame, in edit mode too, so the camera keeps DepthMode.
+		thisCamera.depthTextureMode = DepthMode;
+	}
+}

@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+
+// Simple data storage and wrapper to trigger tooltip hover
+public class TooltipTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
+{
+    [Optional]
+    public LocalisationVariables variables;
+    [HideInInspector]
+    public string tag;
+
+    protected bool hovering = false;
+    
+    public void Update()
+    {
+        // Only the hovered trigger advances the shared timer.
+        if (hovering)
+        {
+            Tooltip.Hover(this, Time.deltaTime);
+        }
+    }
+
+    
+    public void OnPointerEnter(PointerEventData data)
+    {
+        hovering = true;
+        Tooltip.Enter(this);
+    }
+
+    
+    public void OnPointerExit(PointerEventData data)
+    {
+        hovering = false;
+        Tooltip.Exit(this);
+    }
+
+
+    /// <summary>
+    /// Treated as an exit, so a trigger disabled under the mouse does not leave its tooltip open.
+    /// </summary>
+    public void OnDisable()
+    {
+        hovering = false;
+        Tooltip.Exit(this);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Valrovel.Tutorial.Tooltips
+{
+	/// <summary>
+	/// Base for contexts used by stat items.
+	/// </summary>
+	public abstract class TutorialTooltipStatContext : BaseTutorialTooltipContext
+	{
+	}
+}

@@ -1,0 +1,146 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Valrovel.View
+{
+    public class SavedGameItem : MonoBehaviour
+    {
+        [SerializeField] private LoadSaveGameScreen screen;
+
+        [Header("Interaction")]
+        [SerializeField] private UIOnClicks clicks;
+        [SerializeField] private Toggle toggle;
+        [Header("Text")]
+        [SerializeField] private GameObject saveImageContainer;
+        [SerializeField] private Image saveImage;
+        [SerializeField] private GameObject newSaveImageContainer;
+        [SerializeField] private AutoLocalise newSaveText;
+
+        [SerializeField] private GameObject gameInfo;
+        [SerializeField] private GameObject dateInfo;
+        [SerializeField] private AutoLocalise gameName;
+        [SerializeField] private TextSetter playerAgency;
+        [SerializeField] private TextSetter gameDate;
+        [SerializeField] private LocalisationVariables variables;
+        [SerializeField] private AutoLocalise nextMission;
+
+        public SaveInfo Info { get; private set; }
+
+        private void Awake()
+        {
+            clicks.onHover.AddListener(SaveHover);
+            clicks.onClick.AddListener(SaveClick);
+            clicks.onDouble.AddListener(screen.Confirm);
+        }
+
+        /// <summary>
+        /// Hover selects only when the last input came from a controller, so a mouse moving over
+        /// entries does not change the selection.
+        /// </summary>
+        private void SaveHover()
+        {
+            if (!ActiveInputDeviceTracker.LastSourceWasController)
+            {
+                return;
+            }
+            
+            screen.Select(Info, true, true);
+        }
+
+        /// <summary>
+        /// A click always selects. With a controller it also confirms at once, while mouse users
+        /// confirm by double click (onDouble).
+        /// </summary>
+        private void SaveClick()
+        {
+            screen.Select(Info, true);
+            
+            if (!ActiveInputDeviceTracker.LastSourceWasController)
+            {
+                return;
+            }
+            
+            screen.Confirm();
+        }
+
+        /// <summary>
+        /// Fills every field even for empty slots, then toggles visibility at the end. For an empty
+        /// slot only the new-save image and text remain visible.
+        /// </summary>
+        public void Setup(SaveInfo saveInfo)
+        {
+            Info = saveInfo;
+            saveImage.sprite = ViewData.GetSaveInfoSprite(saveInfo);
+            var suffixTag = (Info.type == SaveType.Autosave || Info.type == SaveType.Internal) ?
+                $"Load_Save_{Info.type}_Suffix" :
+                "Load_Save_Slot_Field_Save_Count";
+            gameName.tag = "Load_Save_Slot_Type_" + saveInfo.type;
+            var iconTag = string.IsNullOrEmpty(saveInfo.customSprite)
+                ? Simulation.AgencyTypeToIcon(saveInfo.human, saveInfo.turn)
+                : saveInfo.customSprite;
+            var playerName = string.IsNullOrEmpty(saveInfo.customName)
+                ? ScriptableObjectSingleton<Localisation>.instance.Localise("Agency_Default_Name_" + Simulation.AgencyTypeToString(saveInfo.human, saveInfo.turn))
+                : saveInfo.customName;
+            var dateString = Data.instance.FormatDate(saveInfo.turn);
+            // The icon is inserted as an inline sprite tag, for example "<sprite
+            // name=\"X_Small\">" for icon tag X. A custom sprite name must therefore have a
+            // matching "_Small" sprite.
+            playerAgency.text = "<sprite name=\"" + iconTag + "_Small\"> " + playerName + " - " + dateString;
+            // Time and date use local time. The type is passed as a "{…}" tag, which leaves it to
+            // the localisation system to resolve.
+            variables.Set(
+                "time", saveInfo.time.ToLocalTime().ToString("HH:mm:ss"),
+                "type", "{Load_Save_Slot_Type_" + saveInfo.type + "}",
+                "date", saveInfo.time.ToLocalTime().ToString("dd/MM/yyyy"),
+                "suffix", suffixTag,
+                "gameNumber", saveInfo.count,
+                "saveNumber", saveInfo.saveNumber);
+            
+            // Reset so that a reused entry does not stay toggled on from an earlier setup.
+            toggle.isOn = false;
+
+
+            // Reset each time, because an earlier setup may have switched localisation off for a
+            // display name.
+            nextMission.ignoreLocalisation = false;
+            
+            if (!string.IsNullOrEmpty(saveInfo.displayName))
+            {
+                nextMission.ignoreLocalisation = true;
+                nextMission.text = saveInfo.displayName;
+            }
+            else if (!string.IsNullOrEmpty(saveInfo.missionLocalisationTag))
+            {
+                if (saveInfo.midMission)
+                {
+                    nextMission.tag = $"Load_Save_AutoGeneratedName_OnMission";
+                }
+                else
+                {
+                    nextMission.tag = $"Load_Save_AutoGeneratedName_NextMission";
+                }
+                
+                nextMission.variables.Set("mission", saveInfo.missionLocalisationTag);
+            }
+            else
+            {
+                nextMission.tag = $"Load_Save_AutoGeneratedName_NextMissionNone";
+            }
+
+            var hasSave = saveInfo.type != SaveType.Empty;
+            
+            playerAgency.gameObject.SetActive(hasSave);
+            gameInfo.gameObject.SetActive(hasSave);
+            dateInfo.gameObject.SetActive(hasSave);
+            saveImageContainer.gameObject.SetActive(hasSave);
+            newSaveImageContainer.gameObject.SetActive(!hasSave);
+            newSaveText.gameObject.SetActive(!hasSave);
+        }
+
+        public void Select()
+        {
+            toggle.isOn = true;
+            toggle.Select();
+        }
+    }
+}

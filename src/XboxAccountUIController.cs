@@ -1,0 +1,11 @@
+using Valrovel.View;
+using UnityEngine;
+
+/// <summary>
+/// Holds the controller and UI state references.
+/// </summary>
+public class XboxAccountUIController : MonoBehaviour
+{
+    public Controller controller;
+    public UIStateController stateController;
+}
