@@ -1,4 +1,4 @@
-using Valrovel.Player;
+using static Valrovel.Player;
 using Valrovel.View;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Valrovel.Input;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using XboxCtrlrInput;
 
 /// <summary>
 /// Plays a clip and drives gamepad rumble from the peak amplitude of the audio, silencing the

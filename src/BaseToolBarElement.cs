@@ -1,5 +1,3 @@
-using Valrovel.Build;
-using Valrovel.Game;
 using Valrovel.View;
 using TMPro;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using Valrovel;
 using Valrovel.Model;
-using Valrovel.Mission.LaunchResult;
+using static Valrovel.Mission.LaunchResult;
 
 public partial class BinarySerializer
 {

@@ -1,12 +1,9 @@
 using System;
 using UnityEngine;
 
-using Valrovel.Data;
-using Valrovel.Data.Event;
-using Valrovel.Data.ModuleImpls;
-using Valrovel.Data.VehicleImpls;
+using static Valrovel.Data;
+using static Valrovel.Data.Event;
 
-using Valrovel.UI.MainMenu;
 
 public partial class BinarySerializer : MonoBehaviour
 {

@@ -1,7 +1,7 @@
 using System;
 using Valrovel;
-using Valrovel.Data;
-using Valrovel.AIStrategy;
+using static Valrovel.Data;
+using static Valrovel.AIStrategy;
 using Environment = Valrovel.Data.Environment;
 using Mission = Valrovel.Mission;
 using Valrovel.Model.Modifiers;

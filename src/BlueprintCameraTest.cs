@@ -1,7 +1,6 @@
 using Valrovel;
 using Valrovel.View;
 using DG.Tweening;
-using EventHandling;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

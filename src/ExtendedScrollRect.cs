@@ -1,4 +1,5 @@
 using UnityEngine.UI;
+using Valrovel.View;
 
 /// <summary>
 /// Scroll Rect whose scroll sensitivity follows the mouse scroll sensitivity setting.

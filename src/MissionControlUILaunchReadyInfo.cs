@@ -1,8 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using Valrovel.View;
-using Valrovel.Game;
-using Valrovel.Audio;
 using Valrovel.Gameplay;
 
 /// <summary>

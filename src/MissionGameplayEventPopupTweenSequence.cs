@@ -1,4 +1,3 @@
-using Valrovel.Game;
 using Valrovel.View;
 using UnityEngine;
 using UnityEngine.Events;

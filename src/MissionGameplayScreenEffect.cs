@@ -1,5 +1,5 @@
 using System;
-using Valrovel.Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.Playables;
 

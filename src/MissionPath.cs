@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Valrovel.Data;
+using static Valrovel.Data;
 
 [RequireComponent(typeof(BezierPath), typeof(BezierRender))]
 [ExecuteInEditMode]

@@ -1,4 +1,3 @@
-using WelsaRio;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using WelsaRio;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,8 +5,8 @@ using Valrovel;
 using Valrovel.TechTrees;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
-using Valrovel.View.NetMessages;
-using Data;
+using static Valrovel.View.NetMessages;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 using Messages;
 using UnityEngine;
@@ -1621,7 +1621,7 @@ namespace Valrovel
       remainingTurns += Mathf.Max(mission.vehicle.remainingConstructionTime, mission.vehicle.remainingRefitTime);
 
       // Find the next launch window
-      LaunchWindow launchWindow = simulation.GetAgencyLaunchWindow(agency, mission.template.planetaryBody);
+      MissionTemplate.LaunchWindow launchWindow = simulation.GetAgencyLaunchWindow(agency, mission.template.planetaryBody);
 
       // The number of acceptable turns to skip, so the launch is not always on the first good
       // turn.

@@ -1,17 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valrovel.Common.Utilities;
 using Valrovel.Model.MilestoneChallenge;
 using Valrovel.TechTrees;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
-using Valrovel.View.NetMessages;
-using Data;
-using Data.Event;
+using static Valrovel.View.NetMessages;
+using static Valrovel.Data;
+using static Valrovel.Data.Event;
 using Newtonsoft.Json;
 using UnityEngine;
-using Condition_Type = Data.Event.Condition.Type;
+using Condition_Type = Valrovel.Data.Event.Condition.Type;
 
 namespace Valrovel
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Data;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 
 namespace Valrovel

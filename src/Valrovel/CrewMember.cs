@@ -5,8 +5,7 @@ using Valrovel.Model;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.Model.ConstructionTraits;
 using Valrovel.View;
-using Valrovel.View.ViewData;
-using Data;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 using JsonIgnore = Newtonsoft.Json.JsonIgnoreAttribute;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel.Common.Utilities;
 using Valrovel.Model.ConstructionTraits;
-using Valrovel.StringWrappers;
-using Model.Units;
 using UnityEngine;
 using Agency = Valrovel.Agency;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valrovel.Calculators;
 using Valrovel.Common.Utilities;
 using Newtonsoft.Json;
 using UnityEngine;

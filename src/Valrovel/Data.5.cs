@@ -8,7 +8,6 @@ using UnityEngine.Serialization;
 using Valrovel.Common.Utilities;
 using Valrovel.Model;
 using Valrovel.View;
-using Valrovel.View.UI;
 using Valrovel.View.Cinematics;
 
 namespace Valrovel
@@ -265,7 +264,7 @@ namespace Valrovel
                                 // requirements. Each point goes to a randomly chosen resource, so
                                 // the same seed and the same order of random calls are needed to
                                 // reproduce a result.
-                                if (astronaut.Trait.Type == AstronautTraits.AstronautTrait.EffectType.RequirementModification && requirements.Length > 0) {
+                                if (astronaut.Trait.Type == Model.AstronautTraits.AstronautTrait.EffectType.RequirementModification && requirements.Length > 0) {
                                     int bonusAmount = Mathf.Abs(astronaut.Trait.Value);
                                     while (bonusAmount > 0) {
                                         MissionResource resource = requirements[UnityEngine.Random.Range(0, requirements.Length)];

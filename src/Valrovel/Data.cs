@@ -4,17 +4,14 @@ using System.Linq;
 using Valrovel.Common.Utilities;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
-using Valrovel.View.Simulation;
+using static Valrovel.View.Simulation;
 using UnityEngine;
 using UnityEngine.Serialization;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif
-using Mission.LaunchResult;
-using Valrovel.Patterns;
+using static Valrovel.Mission.LaunchResult;
 using MathUtility = Valrovel.Common.Utilities.MathUtility;
-using Valrovel.AI;
-using Mission.LaunchResult.Mars;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.Model.MilestoneChallenge;
 using Valrovel.Model;
@@ -23,7 +20,6 @@ using Valrovel.Model.ConstructionTraits;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Utilities;
 using System.Threading.Tasks;
-using Valrovel.Model.HistoricalScenario;
 using Valrovel.Model.GameCreditData;
 
 namespace Valrovel

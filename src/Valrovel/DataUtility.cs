@@ -16,7 +16,7 @@ namespace Valrovel
 		/// </summary>
 		public static IEnumerable<string> GetMissionTemplateIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.missionTemplates)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.missionTemplates)
 			{
 				yield return part.id;
 			}
@@ -24,7 +24,7 @@ namespace Valrovel
 
 		public static IEnumerable<string> GetMilestoneIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.milestones)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.milestones)
 			{
 				yield return part.id;
 			}
@@ -32,7 +32,7 @@ namespace Valrovel
 
 		public static IEnumerable<string> GetPayloadIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.payloads)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.payloads)
 			{
 				yield return part.id;
 			}
@@ -40,7 +40,7 @@ namespace Valrovel
 
 		public static IEnumerable<string> GetModuleIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.modules)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.modules)
 			{
 				yield return part.id;
 			}
@@ -48,7 +48,7 @@ namespace Valrovel
 
 		public static IEnumerable<string> GetBuildingIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.blueprints)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.blueprints)
 			{
 				yield return part.id;
 			}
@@ -56,7 +56,7 @@ namespace Valrovel
 
 		public static IEnumerable<string> GetResearchIds()
 		{
-			foreach (var part in Valrovel.ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.researchRework)
+			foreach (var part in ScriptableObjectSingleton<View.GameDataLoader>.instance.GameData.researchRework)
 			{
 				yield return part.id;
 			}

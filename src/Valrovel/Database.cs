@@ -3,7 +3,6 @@ using Valrovel.Model;
 using Valrovel.View;
 using Valrovel.View.Cinematics;
 using Newtonsoft.Json;
-using StringExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -551,10 +550,10 @@ namespace Valrovel
             public bool IsUnderConstruction { get { return RemainingConstructionTime > 0; } }
 
             [JsonProperty]
-            public ConstructionTraits.ConstructionTrait constructionTrait;
+            public Model.ConstructionTraits.ConstructionTrait constructionTrait;
 
             [JsonIgnore]
-            public ConstructionTraits.ConstructionTrait ConstructionTrait
+            public Model.ConstructionTraits.ConstructionTrait ConstructionTrait
             {
                 get
                 {

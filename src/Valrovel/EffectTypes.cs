@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Valrovel;
-using Data.Event;
-using static Data.Event.Effect;
+using static Valrovel.Data.Event;
+using static Valrovel.Data.Event.Effect;
 
 namespace Valrovel {
     /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel
@@ -449,7 +449,7 @@ namespace Valrovel
             /// diplomaticEffects.
             /// </summary>
             [Tooltip("The diplomatic status, used as a lookup key")]
-            public Diplomacy.Status diplomaticStatus;
+            public Data.Diplomacy.Status diplomaticStatus;
             
             [Tooltip("The effects to be applied when this status is met - these effects will stack")]
             public AppliedEffect[] effects;

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Valrovel;
-using Data.Event;
+using static Valrovel.Data.Event;
 
 namespace Valrovel {
     [Serializable]

@@ -1,17 +1,14 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Common.Localisation;
 using Valrovel.Common.Utilities;
 using Valrovel.Model.Modifiers;
-using Valrovel.Utilities;
-using ModIO.UI;
 using Valrovel.View;
 using Newtonsoft.Json;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using System.Linq;
-using Valrovel.View.MissionGameplaySimulation;
-using Data;
+using static Valrovel.View.MissionGameplaySimulation;
+using static Valrovel.Data;
 namespace Valrovel
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using Valrovel.Common.Localisation;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,9 +1,6 @@
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
-using Valrovel.Utilities;
-using ModIO.UI;
 using Newtonsoft.Json;
-using Utilities;
 namespace Valrovel
 {
     /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Data;
+using static Valrovel.Data;
 namespace Valrovel
 {
     /// <summary>

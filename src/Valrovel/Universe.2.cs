@@ -1,5 +1,5 @@
 using Valrovel.Control;
-using Valrovel.View.NetMessages;
+using static Valrovel.View.NetMessages;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Data;
-using Item;
-using Futile;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 using UnityEngine;
 

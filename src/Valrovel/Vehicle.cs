@@ -106,7 +106,7 @@ namespace Valrovel
 		/// <summary>
 		/// The name of the vehicle - either custom or localised
 		/// </summary>
-		public string Name { get { return string.IsNullOrWhiteSpace(customName) ? (ScriptableObjectSingleton<Localisation>.instance != null ? Valrovel.ScriptableObjectSingleton<Localisation>.instance.Localise("Name_" + localisedName) : string.Empty) : customName; } }
+		public string Name { get { return string.IsNullOrWhiteSpace(customName) ? (ScriptableObjectSingleton<Localisation>.instance != null ? ScriptableObjectSingleton<Localisation>.instance.Localise("Name_" + localisedName) : string.Empty) : customName; } }
 
         /// <summary>
         /// If the vehicle has no parts.

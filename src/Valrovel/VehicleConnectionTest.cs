@@ -1,6 +1,5 @@
 using Valrovel.View;
 using System.Collections.Generic;
-using UnityEditor;
 using UnityEngine;
 
 namespace Valrovel

@@ -7,9 +7,9 @@ using Valrovel.Model.ConstructionTraits;
 using Valrovel.Model.LaunchConditions;
 using Valrovel.Model.PayloadVariation;
 using Valrovel.View;
-using Data;
-using Mission;
-using Mission.LaunchResult;
+using static Valrovel.Data;
+using static Valrovel.Mission;
+using static Valrovel.Mission.LaunchResult;
 using Spreadsheets;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -1098,7 +1098,7 @@ namespace Valrovel
         /// <summary>
         /// A missing status returns null, because the struct default carries no sprites.
         /// </summary>
-        public static Sprite GetDiplomacyStatusSprite(Diplomacy.Status status, bool small = false)
+        public static Sprite GetDiplomacyStatusSprite(Data.Diplomacy.Status status, bool small = false)
         {
             return small ? 
                 Array.Find(instance.diplomacyStatusSprites, x => x.status == status).spriteSmall : 
@@ -1445,7 +1445,7 @@ namespace Valrovel
         [Serializable]
         public struct DiplomacyStatusSprite
         {
-            public Diplomacy.Status status;
+            public Data.Diplomacy.Status status;
             public Sprite sprite;
             public Sprite spriteSmall;
         }

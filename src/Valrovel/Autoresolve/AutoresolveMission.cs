@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Valrovel.Common.Utilities;
 using Valrovel.Model.Modifiers;
 using Valrovel.View;
-using Valrovel.View.NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 
 namespace Valrovel.Autoresolve

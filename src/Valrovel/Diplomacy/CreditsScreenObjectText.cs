@@ -1,4 +1,4 @@
-using Valrovel.View.CreditsScreen;
+using static Valrovel.View.CreditsScreen;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using PathCreation;
 using DG.Tweening;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.SolarSystemNav
 {

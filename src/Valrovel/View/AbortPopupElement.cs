@@ -116,7 +116,7 @@ namespace Valrovel.View
                 return EState.None;
             }
 
-            MissionState missionState = mission.missionState;
+            Mission.EState missionState = mission.missionState;
 
             // Is there no payload yet?
             if (mission.Payload == null)

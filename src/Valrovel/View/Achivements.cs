@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Valrovel.Model;
 using UnityEngine.UI;
-using Valrovel.Simulation;
 using UnityEngine.EventSystems;
 
 namespace Valrovel.View

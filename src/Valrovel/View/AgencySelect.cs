@@ -1,4 +1,4 @@
-using Data;
+using static Valrovel.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

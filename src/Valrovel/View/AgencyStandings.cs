@@ -1,4 +1,3 @@
-using Valrovel.Client;
 using Valrovel.View.Elements.MissionGameplay;
 using DG.Tweening;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace Valrovel.View
     /// </summary>
     public class AstroPopupElement : UIPopupElement
     {
-        public Client.Client client { get; protected set; }
+        public Client client { get; protected set; }
         public Agency agency { get; protected set; }
 
         protected Controller astroController;
@@ -26,7 +26,7 @@ namespace Valrovel.View
             agency = client != null ? client.agency : null;
         }
 
-        public virtual void SetClientAndAgency(Client.Client client, Agency agency)
+        public virtual void SetClientAndAgency(Client client, Agency agency)
         {
             this.client = client;
             this.agency = agency;

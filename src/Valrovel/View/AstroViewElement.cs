@@ -14,7 +14,7 @@ namespace Valrovel.View
     {
         protected Controller astroController;
 
-        public Client.Client client { get; protected set; }
+        public Client client { get; protected set; }
         public Agency agency { get; protected set; }
 
         public ClientViewer clientViewer
@@ -107,7 +107,7 @@ namespace Valrovel.View
             }
         }
 
-        public virtual void SetClientAndAgency(Client.Client client, Agency agency)
+        public virtual void SetClientAndAgency(Client client, Agency agency)
         {
             this.client = client;
             this.agency = agency;

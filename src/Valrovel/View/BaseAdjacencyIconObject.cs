@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

@@ -1,6 +1,6 @@
 using Valrovel;
 using Valrovel.Base.Experimental;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

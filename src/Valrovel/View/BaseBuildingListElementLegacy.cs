@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Model;
-using NetMessages;
-using Valrovel.Model.Planets;
+using static Valrovel.View.NetMessages;
 
 namespace Valrovel.View
 {

@@ -2,7 +2,7 @@ using Valrovel.View;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

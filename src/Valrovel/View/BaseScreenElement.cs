@@ -1,4 +1,4 @@
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.View

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.View
@@ -136,7 +136,7 @@ namespace Valrovel.View
         /// The suffix is the variant index, or "_-1" when variants are not wanted. For example
         /// payload "sat" with variant 2 gives "sat_2", and otherwise "sat_-1".
         /// </summary>
-        public void GetBlueprint(Payload payload, bool useVariant, Action<Texture2D> callback)
+        public void GetBlueprint(Data.Payload payload, bool useVariant, Action<Texture2D> callback)
         {
             var id = PayloadTextureId(payload);
 
@@ -152,7 +152,7 @@ namespace Valrovel.View
             GetBlueprint(id, callback);
         }
 
-        public void GetBlueprintSprite(Payload payload, bool useVariant, Action<Sprite> callback)
+        public void GetBlueprintSprite(Data.Payload payload, bool useVariant, Action<Sprite> callback)
         {
             var id = PayloadTextureId(payload);
 
@@ -264,7 +264,7 @@ namespace Valrovel.View
         /// The preview override wins, then modelName, then id. A null payload gives an empty
         /// string, which then goes through the normal manifest lookup.
         /// </summary>
-        public static string PayloadTextureId(Payload payload)
+        public static string PayloadTextureId(Data.Payload payload)
         {
             if (payload == null)
             {

@@ -3,7 +3,6 @@ namespace Valrovel.View {
 	using UnityEngine;
 	using UnityEngine.UI;
 
-	using Valrovel.Common.Utilities;
 
 	/// <summary>
 	/// One row per rival agency inside a calendar column, showing that agency's flag and whether

@@ -2,7 +2,6 @@ namespace Valrovel.View {
 	using UnityEngine;
 
 	using Valrovel.Common;
-	using Valrovel.Common.Utilities;
 
 	/// <summary>
 	/// Base for calendar items that keep a pixel position and a grid coordinate in step with each

@@ -3,7 +3,6 @@ namespace Valrovel.View {
 	using UnityEngine;
 
 	using Valrovel.Common;
-	using Valrovel.Common.Utilities;
 
 	/// <summary>
 	/// Marker spanning from the mission's start turn to the selected launch turn, with a training

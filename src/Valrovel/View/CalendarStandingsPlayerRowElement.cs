@@ -1,4 +1,3 @@
-using Valrovel.Common.Utilities;
 using Valrovel.Tutorial.Tooltips;
 using Valrovel.View.Elements.MissionGameplay;
 using DG.Tweening;

@@ -1,5 +1,4 @@
 using Cinemachine;
-using Valrovel.View.Cameras;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using gamedata;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 
 namespace Valrovel.View
 {

@@ -5,24 +5,19 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.View.Cinematics;
 using Valrovel.View.MissionNotifications;
 using NetMessages = Valrovel.View.NetMessages;
-using AudioManager = Valrovel.Audio.AudioManager;
 using Localisation = Valrovel.Localisation.Localisation;
-using Valrovel.NewView;
 using Chapter = Valrovel.Era.Chapter;
-using CrewStatusScreen = Valrovel.NewView.CrewStatusScreen;
-using Valrovel.View.SpaceToast;
+using CrewStatusScreen = Valrovel.View.CrewStatusScreen;
 using Valrovel.Tutorial.Popups;
 using DG.Tweening;
 using UnityEngine.EventSystems;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
-using Valrovel.Audio;
 using UnityEngine.Serialization;
-using Valrovel.SystemBridge;
 using Cinemachine;
 using Valrovel.Tutorial.Tooltips;
 
@@ -778,7 +773,7 @@ namespace Valrovel.View
         {
             // If another save is already running, this autosave is skipped, since it returns
             // without showing the loader. Any other busy state is waited out.
-            while (Saves.State != Saves.EState.Idle)
+            while (Saves.State != Saves.EState.None)
             {
                 if (Saves.State == Saves.EState.Saving) yield break;
                 yield return null;
@@ -787,7 +782,7 @@ namespace Valrovel.View
 
             AutoSave();
 
-            while (Saves.State != Saves.EState.Idle)
+            while (Saves.State != Saves.EState.None)
             {
                 yield return null;
             }
@@ -2049,7 +2044,7 @@ namespace Valrovel.View
                 }
             }
 
-            Data.EventImages.EImageType imageType = message.@event.imageType;
+            EventImages.EImageType imageType = message.@event.imageType;
             ScriptableObjectSingleton<GameDataLoader>.instance.GameData.eventImages.eventImages.TryGetValue(imageType,
                 out Texture image);
             ViewData.TryGetEventTypeSprite(imageType, out Sprite iconSprite);

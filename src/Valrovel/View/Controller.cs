@@ -9,7 +9,7 @@ using Logger = UnityEngine.Logger;
 using Ixrevio.Multiplatform;
 using InControl;
 using Messages;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 
 namespace Valrovel.View
 {
@@ -583,11 +583,11 @@ namespace Valrovel.View
 
 		/// <summary>
 		/// The scroll arguments are accepted but ignored. This overload behaves exactly like
-		/// GUI.Button.
+		/// UnityEngine.GUI.Button.
 		/// </summary>
 		public bool GamepadGUIButton(Rect pos, Vector2 scrollOffset, Rect scrollRect, string text, GUIStyle style)
 		{
-			return GUI.Button(pos, text, style);
+			return UnityEngine.GUI.Button(pos, text, style);
 		}
 
 		public delegate void GUICallback(Rect screenRect);

@@ -1,5 +1,4 @@
-using Valrovel.Common.Utilities;
-using Valrovel.Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using TMPro;
 using Valrovel.Model.GameCreditData;
+using Valrovel.Diplomacy;
 
 namespace Valrovel.View
 {

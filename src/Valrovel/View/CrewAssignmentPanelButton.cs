@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Valrovel.Model;
-using static Valrovel.Model.AstronautTraits;
+using Valrovel.Model.AstronautTraits;
 
 namespace Valrovel.View
 {
@@ -74,7 +74,7 @@ namespace Valrovel.View
         private void SetCrewTalent(AstronautTrait talent)
         {
             // No trait hides the talent label.
-            if(talent.Id == AstroTrait.None)
+            if(talent.Id == AstronautTrait.TraitId.Trait_None)
             {
                 crewTalent.gameObject.SetActive(false);
                 return;

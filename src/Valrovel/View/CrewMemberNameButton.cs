@@ -259,7 +259,7 @@ namespace Valrovel.View
         private void SetCrewTalent(AstronautTrait talent)
         {
             // Members without a trait have the talent label hidden, not left empty.
-            if (talent.Id == TraitType.None)
+            if (talent.Id == AstronautTrait.TraitId.Trait_None)
             {
                 crewTalent.gameObject.SetActive(false);
                 return;

@@ -4,13 +4,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Valrovel;
-using Valrovel.Audio;
-using Valrovel.GenericPooling;
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Tooltips;
 using Valrovel.View;
-using Valrovel.View.AI;
-using Valrovel.View.ObjectWrappers;
 
 namespace Valrovel.View
 {

@@ -1,5 +1,5 @@
-using Data;
-using Data.Scenario;
+using static Valrovel.Data;
+using static Valrovel.Data.Scenario;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -49,7 +49,7 @@ namespace Valrovel.View
             {
                 ViewData.TryGetAgencyTypeSprite(this.CustomiseAgency.AgencyType, false, out sprite, getFlag);
 
-                if (this.CustomiseAgency.AgencyType == Data.Agency.Type.Russia)
+                if (this.CustomiseAgency.AgencyType == Agency.Type.Russia)
                     sprite = ViewData.GetSovietUnionAndRussiaSprite(getFlag);
             }
 

@@ -1,4 +1,3 @@
-using Valrovel.GenericPooling;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;

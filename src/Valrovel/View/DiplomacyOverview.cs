@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Valrovel.View;
-using Data.Rules.DiplomaticEffects;
+using static Valrovel.Data.Rules.DiplomaticEffects;
 
 namespace Valrovel.View
 {

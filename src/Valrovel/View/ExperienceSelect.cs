@@ -2,7 +2,6 @@ namespace Valrovel.View {
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using UI;
     using UnityEngine;
     using UnityEngine.UI;
 

@@ -1,12 +1,13 @@
 using System.Collections.Generic;
 using Valrovel.Common.Utilities;
-using Valrovel.Data;
-using Valrovel.View.Utility.TweenAnimations;
+using static Valrovel.Data;
+using static Valrovel.View.Utility.TweenAnimations;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
+using Valrovel.View.Utility;
 
 namespace Valrovel.View
 {

@@ -1,11 +1,9 @@
-using AstroUI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valrovel.Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
@@ -404,7 +402,7 @@ namespace Valrovel.View{
             var historicalEvent = client.simulation.gamedata.historicalEvents?.FirstOrDefault(x => x.type == historicalDateType);
             if (historicalEvent != null){
                 // Events with no agency leave agencySprite null.
-                if (historicalEvent.agency != Database.EAgency.None){
+                if (historicalEvent.agency != Agency.Type.None){
                     // The sprite chosen depends on whether the Soviet Union had fallen by the
                     // event's own turn, not the current turn.
                     ViewData.TryGetAgencyTypeSprite(historicalEvent.agency, Simulation.HasSovietUnionFallen(historicalEvent.date.turn), out agencySprite, false);

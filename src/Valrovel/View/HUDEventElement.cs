@@ -2,7 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel.Control;
-using Valrovel.Core;
 
 namespace Valrovel.View
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Coffee.UIExtensions;
 using System.Linq;
 using Valrovel.Control;
-using Valrovel.Core;
 
 namespace Valrovel.View
 {

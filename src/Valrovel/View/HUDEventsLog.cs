@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using DG.Tweening.Plugins;
 using InControl;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel.Control;

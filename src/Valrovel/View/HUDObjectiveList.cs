@@ -1,5 +1,5 @@
 using System.Collections;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 using Valrovel.Tutorial.Objectives;
 

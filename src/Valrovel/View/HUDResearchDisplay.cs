@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using Valrovel.Tutorial.Tooltips;
 
 namespace Valrovel.View

@@ -77,7 +77,7 @@ namespace Valrovel.View
 
             var cv = astroController.clientViewer;
             researchOption.AddAction(cv.EnterResearchContext);
-            missionsOption.AddAction(() => cv.EnterMissionControl());
+            missionsOption.AddAction(() => cv.EnterMissionControl(MissionControl.EState.PlannedMissions));
 
             hangarOption.AddAction(cv.EnterVehicleDesignerContext);
             crewOption.AddAction(cv.EnterCrewContext);

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using Valrovel.Messages;
-using Valrovel.NetMessages;
+using Messages;
+using static Valrovel.View.NetMessages;
 
 namespace Valrovel.View
 {

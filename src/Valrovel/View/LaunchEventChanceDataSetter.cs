@@ -1,5 +1,4 @@
-using Valrovel.Data;
-using Valrovel.LevelGame;
+using static Valrovel.Data;
 using Valrovel.Tutorial.Tooltips;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-using Data;
+using static Valrovel.Data;
 using Valrovel.Model.ConstructionTraits;
 
 namespace Valrovel.View

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
-using static Data.Notification;
+using static Valrovel.Data.Notification;
 
 namespace Valrovel.View
 {

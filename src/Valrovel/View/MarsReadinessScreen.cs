@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Valrovel.View
 {
     using View.RaceToMars;
-    using Data;
+    using static Valrovel.Data;
 
     /// <summary>
     /// Race-to-Mars overview comparing the player's readiness with every other agency, with links

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Valrovel.View
 {
     using Model = Model.MilestoneChallenge.MilestoneChallenge;
-    using Agency = Model.Agency;
+    using Agency = Valrovel.Agency;
     using Data = Data;
 
     /// <summary>
@@ -103,7 +103,7 @@ namespace Valrovel.View
             switch(milestoneChallenge.Reward)
             {
                 case Model.RewardType.FinalMilestoneComplete:
-                    variables.Set("value", Data.Data.instance.FormatCost(milestoneChallenge.FundsReward));
+                    variables.Set("value", Data.instance.FormatCost(milestoneChallenge.FundsReward));
                     break;
 
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,6 +1,6 @@
 namespace Valrovel.View
 {
-    using Data;
+    using static Valrovel.Data;
     using UnityEngine;
     using UnityEngine.UI;
 

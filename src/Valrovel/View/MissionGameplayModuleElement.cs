@@ -2,13 +2,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Data.Payload;
+using static Valrovel.Data.Payload;
 
-using Server.Business;
 
 namespace Valrovel.View
 {
-    using Data;
+    using static Valrovel.Data;
     using UnityEngine;
     using UnityEngine.UI;
     using UnityEngine.EventSystems;

@@ -3,8 +3,7 @@ using System.Linq;
 using Valrovel.Tutorial.Tooltips;
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
-using Valrovel.Common.Utilities;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

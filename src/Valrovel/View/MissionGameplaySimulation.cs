@@ -1,11 +1,11 @@
 using Valrovel.Common.Utilities;
 using Valrovel.Model.AstronautTraits;
-using Data;
-using Data.Payload;
+using static Valrovel.Data;
+using static Valrovel.Data.Payload;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Utilities;
+using Debug = UnityEngine.Debug;
 
 namespace Valrovel.View
 {
@@ -1368,7 +1368,7 @@ namespace Valrovel.View
             foreach (CrewMember member in Mission.astronauts)
             {
                 if (member.Trait.Type == AstronautTrait.EffectType.ActionModification &&
-                    member.Trait is ResourceModifierTrait resourceTrait && resourceTrait.Target != Target.None)
+                    member.Trait is ResourceModifierTrait resourceTrait && resourceTrait.Target != ResourceModifierTrait.TargetType.None)
                 {
                     resources.Add(new MissionResource(resourceTrait.Target.ToString(), resourceTrait.Value));
                 }
@@ -2111,7 +2111,7 @@ namespace Valrovel.View
 
             List<Module> payloadModules = new List<Module>();
             Mission.gameplayData.activeModules = new List<Module>();
-            Payload payload = Mission.Payload;
+            Data.Payload payload = Mission.Payload;
             payloadModules.AddRange(payload.Modules);
 
             // Get all the module types involved in this phase task.

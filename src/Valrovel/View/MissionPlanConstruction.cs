@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Valrovel.Model.ConstructionTraits;
-using Valrovel.View.Tables;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -252,10 +251,10 @@ namespace Valrovel.View
 
 
             // The scroll position is kept in a field so it lasts between IMGUI passes.
-            scrollPos = GUI.BeginScrollView(position, scrollPos, listRect, GUIStyle.none, GUI.skin.verticalScrollbar);
+            scrollPos = UnityEngine.GUI.BeginScrollView(position, scrollPos, listRect, GUIStyle.none, UnityEngine.GUI.skin.verticalScrollbar);
             foreach (var ct in constructionTraits)
             {
-                if (GUI.Button(listItemRect, ct.Id))
+                if (UnityEngine.GUI.Button(listItemRect, ct.Id))
                 {
                     // Each mission gets its own copy, so agency and crew set below do not change
                     // the shared game data entry.
@@ -299,7 +298,7 @@ namespace Valrovel.View
                 listItemRect.y += 22;
             }
 
-            GUI.EndScrollView();
+            UnityEngine.GUI.EndScrollView();
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Valrovel.View {
 
 			// The installation is looked up by id in game data. An id with no match hides the
 			// panel rather than showing stale content.
-			Data.Installation installation = System.Array.Find(client.simulation.gamedata.installations, (Data.Installation i) => { return i.id == mission.template.installationId; });
+			Installation installation = System.Array.Find(client.simulation.gamedata.installations, (Installation i) => { return i.id == mission.template.installationId; });
 			if (installation == null) {
 				SetActive(false);
 				return;
@@ -88,15 +88,15 @@ namespace Valrovel.View {
 				
 				// Of the milestone dependencies, only successful agency missions count. The one
 				// ending last sets the shown dates.
-				List<Data.Mission> dependencies = new List<Data.Mission>();
+				List<Mission> dependencies = new List<Mission>();
 				foreach(var x in installation.milestoneDependencies) {
-					Data.Mission mission2 = this.agency.missions.Find((Data.Mission mx) => { return mx.template.id == x && mx.IsSuccess; });
+					Mission mission2 = this.agency.missions.Find((Mission mx) => { return mx.template.id == x && mx.IsSuccess; });
 					if (mission2 != null) {
 						dependencies.Add(mission2);
 					}
 				}
-				dependencies.Sort((Data.Mission a, Data.Mission b) => { return a.InstallationEndTurn.CompareTo(b.InstallationEndTurn); });
-				Data.Mission decommissionInfo = dependencies.LastOrDefault<Data.Mission>();
+				dependencies.Sort((Mission a, Mission b) => { return a.InstallationEndTurn.CompareTo(b.InstallationEndTurn); });
+				Mission decommissionInfo = dependencies.LastOrDefault<Mission>();
 
 				if (decommissionInfo != null) {
 					
@@ -120,7 +120,7 @@ namespace Valrovel.View {
 		/// Fills exactly three reward slots. Present PR and science rewards come first and the rest
 		/// are padded with empty entries.
 		/// </summary>
-		private void SetRewards(Data.Installation installation) {
+		private void SetRewards(Installation installation) {
 			this.rewardsPooler.FreeAll();
 			int num = 0;
 			if (installation.data.support > 0 && this.rewardsPooler.Get().SetReward(installation.data.support, ERewardType.PR, null, null)) {
@@ -139,7 +139,7 @@ namespace Valrovel.View {
 		/// <summary>
 		/// An installation with no milestone dependencies counts as complete.
 		/// </summary>
-		private bool IsComplete(Data.Installation installation) {
+		private bool IsComplete(Installation installation) {
 			foreach(var x in installation.milestoneDependencies) {
 				if (!client.simulation.HasAgencyCompletedMilestone(agency, x)) return false;
 			}

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Common.Utilities;
 using Valrovel.Control;
 using Valrovel.Model.Modifiers;
 using Valrovel.View.Elements;

@@ -1,8 +1,6 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Valrovel.Client;
-using Valrovel.App;
 using Valrovel.Model;
 using System.Collections.Generic;
 using Valrovel.Model.Modifiers;

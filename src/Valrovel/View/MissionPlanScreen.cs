@@ -2,8 +2,8 @@ using DG.Tweening;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;
-using static Data;
-using static Mission;
+using static Valrovel.Data;
+using static Valrovel.Mission;
 using System;
 using Valrovel.Tutorial.Tooltips;
 

@@ -1,4 +1,3 @@
-using Valrovel.Client;
 
 namespace Valrovel.View
 {

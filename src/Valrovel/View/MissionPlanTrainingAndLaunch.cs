@@ -51,7 +51,7 @@ namespace Valrovel.View {
 		/// <summary>
 		/// For a non-null mission, every mapped button works out its own state.
 		/// </summary>
-		public override void SetMission(Data.Mission mission) {
+		public override void SetMission(Mission mission) {
 			if (mission == null) {
 				SetActive(false);
 				return;
@@ -65,7 +65,7 @@ namespace Valrovel.View {
 		/// <summary>
 		/// This stage counts as complete once the mission is scheduled.
 		/// </summary>
-		public override bool IsStageComplete(Data.Mission mission) {
+		public override bool IsStageComplete(Mission mission) {
 			if (mission == null) {
 				return false;
 			}

@@ -26,9 +26,9 @@ namespace Valrovel.View {
 		[SerializeField]
 		private MissionPlanTrainingAndLaunchButton.StateMapping[] stateMapper = new MissionPlanTrainingAndLaunchButton.StateMapping[0];
 
-		public abstract MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission);
+		public abstract MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission);
 
-		public abstract void OnClick(Data.Mission mission);
+		public abstract void OnClick(Mission mission);
 
 		/// <summary>
 		/// Does nothing when the button is not interactable, which matches a mouse click.
@@ -38,7 +38,7 @@ namespace Valrovel.View {
 				this.button.onClick.Invoke();
 			}
 		}
-		public void SetMission(Data.Mission mission) {
+		public void SetMission(Mission mission) {
 			// The state is captured once here. A click acts only if that captured state was
 			// Active, even if the mission changes later.
 			MissionPlanTrainingAndLaunchButton.EState state = GetState(mission);
@@ -59,7 +59,7 @@ namespace Valrovel.View {
 		/// First every state object is hidden, then those mapped to the current state are shown. An
 		/// object listed under several states ends up shown if any of those states match.
 		/// </summary>
-		private void SetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+		private void SetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			this.button.interactable = state == EState.Active;
 			MissionPlanTrainingAndLaunchButton.StateMapping[] array = this.stateMapper;
 			for (int i = 0; i < array.Length; i++) {
@@ -84,7 +84,7 @@ namespace Valrovel.View {
 			OnSetState(mission, state);
 		}
 
-		public virtual void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+		public virtual void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 		}
 	}
 }

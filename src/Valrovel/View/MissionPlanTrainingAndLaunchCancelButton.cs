@@ -4,7 +4,6 @@ using Valrovel.View;
 using Valrovel.Model;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Animations;
 
 namespace Valrovel.View {
 	/// <summary>
@@ -12,15 +11,15 @@ namespace Valrovel.View {
 	/// agency's copy.
 	/// </summary>
 	public class MissionPlanTrainingAndLaunchCancelButton : MissionPlanTrainingAndLaunchButton {
-		public override MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission) {
+		public override MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission) {
 			// Always Active. Whether the button is visible is decided in OnSetState instead.
 			return MissionPlanTrainingAndLaunchButton.EState.Active;
 		}
 
-		public override void OnClick(Data.Mission mission) {
+		public override void OnClick(Mission mission) {
 			Agency agency = mission.agency;
 			Controller controller = Controller.Instance;
-			Data.Mission agencyMission = agency.missions.Find((Data.Mission x) => { return x.guid == mission.guid;});
+			Mission agencyMission = agency.missions.Find((Mission x) => { return x.guid == mission.guid;});
 
 			// Sends the local crew, training and launch turn with plan state Editing. It then
 			// drops the upcoming launch event and reopens planned missions.
@@ -28,11 +27,11 @@ namespace Valrovel.View {
 				controller.clientViewer.client.Send(new NetMessages.MissionScheduleOrReschedule {
 					agency = agency,
 					missionGuid = mission.guid,
-					astronauts = mission.astronauts.Select((Data.CrewMember a) => { return a.guid; }).ToArray<string>(),
+					astronauts = mission.astronauts.Select((CrewMember a) => { return a.guid; }).ToArray<string>(),
 					missionTraining = mission.missionTraining,
 					launchTurn = mission.launchTurn,
 					launchRecommendation = mission.launchRecommendation,
-					planState = Data.Mission.EPlanState.Editing
+					planState = Mission.EPlanState.Editing
 				}, true);
 				controller.simulation.EventLog.RemoveUpcoming("MissionLaunch_" + mission.guid);
 				MissionControl.Open(MissionControl.EState.PlannedMissions, agencyMission);
@@ -63,8 +62,8 @@ namespace Valrovel.View {
 		/// Shown only for a scheduled, unfinished agency mission that is still at its first phase.
 		/// If the agency has no copy, visibility is left unchanged.
 		/// </summary>
-		public override void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
-			Data.Mission agencyMission = mission.agency.missions.Find((Data.Mission x) => { return x.guid == mission.guid; });
+		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+			Mission agencyMission = mission.agency.missions.Find((Mission x) => { return x.guid == mission.guid; });
 			if (agencyMission != null) {
 				base.gameObject.SetActive(agencyMission.isScheduled && !agencyMission.IsComplete && mission.currentPhaseIndex == 0);
 			}

@@ -3,11 +3,10 @@ using Valrovel.View;
 using Valrovel.Model;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Animations;
 
 namespace Valrovel.View {
 	public class MissionPlanTrainingAndLaunchConfirmButton : MissionPlanTrainingAndLaunchButton {
-		public override MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission) {
+		public override MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission) {
 			Simulation simulation = Controller.Instance.simulation;
 			// Active only when the launch is in the future and training is set or cannot be
 			// chosen. The crew must also meet the template minimum, and a minimum of zero or less
@@ -19,13 +18,13 @@ namespace Valrovel.View {
 			return MissionPlanTrainingAndLaunchButton.EState.Disabled;
 		}
 
-		public override void OnClick(Data.Mission mission) {
+		public override void OnClick(Mission mission) {
 			Agency agency = mission.agency;
 			// The approval popup appears only if Send reports success.
 			if (Controller.Instance.clientViewer.client.Send(new NetMessages.MissionScheduleOrReschedule {
 				agency = agency,
 				missionGuid = mission.guid,
-				astronauts = mission.astronauts.Select((Data.CrewMember a) => { return a.guid; }).ToArray<string>(),
+				astronauts = mission.astronauts.Select((CrewMember a) => { return a.guid; }).ToArray<string>(),
 				missionTraining = mission.missionTraining,
 				launchTurn = mission.launchTurn,
 				launchRecommendation = mission.launchRecommendation
@@ -38,7 +37,7 @@ namespace Valrovel.View {
 				astroController.clientViewer.ShowApprovalPopupLaunch(missionName, missionIcon, currentTurn, turnsRemaining, crewed, delegate() {
 					// The agency's copy is fetched only after the popup closes, so it reflects the
 					// state after sending.
-					Data.Mission agencyMission = agency.missions.Find((Data.Mission x) => { return x.guid == mission.guid;});
+					Mission agencyMission = agency.missions.Find((Mission x) => { return x.guid == mission.guid;});
 					MissionControl.Open(MissionControl.EState.PlannedMissions, agencyMission);
 				}, delegate() {
 					astroController.clientViewer.EnterDefaultContext();
@@ -48,8 +47,8 @@ namespace Valrovel.View {
 		/// <summary>
 		/// Hidden once the agency copy is scheduled.
 		/// </summary>
-		public override void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
-			Data.Mission agencyMission = mission.agency.missions.Find((Data.Mission x) => { return x.guid == mission.guid; });
+		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+			Mission agencyMission = mission.agency.missions.Find((Mission x) => { return x.guid == mission.guid; });
 			if (agencyMission != null) {
 				base.gameObject.SetActive(!agencyMission.isScheduled);
 			}

@@ -24,7 +24,7 @@ namespace Valrovel.View {
 		/// <summary>
 		/// Disabled for crewless templates or once scheduled.
 		/// </summary>
-		public override MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission) {
+		public override MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission) {
 			if (mission.template.minCrew <= 0) {
 				return MissionPlanTrainingAndLaunchButton.EState.Disabled;
 			}
@@ -33,14 +33,14 @@ namespace Valrovel.View {
 			}
 			return MissionPlanTrainingAndLaunchButton.EState.Active;
 		}
-		public override void OnClick(Data.Mission mission) {
+		public override void OnClick(Mission mission) {
 			Controller.Instance.clientViewer.EnterCrewContext(mission);
 		}
 		/// <summary>
 		/// Only the Disabled state picks which disabled visual shows. The warning check runs last,
 		/// so it can override interactable and hide the crew panel.
 		/// </summary>
-		public override void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			switch (state) {
 			case EState.Disabled:
 				minCrewText.variables.Set("value", mission.template.minCrew.ToString());
@@ -61,7 +61,7 @@ namespace Valrovel.View {
 		/// With no astronaut training building, a crewed mission hides the crew panel, shows the
 		/// warning and blocks the button.
 		/// </summary>
-		public void SetAstronautWarning(Data.Mission mission) {
+		public void SetAstronautWarning(Mission mission) {
 			Agency agency = Screen.agency;
 			if (agency == null) {
 				Debug.LogError("Agency is null");
@@ -86,7 +86,7 @@ namespace Valrovel.View {
 		/// Needs at least two disabled visuals. Index 1 marks a crewed mission that is already
 		/// scheduled, and index 0 covers the rest.
 		/// </summary>
-		private void CheckDisableType(Data.Mission mission) {
+		private void CheckDisableType(Mission mission) {
 			if (mission.template.minCrew > 0 && mission.isScheduled) {
 				disabledStates[0].SetActive(false);
 				disabledStates[1].SetActive(true);

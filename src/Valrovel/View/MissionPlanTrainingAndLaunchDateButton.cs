@@ -20,7 +20,7 @@ namespace Valrovel.View {
 		/// </summary>
 		private bool hasLaunchpad;
 
-		public override MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission) {
+		public override MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission) {
 			hasLaunchpad = true;
 			Simulation simulation = Controller.Instance.simulation;
 			if (mission.isScheduled) {
@@ -43,17 +43,17 @@ namespace Valrovel.View {
 			}
 			return MissionPlanTrainingAndLaunchButton.EState.Active;
 		}
-		public override void OnClick(Data.Mission mission) {
+		public override void OnClick(Mission mission) {
 			Controller.Instance.clientViewer.EnterCalendarScheduleState(mission, delegate() {
 				this.Exit(mission);
 			}, delegate() {
 				this.Exit(mission);
 			});
 		}
-		private void Exit(Data.Mission mission) {
+		private void Exit(Mission mission) {
 			MissionControl.Open(MissionControl.EState.PlannedMissions, mission);
 		}
-		public override void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			// Overrides the base rule, so Selected is interactable too.
 			this.button.interactable = (state != EState.Disabled);
 			// A negative launch turn means no date is set, and the date block is hidden.

@@ -21,7 +21,7 @@ namespace Valrovel.View {
 		[SerializeField]
 		private GameObject trainingLockedObject = null;
 
-		public override MissionPlanTrainingAndLaunchButton.EState GetState(Data.Mission mission) {
+		public override MissionPlanTrainingAndLaunchButton.EState GetState(Mission mission) {
 			Simulation simulation = Controller.Instance.simulation;
 			// Disabled while short of the crew minimum, when training is unavailable, or once
 			// scheduled.
@@ -30,10 +30,10 @@ namespace Valrovel.View {
 			}
 			return MissionPlanTrainingAndLaunchButton.EState.Active;
 		}
-		public override void OnClick(Data.Mission mission) {
+		public override void OnClick(Mission mission) {
 			MissionTrainingScreen.Open(mission);
 		}
-		public override void OnSetState(Data.Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
+		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			Simulation simulation = Controller.Instance.simulation;
 			this.button.interactable = (state != EState.Disabled);
 			// Any training other than Skimped counts as set. Skimped shows locked if training is

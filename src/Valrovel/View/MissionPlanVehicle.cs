@@ -1,13 +1,13 @@
 using Valrovel.Common.Utilities;
 using Valrovel.Model.Modifiers;
 using Valrovel.Tutorial.Tooltips;
-using Valrovel.View.Menu;
 using Valrovel.View.VehicleDesigner;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Valrovel.TechTrees;
 
 namespace Valrovel.View
 {

@@ -1,4 +1,3 @@
-using Valrovel.View.Menu.SimulationOverview;
 using System;
 using System.Collections.Generic;
 using System.Linq;

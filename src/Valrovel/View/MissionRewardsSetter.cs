@@ -1,4 +1,4 @@
-using Valrovel.Data.Rules;
+using static Valrovel.Data.Rules;
 using Valrovel.Model.Modifiers;
 using Valrovel.Tutorial.Tooltips;
 using DG.Tweening.Plugins;
@@ -29,13 +29,13 @@ namespace Valrovel.View
         [SerializeField] Image agencyFlag;
         [SerializeField] TextSetter diplomacyValue;
 
-        public void PopulateRewards(Model.Agency agency, Model.Simulation sim, Model.Mission mission)
+        public void PopulateRewards(Agency agency, Simulation sim, Mission mission)
         {
             Data.MissionTemplate.MissionReward baseMissionRewards = mission.template.GetTotalMissionRewards();
             INTERNAL_PopulateRewards(agency, sim, mission, baseMissionRewards, "MissionReward_TotalScience");
         }
 
-        public void PopulateRewards(Model.Agency agency, Model.Simulation sim, Model.Mission mission, int phaseIndex)
+        public void PopulateRewards(Agency agency, Simulation sim, Mission mission, int phaseIndex)
         {
             Data.MissionTemplate.MissionReward baseMissionRewards = mission.template.GetPhaseMissionRewards(phaseIndex);
             INTERNAL_PopulateRewards(agency, sim, mission, baseMissionRewards, "MissionReward_SciencePerTurn");
@@ -46,7 +46,7 @@ namespace Valrovel.View
         /// Shared by both reward overloads; only the science label tag and the phase-specific
         /// scienceTurns differ between them.
         /// </summary>
-        void INTERNAL_PopulateRewards(Model.Agency agency, Model.Simulation sim, Model.Mission mission, Data.MissionTemplate.MissionReward baseRewards, string scienceTag)
+        void INTERNAL_PopulateRewards(Agency agency, Simulation sim, Mission mission, Data.MissionTemplate.MissionReward baseRewards, string scienceTag)
         {
             var missionRewards = sim.GetModifiedAgencyMissionRewards(agency, mission, baseRewards);
 
@@ -91,7 +91,7 @@ namespace Valrovel.View
             }
         }
 
-        void ModifyScienceForDiplomacyBonus(Model.Agency agency, ref int science)
+        void ModifyScienceForDiplomacyBonus(Agency agency, ref int science)
         {
             float diplomacyScienceModifier = GetDiplomacyScienceModifier(Controller.Instance.simulation, agency);
             // Rounds up after both multipliers, e.g. 10 science with a modifier of 1.15 and a
@@ -103,10 +103,10 @@ namespace Valrovel.View
         /// Starts from 1 (no change) and adds the research effect percentage for every other
         /// agency, e.g. +0.1 and -0.05 give 1.05.
         /// </summary>
-        float GetDiplomacyScienceModifier(Model.Simulation sim, Model.Agency agency)
+        float GetDiplomacyScienceModifier(Simulation sim, Agency agency)
         {
             float percentModifier = 1f;
-            foreach(Model.Agency agency2 in sim.universe.agencies)
+            foreach(Agency agency2 in sim.universe.agencies)
             {
                 if (agency != agency2)
                 {
@@ -121,7 +121,7 @@ namespace Valrovel.View
         /// <summary>
         /// Returns false and hides this whole object when there is no penalty to show.
         /// </summary>
-        public bool PopulatePenalties(Model.Mission mission)
+        public bool PopulatePenalties(Mission mission)
         {
             var c = Controller.Instance;
             var penalty = mission.template.missionPenalty;

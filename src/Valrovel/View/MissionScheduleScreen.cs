@@ -1,7 +1,7 @@
 using Valrovel.Model.Modifiers;
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
+using static Valrovel.Data;
 using Localisation = Data.Localisation;
 
 namespace Valrovel.View

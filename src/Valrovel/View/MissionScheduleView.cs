@@ -46,7 +46,7 @@ namespace Valrovel.View
             initialised = true;
         }
 
-        public void Set(Model.Mission mission)
+        public void Set(Mission mission)
         {
             // Resets the phase state before the null check, so Increment/Decrement find an empty
             // array after a null mission and do nothing.

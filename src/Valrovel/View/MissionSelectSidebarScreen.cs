@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valrovel.TechTrees.Runtime;
-using Valrovel.View.Popup;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Valrovel.View
 {
-    using Data;
+    using static Valrovel.Data;
 
 	/// <summary>
 	/// Sidebar listing missions under one category tab at a time. Every SetState call rebuilds the

@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 
 namespace Valrovel.View
 {
-    using Data;
+    using static Valrovel.Data;
 
 	/// <summary>
 	/// Single row in the mission list. The static selectedToggle tracks the current selection

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Valrovel.View
 {
-    using Data;
+    using static Valrovel.Data;
 
 	public class MissionSidebarInstallation : MissionSidebarScreenElement
 	{

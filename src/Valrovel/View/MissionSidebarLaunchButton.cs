@@ -1,7 +1,4 @@
 using Valrovel.Model.Modifiers;
-using Valrovel.Model.Settings;
-using Valrovel.Translations;
-using Valrovel.View.Controls;
 using InControl;
 using System;
 using System.Collections.Generic;

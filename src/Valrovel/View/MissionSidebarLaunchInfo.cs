@@ -1,7 +1,5 @@
 using Valrovel.Model;
 using Valrovel.Model.Modifiers;
-using Valrovel.Translations;
-using Valrovel.View.Controls;
 using UnityEngine;
 using UnityEngine.UI;
 using static Valrovel.Common.Utilities.MathUtility;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using Valrovel.Model;
-using Valrovel.Translations;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using Valrovel.Model;
-using Valrovel.Translations;
 using UnityEngine;
 using UnityEngine.UI;
 

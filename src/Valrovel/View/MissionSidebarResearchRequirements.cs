@@ -1,7 +1,4 @@
 using System.Linq;
-using Agencies;
-using Valrovel.Templates;
-using Valrovel.Translations;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel;
 using Valrovel.TechTrees;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

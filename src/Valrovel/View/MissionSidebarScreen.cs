@@ -6,7 +6,7 @@ using Valrovel.Model.Modifiers;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.Tutorial.Tooltips;
 using Valrovel.View.Cinematics;
-using Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

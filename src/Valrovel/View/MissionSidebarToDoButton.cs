@@ -1,5 +1,4 @@
 using System;
-using Valrovel.Model.Data;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

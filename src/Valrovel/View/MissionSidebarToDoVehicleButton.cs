@@ -1,4 +1,4 @@
-using Data;
+using static Valrovel.Data;
 using System.Linq;
 using UnityEngine.UI;
 

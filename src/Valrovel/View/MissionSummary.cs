@@ -1,9 +1,9 @@
 using Valrovel.Autoresolve;
 using DG.Tweening;
-using global::Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.UI;
-using TaskReward = global::Data.MissionTemplate.Phase.Task.TaskReward;
+using TaskReward = Valrovel.Data.MissionTemplate.Phase.Task.TaskReward;
 
 namespace Valrovel.View
 {

@@ -1,6 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
-using TaskReward = Data.MissionTemplate.Phase.Task.TaskReward;
+using TaskReward = Valrovel.Data.MissionTemplate.Phase.Task.TaskReward;
 
 namespace Valrovel.View
 {

@@ -100,7 +100,7 @@ namespace Valrovel.View
                 experienceObject.SetActive(true);
                 activeBackgrounds.Add(experienceBackground);
 
-                Modifiers.ModifiedMarsReadiness mmr = sim.GetModifiedAgencyMarsReadiness(agency, mission, experienceValueTotal);
+                Model.Modifiers.ModifiedMarsReadiness mmr = sim.GetModifiedAgencyMarsReadiness(agency, mission, experienceValueTotal);
                 // Both the current value and the gain go through GetPercentage, so the slider and
                 // labels show percentages and not raw experience.
                 SetInitialValues(experienceSlider, experienceValue, experienceIncrease, Data.MarsReadiness.Experience.GetPercentage(agency.marsReadinessCurrent.experience.value) / 100.0f, Data.MarsReadiness.Experience.GetPercentage(mmr.Experience) / 100.0f);

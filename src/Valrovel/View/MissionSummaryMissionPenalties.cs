@@ -45,7 +45,7 @@ namespace Valrovel.View
             SetScienceRewards(agency, sim, mission);
 
             Data.MissionTemplate.MissionPenalty missionPenalty = mission.template.missionPenalty;
-            Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionPenalties(agency, mission, missionPenalty);
+            Model.Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionPenalties(agency, mission, missionPenalty);
 
             bool anyNegativeRewards = false;
 
@@ -86,7 +86,7 @@ namespace Valrovel.View
 
             Data.MissionTemplate.MissionReward missionReward = mission.template.GetPhaseMissionRewards(mission.currentPhaseIndex);
 
-            Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionRewards(agency, mission, missionReward,
+            Model.Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionRewards(agency, mission, missionReward,
                 includeCountries: false, includePopulation: false, includePadQueue: false);
 
             // The reward is rounded to whole science. A result of 0 or less hides every science

@@ -4,7 +4,7 @@ using Valrovel.Common;
 using Valrovel.Common.Utilities;
 using Valrovel.Model;
 using Valrovel.Model.Modifiers;
-using Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
+using static Valrovel.Data;
 using Localisation = Data.Localisation;
 
 namespace Valrovel.View

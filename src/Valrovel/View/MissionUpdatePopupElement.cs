@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 using Valrovel.Control;
 using Valrovel.TechTrees;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using Valrovel.TechTrees.Runtime;
-using Data;
+using static Valrovel.Data;
 using Messages;
 using Newtonsoft.Json;
 
@@ -303,7 +303,7 @@ public class NetMessages {
 	public class MissionPayloadBuildOrModify : PlanStage {
 		public Agency agency;
 		public string missionGuid;
-		public Payload payload;
+		public Data.Payload payload;
 		public bool immediate;
 		public bool isFree;
 
@@ -654,7 +654,7 @@ public class NetMessages {
 		public MissionTemplateInstance templateInstance;
 		public MissionTemplate.RequestMissionContext requestMissionContext;
 		public MissionTemplate.RequestMissionType requestMissionType;
-		public Payload payload;
+		public Data.Payload payload;
 		//vehicle
 		public VehicleDesign vehicleDesign;
 		//building

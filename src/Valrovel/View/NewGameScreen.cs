@@ -1,13 +1,12 @@
 namespace Valrovel.View {
-    using Agency;
+    using static Valrovel.Agency;
     using UnityEngine;
     using UnityEngine.UI;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using DG.Tweening;
-    using UI;
-    using Data;
+    using static Valrovel.Data;
 
     /// <summary>
     /// Front end screen for starting a new game.
@@ -47,7 +46,7 @@ namespace Valrovel.View {
             ExperienceSelect.Experience.Veteran,
         };
 
-        public Data.Agency.Type SelectedAgencyType { get; private set; }
+        public Agency.Type SelectedAgencyType { get; private set; }
         public TitleScene Scene { get; private set; }
 
         /// <summary>
@@ -161,7 +160,7 @@ namespace Valrovel.View {
             SelectedAgencyType = agencyType;
         }
 
-        public void EnterAgencySelect( Action<Data.Agency.Type> onAgencyConfirmOverride, Action onCancelOverride = null ) {
+        public void EnterAgencySelect( Action<Agency.Type> onAgencyConfirmOverride, Action onCancelOverride = null ) {
             controller.SetViewState( astroController.clientViewer.stateNewGameScreen, true );
 
             SetState( EState.AgencySelect );

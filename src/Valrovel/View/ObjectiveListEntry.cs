@@ -21,7 +21,7 @@ namespace Valrovel.View
 
         MonoBehaviourPooler<Data.MissionResource, MissionGameplayResourceElement> resourcePooler;
 
-        public void Set(Model.Mission mission, Data.MissionTemplate.Phase.Task task)
+        public void Set(Mission mission, Data.MissionTemplate.Phase.Task task)
         {
             foreach (var image in fatalImages)
                 image.gameObject.SetActive(false);

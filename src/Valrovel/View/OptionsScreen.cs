@@ -1,8 +1,8 @@
-using Valrovel.Data.Scenario;
+using static Valrovel.Data.Scenario;
 using Valrovel.View.Utility;
 using Ixrevio.Utility.Quality;
 using InControl;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Flow;
 using Valrovel.Model.Modifiers;
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Tooltips;
 using Valrovel.View.Payload;
-using Valrovel.View.Stores;
 using Valrovel.View.VehicleHangar;
 using DG.Tweening;
-using VELRALIX.Utils;
 using InControl;
 using TMPro;
 using UnityEngine;

@@ -7,7 +7,6 @@ using DG.Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using IDataBinding = Valrovel.Tutorial.Tooltips.IDataBinding;
 
 namespace Valrovel.View
 {
@@ -194,7 +193,7 @@ namespace Valrovel.View
 
 			variables.Set("support_tier", ScriptableObjectSingleton<Localisation.Localisation>.instance.Localise("Funding_Tier",
 				new Dictionary<string, string> { { "tierNumber", agency.fundingTier.ToString() } }));
-			variables.Set("date", Data.Data.instance.FormatDate(simulation.universe.turn));
+			variables.Set("date", Data.instance.FormatDate(simulation.universe.turn));
 
 			// Only one animation runs at a time. It runs on the shared coroutine host, so it
 			// survives this object's state.

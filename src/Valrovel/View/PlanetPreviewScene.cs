@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.LevelGame;
 using Valrovel.Spacepedia;
 using Cinemachine;
 using DG.Tweening;
-using Notifications;
 using UnityEngine;
+using Valrovel.Gameplay;
 
 namespace Valrovel.View
 {

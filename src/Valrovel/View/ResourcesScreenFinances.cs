@@ -1,5 +1,5 @@
 using Valrovel.Common;
-using Valrovel.Data;
+using static Valrovel.Data;
 using System;
 using System.Linq;
 using UnityEngine;

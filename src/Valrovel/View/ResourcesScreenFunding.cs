@@ -1,6 +1,6 @@
 using Valrovel.Common;
 using Valrovel.Common.Utilities;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Model.Modifiers;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,7 @@
 using System;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.UI;
-using TextToSpeech;
 using DG.Tweening;
 
 namespace Valrovel.View

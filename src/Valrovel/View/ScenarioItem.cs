@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

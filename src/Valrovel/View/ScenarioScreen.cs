@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Vectrosity;
-using Data;
+using static Valrovel.Data;
 using Valrovel.Common.Utilities;
 namespace Valrovel.View
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {

@@ -8,7 +8,7 @@ using UnityEngine.Assertions;
 
 using Valrovel;
 using Valrovel.BuildingStatus;
-using Valrovel.Data;
+using static Valrovel.Data;
 using static Valrovel.Data.Event;
 using Valrovel.Events;
 using Valrovel.LaunchEffects;
@@ -35,6 +35,7 @@ using Valrovel.View.Timeflow.GraphComponents;
 using Valrovel.View.UI;
 using Valrovel.View.Universe;
 using Valrovel.View.Universe.Mission;
+using Effect = Valrovel.Data.Event.Effect;
 
 namespace Valrovel.View
 {
@@ -409,14 +410,14 @@ namespace Valrovel.View
 
                 case Condition.Type.DiplomaticStatus_Is:
                     {
-                        var state = (Diplomacy.Status)condition.intArguments[0];
+                        var state = (Data.Diplomacy.Status)condition.intArguments[0];
 
                         return GetDiplomacy(context).status == state;
                     }
 
                 case Condition.Type.DiplomaticStatus_IsNot:
                     {
-                        var state = (Diplomacy.Status)condition.intArguments[0];
+                        var state = (Data.Diplomacy.Status)condition.intArguments[0];
 
                         return GetDiplomacy(context).status != state;
                     }
@@ -673,13 +674,13 @@ namespace Valrovel.View
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.payload != null &&
-                                    mission.payload.state == Payload.State.Operational));
+                                    mission.payload.state == Data.Payload.State.Operational));
                 }
                 case Condition.Type.Filter_Mission_Payload_IsConstructing:
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.payload != null &&
-                                    mission.payload.state == Payload.State.Constructing));
+                                    mission.payload.state == Data.Payload.State.Constructing));
                 }
                 case Condition.Type.Filter_Mission_Payload_IsConstructingOrConstructed:
                 {
@@ -687,8 +688,8 @@ namespace Valrovel.View
                         Filter(ref context.scheduledMissions,
                             (mission =>
                                 mission != null && mission.payload != null &&
-                                (mission.payload.state == Payload.State.Constructing ||
-                                 mission.payload.state == Payload.State.Operational)));
+                                (mission.payload.state == Data.Payload.State.Constructing ||
+                                 mission.payload.state == Data.Payload.State.Operational)));
                 }
 
                 case Condition.Type.Filter_Mission_Vehicle_IsConstructed:

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using Valrovel.Common.Utilities;
 using Valrovel.Control;
-using Valrovel.View.UI;
-using Valrovel.View.UI.Tutorial;
-using Data;
-using Data.Scenario;
+using static Valrovel.Data;
+using static Valrovel.Data.Scenario;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using Object = System.Object;
@@ -13,7 +10,7 @@ using Object = System.Object;
 
 namespace Valrovel.View
 {
-    public partial class Simulation : MonoBehaviour{
+    public partial class Simulation {
         // netcode
         void OnMissionPhaseFinish(NetMessages.MissionPhaseFinish @event){
             var agency = @event.agency;

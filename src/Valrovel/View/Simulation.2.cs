@@ -1,26 +1,17 @@
-using Valrovel.Common.Data;
 using Valrovel.Common.Utilities;
 using Valrovel.Control;
-using Valrovel.Data;
-using Valrovel.Data.Requests;
-using Valrovel.Host;
-using Valrovel.History;
-using Valrovel.Infrastructure;
-using Valrovel.Logging;
+using static Valrovel.Data;
 using Valrovel.Model.MilestoneChallenge;
-using Valrovel.Splash;
 using Valrovel.TechTrees;
-using Valrovel.UI;
-using Valrovel.UI.AgencyInformation;
-using Valrovel.Utilities;
 using DG.Tweening;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using static Valrovel.Data.MissionTemplate;
 
 namespace Valrovel.View
 {
@@ -62,7 +53,7 @@ namespace Valrovel.View
                 return;
             }
             
-            Payload payload = mission.Payload;
+            Data.Payload payload = mission.Payload;
             int initialCost = mission.payloadBuildCostAtConstruction;
             int initialTime = mission.payloadBuildTimeAtConstruction;
 
@@ -307,7 +298,7 @@ namespace Valrovel.View
                 {
                     for (int i = 0; i < universe.diplomacies.Count; i++)
                     {
-                        Diplomacy diplomacy = universe.diplomacies[i];
+                        Data.Diplomacy diplomacy = universe.diplomacies[i];
                         yield return new DiplomacyModify
                         {
                             agencyA = diplomacy.agencyA,
@@ -433,7 +424,7 @@ namespace Valrovel.View
         {
             // Request missions are not generated during replay. They are enqueued as new history
             // messages, and replay already contains the ones recorded earlier.
-            if (Host.Host.isReplayingHistory)
+            if (Host.isReplayingHistory)
             {
                 return;
             }
@@ -544,7 +535,7 @@ namespace Valrovel.View
             // fundingReviewInterval turns. Player agencies also get the next review scheduled in
             // the log.
             agency.turnsSinceLastFundingReview++;
-            int fundingReviewInterval = Data.Data.instance.rules.fundingReviewInterval;
+            int fundingReviewInterval = Data.instance.rules.fundingReviewInterval;
             if (agency.turnsSinceLastFundingReview >= fundingReviewInterval)
             {
                 AgencyReviewFunding(agency);

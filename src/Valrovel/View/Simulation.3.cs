@@ -6,11 +6,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using Valrovel.Common.Utilities;
 using Valrovel.Control;
-using Valrovel.Localisation;
 using Valrovel.TechTrees;
 using Valrovel.TechTrees.Runtime;
 
-using Debug = Valrovel.Common.Logging.Debug;
+using Debug = UnityEngine.Debug;
 
 #endregion
 
@@ -20,7 +19,6 @@ namespace Valrovel.View
     {
 #region Internal Classes
 
-        private const string BuildingAstronautTraining = "Building_AstronautTraining";
 
 
 #endregion

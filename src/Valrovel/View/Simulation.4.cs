@@ -1,27 +1,13 @@
 using Valrovel.Control;
-using Valrovel.Control.LinkControllers;
-using Valrovel.Control.LinkControllers.Geo;
-using Valrovel.Control.LinkControllers.Geo.Physics;
-using Valrovel.Control.LinkControllers.Geo.Physics.Arcs;
-using Valrovel.Control.LaunchShowcaseControl;
 using Valrovel.Model.Modifiers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Valrovel.Utils;
-using Data;
-using Util;
+using static Valrovel.Data;
 using Valrovel.TechTrees.Runtime;
-using Data.Runtime;
-using Valrovel.Static;
-using Valrovel.Control.TutorialControl;
-using Valrovel.UI.Modifiers;
-using Valrovel.Animation;
 using System.Collections;
-using static Data.Research.Modifier;
 using Object = UnityEngine.Object;
-using Valrovel.Utils.Static;
 
 namespace Valrovel.View
 {
@@ -756,7 +742,7 @@ namespace Valrovel.View
 		/// Missing progress is logged and treated as 0, so the full cost is returned. The result is
 		/// never below 0.
 		/// </summary>
-		public int GetAgencyResearchScienceRemaining(Agency agency, Research research)
+		public int GetAgencyResearchScienceRemaining(Agency agency, Data.Research research)
         {
             if (agency == null || research == null)
                 return 0;
@@ -781,7 +767,7 @@ namespace Valrovel.View
             }
         }
 
-        public Contractor GetAgencyContractor ( Agency agency, string id, Vehicle vehicle, Payload payload )
+        public Contractor GetAgencyContractor ( Agency agency, string id, Vehicle vehicle, Data.Payload payload )
         {
             List<Contractor> availableContractors = GetAgencyPrivateContractors(agency, vehicle, payload);
             // An unknown id falls back to the agency's state contractor, which may be null.
@@ -798,7 +784,7 @@ namespace Valrovel.View
             return gamedata.contractors.Where(contractor => contractor.agency == other.type && !contractor.isState).ToList();
         }
 
-        public List <Contractor> GetAgencyPrivateContractors ( Agency agency, Vehicle vehicle, Payload payload )
+        public List <Contractor> GetAgencyPrivateContractors ( Agency agency, Vehicle vehicle, Data.Payload payload )
         {
             // A value of 0 means no trait unlocks, which is passed to IsTraitUnlocked.
             AgencyTrait.EAgencyTrait traitUnlocked = agency.HasTrait(AgencyTrait.EAgencyTrait.MoreContractors) ? AgencyTrait.EAgencyTrait.MoreContractors : 0;
@@ -833,9 +819,9 @@ namespace Valrovel.View
                 {
                     if(!allContractors)
                     {
-                        Diplomacy diplo = GetDiplomacy(agency.type, contractor.agency);
+                        Data.Diplomacy diplo = GetDiplomacy(agency.type, contractor.agency);
 
-                        if (diplo.status != Diplomacy.Status.Allied)
+                        if (diplo.status != Data.Diplomacy.Status.Allied)
                             continue;
                     }
                     availableContractors.Add(contractor);
@@ -950,7 +936,7 @@ namespace Valrovel.View
 
 		public bool AgencyMeetMissionResearchRequirements(Agency agency, MissionTemplate missionTemplate)
         {
-			Payload payload = missionTemplate.GetDefaultPayload(agency, agency.marsReadinessCurrent, null);
+			Data.Payload payload = missionTemplate.GetDefaultPayload(agency, agency.marsReadinessCurrent, null);
 			if (payload != null)
 			{
                 return HasAgencyCompletedResearch(agency, missionTemplate.id) && HasAgencyCompletedResearch(agency, payload.ResearchId);

@@ -4,7 +4,7 @@ using System.Linq;
 using Valrovel.Common;
 using Valrovel.Model.ConstructionTraits;
 using Valrovel.Model.Modifiers;
-using Data;
+using static Valrovel.Data;
 using Valrovel.Common.Utilities;
 
 namespace Valrovel.View
@@ -31,7 +31,7 @@ namespace Valrovel.View
             return colours[UnityEngine.Random.Range(0, colours.Count)];
         }
 
-        public bool IsAgencyVehicleDesignSuitableForMission(Agency agency, MissionTemplate missionTemplate, Payload payload,
+        public bool IsAgencyVehicleDesignSuitableForMission(Agency agency, MissionTemplate missionTemplate, Data.Payload payload,
             Vehicle vehicle, bool considerLaunchpad = false)
         {
             // Both distances are cast to int before comparing, so this is an ordinal comparison of
@@ -120,7 +120,7 @@ namespace Valrovel.View
             }
         }
 
-        public bool GetAgencyIsVehicleBuildAffordable(Agency agency, Vehicle vehicle, Payload payload)
+        public bool GetAgencyIsVehicleBuildAffordable(Agency agency, Vehicle vehicle, Data.Payload payload)
         {
             return agency.funds >= GetAgencyVehicleBuildCost(agency, vehicle, payload, null, null);
         }
@@ -230,12 +230,12 @@ namespace Valrovel.View
             return false;
         }
         
-        public int GetVehicleUpgradePointsCost(VehicleUpgrade upgrade, Payload payload)
+        public int GetVehicleUpgradePointsCost(VehicleUpgrade upgrade, Data.Payload payload)
         {
             return GetVehicleUpgradePointsCost(upgrade, payload, out _);
         }
         
-        public int GetVehicleUpgradePointsCost(VehicleUpgrade upgrade, Payload payload, out List<ValueModifier> modifiers)
+        public int GetVehicleUpgradePointsCost(VehicleUpgrade upgrade, Data.Payload payload, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             if (upgrade == null)
@@ -255,7 +255,7 @@ namespace Valrovel.View
             return upgrade.points + GetModifiersSum(modifiers);
         }
         
-        public int GetVehicleUpgradePoints(Vehicle vehicle, Payload payload)
+        public int GetVehicleUpgradePoints(Vehicle vehicle, Data.Payload payload)
         {
             var pointsSum = 0;
             if (vehicle == null)
@@ -284,7 +284,7 @@ namespace Valrovel.View
             return pointsSum;
         }
         
-        public int GetPartUpgradePoints(VehiclePart part, Payload payload, out List<ValueModifier> modifiers)
+        public int GetPartUpgradePoints(VehiclePart part, Data.Payload payload, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             var pointsSum = 0;
@@ -418,12 +418,12 @@ namespace Valrovel.View
             return baseCost + fittingCost + GetModifiersSum(modifiers);
         }
 
-        public int GetAgencyVehicleFittingCost(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade)
+        public int GetAgencyVehicleFittingCost(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade)
         {
             return GetAgencyVehicleFittingCost(agency, vehicle, payload, contractor, vehicleUpgrade, out _);
         }
             
-        public int GetAgencyVehicleFittingCost(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade, out List<ValueModifier> modifiers)
+        public int GetAgencyVehicleFittingCost(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             // Only shuttles have a fitting cost; every other vehicle returns 0 here. Past this
@@ -453,7 +453,7 @@ namespace Valrovel.View
             return rawCost + GetModifiersSum(modifiers);
         }
 
-        public int GetAgencyVehicleBuildCost(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade)
+        public int GetAgencyVehicleBuildCost(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade)
         {
             return GetAgencyVehicleBuildCost(agency, vehicle, payload, contractor, vehicleUpgrade, out _);
         }
@@ -465,7 +465,7 @@ namespace Valrovel.View
         /// <param name="vehicle">The Vehicle to build. Note: Payload is specified seperately in the next argument.</param>
         /// <param name="payload">Payload to build. Should be NULL if only costing or building a Vehicle, and not including and actual payload</param>
         /// <returns>int value for the build cost of this vehicle and the supplied payload</returns>
-        public int GetAgencyVehicleBuildCost(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade, out List<ValueModifier> modifiers)
+        public int GetAgencyVehicleBuildCost(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor, VehicleUpgrade vehicleUpgrade, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             var rawCost = GetAgencyPartBuildCost(agency, vehicle.booster, vehicle, payload);
@@ -548,12 +548,12 @@ namespace Valrovel.View
             return UnityEngine.Mathf.Max(0, rawCost + GetModifiersSum(modifiers));
         }
 
-        public int GetAgencyVehicleFittingTime(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor)
+        public int GetAgencyVehicleFittingTime(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor)
         {
             return GetAgencyVehicleFittingTime(agency, vehicle, payload, contractor, out _);
         }
             
-        public int GetAgencyVehicleFittingTime(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor, out List<ValueModifier> modifiers)
+        public int GetAgencyVehicleFittingTime(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             if (vehicle == null || !vehicle.isShuttle)
@@ -578,12 +578,12 @@ namespace Valrovel.View
             return UnityEngine.Mathf.Max(rawTime + GetModifiersSum(modifiers), 1);
         }
 
-        public int GetAgencyVehicleBuildTime(Agency agency, Vehicle vehicle, Payload payload, Contractor contractor = null,  VehicleUpgrade vehicleUpgrade = null)
+        public int GetAgencyVehicleBuildTime(Agency agency, Vehicle vehicle, Data.Payload payload, Contractor contractor = null,  VehicleUpgrade vehicleUpgrade = null)
         {
             return GetAgencyVehicleBuildTime(agency, vehicle, payload, out _, contractor, vehicleUpgrade);
         }
 
-        public int GetAgencyVehicleBuildTime(Agency agency, Vehicle vehicle, Payload payload, out List<ValueModifier> modifiers, Contractor contractor = null,  VehicleUpgrade vehicleUpgrade = null)
+        public int GetAgencyVehicleBuildTime(Agency agency, Vehicle vehicle, Data.Payload payload, out List<ValueModifier> modifiers, Contractor contractor = null,  VehicleUpgrade vehicleUpgrade = null)
         {
             modifiers = new List<ValueModifier>();
             var rawTime = GetAgencyPartBuildTime(agency, vehicle.booster, payload,vehicle.isShuttle);
@@ -690,7 +690,7 @@ namespace Valrovel.View
                 mission.vehicle?.contractor, mission.requestMissionType, mission.astronauts.ToArray(), mission.mutatorEffects, mission.Payload, mission.ModifiedMissionTraining);
         }
         
-        public float GetAgencyVehicleReliability(Agency agency, Vehicle vehicle, Data.LaunchRecommendation launchRecommendation, Contractor contractor = null, MissionTemplate.RequestMissionType requestMissionType = null, CrewMember[] crewMembers = null, List<Effect> missionMutators = null, Payload payload = null, MissionTraining missionTraining = default)
+        public float GetAgencyVehicleReliability(Agency agency, Vehicle vehicle, Data.LaunchRecommendation launchRecommendation, Contractor contractor = null, MissionTemplate.RequestMissionType requestMissionType = null, CrewMember[] crewMembers = null, List<Effect> missionMutators = null, Data.Payload payload = null, MissionTraining missionTraining = default)
         {
             return GetAgencyVehicleReliability(agency, vehicle, out _, launchRecommendation, contractor, requestMissionType, crewMembers, missionMutators, payload, missionTraining);
         }

@@ -6,13 +6,10 @@ using Valrovel.Common.Utilities;
 using Valrovel.Model;
 using Valrovel.Model.ConstructionTraits;
 using Valrovel.Model.Modifiers;
-using Valrovel.TechTrees.Model;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.TechTrees;
 using DG.Tweening;
-using Radishmouse;
-using Data;
-using Valrovel.Model.Targeting;
+using static Valrovel.Data;
 
 namespace Valrovel.View
 {
@@ -21,7 +18,7 @@ namespace Valrovel.View
         /// <summary>
         /// This returns null for AI agencies, and callers must handle that.
         /// </summary>
-        public ConstructionTrait GetConstructionTrait(ConstructionTrait.EType type, Agency agency, Mission mission, Payload payload, Vehicle vehicle)
+        public ConstructionTrait GetConstructionTrait(ConstructionTrait.EType type, Agency agency, Mission mission, Data.Payload payload, Vehicle vehicle)
         {
             if (agency.isAI)
             {
@@ -63,7 +60,7 @@ namespace Valrovel.View
             return constructionTrait;
         }
 
-        public List<Data.VehiclePart> GetSuggestedVehicleParts(Agency agency, MissionTemplate mission, Payload payload, bool checkResearch, bool allowResearchable, int maxItems = int.MaxValue, params Data.VehiclePart.Type[] outputTypes)
+        public List<Data.VehiclePart> GetSuggestedVehicleParts(Agency agency, MissionTemplate mission, Data.Payload payload, bool checkResearch, bool allowResearchable, int maxItems = int.MaxValue, params Data.VehiclePart.Type[] outputTypes)
         {
             // With no payload, the only suggestion is the sounding rocket, whatever the other
             // arguments are. If that id is missing from gamedata, the list holds a single null.
@@ -293,7 +290,7 @@ namespace Valrovel.View
             }
         }
 
-        public void AgencyLevelUpVehicleParts(Agency agency, Vehicle vehicle, Payload payload)
+        public void AgencyLevelUpVehicleParts(Agency agency, Vehicle vehicle, Data.Payload payload)
         {
             if (agency == null || vehicle == null)
             {
@@ -396,12 +393,12 @@ namespace Valrovel.View
             onVehiclePartLevelIncrease?.Invoke(agency, part, vehiclePartLevels[part.id]);
         }
 
-        public int GetAgencyPartBuildCost(Agency agency, Data.VehiclePart part, Vehicle vehicle, Payload payload)
+        public int GetAgencyPartBuildCost(Agency agency, Data.VehiclePart part, Vehicle vehicle, Data.Payload payload)
         {
             return GetAgencyPartBuildCost(agency, part, vehicle, payload, out _);
         }
 
-        public int GetAgencyPartBuildCost(Agency agency, Data.VehiclePart part, Vehicle vehicle, Payload payload, out List<ValueModifier> modifiers)
+        public int GetAgencyPartBuildCost(Agency agency, Data.VehiclePart part, Vehicle vehicle, Data.Payload payload, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             if (part == null)
@@ -482,12 +479,12 @@ namespace Valrovel.View
             return baseCost + GetModifiersSum(modifiers);
         }
 
-        public int GetAgencyUpgradeBuildCost(Agency agency, Data.VehicleUpgrade upgrade, Vehicle vehicle, Payload payload)
+        public int GetAgencyUpgradeBuildCost(Agency agency, Data.VehicleUpgrade upgrade, Vehicle vehicle, Data.Payload payload)
         {
             return GetAgencyUpgradeBuildCost(agency, upgrade, vehicle, payload, out _);
         }
 
-        public int GetAgencyUpgradeBuildCost(Agency agency, Data.VehicleUpgrade upgrade, Vehicle vehicle, Payload payload, out List<ValueModifier> modifiers)
+        public int GetAgencyUpgradeBuildCost(Agency agency, Data.VehicleUpgrade upgrade, Vehicle vehicle, Data.Payload payload, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             if (upgrade == null)
@@ -514,12 +511,12 @@ namespace Valrovel.View
             return baseCost + GetModifiersSum(modifiers);
         }
 
-        public int GetAgencyPartBuildTime(Agency agency, Data.VehiclePart part, Payload payload, bool isShuttle)
+        public int GetAgencyPartBuildTime(Agency agency, Data.VehiclePart part, Data.Payload payload, bool isShuttle)
         {
             return GetAgencyPartBuildTime(agency, part, payload, isShuttle, out _);
         }
 
-        public int GetAgencyPartBuildTime(Agency agency, Data.VehiclePart part, Payload payload, bool isShuttle, out List<ValueModifier> modifiers)
+        public int GetAgencyPartBuildTime(Agency agency, Data.VehiclePart part, Data.Payload payload, bool isShuttle, out List<ValueModifier> modifiers)
         {
             modifiers = new List<ValueModifier>();
             if (part == null)
@@ -586,12 +583,12 @@ namespace Valrovel.View
             return baseTime + GetModifiersSum(modifiers);
         }
 
-        public int GetAgencyPartLevelReliability(Agency agency, Data.VehiclePart part, Payload payload, bool useConstructionTraits = true)
+        public int GetAgencyPartLevelReliability(Agency agency, Data.VehiclePart part, Data.Payload payload, bool useConstructionTraits = true)
         {
             return GetAgencyPartLevelReliability(agency, part, payload, out _, useConstructionTraits);
         }
 
-        public int GetAgencyPartLevelReliability(Agency agency, Data.VehiclePart part, Payload payload, out List<ValueModifier> modifiers, bool useConstructionTraits = true)
+        public int GetAgencyPartLevelReliability(Agency agency, Data.VehiclePart part, Data.Payload payload, out List<ValueModifier> modifiers, bool useConstructionTraits = true)
         {
             modifiers = new List<ValueModifier>();
 

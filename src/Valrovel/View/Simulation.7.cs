@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel.Common.Utilities;
 using Valrovel.Common;
-using Valrovel.Data;
-using NetMessages;
+using static Valrovel.Data;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 
 namespace Valrovel.View

@@ -1,12 +1,10 @@
 using Valrovel.Common;
 using Valrovel.Common.Utilities;
 using Valrovel.Control;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Model;
-using Valrovel.Model.AstronautData;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.Model.ConstructionTraits;
-using Valrovel.Model.Factories;
 using Valrovel.Model.Modifiers;
 using System;
 using static Valrovel.Data.MissionTemplate;

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.Common.Utilities;
 using Mathf = UnityEngine.Mathf;
-using NetMessages = Valrovel.Common.Multiplayer.NetMessages;
+using NetMessages = Valrovel.View.NetMessages;
+using Debug = UnityEngine.Debug;
 
 namespace Valrovel.View
 {
     public partial class Simulation
     {
-        private const string BuildingAstronautTraining = "Building_AstronautTraining";
         
         public void AgencyApplyCheat(Agency agency, Cheat cheat, bool isActive = true)
         {

@@ -6,14 +6,13 @@ using Valrovel;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.Control;
 using Valrovel.Model;
-using Data;
-using Data.Event;
+using static Valrovel.Data;
+using static Valrovel.Data.Event;
 using Data.Event.ModifyProjects;
 using Data.TechTree;
 using MarsRoad.ResearchTree;
-using MathParserTK;
 using Messages;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 using EventType = Data.Event.EventType;
 
@@ -23,9 +22,6 @@ namespace Valrovel.View {
         public static event OnBuildingComplete onBuildingComplete;
         public static event OnVehiclePartLevelIncrease onVehiclePartLevelIncrease;
 
-        public delegate void OnResearchComplete(StateResearch research);
-        public delegate void OnBuildingComplete(StateBuilding building);
-        public delegate void OnVehiclePartLevelIncrease(StateVehiclePart vehiclePart, int levelsIncreased);
         
         const string BuildingAstronautTraining = "Building_AstronautTraining";
         readonly Dictionary<Type, Func<Message, bool>> validators = new Dictionary<Type, Func<Message, bool>>();
@@ -50,7 +46,7 @@ namespace Valrovel.View {
             { PlanetaryBody.Uranus, new List<PlanetaryBody>{ PlanetaryBody.Ariel, PlanetaryBody.Umbriel, PlanetaryBody.Titania, PlanetaryBody.Oberon}},
             { PlanetaryBody.Neptune, new List<PlanetaryBody>{ PlanetaryBody.Triton}},
         };
-        readonly HashSet<Event> failedEvents = new HashSet<Event>();
+        readonly HashSet<Data.Event> failedEvents = new HashSet<Data.Event>();
         readonly List<Data.Event.Context> contexts = new List<Data.Event.Context>();
         readonly List<EventOccurance> eventsList = new List<EventOccurance>();
         readonly Dictionary<string, bool> attemptedEvents = new Dictionary<string, bool>();

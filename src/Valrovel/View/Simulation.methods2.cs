@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel.TechTrees;
 using Valrovel.TechTrees.Runtime;
-using Data.Rules.DiplomaticEffects;
+using static Valrovel.Data.Rules.DiplomaticEffects;
 using UnityEngine;
-using Valrovel.TechTrees.UI;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Control;
 using XNode;
-using Valrovel.VFX;
 using DG.Tweening;
 using Valrovel.Common;
 using Valrovel.Common.Utilities;
@@ -21,7 +19,6 @@ namespace Valrovel.View
 {
     public partial class Simulation
     {
-        private Regex memoryPattern;
         
         /// <summary>
         /// Sums the diplomacy effects by kind and returns at most one entry each for funding,
@@ -84,7 +81,7 @@ namespace Valrovel.View
         /// Returns null when the id is not cached; silent only suppresses the error log, callers
         /// still have to handle null.
         /// </summary>
-        public Research GetResearch(string id, bool silent = false)
+        public Data.Research GetResearch(string id, bool silent = false)
         {
             if (!gamedata.researchCache.ContainsKey(id))
             {
@@ -188,7 +185,7 @@ namespace Valrovel.View
         /// Building bonuses from both agencies scale the change in opposite directions: with a
         /// combined bonus of 20, +10 points becomes +12 and -10 becomes -8.
         /// </summary>
-        public void ModifyDiplomacyStatusPoints(Diplomacy diplomacy, int diplomacyChange)
+        public void ModifyDiplomacyStatusPoints(Data.Diplomacy diplomacy, int diplomacyChange)
         {
             var oldStatus = diplomacy.status;
             
@@ -219,7 +216,7 @@ namespace Valrovel.View
             }
         }
 
-        public TechNodeData GetNodeFromResearch(Research research, bool includeEraRewards = false)
+        public TechNodeData GetNodeFromResearch(Data.Research research, bool includeEraRewards = false)
         {
             // A null research gives a null node instead of throwing.
             return research == null ? null : GetNodeFromResearch(research.id, includeEraRewards);
@@ -279,7 +276,7 @@ namespace Valrovel.View
             return node;
         }
 
-        public EraCompletionReward GetEraCompletionRewardFromResearch(Research research)
+        public EraCompletionReward GetEraCompletionRewardFromResearch(Data.Research research)
         {
             // Throws on a null research, unlike GetNodeFromResearch.
             return GetEraCompletionRewardFromResearch(research.id);
@@ -547,7 +544,7 @@ namespace Valrovel.View
         {
             var otherMission = other.missions.Find(x => x.template.IsFinalMarsMission && !x.IsComplete);
             otherHasOngoing = otherMission != null;
-            return HasAgencyUnlockedFinalMarsMission(agency) && GetDiplomacy(agency, other).statusPoints == Diplomacy.MaxPoints &&
+            return HasAgencyUnlockedFinalMarsMission(agency) && GetDiplomacy(agency, other).statusPoints == Data.Diplomacy.MaxPoints &&
                    !otherHasOngoing;
         }
 

@@ -4,9 +4,10 @@ using System.Linq;
 
 using Random = UnityEngine.Random;
 
-using static Data;
+using static Valrovel.Data;
 
-using static NetMessages;
+using static Valrovel.View.NetMessages;
+using Debug = UnityEngine.Debug;
 
 namespace Valrovel.View
 {

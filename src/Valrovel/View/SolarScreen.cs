@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Valrovel.UI;
 using Valrovel.Model;
 using Valrovel.Tutorial.Popups;
 

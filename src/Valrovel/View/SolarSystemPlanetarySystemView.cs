@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Data;
+using static Valrovel.Data;
 using System.Linq;
 using System;
 using Vectrosity;

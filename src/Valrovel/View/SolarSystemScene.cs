@@ -4,20 +4,20 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel;
 using Valrovel.Cinematics;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.SolarSystemNav;
 using Valrovel.Slate;
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Popups;
 using Valrovel.View;
 using DG.Tweening;
-using NetMessages;
+using static Valrovel.View.NetMessages;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using Message = NetMessages.Message;
+using Message = Valrovel.View.NetMessages.Message;
 
 namespace Valrovel.View
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Valrovel.UX;
 
 namespace Valrovel.View
 {

@@ -7,6 +7,7 @@ using Cinemachine;
 using UnityEngine;
 using UnityEngine.Playables;
 using Valrovel.View.VehicleHangar;
+using Valrovel.Gameplay;
 
 namespace Valrovel.View
 {

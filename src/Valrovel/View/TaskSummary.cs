@@ -1,5 +1,5 @@
 using System;
-using Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using UnityEngine;
 

@@ -1,11 +1,9 @@
 using UnityEngine;
 using System;
-using Valrovel.UI;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Valrovel.Tutorial;
 using Valrovel.Model;
-using Valrovel.Model.Clients;
 
 namespace Valrovel.View
 {

@@ -1,4 +1,4 @@
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Model;
 using Valrovel.Model.ConstructionTraits;
 using UnityEngine;

@@ -4,8 +4,7 @@ namespace Valrovel.View
 	using System.Collections.Generic;
 	using System.Linq;
 	using Valrovel.Common.Utilities;
-	using Valrovel.Logging;
-	using Data;
+	using static Valrovel.Data;
 	using View.Payload;
 	using Model.Modifiers;
 	using UnityEngine;
@@ -103,7 +102,7 @@ namespace Valrovel.View
 
 			if (HasAgencyCompletedResearch(agency, new string[] { "Missions_Era2_PayloadBuildBoost" }))
 			{
-				Research research = GetResearch("Missions_Era2_PayloadBuildBoost", false);
+				Data.Research research = GetResearch("Missions_Era2_PayloadBuildBoost", false);
 				modifiers.Add(new ValueModifier(EModifierSource.ResearchBoost, EModifierCalc.Percentage, buildTime, research.value, "Missions_Era2_PayloadBuildBoost", EPolarity.Positive));
 			}
 
@@ -444,13 +443,13 @@ namespace Valrovel.View
 
 			if (HasAgencyCompletedResearch(agency, new string[] { "Missions_Era1_PayloadReliabilityBoost" }))
 			{
-				Research research = GetResearch("Missions_Era1_PayloadReliabilityBoost", false);
+				Data.Research research = GetResearch("Missions_Era1_PayloadReliabilityBoost", false);
 				modifiers.Add(new ValueModifier(EModifierSource.ResearchBoost, research.value, "Missions_Era1_PayloadReliabilityBoost"));
 			}
 
 			if (HasAgencyCompletedResearch(agency, new string[] { "Missions_Era4_PayloadReliabilityBoost" }))
 			{
-				Research research = GetResearch("Missions_Era4_PayloadReliabilityBoost", false);
+				Data.Research research = GetResearch("Missions_Era4_PayloadReliabilityBoost", false);
 				modifiers.Add(new ValueModifier(EModifierSource.ResearchBoost, research.value, "Missions_Era4_PayloadReliabilityBoost"));
 			}
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Ixrevio.Multiplatform;
 using Valrovel.Tutorial.Objectives;
 using Valrovel.Model.AstronautTraits;
@@ -70,7 +70,7 @@ namespace Valrovel.View
 			}
 
 			Vehicle vehicle = mission.vehicle;
-			Payload payload = mission.Payload;
+			Data.Payload payload = mission.Payload;
 
 			// Reliability is compared on a 0 to 100 scale here: 50 or less and 99 or more give the
 			// two opposite awards.
@@ -228,8 +228,8 @@ namespace Valrovel.View
 
 				// A joint mission with no diplomacy record for the partner still gets Team_Player
 				// but not Allies.
-				Diplomacy diplomacy = this.simulation.GetDiplomacy(agency, mission.templateInstance.jointMission.friendlyAgency);
-				if(diplomacy != null && diplomacy.status == Diplomacy.Status.Allied)
+				Data.Diplomacy diplomacy = this.simulation.GetDiplomacy(agency, mission.templateInstance.jointMission.friendlyAgency);
+				if(diplomacy != null && diplomacy.status == Data.Diplomacy.Status.Allied)
 				{
 					this.AwardAchievement(EAchievement.Allies);
 				}
@@ -302,7 +302,7 @@ namespace Valrovel.View
 			}
 
 			Vehicle vehicle = launchingMission.vehicle;
-			Payload payload = launchingMission.Payload;
+			Data.Payload payload = launchingMission.Payload;
 
 			float vehicleReliability = this.simulation.GetAgencyVehicleReliability(agency, launchingMission);
 
@@ -362,7 +362,7 @@ namespace Valrovel.View
 			}
 
 			Vehicle vehicle = launchingMission.vehicle;
-			Payload payload = launchingMission.Payload;
+			Data.Payload payload = launchingMission.Payload;
 
 			if(launchingMission.template.IsSoundingRocking)
 			{
@@ -505,9 +505,9 @@ namespace Valrovel.View
 			bool allRelationshipsAllied = true;
 			// Checks only the active client's agency; with no diplomacies at all, the loop leaves
 			// the flag true and the award is given.
-			foreach(Diplomacy diplomacy in this.simulation.GetAgencyDiplomacies(this.controller.activeClient.agency))
+			foreach(Data.Diplomacy diplomacy in this.simulation.GetAgencyDiplomacies(this.controller.activeClient.agency))
 			{
-				if(diplomacy.status != Diplomacy.Status.Allied)
+				if(diplomacy.status != Data.Diplomacy.Status.Allied)
 				{
 					allRelationshipsAllied = false;
 					break;
@@ -571,7 +571,7 @@ namespace Valrovel.View
 			}
 		}
 
-		private void OnResearchComplete(Agency agency, Research research)
+		private void OnResearchComplete(Agency agency, Data.Research research)
 		{
 			if(agency.isAI)
 			{

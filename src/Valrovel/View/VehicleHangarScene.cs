@@ -9,6 +9,7 @@ using UnityEngine.Playables;
 using Valrovel.View.VehicleHangar;
 using UnityEngine.Rendering.PostProcessing;
 using TMPro;
+using Valrovel.Gameplay;
 
 namespace Valrovel.View {
   public class VehicleHangarScene : SceneController {

@@ -220,7 +220,7 @@ namespace Valrovel.Base.Experimental
 
 		private void OnSourceSwitched(ActiveInputDeviceTracker.SourceType source)
 		{
-			var visible = source != ActiveInputDeviceTracker.SourceType.MKB && source != ActiveInputDeviceTracker.SourceType.KB;
+			var visible = source != ActiveInputDeviceTracker.SourceType.KeyboardAndMouse && source != ActiveInputDeviceTracker.SourceType.Keyboard;
 			root.SetActive(visible);
 		}
 

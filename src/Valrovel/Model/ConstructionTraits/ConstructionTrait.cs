@@ -2,7 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 using UnityEngine;
 

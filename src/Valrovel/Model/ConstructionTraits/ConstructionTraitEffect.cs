@@ -2,7 +2,7 @@ using System;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.Model.Modifiers;
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 using Newtonsoft.Json;
 using UnityEngine;
 

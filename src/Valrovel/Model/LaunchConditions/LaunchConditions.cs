@@ -1,5 +1,5 @@
 using Valrovel.View;
-using Data.Rules;
+using static Valrovel.Data.Rules;
 using UnityEngine;
 
 namespace Valrovel.Model.LaunchConditions

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.TechTrees.Data;
 using Valrovel.View;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valrovel.TechTrees.Data;
+using Valrovel.View;
 using XNode;
 
 namespace Valrovel.TechTrees.Runtime

@@ -47,7 +47,7 @@ namespace Valrovel.Tutorial.Objectives
             return true;
         }
 
-        public TutorialObjectiveSet GetActiveObjectiveSet(Agency agency, Simulation sim)
+        public TutorialObjectiveSet GetActiveObjectiveSet(Agency agency, View.Simulation sim)
         {
             TutorialObjectiveSet result = null;
             

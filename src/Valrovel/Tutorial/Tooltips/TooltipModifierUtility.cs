@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Valrovel.Model.Modifiers;
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Tooltips

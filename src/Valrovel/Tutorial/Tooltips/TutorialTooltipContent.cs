@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Valrovel.Common.Utilities;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.Model;
 using Valrovel.Model.Modifiers;
 using Valrovel.View;
-using Valrovel.View.Autoresolve;
 using Valrovel.View.VehicleDesigner;
 using UnityEngine;
 

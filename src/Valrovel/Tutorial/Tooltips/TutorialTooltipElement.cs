@@ -1,4 +1,3 @@
-using Valrovel.Common.Utilities;
 using Coffee.UIExtensions;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Valrovel.Data;
+using static Valrovel.Data;
 
 namespace Valrovel.Tutorial.Tooltips
 {

@@ -9,7 +9,7 @@ namespace Valrovel.Tutorial.Tooltips
 	/// </summary>
 	public class TutorialTooltipMilestoneIconContext : TutorialTooltipIconContext
 	{
-		[NonSerialized] public Valrovel.View.Mission mission;
+		[NonSerialized] public Valrovel.Mission mission;
 		
 		public override Sprite GetSprite()
 		{
@@ -30,7 +30,7 @@ namespace Valrovel.Tutorial.Tooltips
 
 		public override IEnumerable<Type> GetRequiredTypes()
 		{
-			return new[] { typeof(Valrovel.View.Mission) };
+			return new[] { typeof(Valrovel.Mission) };
 		}
 
 		public override void TryBindData(DataBinding binding)
@@ -40,7 +40,7 @@ namespace Valrovel.Tutorial.Tooltips
 				return;
 			}
 			
-			mission = binding.TryGetValue<Valrovel.View.Mission>();
+			mission = binding.TryGetValue<Valrovel.Mission>();
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Data;
+using static Valrovel.Data;
 using UnityEngine.UI;
 
 namespace Valrovel.Tutorial.Tooltips

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Data.Payload;
+using static Valrovel.Data.Payload;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Tooltips

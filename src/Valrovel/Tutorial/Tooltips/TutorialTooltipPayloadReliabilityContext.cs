@@ -10,8 +10,8 @@ namespace Valrovel.Tutorial.Tooltips
 	/// </summary>
 	public class TutorialTooltipPayloadReliabilityContext : TutorialTooltipContentContext
 	{
-		[NonSerialized] public Valrovel.View.Agency  agency;
-		[NonSerialized] public Valrovel.View.Mission mission;
+		[NonSerialized] public Valrovel.Agency  agency;
+		[NonSerialized] public Valrovel.Mission mission;
 		[NonSerialized] public Data.Payload              payload;
 		
 		/// <summary>
@@ -22,12 +22,12 @@ namespace Valrovel.Tutorial.Tooltips
 
 		public override IEnumerable<Type> GetOptionalTypes()
 		{
-			return new[] { typeof(Valrovel.View.Mission) };
+			return new[] { typeof(Valrovel.Mission) };
 		}
 
 		public override IEnumerable<Type> GetRequiredTypes()
 		{
-			return new[] { typeof(Valrovel.View.Agency), typeof(Data.Payload) };
+			return new[] { typeof(Valrovel.Agency), typeof(Data.Payload) };
 		}
 
 		public override void TryBindData(DataBinding binding)
@@ -37,8 +37,8 @@ namespace Valrovel.Tutorial.Tooltips
 				return;
 			}
 			
-			agency  = binding.TryGetValue<Valrovel.View.Agency>();
-			mission = binding.TryGetValue<Valrovel.View.Mission>();
+			agency  = binding.TryGetValue<Valrovel.Agency>();
+			mission = binding.TryGetValue<Valrovel.Mission>();
 			payload = binding.TryGetValue<Data.Payload>();
 			
 			if (TryGetSimulation(out var sim))

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Data;
+using static Valrovel.Data;
 using Valrovel.View;
 
 namespace Valrovel.Tutorial.Tooltips

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.Tutorial.Tooltips
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Tooltips

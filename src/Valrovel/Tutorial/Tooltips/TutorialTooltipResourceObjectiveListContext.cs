@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Valrovel.View.Elements.MissionGameplay;
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.Tutorial.Tooltips
 {

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using Valrovel.Model.Modifiers;
 using Valrovel.View;
-using Data;
-using Data.Rules;
+using static Valrovel.Data;
+using static Valrovel.Data.Rules;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Tooltips
@@ -96,7 +96,7 @@ namespace Valrovel.Tutorial.Tooltips
 			{
 				if (agency != agency2)
 				{
-					Diplomacy diplomacy = sim.GetDiplomacy(agency, agency2);
+					Data.Diplomacy diplomacy = sim.GetDiplomacy(agency, agency2);
 					num += sim.GetDiplomacyEffectPercentage(agency, agency2, diplomacy.status, DiplomaticEffects.EffectType.Research);
 				}
 			}

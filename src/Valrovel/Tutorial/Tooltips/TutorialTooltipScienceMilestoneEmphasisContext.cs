@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Valrovel.View;
-using Data;
-using Data.Rules;
+using static Valrovel.Data;
+using static Valrovel.Data.Rules;
 
 namespace Valrovel.Tutorial.Tooltips
 {

@@ -1,4 +1,3 @@
-using Valrovel.Common.Utilities;
 using Valrovel.View;
 using TMPro;
 using UnityEngine;

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valrovel.Common.Binding;
 using Valrovel.Common.Utilities;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
-using Valrovel.View.LaunchSelect;
 using Valrovel.View.VehicleDesigner;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Common.Binding;
 
 namespace Valrovel.Tutorial.Tooltips
 {

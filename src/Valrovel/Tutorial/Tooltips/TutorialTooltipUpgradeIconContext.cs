@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Common.Binding;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Tooltips

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Valrovel.Common.Binding;
 using Valrovel.Model.LaunchConditions;
 using Valrovel.View;
-using Valrovel.View.LaunchSelect;
 using Valrovel.View.VehicleDesigner;
 
 namespace Valrovel.Tutorial.Tooltips

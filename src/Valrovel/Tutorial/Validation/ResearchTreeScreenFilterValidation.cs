@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.Tutorial.Validation
 {

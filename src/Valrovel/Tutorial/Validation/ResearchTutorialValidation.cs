@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Data;
+using static Valrovel.Data;
 
 namespace Valrovel.Tutorial.Validation
 {

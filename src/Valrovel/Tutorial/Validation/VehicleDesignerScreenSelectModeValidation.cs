@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using Data;
+using static Valrovel.Data;
 using Valrovel.View;
 
 namespace Valrovel.Tutorial.Validation
@@ -16,7 +16,7 @@ namespace Valrovel.Tutorial.Validation
 		/// The select mode this is valid for
 		/// </summary>
 		[Tooltip( "The select mode this is valid for" )]
-		public VehicleDesigner.VehicleDesignerSelectVehicle.EMode mode;
+		public View.VehicleDesigner.VehicleDesignerSelectVehicle.EMode mode;
 
 		/// <summary>
 		/// Whether the given agency passes the validation check

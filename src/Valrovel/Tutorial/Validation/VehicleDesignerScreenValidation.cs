@@ -1,7 +1,7 @@
 using System;
 using Valrovel.View;
 using Valrovel.View.VehicleDesigner;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Validation

@@ -1,5 +1,5 @@
 using Valrovel.View;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.Tutorial.Validation

@@ -1,6 +1,6 @@
 namespace Valrovel.View.Cinematics
 {
-    using Data;
+    using static Valrovel.Data;
     using UnityEngine;
 
     /// <summary>

@@ -5,6 +5,7 @@ using Valrovel.View;
 using Valrovel.View.MissionGameplay;
 using UnityEngine;
 using UnityEngine.Playables;
+using Valrovel.Gameplay;
 
 namespace Valrovel.View.Cinematics
 {

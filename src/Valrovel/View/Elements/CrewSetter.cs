@@ -1,4 +1,4 @@
-using Valrovel.Data;
+using static Valrovel.Data;
 using UnityEngine;
 using UnityEngine.UI;
 

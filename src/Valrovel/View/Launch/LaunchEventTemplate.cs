@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Mission;
+using static Valrovel.Mission;
 using System.Collections.Generic;
 using System;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Valrovel.Common.Utilities;
-using Valrovel.Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.View.MissionGameplay

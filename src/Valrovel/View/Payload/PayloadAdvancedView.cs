@@ -1,7 +1,7 @@
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
-using Data;
+using static Valrovel.Data;
 using System.Text;
 using Valrovel.Model.PayloadVariation;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
-using Data;
+using static Valrovel.Data;
 using Valrovel.View.Elements;
 using Valrovel.Model.Modifiers;
 

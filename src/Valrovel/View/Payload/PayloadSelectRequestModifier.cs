@@ -1,6 +1,6 @@
 using Valrovel.View.Elements;
 using DG.Tweening;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.View.Payload

@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
-using static Data.MarsReadiness;
+using static Valrovel.Data.MarsReadiness;
 
-using Extensions;
 using Valrovel;
 using Valrovel.Tutorial.Tooltips;
 

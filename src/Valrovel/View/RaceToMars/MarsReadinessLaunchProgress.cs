@@ -1,8 +1,7 @@
 using Coffee.UIExtensions;
 using UnityEngine;
 using UnityEngine.UI;
-using static Data;
-using Extensions;
+using static Valrovel.Data;
 using DG.Tweening;
 using Valrovel;
 using static Valrovel.View.RaceToMars.MarsReadinessState;

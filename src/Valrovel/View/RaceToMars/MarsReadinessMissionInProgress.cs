@@ -1,4 +1,3 @@
-using Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel;

@@ -1,6 +1,5 @@
 using Coffee.UIExtensions;
 using DG.Tweening;
-using Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel.Tutorial.Tooltips;
-using DanielLochner.Assets;
 
 namespace Valrovel.View.RaceToMars
 {

@@ -1,4 +1,3 @@
-using DanielLochner.Assets;
 using UnityEngine;
 using UnityEngine.UI;
 using Coffee.UIExtensions;

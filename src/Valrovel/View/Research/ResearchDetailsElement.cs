@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 using DG.Tweening;
 
-using ViewData = Valrovel.View.Data;
+using ViewData = Valrovel.ViewData;
 
 namespace Valrovel.View.Research
 {

@@ -1,9 +1,6 @@
-using Valrovel.Common.Utilities;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel.TechTrees;
-using Valrovel.TechTrees.Nodes;
-using Valrovel.TechTrees.Execution;
 using Valrovel.TechTrees.Runtime;
 
 namespace Valrovel.View.Research

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Valrovel.TechTrees;
-using Valrovel.TechTrees.Nodes;
-using Valrovel.TechTrees.Execution;
 using Valrovel.TechTrees.Runtime;
 
 namespace Valrovel.View.Research

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using Valrovel;
-using Valrovel.Common.Utilities;
 using Valrovel.TechTrees;
-using Valrovel.TechTrees.Nodes;
-using Valrovel.TechTrees.Execution;
 using Valrovel.TechTrees.Runtime;
 
 namespace Valrovel.View.Research

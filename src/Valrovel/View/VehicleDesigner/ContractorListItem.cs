@@ -1,5 +1,4 @@
-using Valrovel.Localisation;
-using Data;
+using static Valrovel.Data;
 using UnityEngine;
 
 namespace Valrovel.View.VehicleDesigner

@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 namespace Valrovel.View.VehicleDesigner
 {
-  using Data;
+  using static Valrovel.Data;
   using Tutorial.Tooltips;
 
   public class PartInfoGenericItem : PartInfoBaseItem

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace Valrovel.View.VehicleDesigner
 {
-  using Data;
+  using static Valrovel.Data;
 
   public class PartInfoSupplementaryItem : PartInfoBaseItem
   {

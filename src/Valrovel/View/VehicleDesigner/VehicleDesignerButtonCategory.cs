@@ -6,7 +6,7 @@ using UnityEngine.UI;
 namespace Valrovel.View.VehicleDesigner
 {
   using Tutorial.Tooltips;
-  using Data;
+  using static Valrovel.Data;
 
   /// <summary>
   /// Category button with lock, warning and text state; it also exposes bound data for tooltips.
@@ -48,7 +48,7 @@ namespace Valrovel.View.VehicleDesigner
 
     public Contractor contractor;
     public Agency agency;
-    public Payload payload;
+    public Data.Payload payload;
     public Vehicle vehicle;
 
     private Action<VehicleDesignerButtonCategory> interaction;
@@ -220,7 +220,7 @@ namespace Valrovel.View.VehicleDesigner
       return agency;
     }
 
-    Payload IDataBinding<Payload>.GetBinding()
+    Data.Payload IDataBinding<Data.Payload>.GetBinding()
     {
       return payload;
     }

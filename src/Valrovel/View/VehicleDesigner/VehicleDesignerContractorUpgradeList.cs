@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Valrovel.Model.ConstructionTraits;
-using Data;
+using static Valrovel.Data;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

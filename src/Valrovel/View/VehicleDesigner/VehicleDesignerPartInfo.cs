@@ -4,7 +4,7 @@ using Valrovel.View.VehicleDesigner.Tooltips;
 using Valrovel.Tutorial.Tooltips;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using VehiclePart = Data.VehiclePart;
+using VehiclePart = Valrovel.Data.VehiclePart;
 
 namespace Valrovel.View.VehicleDesigner
 {

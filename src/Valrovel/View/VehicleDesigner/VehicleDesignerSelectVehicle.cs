@@ -1,4 +1,3 @@
-using Valrovel.Framework;
 using Valrovel.Model.ConstructionTraits;
 using DG.Tweening;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ using Valrovel.Tutorial.Tooltips;
 
 using Valrovel.Model.Modifiers;
 
-using Valrovel.Data;
+using static Valrovel.Data;
 
 using Valrovel.View.VehicleDesigner;
 
@@ -20,7 +20,7 @@ namespace Valrovel.View.VehicleDesigner
 	/// Stats panel of the vehicle designer. It acts as a data binding for agency, payload, vehicle
 	/// and mission, and each binding reads the state that was last passed to Enable or Refresh.
 	/// </summary>
-	public class VehicleDesignerVehicleStats : MonoBehaviour, IVehicleDesignerElement, IDataBinding<Valrovel.Data.Agency>, IDataBinding<Valrovel.Data.Payload>, IDataBinding<Valrovel.Data.Vehicle>, IDataBinding<Valrovel.Data.Mission>
+	public class VehicleDesignerVehicleStats : MonoBehaviour, IVehicleDesignerElement, IDataBinding<Valrovel.Agency>, IDataBinding<Valrovel.Data.Payload>, IDataBinding<Valrovel.Vehicle>, IDataBinding<Valrovel.Mission>
 	{
         /// <summary>
         /// Placeholder shown in place of a capacity, distance or launchpad value when the matching
@@ -578,7 +578,7 @@ namespace Valrovel.View.VehicleDesigner
 			return state.Agency;
 		}
 
-		Payload IDataBinding<Payload>.GetBinding()
+		Data.Payload IDataBinding<Data.Payload>.GetBinding()
 		{
 			return state.Payload;
 		}

@@ -5,13 +5,13 @@ using UnityEngine.UI;
 
 using Valrovel.Tutorial.Tooltips;
 
-using Valrovel.Data;
+using static Valrovel.Data;
 
 using Valrovel.Model.Modifiers;
 
 namespace Valrovel.View.VehicleDesigner
 {
-	public class VehicleStatsReliabilitySlider : MonoBehaviour, IDataBinding<Agency>, IDataBinding<Payload>, IDataBinding<List<ValueModifier>>, IDataBinding<Mission>, IDataBinding<Vehicle>
+	public class VehicleStatsReliabilitySlider : MonoBehaviour, IDataBinding<Agency>, IDataBinding<Data.Payload>, IDataBinding<List<ValueModifier>>, IDataBinding<Mission>, IDataBinding<Vehicle>
 	{
 		#region Fields
 
@@ -34,7 +34,7 @@ namespace Valrovel.View.VehicleDesigner
         private LocalisationVariables variables;
 
 		private Agency agency;
-		private Payload payload;
+		private Data.Payload payload;
 		private List<ValueModifier> modifiers;
 		private Mission mission;
 		private Vehicle vehicle;
@@ -109,7 +109,7 @@ namespace Valrovel.View.VehicleDesigner
 		/// Payload and vehicle bindings are exclusive. Setting one clears the other, so tooltips
 		/// never mix the two.
 		/// </summary>
-		public void SetPayloadDataBindings(Agency agency, Mission mission, List<ValueModifier> modifiers, Payload payload)
+		public void SetPayloadDataBindings(Agency agency, Mission mission, List<ValueModifier> modifiers, Data.Payload payload)
 		{
 			this.vehicle = null;
 			this.agency = agency;
@@ -132,7 +132,7 @@ namespace Valrovel.View.VehicleDesigner
 			return agency;
 		}
 
-		Payload IDataBinding<Payload>.GetBinding()
+		Data.Payload IDataBinding<Data.Payload>.GetBinding()
 		{
 			return payload;
 		}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Valrovel.Data;
+using static Valrovel.Data;
 
 namespace Valrovel.View.VehicleDesigner
 {

@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 
-using Valrovel.Data;
-using Valrovel.Data.Payload;
+using static Valrovel.Data;
+using static Valrovel.Data.Payload;
 using TMPro;
 
 namespace Valrovel.View.Elements.MissionGameplay

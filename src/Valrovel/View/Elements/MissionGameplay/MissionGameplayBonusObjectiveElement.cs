@@ -3,7 +3,7 @@ using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Data;
+using static Valrovel.Data;
 using Coffee.UIExtensions;
 
 namespace Valrovel.View.Elements.MissionGameplay

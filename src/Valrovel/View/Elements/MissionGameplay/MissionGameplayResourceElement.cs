@@ -1,11 +1,11 @@
 using System;
-using Valrovel.Configurables;
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Tooltips;
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
-using Valrovel.Mission;
+using static Valrovel.Mission;
+using static Valrovel.Data;
 
 namespace Valrovel.View.Elements.MissionGameplay
 {

@@ -1,11 +1,10 @@
 using Valrovel.Tutorial.Tooltips;
-using Data;
-using Data.Parameters;
-using Data.Payload;
+using static Valrovel.Data;
+using static Valrovel.Data.Payload;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Data.MissionResourceModifier;
+using static Valrovel.Data.MissionResourceModifier;
 
 namespace Valrovel.View.Elements.MissionGameplay
 {
@@ -177,9 +176,9 @@ namespace Valrovel.View.Elements.MissionGameplay
                 // UsedInMissionRule stops at the first match.
                 if (UsedInMissionRule(resource, out MissionResourceModifier modifier))
                 {
-                    if (modifier.modifiers.Any(m => m.type == Modifier.EType.Precision))
+                    if (modifier.modifiers.Any(m => m.type == MissionResourceModifier.Modifier.EType.Precision))
                         return MissionGameplayResourceElement.State.Exactly;
-                    if (modifier.modifiers.Any(m => m.type == Modifier.EType.PrecisionRange))
+                    if (modifier.modifiers.Any(m => m.type == MissionResourceModifier.Modifier.EType.PrecisionRange))
                         return MissionGameplayResourceElement.State.Range;
                 }
                 return MissionGameplayResourceElement.State.Standard;

@@ -1,8 +1,8 @@
-using Data;
+using static Valrovel.Data;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using static Data.MissionResourceModifier;
+using static Valrovel.Data.MissionResourceModifier;
 
 namespace Valrovel.View.Elements.MissionGameplay
 {

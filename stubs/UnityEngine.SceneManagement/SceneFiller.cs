@@ -1,0 +1,84 @@
+// Stand-in for the Unity engine (UnityEngine.SceneManagement): what a scene file would hold, filled in from the components' fields.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine.SceneManagement
+{
+    internal static class SceneFiller
+    {
+        static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+
+        // The game's component class named like the scene, if any.
+        internal static Type ComponentType(string name)
+        {
+            if (componentTypes.TryGetValue(name, out Type found)) return found;
+            found = Engine.GameAssemblies().SelectMany(Engine.SafeTypes)
+                .FirstOrDefault(t => (t.Name == name || t.FullName == name) && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(MonoBehaviour).IsAssignableFrom(t));
+            return componentTypes[name] = found;
+        }
+
+        // Fills the null inspector references of every component of the scene, the new objects too.
+        internal static void Fill(SceneData scene)
+        {
+            Queue<Component> queue = new Queue<Component>();
+            foreach (GameObject go in Objects(scene))
+                foreach (Component c in go.components) queue.Enqueue(c);
+            Assembly stubs = typeof(Engine).Assembly;
+            while (queue.Count > 0)
+            {
+                Component c = queue.Dequeue();
+                if (!c || c.GetType().Assembly == stubs) continue;
+                foreach (FieldInfo f in Serializer.Fields(c.GetType()))
+                {
+                    if (f.DeclaringType.Assembly == stubs || !typeof(Object).IsAssignableFrom(f.FieldType) || Serializer.IsHiddenInInspector(f)) continue;
+                    if (f.GetValue(c) is Object current && current) continue;
+                    Object value = Resolve(scene, c, f, queue);
+                    if (value) f.SetValue(c, value);
+                }
+                Serializer.FillDefaults(c);
+            }
+        }
+
+        static IEnumerable<GameObject> Objects(SceneData scene)
+        {
+            return Engine.gameObjects.Where(go => go && go.transform.parent == null && go.sceneData == scene).SelectMany(go => go.Walk(true)).ToList();
+        }
+
+        static Object Resolve(SceneData scene, Component owner, FieldInfo f, Queue<Component> queue)
+        {
+            Type type = f.FieldType;
+            if (type == typeof(GameObject)) return Child(owner, f.Name, false, queue);
+            if (typeof(Transform).IsAssignableFrom(type)) return Child(owner, f.Name, type == typeof(RectTransform), queue).transform;
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+                if (type.Assembly != typeof(Engine).Assembly)
+                {
+                    Component existing = Objects(scene).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+                    if (existing != null) return existing;
+                }
+                GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
+                Component added = child.AddComponent(type);
+                foreach (Component c in child.components) queue.Enqueue(c);
+                return added;
+            }
+            if (type == typeof(Object)) return null;
+            Object asset = Resources.FindByFileName(f.Name, type);
+            if (asset) return asset;
+            if (type.IsAbstract) return null;
+            Object blank = Resources.Blank(type, f.Name);
+            Serializer.FillDefaults(blank);
+            return blank;
+        }
+
+        static GameObject Child(Component owner, string name, bool rect, Queue<Component> queue)
+        {
+            GameObject go = new GameObject(name, false, rect || owner.transform is RectTransform);
+            go.transform.SetParent(owner.transform, false);
+            queue?.Enqueue(go.transform);
+            return go;
+        }
+    }
+}
