@@ -10,7 +10,6 @@ using Valrovel;
 using Valrovel.Control;
 using Valrovel.View;
 using static Valrovel.Data;
-using IntRange = Valrovel.Data.IntRange;
 using Valrovel.Model;
 using static Valrovel.View.NetMessages;
 using static Valrovel.Data.Payload;

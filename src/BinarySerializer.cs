@@ -590,7 +590,7 @@ public partial class BinarySerializer : MonoBehaviour
 		var deserializer = BinarySerializerHelper.Get(data);
 		var result = new Stack<T>();
 		deserializer.ProcessListData<T>(
-			processor: o =>
+			callback: o =>
 			{
 				result.Push(o);
 			}
@@ -938,14 +938,14 @@ public partial class BinarySerializer : MonoBehaviour
 		if (traitType == 1)
 		{
 			var rmt = new RewardModifierTrait();
-			d.Get<RewardModifierTrait.TargetType>(out var target, "@Target");
+			d.Get<RewardModifierTrait.TargetType>(out RewardModifierTrait.TargetType target, "@Target");
 			rmt.Target = target;
 			ta = rmt;
 		}
 		else if (traitType == 2)
 		{
 			var rmt = new ResourceModifierTrait();
-			d.Get<ResourceModifierTrait.TargetType>(out var target, "@Target");
+			d.Get<ResourceModifierTrait.TargetType>(out ResourceModifierTrait.TargetType target, "@Target");
 			rmt.Target = target;
 			ta = rmt;
 		}

@@ -194,6 +194,14 @@ public class BinarySerializerHelper
         return BitConverter.ToInt32(bytes, 1);
     }
 
+    public static byte[] GetSerializedReference(int reference)
+    {
+        var bytes = new byte[5];
+        bytes[0] = (byte)DataType.ObjectReferenceData;
+        BitConverter.GetBytes(reference).CopyTo(bytes, 1);
+        return bytes;
+    }
+
     public static int CheckReference(byte[] bytes)
     {
         if (bytes[0] != (byte)DataType.ObjectSerializedData) throw new ArgumentException("Data supplied is not a serialized object");

@@ -11,9 +11,11 @@ public class MissionGameplayAttribute : ObjectEditorWindowItemAttribute
     public string SpreadsheetName { get; private set; }
     
     public bool ValidateFields { get; private set; }
-    public MissionGameplayAttribute(string spreadsheetName = null, bool validateFields = false, string name = null, int priority = 0) : base(name, priority)
+    public int Order { get; private set; }
+    public MissionGameplayAttribute(string spreadsheetName = null, bool validateFields = false, string name = null, int priority = 0, int order = 0) : base(name, priority)
     {
         SpreadsheetName = spreadsheetName;
         ValidateFields = validateFields;
+        Order = order;
     }
 }

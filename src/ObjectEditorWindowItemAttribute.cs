@@ -4,7 +4,7 @@ using System;
 /// Name stays null and Priority stays 0 unless a constructor sets them, so the parameterless form
 /// carries neither.
 /// </summary>
-[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = true)]
+[AttributeUsage(AttributeTargets.Method | AttributeTargets.Field, AllowMultiple = false, Inherited = true)]
 public class ObjectEditorWindowItemAttribute : Attribute
 {
     public string Name { get; private set; }

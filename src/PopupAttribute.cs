@@ -8,6 +8,7 @@ public class PopupAttribute : CustomAttribute
     public string GetOptionsMethodName { get; private set; }
     public string ConvertObjectToStringMethodName { get; private set; }
     public bool IncludeNone { get; private set; }
+    public bool MultiSelect { get; private set; }
 
     /// <summary>
     /// Only the options method is required; a null converter name and includeNone false are the
@@ -16,10 +17,12 @@ public class PopupAttribute : CustomAttribute
     public PopupAttribute(
         string getOptionsMethodName,
         string convertObjectToStringMethodName = null,
-        bool includeNone = false)
+        bool includeNone = false,
+        bool multiSelect = false)
     {
         GetOptionsMethodName = getOptionsMethodName;
         ConvertObjectToStringMethodName = convertObjectToStringMethodName;
         IncludeNone = includeNone;
+        MultiSelect = multiSelect;
     }
 }

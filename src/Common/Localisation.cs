@@ -135,7 +135,23 @@ public class Localisation : ScriptableObjectSingleton<Localisation>
     /// <summary>
     /// Variables come in pairs of name and value, e.g. Localise("PercentageValue", "value", 5).
     /// </summary>
-    public string Localise(string tag, params object[] args)
+    public string Localise(string tag, string name, object value, params object[] more)
+    {
+        var args = new object[2 + (more != null ? more.Length : 0)];
+        args[0] = name;
+        args[1] = value;
+        if (more != null)
+        {
+            more.CopyTo(args, 2);
+        }
+        return Localise(tag, args);
+    }
+
+    /// <summary>
+    /// The pairs of name and value in an array, as GetLocalisationTag(out args) gives them. It is
+    /// generic so that a null or new() variables argument still means the dictionary form.
+    /// </summary>
+    public string Localise<T>(string tag, T[] args)
     {
         Dictionary<string, string> variables = null;
 

@@ -9,7 +9,8 @@ namespace Spreadsheets
     /// <summary>
     /// Reads a sheet exported as CSV: the first row names the columns, every later row is a
     /// record. Cells may be quoted, and a quoted cell may hold commas, line breaks and doubled
-    /// quotes ("" for one "). Column names are matched without regard to case.
+    /// quotes ("" for one "). Spaces around a cell are dropped, except inside quotes. Column names
+    /// are matched without regard to case.
     /// </summary>
     public static class CSV
     {
@@ -25,7 +26,7 @@ namespace Spreadsheets
             }
 
             /// <summary>
-            /// The trimmed cell text; a column the sheet does not have, or a short row, gives "".
+            /// The cell text; a column the sheet does not have, or a short row, gives "".
             /// </summary>
             public string this[string column]
             {
@@ -184,7 +185,20 @@ namespace Spreadsheets
             var row = new List<string>();
             var cell = new StringBuilder();
             bool quoted = false;
+            // Length of the cell text that came from inside quotes; -1 for an unquoted cell.
+            int quotedLength = -1;
             bool rowHasContent = false;
+
+            // Unquoted cells are trimmed; a quoted cell keeps its spaces inside the quotes.
+            void EndCell()
+            {
+                string value = quotedLength < 0
+                    ? cell.ToString().Trim()
+                    : cell.ToString(0, quotedLength) + cell.ToString(quotedLength, cell.Length - quotedLength).Trim();
+                row.Add(value);
+                cell.Clear();
+                quotedLength = -1;
+            }
 
             // A byte order mark left at the start would stick to the first column's name.
             int i = text.Length > 0 && text[0] == '\uFEFF' ? 1 : 0;
@@ -203,6 +217,7 @@ namespace Spreadsheets
                         else
                         {
                             quoted = false;
+                            quotedLength = cell.Length;
                         }
                     }
                     else
@@ -215,12 +230,15 @@ namespace Spreadsheets
                 switch (c)
                 {
                     case '"':
+                        if (quotedLength < 0 && cell.ToString().Trim().Length == 0)
+                        {
+                            cell.Clear();
+                        }
                         quoted = true;
                         rowHasContent = true;
                         break;
                     case ',':
-                        row.Add(cell.ToString().Trim());
-                        cell.Clear();
+                        EndCell();
                         rowHasContent = true;
                         break;
                     case '\r':
@@ -229,8 +247,7 @@ namespace Spreadsheets
                         {
                             i++;
                         }
-                        row.Add(cell.ToString().Trim());
-                        cell.Clear();
+                        EndCell();
                         rows.Add(row.ToArray());
                         row.Clear();
                         rowHasContent = false;
@@ -244,7 +261,7 @@ namespace Spreadsheets
 
             if (rowHasContent || cell.Length > 0)
             {
-                row.Add(cell.ToString().Trim());
+                EndCell();
                 rows.Add(row.ToArray());
             }
             return rows;

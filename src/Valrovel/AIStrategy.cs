@@ -1596,7 +1596,7 @@ namespace Valrovel
       }
 
       // No valid training leaves the default, whose type is assumed to be None, and returns false.
-      return missionTraining.type != MissionTraining.Type.None;
+      return missionTraining.type != MissionTraining.EType.None;
     }
 
     private bool TryGetMissionLaunchTurn(Mission mission, out int launchTurn, out LaunchRecommendation launchRecommendation, bool canSpanMultipleWindows = true, bool considerSuboptimal = false, int minRange = 0, int maxRange = 0)

@@ -66,7 +66,7 @@ namespace Valrovel
                 // starts from that agency's default traits. First throws if the rules have no
                 // default entry for this agency type.
                 AgencyTraitsTEMP = new List<Data.AgencyTrait>(CustomiseAgency.CustomAgencyData.agencyTraits ?? Data.instance.rules.defaultAgencyTraits
-                    .First(x => x.agency == CustomiseAgency.AgencyType).traits);
+                    .First(x => x.agency == CustomiseAgency.AgencyType).traits.ToArray());
 
                 RefreshTraits();
 

@@ -41,7 +41,7 @@ namespace Valrovel
 				traitsEntriesPooler.FreeAll();
 
 				System.Collections.Generic.List<Data.AgencyTrait> agencyTraits = new System.Collections.Generic.List<Data.AgencyTrait>(CustomiseAgency.CustomAgencyData.agencyTraits ?? Data.instance.rules.defaultAgencyTraits
-					.First(x => x.agency == CustomiseAgency.AgencyType).traits);
+					.First(x => x.agency == CustomiseAgency.AgencyType).traits.ToArray());
 
 				noTraitsText.gameObject.SetActive(agencyTraits.Count == 0);
 

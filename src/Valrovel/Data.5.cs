@@ -102,7 +102,7 @@ namespace Valrovel
                     public int actionCount;
                     public bool isFatal;
                     public Data.Payload.Module.EType[] validModuleTypes;
-                    [Popup(nameof(GetMissionRuleIds), false)]
+                    [Popup(nameof(GetMissionRuleIds), null, false)]
                     [JsonProperty]
                     [SerializeField]
                     public string[] missionRulesIds;
@@ -326,7 +326,7 @@ namespace Valrovel
                             Replenish
                         }
     
-                        [Popup(nameof(GetPopupResourceNames), false)]
+                        [Popup(nameof(GetPopupResourceNames), null, false)]
                         public string resourceName;
                         public EType bonusType;
                         [DisabledIf(nameof(IsAmountDisabled))]
@@ -355,7 +355,7 @@ namespace Valrovel
                             Amount,
                         }
 
-                        [Popup(nameof(GetPopupResourceNames), false)]
+                        [Popup(nameof(GetPopupResourceNames), null, false)]
                         public string resourceName;
                         public EType rewardType;
                         [DisabledIf(nameof(IsAmountDisabled))]
@@ -444,6 +444,7 @@ namespace Valrovel
                     Precision,
                     PrecisionRange,
                     Drift,
+                    None,
                 }
 
                 public EType type;
@@ -452,7 +453,7 @@ namespace Valrovel
                 public int max;
             }
             
-            [Popup(nameof(GetResourceNames), false)]
+            [Popup(nameof(GetResourceNames), null, false)]
             public string resourceName;
             public Modifier[] modifiers;
 
@@ -518,7 +519,7 @@ namespace Valrovel
                 Navigation
             }
 
-            [Popup(nameof(GetPopupResourceNames), false)]
+            [Popup(nameof(GetPopupResourceNames), null, false)]
             public string name;
             public int amount;
 
@@ -581,7 +582,7 @@ namespace Valrovel
             {
                 public bool all;
                 [DisabledIf(nameof(all), order = 0)]
-                [Popup(nameof(GetEventNames), false, order = 1)]
+                [Popup(nameof(GetEventNames), null, false, order = 1)]
                 public string[] eventNames;
     
                 IEnumerable<string> GetEventNames()

@@ -276,7 +276,7 @@ namespace Valrovel
             [Popup("GetPayloadNames")]
             public string modelName;
 
-            [Popup("GetPayloadPreviewNames", formatListItem: "FormatModelName")]
+            [Popup("GetPayloadPreviewNames", convertObjectToStringMethodName: "FormatModelName")]
             public string modelNamePreviewOverride;
             
             [System.Obsolete]

@@ -33,7 +33,7 @@ namespace Valrovel
             private Data.EDifficulty[] difficulties = null;
             private Data.EAutoResolve[] autoResolves = null;
 
-            private NewGameScreen.EState backState = NewGameScreen.EState.ValrovelEdition;
+            private NewGameScreen.EState backState = NewGameScreen.EState.DifficultySelect;
 
             public DifficultyData Difficulty { get; private set; } = null;
 
@@ -158,16 +158,17 @@ namespace Valrovel
                 toggle.Initialise("Options_General_Enable_Tutorial", "Options_General_Enable_Tutorial_Tooltip",OnTutorialToggleHovered);
                 // Calling the callback right away syncs Difficulty.tutorialEnabled with the
                 // toggle's starting value.
-                toggle.Setup(true, onValueChanged, callOnValueChanged: true);
+                toggle.Setup(true, onValueChanged);
+                onValueChanged(true);
             }
 
             public void SetAllDifficulties(Data.EDifficulty difficulty)
             {
                 // Full selections, not visual-only ones, so each carousel's callback stores its
                 // value in Difficulty.
-                aiDifficultyCarousel.SelectOption((int)difficulty, onlyVisuals: false);
-                missionDifficultyCarousel.SelectOption((int)difficulty, onlyVisuals: false);
-                resourceDifficultyCarousel.SelectOption((int)difficulty, onlyVisuals: false);
+                aiDifficultyCarousel.SelectOption((int)difficulty, silent: false);
+                missionDifficultyCarousel.SelectOption((int)difficulty, silent: false);
+                resourceDifficultyCarousel.SelectOption((int)difficulty, silent: false);
             }
 
             /// <summary>
@@ -175,10 +176,10 @@ namespace Valrovel
             /// </summary>
             public void MatchAllDifficulties(int value1, int value2 = 2)
             {
-                aiDifficultyCarousel.SelectOption(value1, onlyVisuals: false);
-                missionDifficultyCarousel.SelectOption(value1, onlyVisuals: false);
-                resourceDifficultyCarousel.SelectOption(value1, onlyVisuals: false);
-                autoresolveCarousel.SelectOption(value2, onlyVisuals: false);
+                aiDifficultyCarousel.SelectOption(value1, silent: false);
+                missionDifficultyCarousel.SelectOption(value1, silent: false);
+                resourceDifficultyCarousel.SelectOption(value1, silent: false);
+                autoresolveCarousel.SelectOption(value2, silent: false);
             }
 
             private void OnDifficultyHovered(OptionsScreenCarousel carousel, Data.EDifficulty difficulty)
@@ -214,7 +215,6 @@ namespace Valrovel
                 (
                     "Custom_Difficulty_Exit_Title",
                     "Custom_Difficulty_Exit_Description",
-                    localiseDescription: false,
                     new GenericPopupElement.Option("General_Cancel", UIAction.Navigate_Cancel),
                     new GenericPopupElement.Option("General_Confirm", UIAction.Navigate_Additional_Action_1, () => Screen.SetState(backState))
                 );

@@ -22,8 +22,20 @@ namespace UnityEngine.SceneManagement
         // Fills the null inspector references of every component of the scene, the new objects too.
         internal static void Fill(SceneData scene)
         {
+            Fill(() => Engine.gameObjects.Where(go => go && go.transform.parent == null && go.sceneData == scene));
+        }
+
+        // A prefab has no file either: its references are filled the same way, within the prefab,
+        // except that a game component already in the loaded scenes (a manager) is referenced, not copied.
+        internal static void FillPrefab(GameObject prefab)
+        {
+            Fill(() => new[] { prefab });
+        }
+
+        static void Fill(Func<IEnumerable<GameObject>> roots)
+        {
             Queue<Component> queue = new Queue<Component>();
-            foreach (GameObject go in Objects(scene))
+            foreach (GameObject go in Objects(roots))
                 foreach (Component c in go.components) queue.Enqueue(c);
             Assembly stubs = typeof(Engine).Assembly;
             while (queue.Count > 0)
@@ -34,19 +46,19 @@ namespace UnityEngine.SceneManagement
                 {
                     if (f.DeclaringType.Assembly == stubs || !typeof(Object).IsAssignableFrom(f.FieldType) || Serializer.IsHiddenInInspector(f)) continue;
                     if (f.GetValue(c) is Object current && current) continue;
-                    Object value = Resolve(scene, c, f, queue);
+                    Object value = Resolve(roots, c, f, queue);
                     if (value) f.SetValue(c, value);
                 }
                 Serializer.FillDefaults(c);
             }
         }
 
-        static IEnumerable<GameObject> Objects(SceneData scene)
+        static IEnumerable<GameObject> Objects(Func<IEnumerable<GameObject>> roots)
         {
-            return Engine.gameObjects.Where(go => go && go.transform.parent == null && go.sceneData == scene).SelectMany(go => go.Walk(true)).ToList();
+            return roots().SelectMany(go => go.Walk(true)).ToList();
         }
 
-        static Object Resolve(SceneData scene, Component owner, FieldInfo f, Queue<Component> queue)
+        static Object Resolve(Func<IEnumerable<GameObject>> roots, Component owner, FieldInfo f, Queue<Component> queue)
         {
             Type type = f.FieldType;
             if (type == typeof(GameObject)) return Child(owner, f.Name, false, queue);
@@ -56,7 +68,8 @@ namespace UnityEngine.SceneManagement
                 if (type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
                 if (type.Assembly != typeof(Engine).Assembly)
                 {
-                    Component existing = Objects(scene).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+                    Component existing = Objects(roots).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+                    if (existing == null && owner.gameObject.prefab) existing = Engine.gameObjects.Where(go => go && go.sceneData != null).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
                     if (existing != null) return existing;
                 }
                 GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
@@ -75,7 +88,7 @@ namespace UnityEngine.SceneManagement
 
         static GameObject Child(Component owner, string name, bool rect, Queue<Component> queue)
         {
-            GameObject go = new GameObject(name, false, rect || owner.transform is RectTransform);
+            GameObject go = new GameObject(name, owner.gameObject.prefab, rect || owner.transform is RectTransform);
             go.transform.SetParent(owner.transform, false);
             queue?.Enqueue(go.transform);
             return go;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using InControl;
 using UnityEngine;
+using UnityEngine.UI;
 using Valrovel.View;
 
 /// <summary>
@@ -46,7 +47,14 @@ public class UIStateController : MonoBehaviour
     private bool controllerCursorActive = true;
 
     public UIViewState state { get; private set; }
-    public bool IsProcessing { get; private set; }
+    private readonly HashSet<UIViewElement> processing = new HashSet<UIViewElement>();
+    private readonly List<GraphicRaycaster> raycasters = new List<GraphicRaycaster>();
+    private bool changingState;
+
+    /// <summary>
+    /// True while the view state changes or an element is still building itself.
+    /// </summary>
+    public bool IsProcessing => changingState || processing.Count > 0;
     public List<UIViewElement> elementInstances => elements;
     public List<UIPopupElement> popupInstances => popups;
 
@@ -159,7 +167,7 @@ public class UIStateController : MonoBehaviour
             return;
         }
 
-        IsProcessing = true;
+        changingState = true;
         OnStateChanging?.Invoke(next);
         state = next;
 
@@ -198,8 +206,59 @@ public class UIStateController : MonoBehaviour
             }
         }
 
-        IsProcessing = false;
+        PassData<IHeaderData>(shown);
+        PassData<IFooterData>(shown);
+
+        changingState = false;
         OnStateChanged?.Invoke(next);
+    }
+
+    /// <summary>
+    /// Gives the receivers among the shown elements the data of the first shown element that has
+    /// it (null if none does), e.g. the screen's title to the header.
+    /// </summary>
+    private static void PassData<T>(HashSet<UIViewElement> shown) where T : class
+    {
+        T data = shown.OfType<T>().FirstOrDefault();
+        foreach (IDataReceiver<T> receiver in shown.OfType<IDataReceiver<T>>())
+        {
+            receiver.SetData(data);
+        }
+    }
+
+    /// <summary>
+    /// Marks the element busy (e.g. loading its scene) until FinishedProcessing.
+    /// </summary>
+    public void SetProcessing(UIViewElement element)
+    {
+        processing.Add(element);
+    }
+
+    public void FinishedProcessing(UIViewElement element)
+    {
+        processing.Remove(element);
+    }
+
+    /// <summary>
+    /// Registers a raycaster of an element's own canvas, so it stops taking pointer input while a
+    /// popup covers the elements or actions are blocked.
+    /// </summary>
+    public void CacheRaycaster(GraphicRaycaster raycaster)
+    {
+        if (raycaster != null && !raycasters.Contains(raycaster))
+        {
+            raycasters.Add(raycaster);
+            raycaster.enabled = activePopup == null && !actionsBlocked;
+        }
+    }
+
+    private void RefreshRaycasters()
+    {
+        raycasters.RemoveAll(r => r == null);
+        foreach (GraphicRaycaster raycaster in raycasters)
+        {
+            raycaster.enabled = activePopup == null && !actionsBlocked;
+        }
     }
 
     /// <summary>
@@ -324,6 +383,7 @@ public class UIStateController : MonoBehaviour
 
     private void SetElementsCovered(bool covered)
     {
+        RefreshRaycasters();
         foreach (UIViewElement element in elements)
         {
             if (element.visible)
@@ -425,6 +485,7 @@ public class UIStateController : MonoBehaviour
     public void SetActionsBlocked(bool blocked)
     {
         actionsBlocked = blocked;
+        RefreshRaycasters();
     }
 
     public void SetActionsOverride(IInputActionsOverride actionsOverride)

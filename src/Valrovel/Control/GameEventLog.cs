@@ -44,8 +44,8 @@ namespace Valrovel.Control
             [JsonProperty] public object[] Values { get; set; }
             [JsonIgnore] public Sprite Icon { get; set; }
 
-            public GameEvent(Agency agency, EType type, string id, int turn, string tag, bool important,
-                bool bypassOccurred, object[] values, bool affectsPlayerMilestone = false, string missionIdRankLookup = null)
+            public GameEvent(Agency agency, EType type, string id, int turn, string tag, bool important = false,
+                bool bypassOccurred = false, object[] values = null, bool affectsPlayerMilestone = false, string missionIdRankLookup = null)
             {
                 Agency = agency;
                 Type = type;
@@ -114,7 +114,7 @@ namespace Valrovel.Control
         }
 
         public void AddUpcoming(Agency agency, GameEvent.EType type, string id, int turn, string tag, bool important = false,
-            bool bypassOccurred = false, string[] values = null)
+            bool bypassOccurred = false, params string[] values)
         {
             AddUpcoming(new GameEvent(agency, type, id, turn, tag, important, bypassOccurred, values));
 

@@ -70,7 +70,7 @@ namespace Valrovel.View
         /// </summary>
         private void UpdateRecentEvents(Valrovel.Control.GameEventLog.GameEvent @event)
         {
-            if (@event.Type == Valrovel.Control.GameEventLog.EventType.PersistentGame)
+            if (@event.Type == Valrovel.Control.GameEventLog.GameEvent.EType.AI)
             {
                 if (@event.Tag == "EventLog_AI_MissionSchedule")
                 {

@@ -93,7 +93,7 @@ namespace Valrovel.View
             int refund = simulation.GetAgencyMissionAbortRefund(agency, mission, out int payloadPercentage, out int vehiclePercentage);
             variables.Set("missionName", mission.LocalisationTag(),
                           "refund", Data.instance.FormatCost(refund),
-                          "agency", mission.IsJointMission ? mission.templateInstance.jointMission.friendlyAgency.type : Agency.Type.Player,
+                          "agency", mission.IsJointMission ? mission.templateInstance.jointMission.friendlyAgency.type : agency.type,
                           "payloadPercentage", string.Format("{0}%", payloadPercentage),
                           "vehiclePercentage", string.Format("{0}%", vehiclePercentage));
             int gCount = glyphs.Length;

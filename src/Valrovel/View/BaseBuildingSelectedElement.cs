@@ -398,7 +398,7 @@ namespace Valrovel.View
             element.buildingModifierText = buildingModifierText;
 
 
-            element.SetState(adjacencyLink.bonus.effect.IsEffectNegative() ? BuildingModifierElement.EState.Negative : BuildingModifierElement.EState.Normal);
+            element.SetState(adjacencyLink.bonus.effect.IsEffectNegative() ? BuildingModifierElement.EState.Negative : BuildingModifierElement.EState.Positive);
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Valrovel.View
 
             string buildingModifierText = ScriptableObjectSingleton<Localisation>.instance.Localise($"Building_Effect_{adjacencyLink.bonus.effect.type}", new System.Collections.Generic.Dictionary<string, string>() { { "value", valueText } });
             element.buildingModifierText = buildingModifierText;
-            element.SetState(adjacencyLink.bonus.effect.IsEffectNegative() ? BuildingModifierElement.EState.Negative : BuildingModifierElement.EState.Normal);
+            element.SetState(adjacencyLink.bonus.effect.IsEffectNegative() ? BuildingModifierElement.EState.Negative : BuildingModifierElement.EState.Positive);
         }
 
 

@@ -560,8 +560,8 @@ namespace Valrovel.View
             // Only science income gets the science icon; every other effect type is shown as cash.
             icon.SetState(
                 adjacencyLink.bonus.effect.type == Effect.Type.Income_Science
-                    ? BaseAdjacencyIconObject.State.Science
-                    : BaseAdjacencyIconObject.State.Cash,
+                    ? BaseAdjacencyIconObject.State.Research
+                    : BaseAdjacencyIconObject.State.PR,
                 !adjacencyLink.bonus.effect.IsEffectNegative());
 
             adjacencyIcons.Add(icon);
@@ -594,8 +594,8 @@ namespace Valrovel.View
                 if (buildingObject)
                 {
                     buildingObject.SetState(buildingObject.building.IsComplete
-                        ? BuildingObject.EState.Active
-                        : BuildingObject.EState.Inactive);
+                        ? BuildingObject.EState.Complete
+                        : BuildingObject.EState.UnderConstruction);
                 }
             }
 
@@ -750,8 +750,8 @@ namespace Valrovel.View
                 var buildingObject = CreateObject(prefab, buildingsContainer, building);
                 buildingObject.building = building;
                 buildingObject.SetState(building.IsComplete
-                    ? BuildingObject.EState.Active
-                    : BuildingObject.EState.Inactive);
+                    ? BuildingObject.EState.Complete
+                    : BuildingObject.EState.UnderConstruction);
                 buildingObjects.Add(buildingObject);
 
                 AddBuildingObjectToLookups(buildingObject);

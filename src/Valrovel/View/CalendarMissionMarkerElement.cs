@@ -90,7 +90,7 @@ namespace Valrovel.View {
 				trainingStage.gameObject.SetActive(false);
 				line.gameObject.SetActive(false);
 			} else {
-				bool isTraining = mission.missionTraining.type != Data.EMissionTrainingType.None;
+				bool isTraining = mission.missionTraining.type != Data.MissionTraining.EType.None;
 
 				trainingStage.gameObject.SetActive(isTraining);
 				line.gameObject.SetActive(isTraining);
@@ -112,7 +112,7 @@ namespace Valrovel.View {
 		}
 
 		private void RefreshBonus() {
-			if (mission == null || mission.missionTraining.type == Data.EMissionTrainingType.None) {
+			if (mission == null || mission.missionTraining.type == Data.MissionTraining.EType.None) {
 				trainingModifier.gameObject.SetActive(false);
 				trainingModifierText.gameObject.SetActive(false);
 				return;

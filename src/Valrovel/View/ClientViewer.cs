@@ -9,8 +9,6 @@ using static Valrovel.Data;
 using Valrovel.View.Cinematics;
 using Valrovel.View.MissionNotifications;
 using NetMessages = Valrovel.View.NetMessages;
-using Localisation = Valrovel.Localisation.Localisation;
-using Chapter = Valrovel.Era.Chapter;
 using CrewStatusScreen = Valrovel.View.CrewStatusScreen;
 using Valrovel.Tutorial.Popups;
 using DG.Tweening;
@@ -1460,7 +1458,7 @@ namespace Valrovel.View
         public void EnterVehicleDesignerContext(Action onBack = null)
         {
             controller.scenes.Switch<VehicleHangarScene>();
-            GetViewElement<MissionBreadcrumbBar>().EnterVehicleDesigner(VehicleDesignerScreen.Mode.MissionFlow, onBack: onBack);
+            GetViewElement<MissionBreadcrumbBar>().EnterVehicleDesigner(VehicleDesignerScreen.Mode.MissionFlow, null, onBack: onBack);
         }
         
         public void PreloadCinematicSequence(CinematicSequence cinematicSequence, Action onFinished = null, Action<CinematicSceneController, CinematicSetup> onLoaded = null, Action onFailed = null)

@@ -328,7 +328,7 @@ namespace Valrovel.View
                     crew = crewList.SelectedCrewMember,
                     guid = crewList.SelectedCrewMember.guid,
                     customName = newName
-                }, broadcast: true);
+                }, warning: true);
             }
         }
 

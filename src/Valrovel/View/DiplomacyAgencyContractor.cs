@@ -57,7 +57,7 @@ namespace Valrovel.View
 			Data.Diplomacy diplomacy = Screen.Simulation.GetDiplomacy(Screen.agency, agency);
 			// Relies on the status enum being ordered, so every status from a strategic alliance
 			// upward gets the highlight. With no diplomacy record the default colour is used.
-			if (diplomacy != null && diplomacy.status >= Data.Diplomacy.Status.Strategic_Alliance)
+			if (diplomacy != null && diplomacy.status >= Data.Diplomacy.Status.Allied)
 			{
 				color = highlightColor;
 			}

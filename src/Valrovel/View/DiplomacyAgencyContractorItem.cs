@@ -19,7 +19,7 @@ namespace Valrovel.View
 			this.agency = agency;
 			this.contractor = contractor;
 
-			contractorsText.text = contractor.NameLocalised();
+			contractorsText.text = contractor.NameLocalised(agency);
 			contractorsText.color = color;
 		}
 

@@ -299,8 +299,8 @@ namespace Valrovel.View {
             );
 
             carousel.Setup(
-                autoResolves.Length,
-                onLocalise: onLocalise,
+                autoResolves.Length, 1,
+                localise: onLocalise,
                 onValueChanged: index => {
                     // Example: the prefix "AutoResolve_" with RequestMissions gives
                     // "AutoResolve_Tooltip_RequestMissions".

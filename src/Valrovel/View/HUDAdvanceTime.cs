@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Valrovel.Control;
 
-using ActionType = Valrovel.Control.GameEventLog.ActionType;
 
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Popups;

@@ -354,7 +354,7 @@ namespace Valrovel.View
 				OnEventHistoryToggled?.Invoke(isOn);
 			if (isOn)
 			{
-				ClientViewer.GetViewElement<HUDScreenSelect>().CloseMenu(closeTopMenuOnly: true);
+				ClientViewer.GetViewElement<HUDScreenSelect>().CloseMenu();
 			}
 			
 			HistoryActive = isOn;

@@ -138,7 +138,7 @@ namespace Valrovel.View
 
 		private void LateUpdate()
 		{
-			if(!ready || !visible || solarSystemScene == null || solarSystemScene.state != SolarSystemScene.SceneState.Ready)
+			if(!ready || !visible || solarSystemScene == null || solarSystemScene.state != SolarSystemScene.State.Navigate)
 				return;
 
 			UpdateMissionMarkers();

@@ -105,7 +105,7 @@ namespace Valrovel.View
 
 			overviewButton.onClick.AddListener(GoToResourceOverview);
 
-			SetAction(InControl.UIAction.Navigate_Additional_Action_4, () =>
+			SetAction(UIAction.Navigate_Additional_Action_4, () =>
 			{
 				InvokeIfEnabled(overviewButton, false);
 

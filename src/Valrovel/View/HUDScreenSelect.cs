@@ -207,7 +207,7 @@ namespace Valrovel.View
 
             // The menu can only be driven by a gamepad, so switching to mouse or touch collapses
             // it.
-            if (source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || source == ActiveInputDeviceTracker.SourceType.Touchscreen)
+            if (source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || source == ActiveInputDeviceTracker.SourceType.Touch)
             {
                 CloseMenu(true);
             }

@@ -1107,7 +1107,7 @@ namespace Valrovel.View
                 SetTooltipInteractability(false);
                 reportCg.DOFade(0, 0.1f);
                 AudioManager.Instance.Stop(AudioClipId.Ambience_LaunchScreen);
-                sceneController.ActivateCountdownCamera();
+                sceneController.ActivateCountdownCamera(true);
                 astroController.gameUI.SetControllerUICursorActive(false);
                 countdown.Begin(
                     5,
@@ -1197,7 +1197,7 @@ namespace Valrovel.View
                         {
                             astroController.clientViewer.EnterCrewStatusContext(mission);
                         }
-                    });
+                    }, false);
                 }
             }
         }
@@ -1367,7 +1367,7 @@ namespace Valrovel.View
                         marsReadinessExperience = mission.template.marsReadinessExperience,
                         success = false
                     },
-                    allowDuplicates: true
+                    warning: true
                 );
             }
         }
@@ -1388,7 +1388,7 @@ namespace Valrovel.View
                             state = Mission.LaunchResult.State.Success
                         }
                     },
-                    allowDuplicates: true
+                    warning: true
                 );
             }
             else
@@ -1405,7 +1405,7 @@ namespace Valrovel.View
                             state = Mission.LaunchResult.State.Failure
                         }
                     },
-                    allowDuplicates: true
+                    warning: true
                 );
             }
 

@@ -136,7 +136,7 @@ namespace Valrovel.View
                 // scene.
                 this.Delay(1, () =>
                 {
-                    const MissionControl.EState state = MissionControl.EState.MissionsAvailable;
+                    const MissionControl.EState state = MissionControl.EState.MissionSelect;
                     const PlanetaryBody body = PlanetaryBody.Mars;
 
                     MissionControl.Open(state, body, missionID, () =>

@@ -251,7 +251,7 @@ namespace Valrovel.View
             // otherwise from the given one. Edits on screen never touch agency data directly.
             if (mission != null)
             {
-                Mission agencyMission = Instance.agency.missions.Find(predicate: x => x.guid == mission.guid);
+                Mission agencyMission = Instance.agency.missions.Find(match: x => x.guid == mission.guid);
                 mission = new Mission(agencyMission ?? mission);
             }
 

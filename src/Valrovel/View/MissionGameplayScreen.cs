@@ -11,12 +11,9 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using Valrovel.Model.AstronautTraits;
 using Valrovel.Tutorial;
-using Valrovel.UI;
 using Valrovel.View.Cinematics;
 using Valrovel.View.Elements.MissionGameplay;
-using Valrovel.View.Layout;
 using Valrovel.View.MissionGameplay;
-using Valrovel.View.Overlays;
 using Valrovel.Common.Utilities;
 
 namespace Valrovel.View
@@ -1425,7 +1422,7 @@ namespace Valrovel.View
 				popup.Setup("Mission_Gameplay_Unused_Actions_Title", "Mission_Gameplay_Unused_Actions_Message",
 					false, new GenericPopupElement.PopupToggleField(
 						"Mission_Gameplay_Unused_Actions_Toggle_Message", UIAction.Navigate_Additional_Action_2,
-						isOn => astroController.settings.SetGameTurnWarning(!isOn, setModified: true)),
+						isOn => astroController.settings.SetGameTurnWarning(!isOn, save: true)),
 					new GenericPopupElement.Option("Mission_Gameplay_Unused_Actions_Button_Cancel",
 						UIAction.Navigate_Cancel, RefreshGlyphs),
 					new GenericPopupElement.Option("Mission_Gameplay_Unused_Actions_Button_Confirm",
@@ -3245,7 +3242,7 @@ namespace Valrovel.View
 				popup.Setup("Mission_Gameplay_Abort_Popup_Title", "Mission_Gameplay_Abort_Popup_Prompt", false,
 					new GenericPopupElement.PopupToggleField(
 						"Mission_Gameplay_Unused_Actions_Toggle_Message", UIAction.Navigate_Additional_Action_2,
-						isOn => astroController.settings.SetCompleteTaskWarning(!isOn, setModified: true)),
+						isOn => astroController.settings.SetCompleteTaskWarning(!isOn, save: true)),
 					new GenericPopupElement.Option("Mission_Gameplay_Abort_Popup_Cancel",
 						UIAction.Navigate_Cancel, RefreshGlyphs),
 					new GenericPopupElement.Option("Mission_Gameplay_Abort_Popup_Confirm",

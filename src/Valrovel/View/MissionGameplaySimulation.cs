@@ -126,7 +126,7 @@ namespace Valrovel.View
 
             // The requirements must be set before EvaluateTask and RefreshResources, because both
             // read TaskRequirements.
-            TaskRequirements = GetTask().GetRequirements(Mission);
+            TaskRequirements = GetTask().GetRequirements(Mission, true);
             BonusRequirements = GetTask().GetRequirements(Mission, false);
 
             basicObjectiveMet = false;
@@ -482,7 +482,7 @@ namespace Valrovel.View
             {
                 if (Mission.requestMissionType.type == MissionTemplate.RequestMissionType.EType.Challenging_2)
                 {
-                    float increaseCount = Mission.requestMissionType.GetValue(isMinCrew: false);
+                    float increaseCount = Mission.requestMissionType.GetValue(isPositive: false);
                     maxTurnCount = MathUtility.RoundToInt(maxTurnCount + increaseCount);
                     return true;
                 }
@@ -499,7 +499,7 @@ namespace Valrovel.View
             {
                 if (Mission.requestMissionType.type == MissionTemplate.RequestMissionType.EType.Challenging_3)
                 {
-                    float increaseCount = Mission.requestMissionType.GetValue(isMinCrew: false);
+                    float increaseCount = Mission.requestMissionType.GetValue(isPositive: false);
                     maxActionCount = MathUtility.RoundToInt(maxActionCount + increaseCount);
                     return true;
                 }
@@ -1404,7 +1404,7 @@ namespace Valrovel.View
                     {
                         // A Power-type modifier changes an action's inputs (resourcesFrom), while
                         // an Output modifier changes its outputs (resourcesTo).
-                        if (resModifier.type == MissionResourceModifier.Modifier.EType.Power)
+                        if (resModifier.type == MissionResourceModifier.Modifier.EType.Input)
                         {
                             foreach (MissionAction tmpAction in actions.OrderBy(x => UnityEngine.Random.value))
                             {

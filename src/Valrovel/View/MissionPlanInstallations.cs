@@ -113,7 +113,7 @@ namespace Valrovel.View {
 					decommissionMonthsText.variables.Set("value", decommissionDate.turn - client.simulation.universe.turn);
 				}
 			}
-			upkeep.SetReward(installation.data.upkeep, ERewardType.Funds);
+			upkeep.SetReward(installation.data.upkeep, ERewardType.Funds, null);
 			SetRewards(installation);
 		}
 		/// <summary>

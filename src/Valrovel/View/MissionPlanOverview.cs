@@ -66,8 +66,8 @@ namespace Valrovel.View
 
             // The pool starts empty. Every freed reward is reset to the empty look.
             rewardsPooler = new SimplePooler<MissionPlanOverviewReward>(rewardTemplate,
-                rewardTemplate.transform.parent, size: 0,
-                f: reward => { reward.SetEmpty(); });
+                rewardTemplate.transform.parent, preAllocate: 0,
+                initialise: reward => { reward.SetEmpty(); });
 
             // The template is only a prototype for the pool and is never shown.
             rewardTemplate.gameObject.SetActive(false);
@@ -223,7 +223,7 @@ namespace Valrovel.View
                 {
                     rewardsPooler.Get()
                         .SetVehicleUpgrade(vehicleUpgrade,
-                            mission.IsJointMission ? mission.templateInstance.jointMission.friendlyAgency.type : Agency.Type.Valrovel);
+                            mission.IsJointMission ? mission.templateInstance.jointMission.friendlyAgency.type : Agency.Type.None);
                     rewardsAdded++;
                 }
             }

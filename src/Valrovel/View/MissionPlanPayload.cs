@@ -139,10 +139,10 @@ namespace Valrovel.View
 
             // retrieve current payload as default
             PayloadSelectScreen.Mode mode = mission.Payload != null && (mission.Payload.IsUnderConstruction || mission.Payload.IsReady)
-                ? PayloadSelectScreen.Mode.Modify
-                : PayloadSelectScreen.Mode.Build;
+                ? PayloadSelectScreen.Mode.Preview
+                : PayloadSelectScreen.Mode.MissionFlow;
             astroController.gameUI.SetViewState(viewState);
-            payloadSelectScreen.Setup(mode, mission, onPayloadSelected: () => OnPayloadSelected(mission));
+            payloadSelectScreen.Setup(mode, mission, onContinue: () => OnPayloadSelected(mission));
         }
 
         private void OnPayloadSelected(Mission mission)

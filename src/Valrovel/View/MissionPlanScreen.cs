@@ -135,7 +135,7 @@ namespace Valrovel.View
             SetMission(mission, isInstallation);
 
             // select mission state
-            if (missionControlState == MissionControl.EState.SelectMission)
+            if (missionControlState == MissionControl.EState.MissionSelect)
             {
                 SetMissionSelectState(missionPlanState, isInstallation);
             }
@@ -155,7 +155,7 @@ namespace Valrovel.View
         private bool IsInstallation(Mission mission)
         {
             // edit installation mission only
-            if (missionControlState == MissionControl.EState.SelectMission)
+            if (missionControlState == MissionControl.EState.MissionSelect)
                 return false;
 
             // completed and requested missions are always editable
@@ -297,7 +297,7 @@ namespace Valrovel.View
         string IHeaderData.GetTitle(out bool localise)
         {
             localise = true;
-            if (missionControlState == MissionControl.EState.SelectMission) return "MissionControl_MissionSelect_Title";
+            if (missionControlState == MissionControl.EState.MissionSelect) return "MissionControl_MissionSelect_Title";
             return "MissionControl_MissionPlanning_Title";
         }
 

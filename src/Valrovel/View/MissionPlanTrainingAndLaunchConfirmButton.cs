@@ -11,7 +11,7 @@ namespace Valrovel.View {
 			// Active only when the launch is in the future and training is set or cannot be
 			// chosen. The crew must also meet the template minimum, and a minimum of zero or less
 			// needs no crew.
-			if (mission.launchTurn > simulation.universe.turn && ((mission.missionTraining.type != Data.MissionTraining.EType.Skimped) || (simulation != null && !simulation.IsMissionTrainingAvailable(mission)))
+			if (mission.launchTurn > simulation.universe.turn && ((mission.missionTraining.type != Data.MissionTraining.EType.None) || (simulation != null && !simulation.IsMissionTrainingAvailable(mission)))
 				&& ((mission.template.minCrew <= 0) || (mission.AstronautCount >= mission.template.minCrew))) {
 				return MissionPlanTrainingAndLaunchButton.EState.Active;
 			}

@@ -38,7 +38,7 @@ namespace Valrovel.View {
 				}
 			}
 			// Disabled while crew is short, or while training is available but still Skimped.
-			if (mission.AstronautCount < mission.template.minCrew || (simulation != null && simulation.IsMissionTrainingAvailable(mission) && mission.missionTraining.type == Data.MissionTraining.EType.Skimped)) {
+			if (mission.AstronautCount < mission.template.minCrew || (simulation != null && simulation.IsMissionTrainingAvailable(mission) && mission.missionTraining.type == Data.MissionTraining.EType.None)) {
 				return MissionPlanTrainingAndLaunchButton.EState.Disabled;
 			}
 			return MissionPlanTrainingAndLaunchButton.EState.Active;

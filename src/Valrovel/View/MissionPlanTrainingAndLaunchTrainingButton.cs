@@ -38,7 +38,7 @@ namespace Valrovel.View {
 			this.button.interactable = (state != EState.Disabled);
 			// Any training other than Skimped counts as set. Skimped shows locked if training is
 			// unavailable, and not set otherwise.
-			if (mission.missionTraining.type != Data.MissionTraining.EType.Skimped) {
+			if (mission.missionTraining.type != Data.MissionTraining.EType.None) {
 				this.trainingSetObject.gameObject.SetActive(true);
 				this.trainingNotSetObject.gameObject.SetActive(false);
 				this.trainingLockedObject.gameObject.SetActive(false);

@@ -282,7 +282,7 @@ namespace Valrovel.View
 
 			// Vehicles that are under construction, under refit or ready open read-only; only
 			// unbuilt designs can be edited.
-			VehicleDesignerScreen.Mode state = (mission.vehicle != null && (mission.vehicle.isUnderConstruction || mission.vehicle.isUnderRefit || mission.vehicle.isReady)) ? VehicleDesignerScreen.Mode.Readonly : VehicleDesignerScreen.Mode.Design;
+			VehicleDesignerScreen.Mode state = (mission.vehicle != null && (mission.vehicle.isUnderConstruction || mission.vehicle.isUnderRefit || mission.vehicle.isReady)) ? VehicleDesignerScreen.Mode.Preview : VehicleDesignerScreen.Mode.MissionFlow;
 
 			designerScreen.Setup(
 				state,

@@ -2,7 +2,6 @@ using Valrovel.Model.Modifiers;
 using UnityEngine;
 using UnityEngine.UI;
 using static Valrovel.Data;
-using Localisation = Data.Localisation;
 
 namespace Valrovel.View
 {

@@ -164,7 +164,7 @@ namespace Valrovel.View
             // Completed mission.
             string milestoneKey = templateInstance.template.primaryMilestone;
 
-            bool isCategoryNoRequest = category == MissionSelectScreen.CategoryData.CategoryType.None;
+            bool isCategoryNoRequest = category == MissionSelectScreen.CategoryData.CategoryType.Milestone;
             bool isCategoryMars = category == MissionSelectScreen.CategoryData.CategoryType.MarsMission;
 
             // A completed milestone shows the completed icon only in the no-request and Mars

@@ -143,7 +143,7 @@ namespace Valrovel.View
 				Mission existingScheduledMission;
 				// A scheduled final Mars mission blocks any variant differing from it in joint
 				// status or partner agency.
-				bool scheduledMissionExists = MissionControl.IsMissionScheduled(mission.templateInstance, null, null, out existingScheduledMission, ignoreComplete: true);
+				bool scheduledMissionExists = MissionControl.IsMissionScheduled(mission.templateInstance, null, null, out existingScheduledMission, ignoreJointMissionMatch: true);
 				if (scheduledMissionExists)
 				{
 					if (mission.IsJointMission != existingScheduledMission.IsJointMission)

@@ -189,7 +189,7 @@ namespace Valrovel.View
 
         private bool IsInstallation(Mission mission)
         {
-            if (missionControlState == MissionControl.EState.Closed)
+            if (missionControlState == MissionControl.EState.MissionSelect)
             {
                 return false;
             }
@@ -260,7 +260,7 @@ namespace Valrovel.View
         {
             if (mission == null || !astroController.simulation.CanAgencyAutoResolveMission(mission) ||
                 mission.template.PhaseCount == 0 || mission.currentPhaseIndex == 0 ||
-                missionControlState == MissionControl.EState.Closed || !mission.RequiresAttention)
+                missionControlState == MissionControl.EState.MissionSelect || !mission.RequiresAttention)
             {
                 return null;
             }

@@ -86,8 +86,7 @@ namespace Valrovel.View
 
             Data.MissionTemplate.MissionReward missionReward = mission.template.GetPhaseMissionRewards(mission.currentPhaseIndex);
 
-            Model.Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionRewards(agency, mission, missionReward,
-                includeCountries: false, includePopulation: false, includePadQueue: false);
+            Model.Modifiers.ModifiedMissionRewards mmr = sim.GetModifiedAgencyMissionRewards(agency, mission, missionReward);
 
             // The reward is rounded to whole science. A result of 0 or less hides every science
             // object.

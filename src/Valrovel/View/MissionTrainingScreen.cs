@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using static Valrovel.Data;
-using Localisation = Data.Localisation;
 
 namespace Valrovel.View
 {

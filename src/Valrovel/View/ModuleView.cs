@@ -20,6 +20,7 @@ namespace Valrovel.View
         [Flags]
         public enum EType
         {
+            None = 0,
             Payload = 1 << 0,
             Rocket = 1 << 1,
             Booster = 1 << 2,
@@ -29,7 +30,8 @@ namespace Valrovel.View
             Connector = 1 << 6,
             Station = 1 << 7,
             Satellite = 1 << 8,
-            Rover = 1 << 9
+            Rover = 1 << 9,
+            Base = 1 << 10
         }
 
         [EnumFlag]

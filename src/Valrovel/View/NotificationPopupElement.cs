@@ -274,7 +274,7 @@ namespace Valrovel.View
                 case NotificationAction.EnterVehicleContext:
                     return cv.EnterVehicleDesignerContext;
                 case NotificationAction.EnterActiveMissionContext:
-                    return () => cv.EnterMissionControl();
+                    return () => cv.EnterMissionControl(MissionControl.EState.PlannedMissions);
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type), type, null);
             }

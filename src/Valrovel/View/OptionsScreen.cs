@@ -754,7 +754,7 @@ namespace Valrovel.View
             {
                 Settings.display.scale = value;
                 RefreshButtons();
-            }, Settings.display.scale, defaultCallback: (isDefault) => Settings.SetScale(Settings.display.scale));
+            }, Settings.display.scale, onRestoreValue: (isDefault) => Settings.SetScale(Settings.display.scale));
             // Applies the stored scale once at setup so the screen starts at the saved scale.
             Settings.SetScale(Settings.display.scale);
 

@@ -182,7 +182,7 @@ namespace Valrovel.View
         if (animator == null)
           animator = GetComponent<Animator>();
 
-        if (animator != null && ActiveInputDeviceTracker.instance.lastSource != ActiveInputDeviceTracker.SourceType.MOUSE)
+        if (animator != null && ActiveInputDeviceTracker.instance.lastSource != ActiveInputDeviceTracker.SourceType.Mouse)
           animator.SetTrigger("Highlighted");
       });
     }
@@ -216,7 +216,7 @@ namespace Valrovel.View
       if (animator == null)
         animator = GetComponent<Animator>();
 
-      if (animator != null && ActiveInputDeviceTracker.instance.lastSource != ActiveInputDeviceTracker.SourceType.MOUSE)
+      if (animator != null && ActiveInputDeviceTracker.instance.lastSource != ActiveInputDeviceTracker.SourceType.Mouse)
         animator.SetTrigger("Highlighted");
     }
 

@@ -191,7 +191,7 @@ namespace Valrovel.View
 			fundsData.Set(agency, incomeFundsModifiers);
 			scienceData.Set(agency, incomeScienceModifiers);
 
-			variables.Set("support_tier", ScriptableObjectSingleton<Localisation.Localisation>.instance.Localise("Funding_Tier",
+			variables.Set("support_tier", ScriptableObjectSingleton<Localisation>.instance.Localise("Funding_Tier",
 				new Dictionary<string, string> { { "tierNumber", agency.fundingTier.ToString() } }));
 			variables.Set("date", Data.instance.FormatDate(simulation.universe.turn));
 

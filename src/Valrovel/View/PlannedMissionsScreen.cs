@@ -226,7 +226,7 @@ namespace Valrovel.View
 				// After aborting, stay on planned missions if another incomplete mission remains
 				// for the current body (or any body when none is set); otherwise reset.
 				bool missionsRemains = agency.missions.Any(x => (MissionControl.PlanetaryBody == default || x.template.planetaryBody == MissionControl.PlanetaryBody) && !x.IsComplete);
-				MissionControl.Open(missionsRemains ? MissionControl.EState.PlannedMissions : MissionControl.EState.Reset, missionsRemains ? (Action)MissionControl.BackAction : clientViewer.EnterDefaultContext);
+				MissionControl.Open(missionsRemains ? MissionControl.EState.PlannedMissions : MissionControl.EState.MissionSelect, missionsRemains ? (Action)MissionControl.BackAction : clientViewer.EnterDefaultContext);
 			});
 		}
 

@@ -7,6 +7,7 @@ using System;
 namespace Valrovel.View
 {
     using static PortraitObject;
+    using Unity.EditorCoroutines.Editor;
 
     public class PortraitBuilder
     {

@@ -96,8 +96,8 @@ namespace Valrovel.View
             eraPooler?.ForEach(group => Destroy(group.gameObject));
 
             eraPooler = new SimplePooler<ResearchTreeEraGroup>(eraTemplate, eraParent,
-                initialCount: 5,
-                onCreateInstance: i => i.Initialise());
+                preAllocate: 5,
+                initialise: i => i.Initialise());
 
             nodes.Initialise();
 

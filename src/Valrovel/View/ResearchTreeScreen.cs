@@ -644,7 +644,7 @@ namespace Valrovel.View
             TreeState.SetFilteredMission(TreeState.FilteredMission, true);
 
             // Tween root in last after all transform arrangement has done
-            treeContainer[type].TweenCanvases();
+            treeContainer[type].TweenCanvases(1f, boostFadeTime);
 
             // Ensure any tutorial popups are reparented
             RefreshTutorialPopups();

@@ -37,7 +37,7 @@ namespace Valrovel.View
             base.AstroInitialise(astroController);
 
             scenarios = new NavigatableList<Scenario, ScenarioItem>();
-            scenarios.Setup(scenarioPrefab, scenarioParent);
+            scenarios.Setup(scenarioPrefab, scenarioParent, null, null, false, true);
             scenarios.Initialise((s, i) =>
             {
                 i.SetConfig(s);

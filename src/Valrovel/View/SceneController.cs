@@ -34,7 +34,7 @@ public class SceneController : MonoBehaviour
 	/// agency.
 	/// </summary>
 	public Agency agency { get { return astroController == null || astroController.activeClient == null ? null : astroController.activeClient.agency; } }
-	public bool isKBAMActive => ActiveInputDeviceTracker.instance.lastSource == ActiveInputDeviceTracker.SourceType.keyboardAndMouse || ActiveInputDeviceTracker.instance.lastSource == ActiveInputDeviceTracker.SourceType.mouseDevice;
+	public bool isKBAMActive => ActiveInputDeviceTracker.instance.lastSource == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || ActiveInputDeviceTracker.instance.lastSource == ActiveInputDeviceTracker.SourceType.Mouse;
 	
 	WaitForEndOfFrame wait = new WaitForEndOfFrame();
 

@@ -10,7 +10,7 @@ namespace Valrovel.View
     {
         protected Controller astroController;
 
-        protected bool isMouseActive => MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.MouseAndKeyboard;
+        protected bool isMouseActive => MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse;
         protected Client client => astroController == null ? null : astroController.activeClient;
         protected Agency agency => client == null ? null : client.agency;
 

@@ -208,5 +208,90 @@ namespace Valrovel.View
             // Funding is reviewed last so it sees the new income multiplier.
             AgencyReviewFunding(agency);
         }
+
+        void OnAgencySetAI(NetMessages.AgencySetAI @event){
+            @event.agency.isAI = @event.isAI;
+            @event.agency.aiMilestoneTargetsPathIndex = @event.milestoneTargetsPathIndex;
+        }
+
+        void OnVehicleDesignSave(NetMessages.VehicleDesignSave @event){
+            // A design with the guid of a saved one replaces it; any other guid adds a new design.
+            var index = @event.agency.vehicleDesigns.FindIndex(x => x.guid == @event.vehicleDesign.guid);
+            if (index >= 0)
+                @event.agency.vehicleDesigns[index] = @event.vehicleDesign;
+            else
+                @event.agency.vehicleDesigns.Add(@event.vehicleDesign);
+        }
+
+        void OnVehicleDesignDelete(NetMessages.VehicleDesignDelete @event){
+            @event.agency.vehicleDesigns.RemoveAll(x => x.guid == @event.vehicleDesignGuid);
+        }
+
+        void OnMissionCreate(NetMessages.MissionCreate @event){
+            // Later mission messages find the mission by this guid, so a guid is only added once.
+            if (@event.agency.missions.Exists(m => m.guid == @event.missionGuid))
+                return;
+            @event.agency.missions.Add(new Mission {
+                agency = @event.agency,
+                guid = @event.missionGuid,
+                templateInstance = @event.templateInstance,
+                requestMissionContext = @event.requestMissionContext,
+                requestMissionType = @event.requestMissionType
+            });
+        }
+
+        void OnMissionTaskRestart(NetMessages.MissionTaskRestart @event){
+            // The restart is used up once the player takes it.
+            var mission = @event.agency.missions.Find(m => m.guid == @event.missionGuid);
+            if (mission != null)
+                mission.canRestartTask = false;
+        }
+
+        void OnCreateMissionPath(NetMessages.CreateMissionPath @event){
+            // Live, the launch handler stores the path after sending it; during a replay it sends
+            // none, so the replayed message is stored here. Loading replays the stored ones, which
+            // are already on the list.
+            if (Host.isReplayingHistory && !@event.agency.missionPaths.Contains(@event))
+                @event.agency.missionPaths.Add(@event);
+        }
+
+        void OnDestroyMissionPath(NetMessages.DestroyMissionPath @event){
+            // Live, the finish handler removes the stored path itself after sending this.
+            if (Host.isReplayingHistory)
+                @event.agency.missionPaths.RemoveAll(x => x.missionGUID == @event.missionGUID);
+        }
+
+        void OnGameFinish(NetMessages.GameFinish @event){
+            @event.agency.victorious = true;
+            universe.state = Universe.EState.Finished;
+        }
+
+        void OnCrewAddRecruit(NetMessages.CrewAddRecruit @event){
+            @event.agency.astronautRecruitPool.Add(new CrewMember {
+                guid = @event.guid,
+                type = @event.type,
+                gender = @event.gender,
+                firstName = @event.firstName,
+                lastName = @event.lastName,
+                customName = @event.customName,
+                portraitAssetId = @event.portraitAssetId,
+                birthDate = @event.birthDate,
+                retirementDate = @event.retirementDate,
+                traitId = @event.trait,
+                monthlySalary = @event.monthlySalary,
+                hireCost = @event.hireCost
+            });
+        }
+
+        void OnCrewRemoveRecruit(NetMessages.CrewRemoveRecruit @event){
+            @event.agency.astronautRecruitPool.RemoveAll(x => x.guid == @event.guid);
+        }
+
+        void OnCrewMemberRename(NetMessages.CrewMemberRename @event){
+            // The member may be hired crew or still a recruit; hired crew are checked first.
+            var crew = @event.agency.astronauts.Find(x => x.guid == @event.guid) ?? @event.agency.astronautRecruitPool.Find(x => x.guid == @event.guid);
+            if (crew != null)
+                crew.customName = @event.customName;
+        }
     }
 }

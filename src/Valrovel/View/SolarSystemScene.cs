@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Valrovel;
-using Valrovel.Cinematics;
 using static Valrovel.Data;
 using Valrovel.SolarSystemNav;
-using Valrovel.Slate;
 using Valrovel.Tutorial;
 using Valrovel.Tutorial.Popups;
 using Valrovel.View;
@@ -205,7 +203,7 @@ namespace Valrovel.View
 
 			MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.OnSourceSwitched += (source) =>
 			{
-				if (source == ActiveInputDeviceTracker.SourceType.keyboardMouse || source == ActiveInputDeviceTracker.SourceType.dualshock)
+				if (source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || source == ActiveInputDeviceTracker.SourceType.Controller)
 				{
 					SetNameTagsActive(true);
 				}
@@ -625,7 +623,7 @@ namespace Valrovel.View
 					float axis = actionSet.GetDirection(UIAction.Navigate_Objects).x;
 					// Controller input moves the camera immediately and always selects the body at
 					// the current waypoint instead of ray-casting.
-					pathFollower.ProcessInput(axis, out unitProgress, immediate: true);
+					pathFollower.ProcessInput(axis, out unitProgress, clamp: true);
 
 					TryGetPlanetaryBodyView(currentBody, out SolarSystemPlanetaryBodyView currentBodyView);
 					SetSelectableView(currentBodyView);

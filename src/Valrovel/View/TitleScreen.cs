@@ -72,7 +72,7 @@ namespace Valrovel.View
 		/// <summary>
 		/// True for both keyboard-and-mouse source types, plain and preferred.
 		/// </summary>
-		private bool IsKBAMActive => MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.KBAM || MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.KBAMPreferred;
+		private bool IsKBAMActive => MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.lastSource == ActiveInputDeviceTracker.SourceType.Mouse;
 
 		public override void AstroInitialise(Controller astroController)
 		{

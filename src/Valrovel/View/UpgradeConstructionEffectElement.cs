@@ -67,7 +67,7 @@ namespace Valrovel.View
             descriptionText.variables.Set(
                 "agency", mission.agency.NameLocalised,
                 "value", effect.GetValueString(),
-                "otherAgency", trait.JointAgency?.type ?? Agency.Type.none,
+                "otherAgency", trait.JointAgency?.type ?? Agency.Type.None,
                 "crew", trait.CrewMember != null ? trait.CrewMember.Name : string.Empty);
 
             if (icon)

@@ -538,7 +538,7 @@ namespace Valrovel.View
         {
             // The lock is changed only for keyboard and mouse, or Auto. A gamepad source leaves
             // the current lockState unchanged.
-            if ((source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse) || (source == ActiveInputDeviceTracker.SourceType.Auto))
+            if ((source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse) || (source == ActiveInputDeviceTracker.SourceType.Mouse))
             {
                 // Fullscreen modes use the fullscreen flag and windowed modes use the windowed
                 // flag. Any other mode leaves lockState as it is.

@@ -12,13 +12,7 @@ namespace Valrovel.View
 	using Model.AstronautTraits;
 
 
-	using DurationEvent = MissionGameplaySimulation.DurationEvent;
-	using DynamicEvent = MissionGameplaySimulation.DynamicEvent;
 	using GameplayData = MissionGameplaySimulation.GameplayData;
-	using OtherPlanetEvent = MissionGameplaySimulation.OtherPlanetEvent;
-	using ModuleTaskEvent = MissionGameplaySimulation.ModuleTaskEvent;
-	using GenericPhase = MissionGameplaySimulation.GenericPhase;
-	using PhaseTrigger = MissionGameplaySimulation.PhaseTrigger;
 
 	public partial class Simulation
 	{

@@ -770,7 +770,7 @@ namespace Valrovel.View
 
 			foreach(Agency.Type agencyType in System.Enum.GetValues(typeof(Agency.Type)))
 			{
-				if(agencyType != Agency.Type.Invalid)
+				if(agencyType != Agency.Type.None)
 				{
 					if(!completedAgencies.Contains(agencyType))
 					{

@@ -402,8 +402,8 @@ namespace Valrovel.View {
         if (vehicle.upper.id.Contains(BlueprintId)) {
           fairingType = "Fairing_Blueprint";
         }
-        else if (!string.IsNullOrEmpty(VehicleUtility.FairingSpecialCase(upper, payload: null, missionTemplate))) {
-          fairingType = VehicleUtility.FairingSpecialCase(upper, payload: null, missionTemplate);
+        else if (!string.IsNullOrEmpty(VehicleUtility.FairingSpecialCase(upper, partID: null, missionTemplate))) {
+          fairingType = VehicleUtility.FairingSpecialCase(upper, partID: null, missionTemplate);
         }
         else if (payload != null) {
           fairingType = payload.fairing;

@@ -7,6 +7,8 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
+using UnityEngine.SceneManagement;
+
 namespace UnityEngine
 {
     public class TextAsset : Object
@@ -176,6 +178,7 @@ namespace UnityEngine
                         Serializer.ReadInto(c, cj);
                         Serializer.FillDefaults(c);
                     }
+                SceneFiller.FillPrefab(go);
                 return go;
             }
             if (typeof(Component).IsAssignableFrom(type))
@@ -185,6 +188,7 @@ namespace UnityEngine
                 register(c);
                 Serializer.ReadInto(c, jo);
                 Serializer.FillDefaults(c);
+                SceneFiller.FillPrefab(go);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))

@@ -34,7 +34,7 @@ namespace Valrovel.Tutorial.Objectives
             {
                 foreach (var validator in validators)
                 {
-                    if (!validator.IsValid(agency, simulation))
+                    if (!validator.IsValid(agency, simulation, null))
                         return false;
                 }
             }

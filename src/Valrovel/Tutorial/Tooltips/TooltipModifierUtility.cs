@@ -61,7 +61,7 @@ namespace Valrovel.Tutorial.Tooltips
 						if (TryGetAgency(out var agency)
 						    && TryGetSimulation(out var simulation))
 						{
-							var contractor = simulation.GetAgencyContractor(agency, modifier.Id, null);
+							var contractor = simulation.GetAgencyContractor(agency, modifier.Id, null, null);
 							if (contractor != null)
 							{
 								return contractor.NameLocalised(agency);

@@ -967,9 +967,9 @@ public class TutorialTooltipContent : MonoBehaviour
             case Model.MilestoneChallenge.MilestoneChallenge.RewardType.Funds:
                 vars.Add("value", Data.instance.FormatCost(milestoneChallenge.FundsReward, false, true));
                 break;
-            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.ScienceReducedCost:
-            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.ScienceAmount:
-            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.ScienceReducedCostPlusScienceAmount:
+            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.VehicleResearch:
+            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.BaseResearch:
+            case Model.MilestoneChallenge.MilestoneChallenge.RewardType.MissionResearch:
                 // "N0" uses the current culture's grouping and rounds to a whole number.
                 vars.Add("value", (milestoneChallenge.ScienceCostReduction * 100f).ToString("N0"));
                 vars.Add("months", milestoneChallenge.ScienceReward.ToString());
@@ -1161,7 +1161,7 @@ public class TutorialTooltipContent : MonoBehaviour
             // shows as not completed.
             bool isCompleted = context.research != null && sim.HasAgencyCompletedResearch(context.agency, context.research.id);
 
-            (Sprite, string) categoryDetails = context.GetCategoryLoc();
+            var categoryDetails = context.GetCategoryLoc();
 
             var categoryElement = statSliders.Reuse();
             categoryElement.Set(

@@ -23,12 +23,12 @@ namespace Valrovel.Tutorial.Tooltips
 			}
 			float value = mission.requestMissionType.GetValue(true, out var valueType);
 			// Multipliers are scaled to percent before rounding, so 0.25 shows as 25.
-			if (valueType == MissionTemplate.RequestMissionType.EValueType.Multiplier)
+			if (valueType == MissionTemplate.RequestMissionType.EValueType.Percentage)
 			{
 				value *= 100f;
 			}
 			float value2 = mission.requestMissionType.GetValue(false, out var valueType2);
-			if (valueType2 == MissionTemplate.RequestMissionType.EValueType.Multiplier)
+			if (valueType2 == MissionTemplate.RequestMissionType.EValueType.Percentage)
 			{
 				value2 *= 100f;
 			}

@@ -71,11 +71,11 @@ namespace Valrovel.Tutorial.Tooltips
 			Installation.Data data = context.installation.data;
 			if (data.science > 0)
 			{
-				rewardPooler.Reuse().SetReward(data.science, ERewardType.Science);
+				rewardPooler.Reuse().SetReward(data.science, ERewardType.Science, null);
 			}
 			if (data.support > 0)
 			{
-				rewardPooler.Reuse().SetReward(data.support, ERewardType.PR);
+				rewardPooler.Reuse().SetReward(data.support, ERewardType.PR, null);
 			}
 			// Lifetime shown as a count, such as x12.
 			monthsText.text = $"x{data.lifetime}";

@@ -198,7 +198,7 @@ namespace Valrovel.Tutorial.Tooltips
                 var ratingIncrease = vehiclePart.ratingIncrease / 100f;
                 // Only rocket parts pass true for the last build-time argument.
                 var buildTime = sim.GetAgencyPartBuildTime(agency, vehiclePart, null, vehiclePart.type == Data.VehiclePart.Type.Rocket);
-                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart);
+                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart, null, null);
                 
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Size"), localisation.Localise($"Module_Size_{vehiclePart.size}"));
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(capacity));
@@ -329,7 +329,7 @@ namespace Valrovel.Tutorial.Tooltips
             {
                 var capacity = vehiclePart.capacity;
                 var buildTime = sim.GetAgencyPartBuildTime(agency, vehiclePart, null, vehiclePart.type == Data.VehiclePart.Type.Rocket);
-                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart);
+                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart, null, null);
                 
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(capacity));
                 // A supplementary part shows its own reliability as a bonus with a plus sign
@@ -354,7 +354,7 @@ namespace Valrovel.Tutorial.Tooltips
                 var reliability = sim.GetAgencyPartBaseReliability(agency, vehiclePart) / 100f;
                 var ratingIncrease = vehiclePart.ratingIncrease / 100f;
                 var buildTime = sim.GetAgencyPartBuildTime(agency, vehiclePart, null, vehiclePart.type == Data.VehiclePart.Type.Rocket);
-                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart);
+                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart, null, null);
                 
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(capacity));
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Reliability"), string.Format("<sprite name=LaunchReliability> {0:0%}", reliability));
@@ -386,7 +386,7 @@ namespace Valrovel.Tutorial.Tooltips
                 var reliability = sim.GetAgencyPartBaseReliability(agency, vehiclePart) / 100f;
                 var ratingIncrease = vehiclePart.ratingIncrease / 100f;
                 var buildTime = sim.GetAgencyPartBuildTime(agency, vehiclePart, null, vehiclePart.type == Data.VehiclePart.Type.Rocket);
-                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart);
+                var buildCost = sim.GetAgencyPartBuildCost(agency, vehiclePart, null, null);
                 
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Size"), localisation.Localise($"Module_Size_{vehiclePart.size}"));
                 statItemPooler.Reuse().Set(localisation.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(capacity));

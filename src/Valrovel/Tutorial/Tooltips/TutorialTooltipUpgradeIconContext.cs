@@ -27,7 +27,7 @@ namespace Valrovel.Tutorial.Tooltips
             
             // Effects that refer to another agency take that agency's variant of the sprite;
             // player effects use the upgrade's own sprite.
-            return upgrade.effect.otherAgency != Agency.Type.player ? 
+            return upgrade.effect.otherAgency != Agency.Type.None ? 
                 ViewData.GetVehicleUpgradeSprite(upgrade.id, upgrade.effect.otherAgency) : 
                 ViewData.GetVehicleUpgradeSprite(upgrade);
         }

@@ -19,7 +19,7 @@ namespace Valrovel.Tutorial.Tooltips
 			List<object> list = new List<object>();
 			foreach (MissionResourceModifier.Modifier item in modifier.modifiers)
 			{
-				if (item.type != MissionResourceModifier.Modifier.EType.Invalid && item.type != MissionResourceModifier.Modifier.EType.Output)
+				if (item.type != MissionResourceModifier.Modifier.EType.None && item.type != MissionResourceModifier.Modifier.EType.Output)
 				{
 					list.Add(item.type.ToString().ToLowerInvariant() + "_value");
 					list.Add(item.amount);

@@ -57,7 +57,7 @@ namespace Valrovel.View.Cinematics
 				if (buildingObject != null && agency != null)
 				{
 					// Uses the Complete state when the building is finished, otherwise Built.
-					buildingObject.SetState(b.IsComplete ? BuildingObject.EState.Complete : BuildingObject.EState.Built);
+					buildingObject.SetState(b.IsComplete ? BuildingObject.EState.Complete : BuildingObject.EState.UnderConstruction);
 					buildingObject.gameObject.SetActive(true);
 					ViewData.ApplySwatchToBuilding(buildingObject, agency);
 				}

@@ -189,7 +189,7 @@ namespace Valrovel.View.Cinematics
             templateInstance.isRequestMission =   data.requestMissionType != Data.MissionTemplate.RequestMissionType.EType.None;
 
             // A joint mission is only set up when the friendly agency differs from Default.
-            if (data.friendlyAgencyType!=Agency.Type.Default)
+            if (data.friendlyAgencyType!=Agency.Type.None)
             {
                 templateInstance.jointMission = new Data.MissionTemplate.JointMission
                 {

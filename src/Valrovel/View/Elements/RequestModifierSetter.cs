@@ -33,10 +33,10 @@ namespace Valrovel.View.Elements
 
             float positive = requestMissionType.GetValue(true, out var positiveValueType);
             // Percent values are stored as fractions and shown as whole numbers, so 0.2 gives 20.
-            if (positiveValueType == MissionTemplate.RequestMissionType.EValueType.Percent) positive *= 100;
+            if (positiveValueType == MissionTemplate.RequestMissionType.EValueType.Percentage) positive *= 100;
 
             float negative = requestMissionType.GetValue(false, out var negativeValueType);
-            if (negativeValueType == MissionTemplate.RequestMissionType.EValueType.Percent) negative *= 100;
+            if (negativeValueType == MissionTemplate.RequestMissionType.EValueType.Percentage) negative *= 100;
 
             // Signs are dropped because the localised text states the direction itself.
             requestVariationVariables.Set("positiveValue", MathUtility.RoundToInt(Mathf.Abs(positive)), "negativeValue", MathUtility.RoundToInt(Mathf.Abs(negative)));

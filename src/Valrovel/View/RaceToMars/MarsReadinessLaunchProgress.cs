@@ -83,12 +83,12 @@ namespace Valrovel.View.RaceToMars
                     SetIconColour(true);
                     icon.sprite = placeholderIcon;
                     break;
-                case MissionTraining.EType.T200degK:
-                case MissionTraining.EType.T260degK:
-                case MissionTraining.EType.TRadiation:
-                case MissionTraining.EType.TLifeSupport:
-                case MissionTraining.EType.ZeroG:
-                case MissionTraining.EType.T300degK:
+                case MissionTraining.EType.Science:
+                case MissionTraining.EType.Support:
+                case MissionTraining.EType.Funds:
+                case MissionTraining.EType.Diplomacy:
+                case MissionTraining.EType.PayloadReliability:
+                case MissionTraining.EType.LaunchReliability:
                     SetIconColour(false);
                     icon.sprite = ViewData.GetMissionTrainingSprite(type);
                     break;

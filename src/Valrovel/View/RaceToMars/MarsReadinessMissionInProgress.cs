@@ -54,7 +54,7 @@ namespace Valrovel.View.RaceToMars
         public void Initialise(MarsReadinessScreen screen)
         {
             // The screen is captured here, so Initialise must run before the button is clicked.
-            activeMissionButton.onClick.AddListener(() => screen.EnterActiveMissions());
+            activeMissionButton.onClick.AddListener(() => screen.EnterActiveMissions(null));
         }
 
         public void Set(MarsReadinessState state)
@@ -97,10 +97,10 @@ namespace Valrovel.View.RaceToMars
             Agency.Type otherAgencyType = state.ActiveMission.templateInstance.jointMission.friendlyAgency.type;
 
             bool validPlayerFlag = ViewData.TryGetAgencyTypeSprite(playerAgencyType, sovietUnionFallen,
-                out Sprite playerFlagSprite, isInFlyFromEarth: false, squareLetterbox: false);
+                out Sprite playerFlagSprite);
 
             bool validOtherFlag = ViewData.TryGetAgencyTypeSprite(otherAgencyType, sovietUnionFallen,
-                out Sprite otherAgencyFlagSprite, isInFlyFromEarth: false, squareLetterbox: false);
+                out Sprite otherAgencyFlagSprite);
 
             playerFlag.sprite = playerFlagSprite;
             // Hides the image when no sprite can be found, instead of showing a missing sprite.

@@ -44,7 +44,7 @@ namespace Valrovel.View.RaceToMars
         public void Initialise(MarsReadinessScreen screen)
         {
             // Missions
-            missionReqPooler = new SimplePooler<MarsReadinessRequirement>(missionReq, missionReqParent, initialCount:2, onGet: i =>
+            missionReqPooler = new SimplePooler<MarsReadinessRequirement>(missionReq, missionReqParent, preAllocate:2, initialise: i =>
             {
                 i.Initialise(screen);
             });

@@ -95,7 +95,7 @@ namespace Valrovel.View.RaceToMars
 
 		private void SetAgencySprite(Agency rival)
         {
-			if (rival.TryGetSprite(out var sprite, alwaysGeneric: false, buttonsprite: true))
+			if (rival.TryGetSprite(out var sprite, getFlag: false, small: true))
             {
 				rivalIcon.sprite  = sprite;
 				rivalIcon.enabled = true;

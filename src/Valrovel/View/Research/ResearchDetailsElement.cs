@@ -249,7 +249,7 @@ namespace Valrovel.View.Research
                 float reliabilityIncrease = template.ratingIncrease / 100f;
                 // The last argument tells the build-time call whether the part is a rocket.
                 int buildTime = state.Simulation.GetAgencyPartBuildTime(state.Agency, template, null, template.type == Data.VehiclePart.Type.Rocket);
-                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template);
+                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template, null, null);
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Size"), loc.Localise("Module_Size_" + template.size));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(size));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Reliability"), string.Format("<sprite name=Reliability> {0:0%}", reliability));
@@ -294,13 +294,13 @@ namespace Valrovel.View.Research
             researchDesc.variables.Set("value", buildingEffectStrength);
 
             // Stats.
-            int buildCost = state.Simulation.GetAgencyBuildingCost(state.Agency, template, checkUpgrades: false);
+            int buildCost = state.Simulation.GetAgencyBuildingCost(state.Agency, template, isRebuild: false);
             int buildUpkeep = state.Simulation.GetAgencyBuildingUpkeepCost(state.Agency, template);
             int buildTime = state.Simulation.GetAgencyBuildingBuildTime(state.Agency, template);
 
             statPooler.Get().Set(loc.Localise("ResearchTree_Stat_BuildingCost"), data.FormatCost(buildCost));
             statPooler.Get().Set(loc.Localise("ResearchTree_Stat_BuildingUpkeep"), data.FormatCost(buildUpkeep));
-            statPooler.Get().Set(loc.Localise("ResearchTree_Stat_BuildingConstruction"), data.FormatTurnDuration(buildTime, use_exact: false));
+            statPooler.Get().Set(loc.Localise("ResearchTree_Stat_BuildingConstruction"), data.FormatTurnDuration(buildTime, useYears: false));
 
             // Description.
             researchEmphasisDesc.Set("desc", loc.Localise("Description_" + Current.id, new Dictionary<string, string> { { "value", buildingEffectStrength.ToString() } }));
@@ -357,7 +357,7 @@ namespace Valrovel.View.Research
                 statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_CrewCapacity"), string.Format("<sprite name=Crew> {0}", crewCap));
                 statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_Power"), string.Format("<sprite name=Power> {0}", powerCap));
                 statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_Weight"), data.FormatWeight(template.weight));
-                statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_BuildTime"), Data.instance.FormatTurnDuration(buildTime, use_exact: false));
+                statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_BuildTime"), Data.instance.FormatTurnDuration(buildTime, useYears: false));
                 statPooler.Get().Set(loc.Localise("Payload_Stat_Mission_Cost"), data.FormatCost(buildCost));
             }
         }
@@ -374,7 +374,7 @@ namespace Valrovel.View.Research
                 float reliability = state.Simulation.GetAgencyPartBaseReliability(state.Agency, template) / 100f;
                 float reliabilityIncrease = template.ratingIncrease / 100f;
                 int buildTime = state.Simulation.GetAgencyPartBuildTime(state.Agency, template, null, template.type == Data.VehiclePart.Type.Rocket);
-                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template);
+                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template, null, null);
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(size));
                 // This bonus comes from the template's own reliability and is not adjusted per
                 // agency like the base reliability in the other setups. A value of 5 becomes 0.05
@@ -397,7 +397,7 @@ namespace Valrovel.View.Research
                 float reliability = state.Simulation.GetAgencyPartBaseReliability(state.Agency, template) / 100f;
                 float reliabilityIncrease = template.ratingIncrease / 100f;
                 int buildTime = state.Simulation.GetAgencyPartBuildTime(state.Agency, template, null, template.type == Data.VehiclePart.Type.Rocket);
-                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template);
+                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template, null, null);
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(size));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Reliability"), string.Format("<sprite name=Reliability> {0:0%}", reliability));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_RatingIncrease"), string.Format("<sprite name=Reliability> +{0:0%}", reliabilityIncrease));
@@ -428,7 +428,7 @@ namespace Valrovel.View.Research
                 float reliability = state.Simulation.GetAgencyPartBaseReliability(state.Agency, template) / 100f;
                 float reliabilityIncrease = template.ratingIncrease / 100f;
                 int buildTime = state.Simulation.GetAgencyPartBuildTime(state.Agency, template, null, template.type == Data.VehiclePart.Type.Rocket);
-                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template);
+                int buildCost = state.Simulation.GetAgencyPartBuildCost(state.Agency, template, null, null);
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Size"), loc.Localise("Module_Size_" + template.size));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Capacity"), data.FormatWeight(size));
                 statPooler.Get().Set(loc.Localise("Vehicle_Select_Part_Effect_Reliability"), string.Format("<sprite name=Reliability> {0:0%}", reliability));

@@ -18,6 +18,14 @@ namespace Valrovel.View
 
         private readonly Dictionary<string, List<Binding>> bindings = new Dictionary<string, List<Binding>>();
 
+        /// <summary>
+        /// An action is known by its UIAction name; a number is taken as the UIAction of that value.
+        /// </summary>
+        private static string Key(object action)
+        {
+            return action is int value ? UIActionSet.CachedToString((UIAction)value) : UIActionSet.CachedToString(action);
+        }
+
         public void SetAction(object action, Action callback)
         {
             SetAction(action, callback, (int)UIActionSet.EInput.Down);
@@ -28,7 +36,7 @@ namespace Valrovel.View
         /// </summary>
         public void SetAction(object action, Action callback, int input, params int[] modes)
         {
-            string key = UIActionSet.CachedToString(action);
+            string key = Key(action);
             if (!bindings.TryGetValue(key, out List<Binding> list))
             {
                 list = new List<Binding>();
@@ -41,7 +49,7 @@ namespace Valrovel.View
 
         public void ClearAction(object action)
         {
-            bindings.Remove(UIActionSet.CachedToString(action));
+            bindings.Remove(Key(action));
         }
 
         public void ClearActions()
@@ -51,7 +59,7 @@ namespace Valrovel.View
 
         public bool HasAction(object action)
         {
-            return bindings.ContainsKey(UIActionSet.CachedToString(action));
+            return bindings.ContainsKey(Key(action));
         }
 
         /// <summary>
@@ -59,7 +67,7 @@ namespace Valrovel.View
         /// </summary>
         public bool OnActionTriggered(object action, int mode, UIActionSet.ETriggerType triggerType)
         {
-            if (action == null || !bindings.TryGetValue(UIActionSet.CachedToString(action), out List<Binding> list))
+            if (action == null || !bindings.TryGetValue(Key(action), out List<Binding> list))
             {
                 return false;
             }

@@ -20,7 +20,7 @@ namespace Valrovel.View
             HoverDisable
         }
 
-        [SerializeField] protected GameObject root;
+        [SerializeField] public GameObject root;
         [SerializeField] protected Canvas canvas;
         [SerializeField] protected Animator animator;
 
@@ -99,42 +99,42 @@ namespace Valrovel.View
             controller.SetViewState(state);
         }
 
-        public void SetMode<T>(T mode) where T : Enum
+        public void SetMode<T>(T mode) where T : struct, IConvertible
         {
-            this.mode = Convert.ToInt32(mode);
+            this.mode = mode.ToInt32(null);
             OnModeSet(this.mode);
         }
 
-        public T GetMode<T>() where T : Enum
+        public T GetMode<T>() where T : struct, IConvertible
         {
-            return (T)Enum.ToObject(typeof(T), mode);
+            return typeof(T).IsEnum ? (T)Enum.ToObject(typeof(T), mode) : (T)Convert.ChangeType(mode, typeof(T));
         }
 
         protected virtual void OnModeSet(int mode)
         {
         }
 
-        protected void SetAction(UIAction action, Action callback)
+        public void SetAction(object action, Action callback)
         {
             input.SetAction(action, callback, (int)UIActionSet.EInput.Down);
         }
 
-        protected void SetAction(UIAction action, Action callback, UIActionSet.EInput inputType)
+        public void SetAction(object action, Action callback, UIActionSet.EInput inputType)
         {
             input.SetAction(action, callback, (int)inputType);
         }
 
-        protected void SetAction<T>(UIAction action, Action callback, params T[] modes) where T : Enum
+        public void SetAction<T>(object action, Action callback, params T[] modes) where T : struct, IConvertible
         {
-            input.SetAction(action, callback, (int)UIActionSet.EInput.Down, modes.Select(m => Convert.ToInt32(m)).ToArray());
+            input.SetAction(action, callback, (int)UIActionSet.EInput.Down, modes.Select(m => m.ToInt32(null)).ToArray());
         }
 
-        protected void SetAction<T>(UIAction action, Action callback, UIActionSet.EInput inputType, params T[] modes) where T : Enum
+        public void SetAction<T>(object action, Action callback, UIActionSet.EInput inputType, params T[] modes) where T : struct, IConvertible
         {
-            input.SetAction(action, callback, (int)inputType, modes.Select(m => Convert.ToInt32(m)).ToArray());
+            input.SetAction(action, callback, (int)inputType, modes.Select(m => m.ToInt32(null)).ToArray());
         }
 
-        protected void ClearAction(UIAction action)
+        public void ClearAction(object action)
         {
             input.ClearAction(action);
         }
@@ -147,7 +147,7 @@ namespace Valrovel.View
             return state == State.Active && input.OnActionTriggered(action, mode, triggerType);
         }
 
-        protected Vector2 GetDirection(UIAction action)
+        public Vector2 GetDirection(UIAction action)
         {
             return controller != null && controller.actionSet != null ? controller.actionSet.GetDirection(action) : Vector2.zero;
         }

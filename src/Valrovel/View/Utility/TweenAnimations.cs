@@ -170,7 +170,7 @@ namespace Valrovel.View.Utility
         /// <param name="fade">The fade value to end at.</param>
         /// <param name="time">The time the animation should take.</param>
         /// <returns>Tween sequence containing the animations.</returns>
-        public static Sequence ScaleAndFade(this TweenGroupFadeScale group, float scale, float fade, float time)
+        public static Sequence ScaleAndFade(this TweenGroupFadeScale group, float scale = 1F, float fade = 1F, float time = Average)
         {
             // The start values are always applied first, so calling this twice restarts from
             // startAlpha and startScale rather than from the current values.
@@ -216,7 +216,7 @@ namespace Valrovel.View.Utility
         /// <param name="time">The time the animation should take.</param>
         /// <param name="setDefault">True to initially set the values of the group before animating.</param>
         /// <returns>Tween sequence containing the animations.</returns>
-        public static Sequence MoveAndFade(this TweenGroupFadeMove group, Vector2 pos, float fade, float time, bool setDefault = true)
+        public static Sequence MoveAndFade(this TweenGroupFadeMove group, Vector2 pos, float fade = 1F, float time = Average, bool setDefault = true)
         {
             // Passing false animates from the current values, which lets a move continue without
             // jumping back to the start.

@@ -87,7 +87,7 @@ namespace Valrovel.View.VehicleDesigner
           instance.Setup(
             part,
             checklist.ValidWithSupplementary(part),
-            onPress: supp =>
+            callback: supp =>
             {
               // Name, level and locked message follow the pressed part; info is captured from this
               // call.
@@ -96,7 +96,7 @@ namespace Valrovel.View.VehicleDesigner
               info.SelectSupplementary(supp);
               lockedMessage.SetActive(instance.IsLocked);
             },
-            onLocked: info.ConfirmPart
+            onDouble: info.ConfirmPart
           );
 
           instance.SetSelected(state.TempVehicle.supplementary);

@@ -346,7 +346,7 @@ namespace Valrovel.View.VehicleDesigner
             if (state.UnlockedContractors && !state.IsSoundingRocket)
             {
                 Data.Contractor contractor = state.GetContractor();
-                contractorButton.SetTextDirect(contractor.NameLocalised(state.Agency));
+                contractorButton.SetTextDirect(contractor.NameLocalised(state.Agency), null);
                 contractorButton.SetLocked(Mode == EMode.Designer_Locked);
                 // Only the contractor warning depends on the locked mode, which is passed through
                 // to it.
@@ -362,7 +362,7 @@ namespace Valrovel.View.VehicleDesigner
                 contractorButton.gameObject.SetActive(false);
             }
 
-            nameButton.SetTextDirect(vehicle.Name);
+            nameButton.SetTextDirect(vehicle.Name, null);
             nameButton.SetLocked(Mode == EMode.Designer_Locked);
 
             if (Mode == EMode.Designer_Locked)
@@ -426,7 +426,7 @@ namespace Valrovel.View.VehicleDesigner
                 {
                     // The booster branch localises the no-part text here, while the upper branch
                     // below passes the key to SetText.
-                    button.SetTextDirect(ScriptableObjectSingleton<Localisation>.instance.Localise(NoPartName));
+                    button.SetTextDirect(ScriptableObjectSingleton<Localisation>.instance.Localise(NoPartName), null);
                     return;
                 }
 
@@ -448,7 +448,7 @@ namespace Valrovel.View.VehicleDesigner
                 Data.VehiclePart part = (vehicle.isTemplate ? vehicle.booster : vehicle.upper);
                 if (part == null || part.id == EmptyId)
                 {
-                    button.SetText(NoPartName);
+                    button.SetText(NoPartName, null);
                     return;
                 }
 
@@ -474,7 +474,7 @@ namespace Valrovel.View.VehicleDesigner
                 VehicleDesignerButtonBase button = buttons[i];
                 if (button.gameObject.activeSelf)
                 {
-                    button.SetBackgroundSprites(index == 0 ? VehicleDesignerButtonBase.ButtonPosition.Top : VehicleDesignerButtonBase.ButtonPosition.Mid);
+                    button.SetBackgroundSprites(index == 0 ? VehicleDesignerButtonBase.ButtonPosition.First : VehicleDesignerButtonBase.ButtonPosition.Middle);
                     button.SetBackgroundColor(index % 2 == 0 ? firstColor : secondColor);
                     index++;
                     lastActive = button;
@@ -485,7 +485,7 @@ namespace Valrovel.View.VehicleDesigner
             {
                 // Here index holds the number of active buttons, so a value of 1 means the last
                 // active button is also the only one.
-                lastActive.SetBackgroundSprites(index == 1 ? VehicleDesignerButtonBase.ButtonPosition.Last : VehicleDesignerButtonBase.ButtonPosition.Bottom);
+                lastActive.SetBackgroundSprites(index == 1 ? VehicleDesignerButtonBase.ButtonPosition.Single : VehicleDesignerButtonBase.ButtonPosition.Last);
             }
         }
 

@@ -91,7 +91,7 @@ namespace Valrovel.View.VehicleDesigner
 
 				iconCritical.gameObject.SetActive(false);
 
-				SetMaterialOnSelectionGraphics(defaultMaterial: true);
+				SetMaterialOnSelectionGraphics(useStencilMaterial: false);
 			}
 			else
 			{
@@ -101,7 +101,7 @@ namespace Valrovel.View.VehicleDesigner
 				iconCritical.gameObject.SetActive(true);
 
 
-				SetMaterialOnSelectionGraphics(defaultMaterial: false);
+				SetMaterialOnSelectionGraphics(useStencilMaterial: true);
 			}
 		}
 

@@ -205,7 +205,7 @@ namespace Valrovel.View.Elements.MissionGameplay
                     QueuedAction queuedAction = new QueuedAction { queueIndex = i, action = actionHistory[i] };
                     if (actionHistory[i].name == "Power_Generation")
                     {
-                        if (mode == MissionGameplayScreen.Mode.ActionPrep)
+                        if (mode == MissionGameplayScreen.Mode.ActionSelect)
                         {
                             // Recharges are kept in the list only while preparing. In resolution
                             // they add to the counter but take no queue slot.
@@ -242,7 +242,7 @@ namespace Valrovel.View.Elements.MissionGameplay
                 }
             }
 
-            if (mode == MissionGameplayScreen.Mode.ActionPrep)
+            if (mode == MissionGameplayScreen.Mode.ActionSelect)
             {
                 // Free slots are numbered from the first index after the real actions. Example: 2
                 // real actions put free slots at 2, 3 and so on, and any recharge slots follow
@@ -507,7 +507,7 @@ namespace Valrovel.View.Elements.MissionGameplay
 
         private void RefreshUnusedActions(int queued)
         {
-            if (screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionPrep)
+            if (screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionSelect)
             {
                 // While preparing, the number of free slots is reset to the full action count for
                 // the turn.
@@ -517,7 +517,7 @@ namespace Valrovel.View.Elements.MissionGameplay
             List<QueuedAction> unusedActions = new List<QueuedAction>();
             for (int i = 0; i < screen.MissionSim.CurrentUnusedActions; i++)
             {
-                if (screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionPrep
+                if (screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionSelect
                     || screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionResolution && i > 0)
                 {
                     unusedActions.Add(new QueuedAction { queueIndex = i });

@@ -191,7 +191,7 @@ namespace Valrovel.View.Elements.MissionGameplay
 			// even while the other plays.
 			if (Mathf.Approximately(animValue, 0f))
 			{
-				AudioManager.Instance.DOSetExposedParam("_Payload_Heat_Loops_Lowpass_Freq", 3500f); // Default
+				AudioManager.Instance.SetExposedParam("_Payload_Heat_Loops_Lowpass_Freq", 3500f); // Default
 				AudioManager.Instance.Stop(clip, 2f);
 			}
 			else
