@@ -413,7 +413,7 @@ public partial class BinarySerializer : MonoBehaviour
 		// Restored before appliedPercentage so the order matches the writer; if appliedPercentage
 		// is a property over this field, its read overrides this one.
 		s.Get (out ob._appliedPercentage, "@_appliedPercentage");
-		s.Get (out ob.appliedPercentage, "@appliedPercentage");
+		s.Get (out float appliedPercentage, "@appliedPercentage"); ob.appliedPercentage = appliedPercentage;
 		return ob;
 	}
 

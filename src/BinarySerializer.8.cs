@@ -14,7 +14,6 @@ using Valrovel.Model;
 using static Valrovel.View.NetMessages;
 using static Valrovel.Data.Payload;
 using Valrovel.TechTrees.Runtime;
-using SerializationOrder = Valrovel.Serialization.SerializationOrder;
 using Valrovel.Model.ConstructionTraits;
 using Valrovel.Model.Modifiers;
 using static Valrovel.View.MissionGameplaySimulation;

@@ -460,7 +460,12 @@ namespace Valrovel
 
                     EfficiencyTest,
                     Lucrative,
-                    MarsTechTest
+                    MarsTechTest,
+
+                    None,
+                    JointCrew,
+                    JointPayload,
+                    JointVehicle
                 };
 
                 public enum EValueType { Percentage, Turn, Action };

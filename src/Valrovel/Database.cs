@@ -312,7 +312,7 @@ namespace Valrovel
             public PayloadPowerThresholdGroup marsMissionPowerCapacity;
 
             [HeaderAttribute("Payload Variants")]
-            public PayloadVariation.PayloadVariant[] variants;
+            public Model.PayloadVariation.PayloadVariant[] variants;
             
             [JsonIgnore]
             public int VariantIndex
@@ -336,7 +336,7 @@ namespace Valrovel
                                 i => i == m.id)).ToArray();
                     }
 
-                    PayloadVariation.PayloadVariant variant;
+                    Model.PayloadVariation.PayloadVariant variant;
 
                     // A variant that replaces modules works on a copy: base modules matching its
                     // predicate are removed and the variant's modules appended, so the cached
@@ -391,7 +391,7 @@ namespace Valrovel
             /// Returns false both when there are no variants and when variantIndex is out of range,
             /// including the default -1, in which case the base stats apply.
             /// </summary>
-            public bool TryGetVariant(out PayloadVariation.PayloadVariant variant)
+            public bool TryGetVariant(out Model.PayloadVariation.PayloadVariant variant)
             {
                 variant = null;
 
@@ -410,7 +410,7 @@ namespace Valrovel
                 return false;
             }
 
-            public bool TryGetVariant(int index, out PayloadVariation.PayloadVariant variant)
+            public bool TryGetVariant(int index, out Model.PayloadVariation.PayloadVariant variant)
             {
                 variant = null;
 
@@ -430,7 +430,7 @@ namespace Valrovel
             }
 
             [JsonIgnore]
-            public PayloadVariation.IPayloadVariation SelectedVaration
+            public Model.PayloadVariation.IPayloadVariation SelectedVaration
             {
                 get
                 {
@@ -438,7 +438,7 @@ namespace Valrovel
                     // null.
                     if(variants == null || VariantIndex < 0)
                     {
-                        return new PayloadVariation.PayloadStandard();
+                        return new Model.PayloadVariation.PayloadStandard();
                     }
                     else if(VariantIndex < 0 || VariantIndex >= variants.Length)
                     {
@@ -480,7 +480,7 @@ namespace Valrovel
             {
                 get
                 {
-                    PayloadVariation.PayloadVariant variant;
+                    Model.PayloadVariation.PayloadVariant variant;
 
                     if(TryGetVariant(out variant) && variant.UseIfBuildTime())
                     {
@@ -761,7 +761,7 @@ namespace Valrovel
                     }
                 }
 
-                PayloadVariation.PayloadVariant variant;
+                Model.PayloadVariation.PayloadVariant variant;
 
                 if(TryGetVariant(out variant) && variant.UseIfReliability())
                 {
@@ -781,7 +781,7 @@ namespace Valrovel
                     }
                 }
 
-                PayloadVariation.PayloadVariant variant;
+                Model.PayloadVariation.PayloadVariant variant;
 
                 if(TryGetVariant(out variant) && variant.UseIfCrew())
                 {
@@ -806,7 +806,7 @@ namespace Valrovel
                 }
                 else
                 {
-                    PayloadVariation.PayloadVariant variant;
+                    Model.PayloadVariation.PayloadVariant variant;
 
                     if(TryGetVariant(out variant) && variant.UseIfPower())
                     {
@@ -884,7 +884,7 @@ namespace Valrovel
             {
                 get
                 {
-                    PayloadVariation.PayloadVariant variant;
+                    Model.PayloadVariation.PayloadVariant variant;
 
                     // A variant that overrides cost replaces the base cost entirely.
                     if(TryGetVariant(out variant) && variant.UseIfCost())

@@ -128,8 +128,8 @@ namespace Valrovel
         /// without a template.
         /// </summary>
         [JsonIgnore] public int Duration =>template == null? -1: 1 + template.phases.Sum(phase=>phase.turnDelay);
-        [JsonProperty] public bool RequiresAttention { get; set; }
-        [JsonProperty] public int InstallationEndTurn { get; set; }
+        [JsonProperty] public bool RequiresAttention;
+        [JsonProperty] public int InstallationEndTurn;
         [JsonIgnore] public bool isScheduled => initialScheduleTurn > -1;
         [JsonIgnore] public bool isTestLaunch => Payload == null;
         [JsonIgnore] public bool hasBegun => launchResult != null && launchResult.state != LaunchResult.State.Pending;

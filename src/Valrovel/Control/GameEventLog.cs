@@ -33,14 +33,14 @@ namespace Valrovel.Control
             }
 
             [JsonProperty] public Agency Agency { get; set; }
-            [JsonProperty] public EType Type { get; set; }
-            [JsonProperty] public string Id { get; set; }
-            [JsonProperty] public int Turn { get; set; }
-            [JsonProperty] public string Tag { get; set; }
-            [JsonProperty] public bool Important { get; set; }
-            [JsonProperty] public bool BypassOccurred { get; set; }
-            [JsonProperty] public bool AffectsPlayerMilestoneMission { get; set; }
-            [JsonProperty] public string MissionIdRankLookup { get; set; }
+            [JsonProperty] public EType Type;
+            [JsonProperty] public string Id;
+            [JsonProperty] public int Turn;
+            [JsonProperty] public string Tag;
+            [JsonProperty] public bool Important;
+            [JsonProperty] public bool BypassOccurred;
+            [JsonProperty] public bool AffectsPlayerMilestoneMission;
+            [JsonProperty] public string MissionIdRankLookup;
             [JsonProperty] public object[] Values { get; set; }
             [JsonIgnore] public Sprite Icon { get; set; }
 

@@ -584,6 +584,123 @@ namespace Valrovel.View
         private HashSet<IntVector2> workingRefreshArea = new HashSet<IntVector2>();
 
         /// <summary>
+        /// Redraws the cells queued since the last refresh together with those drawn by it, so a
+        /// cell that lost its highlight is drawn plain again. A hovered or selected building or
+        /// blocker is highlighted, and the building being edited shows whether it can be placed.
+        /// The dividers and icons between touching buildings are then laid out again.
+        /// </summary>
+        public void RefreshCellVisuals()
+        {
+            updateCellVisuals = false;
+
+            workingRefreshArea.Clear();
+            workingRefreshArea.UnionWith(previousRefreshArea);
+            workingRefreshArea.UnionWith(currentRefreshArea);
+
+            var screen = Screen;
+            bool editing = screen != null && screen.Mode == BaseScreen.EMode.BuildingEdit && screen.SelectedBuildingObject;
+
+            foreach (var coordinates in workingRefreshArea)
+            {
+                if (!cellObjectLookup.TryGetValue(coordinates, out var cellObject) || !cellObject)
+                {
+                    continue;
+                }
+
+                var state = BaseCellObject.EState.Default;
+
+                if (editing && screen.SelectedBuildingObject.Cells.Contains(coordinates))
+                {
+                    if (coordinatesToBlockerObjectLookup.ContainsKey(coordinates))
+                    {
+                        state = BaseCellObject.EState.Placement_Invalid_Blocker;
+                    }
+                    else if (buildingObjects.Any(b => b && b != screen.SelectedBuildingObject && b.Cells.Contains(coordinates)) || !IsBuildingValid(screen.SelectedBuildingObject))
+                    {
+                        state = BaseCellObject.EState.Placement_Invalid_Building;
+                    }
+                    else
+                    {
+                        state = BaseCellObject.EState.Placement_Valid;
+                    }
+                }
+                else if (coordinatesToBuildingObjectLookup.TryGetValue(coordinates, out var buildingObject) && buildingObject)
+                {
+                    if (screen != null && (buildingObject == screen.HoveredBuildingObject || buildingObject == screen.SelectedBuildingObject))
+                    {
+                        state = BaseCellObject.EState.Building;
+                    }
+                }
+                else if (coordinatesToBlockerObjectLookup.TryGetValue(coordinates, out var blockerObject) && blockerObject)
+                {
+                    if (screen != null && (blockerObject == screen.HoveredBlockerObject || blockerObject == screen.SelectedBlockerObject))
+                    {
+                        state = BaseCellObject.EState.Blocker;
+                    }
+                }
+
+                cellObject.SetState(state);
+            }
+
+            previousRefreshArea.Clear();
+            previousRefreshArea.UnionWith(currentRefreshArea);
+            currentRefreshArea.Clear();
+
+            // Dividers and icons are rebuilt from the buildings as they now stand.
+            foreach (var divider in cellDividers)
+            {
+                Singleton<Pooler>.instance.Free(divider);
+            }
+
+            cellDividers.Clear();
+            cellDividersLookup.Clear();
+
+            foreach (var icon in adjacencyIcons)
+            {
+                Singleton<Pooler>.instance.Free(icon);
+            }
+
+            adjacencyIcons.Clear();
+
+            for (int i = 0; i < buildingObjects.Count; i++)
+            {
+                for (int j = i + 1; j < buildingObjects.Count; j++)
+                {
+                    if (!buildingObjects[i] || !buildingObjects[j] ||
+                        !Building.TryGetAdjacencyLink(buildingObjects[i].building, buildingObjects[j].building, out var adjacencyLink, true))
+                    {
+                        continue;
+                    }
+
+                    foreach (var cell in adjacencyLink.a.Cells)
+                    {
+                        foreach (var next in cell.adjacent4.Intersect(adjacencyLink.b.Cells))
+                        {
+                            // A divider sits on the edge between the two cells, turned to lie
+                            // along it.
+                            Vector2 edge = ((Vector2)cell + (Vector2)next) * 0.5f;
+
+                            if (cellDividersLookup.ContainsKey(edge))
+                            {
+                                continue;
+                            }
+
+                            var divider = Singleton<Pooler>.instance.Get(cellDividerObjectPrefab, cellDividersContainer);
+                            divider.transform.localPosition = new Vector3(edge.x, 0, edge.y);
+                            divider.transform.localEulerAngles = new Vector3(0, cell.x != next.x ? 90f : 0f, 0);
+                            divider.SetState(GetCellDividerState(adjacencyLink.bonus));
+
+                            cellDividers.Add(divider);
+                            cellDividersLookup[edge] = divider;
+                        }
+                    }
+
+                    RefreshAdjacencyIcon(adjacencyLink);
+                }
+            }
+        }
+
+        /// <summary>
         /// Syncs the visual state with the data: buildings are active only when complete, and
         /// blockers follow IsActive.
         /// </summary>

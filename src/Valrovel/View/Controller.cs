@@ -5,6 +5,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Logger = UnityEngine.Logger;
+using InputManager = InControl.InputManager;
 
 using Ixrevio.Multiplatform;
 using InControl;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Valrovel.Model.BuildingBlueprints;
 using Valrovel.Model.ConstructionTraits;
 using Ixrevio.Multiplatform;
 using DG.Tweening;
@@ -699,7 +698,7 @@ namespace Valrovel.View
                 var mission = agency.missions.Find(x => x.guid == CurrentMission.guid);
                 // If training is under way and not cancelled, changing the crew scraps it, so the
                 // player must confirm first. Cancel keeps the player on this screen.
-                if (mission != null && mission.missionTraining.type != MissionTrainingTypes.EType.Cancel)
+                if (mission != null && mission.missionTraining.type != Data.MissionTraining.EType.None)
                 {
                     var popup = clientViewer.GetPopup<GenericPopupElement>(clientViewer.genericPopupPrefab);
                     popup.Setup("MissionControl_CrewTrainingLaunch_ScrapCrew_Message_Title", "MissionControl_CrewTrainingLaunch_ScrapCrew_Message_Description", false, new GenericPopupElement.Option("MissionControl_CrewTrainingLaunch_Scrap_Message_Cancel", UIAction.Navigate_Cancel), new GenericPopupElement.Option("MissionControl_CrewTrainingLaunch_Scrap_Message_Confirm", UIAction.Navigate_Additional_Action_1, OnConfirm));

@@ -12,12 +12,13 @@ namespace Valrovel.View
 		{
 			switch (effect.Type)
 			{
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Select_Astronaut:
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Astronaut_Training:
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Astronaut_Experience:
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Astronaut_Skill:
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Astronaut_Morale:
-				case Model.ConstructionTraits.ConstructionTraitEffect.EType.Astronaut_Recovery:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewTiersDifferent:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewTiersSame:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewXScience:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewXSupport:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewXLaunchReliability:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewRecuperation:
+				case Model.ConstructionTraits.ConstructionTraitEffect.EType.CrewXPayloadReliability:
 					return base.IsValidConstructionTraitEffect(client, mission, effect);
 				default: return false;
 			}

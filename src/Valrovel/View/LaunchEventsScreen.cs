@@ -371,7 +371,7 @@ namespace Valrovel.View
             
             astroController.clientViewer.EnterEmptyContext();
 
-            if (autoResolveRoll.Result == AutoresolveMission.AutoResolveResult.Failure)
+            if (autoResolveRoll.Result == AutoresolveMission.EResult.Failure)
             {
                 AudioManager.Instance.Play(AudioClipId.Music_MissionFailure);
                 if (phaseTask.cinematicFailureSequence.Length > 0)

@@ -189,7 +189,7 @@ namespace Valrovel.View
                 {
                     sim.EventLog.AddOccurred(new Control.GameEventLog.GameEvent(
                     agency,
-                    Control.GameEventLog.GameEvent.EType.NewAgencyUnlocked,
+                    Control.GameEventLog.GameEvent.EType.Milestone_Challenge,
                     "MilestoneChallenge_Succeeded",
                     sim.universe.turn,
                     "EventLog_MilestoneChallenge_Succeeded",
@@ -499,9 +499,9 @@ namespace Valrovel.View
                     variables.Set("value", Data.instance.FormatCost(milestoneChallenge.FundsReward, false, false));
                     break;
 
-                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.ScienceCostReduction:
-                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.ScienceTimeReduction:
-                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.FundsAndScienceReduction:
+                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.VehicleResearch:
+                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.BaseResearch:
+                case Model.MilestoneChallenge.MilestoneChallenge.RewardType.MissionResearch:
                     // The stored reduction is a fraction, shown as a percentage, e.g. 0.25 becomes
                     // 25.
                     variables.Set("value", milestoneChallenge.ScienceCostReduction * 100f);

@@ -102,23 +102,19 @@ namespace Valrovel.View
         {
             switch(milestoneChallenge.Reward)
             {
-                case Model.RewardType.FinalMilestoneComplete:
+                case Model.RewardType.Funds:
                     variables.Set("value", Data.instance.FormatCost(milestoneChallenge.FundsReward));
                     break;
 
 
-                case Model.RewardType.FirstMilestoneComplete:
-                case Model.RewardType.ResearchCostDiscount:
-                case Model.RewardType.ResearchCostDiscountIfWon:
+                case Model.RewardType.VehicleResearch:
+                case Model.RewardType.BaseResearch:
+                case Model.RewardType.MissionResearch:
                     // The reduction is stored as a fraction; 0.25 shows as 25.
                     variables.Set("value", milestoneChallenge.ScienceCostReduction * 100f); // Convert to percentage
                     variables.Set("months", milestoneChallenge.ScienceReward);
                     break;
 
-
-                // This reward needs no variables.
-                case Model.RewardType.FinalMilestoneCompleteIfWon:
-                    break;
             }
         }
 

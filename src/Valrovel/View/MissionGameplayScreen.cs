@@ -3156,7 +3156,7 @@ namespace Valrovel.View
 			float neutralRange = Mathf.Clamp01(1 - positiveOccurence);
 			float criticalEventChance = Mathf.Clamp01(1 - MissionSim.GetPayloadReliability() / 100f);
 			
-			if (@event == null || @event.eventAttribute == Data.MissionEvent.EAttribute.Neutral)
+			if (@event == null || @event.eventAttribute == Data.MissionEvent.EAttribute.None)
 			{
 				// The target value is picked inside the zone that matches the event already
 				// decided by the simulation, so the roll only visualises the outcome and never

@@ -176,7 +176,7 @@ namespace Valrovel.View
 					// found.
 					foreach (MissionTemplate missionTemplate in client.simulation.gamedata.missionTemplates.OrderBy(x => x.missionOrder))
 					{
-						if (planetaryBody != PlanetaryBody.Null && missionTemplate.planetaryBody != planetaryBody)
+						if (planetaryBody != PlanetaryBody.None && missionTemplate.planetaryBody != planetaryBody)
 							continue;
 						MissionTemplateInstance missionTemplateInstance = new MissionTemplateInstance(missionTemplate);
 						Mission mission = FindOrCreateMission(missionTemplateInstance);
@@ -197,7 +197,7 @@ namespace Valrovel.View
 				case EState.RequestMissions:
 					foreach (RequestMissionData requestMissionData in agency.missionRequests)
 					{
-						if (planetaryBody != PlanetaryBody.Null && requestMissionData.templateInstance.template.planetaryBody != planetaryBody)
+						if (planetaryBody != PlanetaryBody.None && requestMissionData.templateInstance.template.planetaryBody != planetaryBody)
 							continue;
 						// Request missions are looked up with ignoreComplete false, so a completed
 						// request still counts here. SetState uses true for them, so the two
@@ -207,7 +207,7 @@ namespace Valrovel.View
 					}
 					foreach (RequestMissionData requestMissionData2 in agency.jointMissionRequests)
 					{
-						if (planetaryBody != PlanetaryBody.Null && requestMissionData2.templateInstance.template.planetaryBody != planetaryBody)
+						if (planetaryBody != PlanetaryBody.None && requestMissionData2.templateInstance.template.planetaryBody != planetaryBody)
 							continue;
 						if (MissionSelectSidebarToggle.GetState(FindOrCreateMission(requestMissionData2.templateInstance, requestMissionData2.requestMissionContext, requestMissionData2.requestMissionType, ignoreComplete: true)) == MissionSelectSidebarToggle.EState.New)
 							return true;
@@ -241,7 +241,7 @@ namespace Valrovel.View
 				missionGroup3.Setup("MissionControl_Ongoing_Title");
 				foreach (RequestMissionData requestMissionData in agency.missionRequests)
 				{
-					if (planetaryBody == PlanetaryBody.Null || requestMissionData.templateInstance.template.planetaryBody == planetaryBody)
+					if (planetaryBody == PlanetaryBody.None || requestMissionData.templateInstance.template.planetaryBody == planetaryBody)
 					{
 						Mission mission = FindOrCreateMission(requestMissionData.templateInstance, requestMissionData.requestMissionContext, requestMissionData.requestMissionType, ignoreComplete: true);
 						MissionSelectSidebarToggle missionToggle = missionGroup.AddMission(mission);
@@ -250,7 +250,7 @@ namespace Valrovel.View
 				}
 				foreach (RequestMissionData requestMissionData2 in agency.jointMissionRequests)
 				{
-					if (planetaryBody == PlanetaryBody.Null || requestMissionData2.templateInstance.template.planetaryBody == planetaryBody)
+					if (planetaryBody == PlanetaryBody.None || requestMissionData2.templateInstance.template.planetaryBody == planetaryBody)
 					{
 						Mission mission2 = FindOrCreateMission(requestMissionData2.templateInstance, requestMissionData2.requestMissionContext, requestMissionData2.requestMissionType, ignoreComplete: true);
 						MissionSelectSidebarToggle missionToggle2 = missionGroup2.AddMission(mission2);
@@ -279,7 +279,7 @@ namespace Valrovel.View
 				completedMissionGroup.Setup("MissionControl_CompletedMissions_Title");
 				foreach (MissionTemplate missionTemplate2 in client.simulation.gamedata.missionTemplates.OrderBy(x => x.missionOrder))
 				{
-					if (planetaryBody != PlanetaryBody.Null)
+					if (planetaryBody != PlanetaryBody.None)
 					{
 						if (missionTemplate2.planetaryBody != planetaryBody)
 							continue;
@@ -303,7 +303,7 @@ namespace Valrovel.View
 								MissionSelectSidebarToggle lastFinalMissionToggle = finalMissionGroup.AddMission(mission3);
 								missionToggleMapping.Add(new Tuple<Mission, MissionSelectSidebarToggle>(mission3, lastFinalMissionToggle));
 							}
-							MissionTemplateInstance[] finalMilestonesToDisplay = client.simulation.GetAgencyFinalJointMissionTemplates(agency);
+							MissionTemplateInstance[] finalMilestonesToDisplay = client.simulation.GetAgencyFinalJointMissionTemplates(agency).ToArray();
 							foreach (MissionTemplateInstance finalMissionTemplate in finalMilestonesToDisplay)
 							{
 								Mission finalMission = FindOrCreateMission(finalMissionTemplate);

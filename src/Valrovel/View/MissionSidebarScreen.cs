@@ -315,7 +315,7 @@ namespace Valrovel.View
 
             astroController.clientViewer.EnterEmptyContext();
             
-            if (autoResolveRoll.Result == Mission.EResult.Failure)
+            if (autoResolveRoll.Result == AutoresolveMission.EResult.Failure)
             {
                 AudioManager.Instance.Play(AudioClipId.Music_MissionFailure);
                 if (phaseTask.cinematicFailureSequence.Length > 0)

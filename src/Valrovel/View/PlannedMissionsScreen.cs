@@ -129,7 +129,7 @@ namespace Valrovel.View
 			foreach (var m in GetMissions())
 			{
 				// Any incomplete mission that is not Planned goes into the in-progress list.
-				var toggle = m.missionState == Mission.EState.Planned ? missionPlans.Get() : missionsInProgress.Get();
+				var toggle = m.missionState == Mission.EState.Planning ? missionPlans.Get() : missionsInProgress.Get();
 				toggle.SetMission(this, new(m), missionPlanState);
 				missions.Add(m.guid, toggle);
 			}

@@ -269,7 +269,7 @@ namespace Valrovel.View
         {
             TreeState = new ResearchTreeState(agency, astroController.simulation);
 
-            if (TreeState.ActiveResearchTree != TechTree.Type.Undefined)
+            if (TreeState.ActiveResearchTree != TechTree.Type.None)
             {
                 LastViewedTree = TreeState.ActiveResearchTree;
             }
@@ -585,7 +585,7 @@ namespace Valrovel.View
         private void OnTreeSelected(TechTree.Type type)
         {
             // First hide all canvases (without this any newly added nodes will be drawn first)
-            if (LastViewedTree != TechTree.Type.Undefined)
+            if (LastViewedTree != TechTree.Type.None)
             {
                 treeContainer[LastViewedTree].HideCanvases();
             }

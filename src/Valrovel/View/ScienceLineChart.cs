@@ -373,7 +373,7 @@ namespace Valrovel.View
             {
                 dates[i] = nextDate;
                 chartColumns[i].SetLabel(nextDate, i == 0 || nextDate.month == Month.January, i == 0);
-                nextDate = Date.instance.GetDate(nextDate.turn + 1);
+                nextDate = Data.instance.GetDate(nextDate.turn + 1);
             }
 
             return dates;

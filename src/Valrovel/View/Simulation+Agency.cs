@@ -376,7 +376,7 @@ namespace Valrovel.View
 			
 			// The indexer requires every building guid to have an adjacency entry, even an empty
 			// one.
-			List<Data.Building> connectedBuildings = agency.buildingAdjacencies[building.guid];
+			List<Data.Building> connectedBuildings = agency.buildingAdjacencies[building.guid].ToList();
 			for (int j = 0; j < connectedBuildings.Count; j++)
 			{
 				Data.Building connectedBuilding = connectedBuildings[j];
@@ -429,7 +429,7 @@ namespace Valrovel.View
 				if (agency.isAI || ignoreAdjacencyBonuses) continue;
 				// Adjacency bonuses are added even when the building itself is still incomplete,
 				// as long as the neighbour is complete.
-				List<Data.Building> connectedBuildings = agency.buildingAdjacencies[building.guid];
+				List<Data.Building> connectedBuildings = agency.buildingAdjacencies[building.guid].ToList();
 				for (int j = 0; j < connectedBuildings.Count; j++)
 				{
 					Data.Building connectedBuilding = connectedBuildings[j];

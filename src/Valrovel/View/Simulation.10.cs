@@ -7,34 +7,11 @@ using UnityEngine;
 using UnityEngine.Assertions;
 
 using Valrovel;
-using Valrovel.BuildingStatus;
 using static Valrovel.Data;
 using static Valrovel.Data.Event;
-using Valrovel.Events;
-using Valrovel.LaunchEffects;
 using Valrovel.Model.AstronautTraits;
-using Valrovel.Model.PublicOpinions;
-using Valrovel.Model.ScientificFiguresCore;
 using Valrovel.Missions;
 using Valrovel.Model;
-using Valrovel.Model.Addons.Core;
-using Valrovel.Model.Connections;
-using Valrovel.Model.PublicOpinions.Challenges;
-using Valrovel.Spacecraft;
-using Valrovel.StaticData;
-using Valrovel.UI;
-
-using Valrovel.View.Effects;
-using Valrovel.View.Hangar;
-using Valrovel.View.ResultWindows;
-
-using Valrovel.View.Timeflow;
-using Valrovel.View.Timeflow.GraphBuilder;
-using Valrovel.View.Timeflow.GraphComponents;
-
-using Valrovel.View.UI;
-using Valrovel.View.Universe;
-using Valrovel.View.Universe.Mission;
 using Effect = Valrovel.Data.Event.Effect;
 
 namespace Valrovel.View
@@ -102,7 +79,7 @@ namespace Valrovel.View
 
                 case Condition.Type.Milestone_Active:
                     {
-                        return target.missions.Any(arg => arg != null && arg.isMilestone && string.Equals(arg.milestone.id, condition.strArguments[0], StringComparison.CurrentCultureIgnoreCase));
+                        return target.missions.Any(arg => arg != null && !arg.IsRequestMission && string.Equals(arg.template.id, condition.strArguments[0], StringComparison.CurrentCultureIgnoreCase));
                     }
 
                 case Condition.Type.Milestone_Complete:
@@ -127,7 +104,7 @@ namespace Valrovel.View
                 case Condition.Type.AI_Milestone_Complete:
                 {
                     return universe.agencies.
-                        Where(agency => agency.isAIAgency).
+                        Where(agency => agency.isAI).
                         Select(agency => agency.milestoneTurnCompletion).
                             All(milestoneList =>
                                 milestoneList.Keys.Any(id => string.Equals(id, condition.strArguments[0], StringComparison.CurrentCultureIgnoreCase)));
@@ -138,7 +115,7 @@ namespace Valrovel.View
                 case Condition.Type.AI_Milestone_Incomplete:
                 {
                     return !universe.agencies.
-                        Where(agency => agency.isAIAgency).
+                        Where(agency => agency.isAI).
                         Select(agency => agency.milestoneTurnCompletion).
                             All(milestoneList =>
                                 milestoneList.Keys.Any(id => string.Equals(id, condition.strArguments[0], StringComparison.CurrentCultureIgnoreCase)));
@@ -194,28 +171,28 @@ namespace Valrovel.View
                     {
                         // Compares owner names without regard to case by lowering both sides. The
                         // check is for a non-null owner, but the comparison uses ownerName.
-                        return Filter(ref context.buildings, building => building != null && building.owner != null && target.name.ToLowerInvariant() == building.ownerName.ToLowerInvariant());
+                        return Filter(ref context.buildings, building => building != null && target.buildings.Contains(building));
                     }
 
                 case Condition.Type.Filter_Buildings_Unlocked:
                     {
-                        return Filter(ref context.buildings, building => building != null && Building.IsUnlocked(target.simulationEffects, target.buildings, building));
+                        return Filter(ref context.buildings, building => building != null && GetAgencyIsBlueprintUnlocked(target, building.Blueprint));
                     }
 
                 case Condition.Type.Filter_Buildings_ID:
                     {
                         var id = condition.strArguments[0].ToLowerInvariant();
-                        return Filter(ref context.buildings, building => building != null && building.template != null && building.template.data.Id.ToLowerInvariant() == id); 
+                        return Filter(ref context.buildings, building => building != null && building.Blueprint != null && building.Blueprint.id.ToLowerInvariant() == id); 
                     }
 
                 case Condition.Type.Filter_Buildings_Constructing:
                     {
-                        return Filter(ref context.buildings, building => building != null && building.state == BuildingInstance.ConstructionState.Building);
+                        return Filter(ref context.buildings, building => building != null && !building.IsComplete);
                     }
 
                 case Condition.Type.Filter_Buildings_Completed:
                     {
-                        return Filter(ref context.buildings, building => building != null && building.state == BuildingInstance.ConstructionState.Operational);
+                        return Filter(ref context.buildings, building => building != null && building.IsComplete);
                     }
 
                 // Passes only when none of the target's buildings with this id is operational. It
@@ -226,8 +203,8 @@ namespace Valrovel.View
 
                     return target.buildings.All(building => 
                         building == null ||
-                        building.state != BuildingInstance.ConstructionState.Operational ||
-                        building.data.Id.ToLowerInvariant() != id);
+                        !building.IsComplete ||
+                        building.Blueprint.id.ToLowerInvariant() != id);
                 }
 
                 // PickXRandom cases keep a random subset of the given size from whatever earlier
@@ -239,8 +216,7 @@ namespace Valrovel.View
 
                 case Condition.Type.Filter_Crew_Owner:
                     {
-                        var guid = target.guid;
-                        return Filter(ref context.crew, crew => crew != null && crew.owner != null && guid == crew.owner.guid);
+                        return Filter(ref context.crew, crew => crew != null && crew.agency != null && target == crew.agency);
                     }
 
                 case Condition.Type.Filter_Crew_State:
@@ -258,12 +234,12 @@ namespace Valrovel.View
                 case Condition.Type.Filter_Crew_Trait:
                     {
                         var trait = (AstronautTrait.TraitId)condition.intArguments[0];
-                        return Filter(ref context.crew, crew => crew != null && crew.GetTrait(trait) != null);
+                        return Filter(ref context.crew, crew => crew != null && crew.traitId == trait);
                     }
 
                 case Condition.Type.Filter_Crew_Employed:
                 {
-                    return Filter(ref context.crew, crew => crew != null && crew.missionDuties != null && crew.missionDuties.Count > 0);
+                    return Filter(ref context.crew, crew => crew != null && crew.missions != null && crew.missions.Count > 0);
                 }
 
                 // Every mission duty of the crew member must be a known, unplanned, non-milestone
@@ -277,24 +253,24 @@ namespace Valrovel.View
                     return Filter(ref context.crew, crew =>
                     {
                         if (crew == null ||
-                            crew.missionDuties == null ||
-                            crew.missionDuties.Count == 0)
+                            crew.missions == null ||
+                            crew.missions.Count == 0)
                         {
                             return false;
                         }
 
-                        for (int j = 0; j < crew.missionDuties.Count; j++)
+                        for (int j = 0; j < crew.missions.Count; j++)
                         {
-                            var mission = target.GetMissionWithID(crew.missionDuties[j]);
+                            var mission = target.missions.Find(m => m == crew.missions[j]);
                             if (mission == null ||
-                                mission.isMilestone ||
-                                mission.isPlannedMission)
+                                !mission.IsRequestMission ||
+                                !mission.isScheduled)
                             {
                                 return false;
                             }
 
-                            if (universe.turn - mission.scheduledForTurn < min ||
-                                universe.turn - mission.scheduledForTurn > max)
+                            if (universe.turn - mission.initialScheduleTurn < min ||
+                                universe.turn - mission.initialScheduleTurn > max)
                             {
                                 return false;
                             }
@@ -314,24 +290,24 @@ namespace Valrovel.View
                     return Filter(ref context.crew, crew =>
                     {
                         if (crew == null ||
-                            crew.missionDuties == null ||
-                            crew.missionDuties.Count == 0)
+                            crew.missions == null ||
+                            crew.missions.Count == 0)
                         {
                             return false;
                         }
 
-                        for (int j = 0; j < crew.missionDuties.Count; j++)
+                        for (int j = 0; j < crew.missions.Count; j++)
                         {
-                            var mission = target.GetMissionWithID(crew.missionDuties[j]);
+                            var mission = target.missions.Find(m => m == crew.missions[j]);
                             if (mission == null ||
-                                mission.isMilestone ||
-                                mission.isPlannedMission)
+                                !mission.IsRequestMission ||
+                                !mission.isScheduled)
                             {
                                 return false;
                             }
 
-                            if (universe.turn - mission.landedOnMoonturn < min ||
-                                universe.turn - mission.landedOnMoonturn > max)
+                            if (universe.turn - mission.completionTurn < min ||
+                                universe.turn - mission.completionTurn > max)
                             {
                                 return false;
                             }
@@ -348,7 +324,7 @@ namespace Valrovel.View
 
                 case Condition.Type.Mission_MultiTurnMissionActive:
                     {
-                        return target.missions.Any(mission => mission != null && mission.isMilestone && !mission.IsFinished);
+                        return target.missions.Any(mission => mission != null && !mission.IsRequestMission && !mission.IsComplete);
                     }
                     
                 // Checks a stored tag keyed by this condition type, not by an argument.
@@ -364,13 +340,13 @@ namespace Valrovel.View
 
                 case Condition.Type.Filter_Vehicles_Owner:
                     {
-                        return Filter(ref context.vehicles, vehicle => vehicle != null && string.Equals(target.name, vehicle.ownerName, StringComparison.CurrentCultureIgnoreCase));
+                        return Filter(ref context.vehicles, vehicle => vehicle != null && target.vehicles.Contains(vehicle));
                     }
 
                 case Condition.Type.Filter_Vehicles_DesignAvailable:
                     {
-                        return Filter(ref context.vehicles, vehicle => vehicle != null && vehicle.template != null &&
-                            vehicle.template.design != null && vehicle.template.design.IsAvailable(target.era));
+                        return Filter(ref context.vehicles, vehicle => vehicle != null &&
+                            vehicle.GetParts().All(part => HasAgencyResearchedPart(target, part)));
                     }
                 
                 // The legacy vehicle state filters always fail, so any event that still uses them
@@ -387,7 +363,7 @@ namespace Valrovel.View
 #endregion
                 case Condition.Type.Legacy_Filter_Mission_RequestMissionAvailable:
                     {
-                        return Filter(ref context.missionRequests, request => request != null && request.isValid && request.IsAvailableWithoutBudgetRequirement());
+                        return Filter(ref context.missionRequests, request => request.IsValid);
                     }
                 #endregion
 
@@ -575,53 +551,52 @@ namespace Valrovel.View
 
                 case Condition.Type.Filter_Mission_Owner:
                 {
-                    return Filter(ref context.scheduledMissions, (mission => mission != null &&
-                                                              string.Equals(mission.ownerAgency.name, target.name, StringComparison.CurrentCultureIgnoreCase)));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.agency == target));
                 }
                 case Condition.Type.Filter_Mission_Id:
                 {
                     var id = condition.strArguments[0];
 
                     return Filter(ref context.scheduledMissions, (mission => mission != null &&
-                                                              string.Equals(mission.missionId, id, StringComparison.CurrentCultureIgnoreCase)));
+                                                              string.Equals(mission.template.id, id, StringComparison.CurrentCultureIgnoreCase)));
                 }
                 case Condition.Type.Filter_Mission_IdIsNot:
                 {
                     var id = condition.strArguments[0];
 
                     return Filter(ref context.scheduledMissions, (mission => mission != null &&
-                                                              !string.Equals(mission.missionId, id, StringComparison.CurrentCultureIgnoreCase)));
+                                                              !string.Equals(mission.template.id, id, StringComparison.CurrentCultureIgnoreCase)));
                 }
 
                 case Condition.Type.Legacy_Filter_Mission_Scheduled:
                 {
                     return Filter(ref context.scheduledMissions, mission => mission != null &&
-                        mission.isInPhaseScheduled);
+                        mission.missionState == Mission.EState.Waiting);
                 }
                 case Condition.Type.Legacy_Filter_Mission_InProgress:
                 {
                     return Filter(ref context.scheduledMissions, mission => mission != null &&
-                        mission.isInPhaseExecuting);
+                        mission.missionState == Mission.EState.Active);
                 }
                 case Condition.Type.Filter_Mission_State:
                 {
                     var state = (Mission.EState)condition.intArguments[0];
-                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.state == state));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.missionState == state));
                 }
                 case Condition.Type.Filter_Mission_StateOrState:
                 {
                     var stateA = (Mission.EState)condition.intArguments[0];
                     var stateB = (Mission.EState)condition.intArguments[1];
 
-                    return Filter(ref context.scheduledMissions, (mission => mission != null && (mission.state == stateA || mission.state == stateB)));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && (mission.missionState == stateA || mission.missionState == stateB)));
                 }
 
                 case Condition.Type.Filter_Mission_RequestContext:
                 {
                     return Filter(ref context.scheduledMissions,
-                        (mission => mission != null && mission.requestData != null &&
-                                    mission.requestData.isValid && context.missionRequest != null &&
-                                    mission.requestData.MatchesContext(context.missionRequest)));
+                        (mission => mission != null &&
+                                    GetMissionRequestData(mission).IsValid && context.missionRequests != null &&
+                                    context.missionRequests.Any(request => request.Matches(GetMissionRequestData(mission)))));
                 }
 
                 // Uses the absolute turn difference, so a finalized turn in the future also counts
@@ -629,16 +604,16 @@ namespace Valrovel.View
                 case Condition.Type.Filter_Mission_CompletedWithinXTurns:
                 {
                     return Filter(ref context.scheduledMissions,
-                        (mission => mission != null && mission.outcome != null &&
-                                    Mathf.Abs(universe.turn - mission.finalizedTurn) <= condition.intArguments[0]));
+                        (mission => mission != null && mission.IsComplete &&
+                                    Mathf.Abs(universe.turn - mission.completionTurn) <= condition.intArguments[0]));
                 }
 
                 case Condition.Type.Filter_Mission_CompletedWithinRange:
                 {
                     return Filter(ref context.scheduledMissions,
-                        (mission => mission != null && mission.outcome != null &&
-                                    Mathf.Abs(universe.turn - mission.finalizedTurn) >= condition.intArguments[0] &&
-                                    Mathf.Abs(universe.turn - mission.finalizedTurn) <= condition.intArguments[1]));
+                        (mission => mission != null && mission.IsComplete &&
+                                    Mathf.Abs(universe.turn - mission.completionTurn) >= condition.intArguments[0] &&
+                                    Mathf.Abs(universe.turn - mission.completionTurn) <= condition.intArguments[1]));
                 }
 
                 case Condition.Type.Filter_Mission_LaunchResultState:
@@ -650,7 +625,7 @@ namespace Valrovel.View
 
                 case Condition.Type.Filter_Mission_IsCrewed:
                 {
-                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.isCrewed));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.template.IsCrewed));
                 }
                 case Condition.Type.Filter_Mission_PickXRandom:
                 {
@@ -658,29 +633,29 @@ namespace Valrovel.View
                 }
                 case Condition.Type.Filter_Mission_IsMilestone:
                 {
-                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.isMilestone));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && !mission.IsRequestMission));
                 }
                 case Condition.Type.Filter_Mission_IsNotMilestone:
                 {
-                    return Filter(ref context.scheduledMissions, (mission => mission != null && !mission.isMilestone));
+                    return Filter(ref context.scheduledMissions, (mission => mission != null && mission.IsRequestMission));
                 }
 
                 case Condition.Type.Filter_Mission_HasFilteredScienceIncome:
                 {
-                    return Filter(ref context.scheduledMissions, mission => mission != null && mission.generatedBaseIncome.Count > 0);
+                    return Filter(ref context.scheduledMissions, mission => mission != null && context.scienceIncomes.Any(income => income.missionGuid == mission.guid));
                 }
 
                 case Condition.Type.Filter_Mission_Payload_IsConstructed:
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.payload != null &&
-                                    mission.payload.state == Data.Payload.State.Operational));
+                                    mission.payload.IsReady));
                 }
                 case Condition.Type.Filter_Mission_Payload_IsConstructing:
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.payload != null &&
-                                    mission.payload.state == Data.Payload.State.Constructing));
+                                    mission.payload.IsUnderConstruction));
                 }
                 case Condition.Type.Filter_Mission_Payload_IsConstructingOrConstructed:
                 {
@@ -688,21 +663,21 @@ namespace Valrovel.View
                         Filter(ref context.scheduledMissions,
                             (mission =>
                                 mission != null && mission.payload != null &&
-                                (mission.payload.state == Data.Payload.State.Constructing ||
-                                 mission.payload.state == Data.Payload.State.Operational)));
+                                (mission.payload.IsUnderConstruction ||
+                                 mission.payload.IsReady)));
                 }
 
                 case Condition.Type.Filter_Mission_Vehicle_IsConstructed:
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.vehicle != null &&
-                                    mission.vehicle.state == VehicleTemplate.State.Operational));
+                                    mission.vehicle.isReady));
                 }
                 case Condition.Type.Filter_Mission_Vehicle_IsConstructing:
                 {
                     return Filter(ref context.scheduledMissions,
                         (mission => mission != null && mission.vehicle != null &&
-                                    mission.vehicle.state == VehicleTemplate.State.Constructing));
+                                    mission.vehicle.isUnderConstruction));
                 }
                 case Condition.Type.Filter_Mission_Vehicle_IsConstructingOrConstructed:
                 {
@@ -710,19 +685,19 @@ namespace Valrovel.View
                         Filter(ref context.scheduledMissions,
                             (mission =>
                                 mission != null && mission.vehicle != null &&
-                                (mission.vehicle.state == VehicleTemplate.State.Constructing ||
-                                 mission.vehicle.state == VehicleTemplate.State.Operational)));
+                                (mission.vehicle.isUnderConstruction ||
+                                 mission.vehicle.isReady)));
                 }
                 case Condition.Type.Filter_Mission_MilestoneRank:
                 {
                     return Filter(ref context.scheduledMissions,
-                        mission => mission != null && mission.isMilestone && GetAgencyMilestoneRank(target, mission.milestone.highScores) == condition.intArguments[0]);
+                        mission => mission != null && !mission.IsRequestMission && GetAgencyMilestoneRank(target, mission.template.id) == condition.intArguments[0]);
                 }
                 case Condition.Type.Request_Context_Success:
                 {
-                    return target.missions.Any(mission => mission != null && mission.requestData != null &&
-                                    mission.requestData.isValid && context.missionRequest != null &&
-                                    mission.requestData.MatchesContext(context.missionRequest));
+                    return target.missions.Any(mission => mission != null &&
+                                    GetMissionRequestData(mission).IsValid && context.missionRequests != null &&
+                                    context.missionRequests.Any(request => request.Matches(GetMissionRequestData(mission))));
                 }
 
                 // Replaces the crew context with the astronauts of the currently filtered
@@ -826,7 +801,7 @@ namespace Valrovel.View
                 case Condition.Type.Filter_ScienceIncomes_Owner:
                 {
                     // Compares agencies by reference, not by name or guid.
-                    return Filter(ref context.scienceIncomes, income => income != null && income.source.agency == target);
+                    return Filter(ref context.scienceIncomes, income => income != null && income.agency == target);
                 }
 
                 //will attempt to keep income entries which match the event tags
@@ -837,22 +812,21 @@ namespace Valrovel.View
                     // with case counting, and the phase number.
                     var phase = condition.intArguments[0];
 
-                    return Filter(ref context.scienceIncomes, income => income != null && income.source.context == strContext &&
-                                                                               income.source.phase == phase);
+                    return Filter(ref context.scienceIncomes, income => income != null && income.context == Mission.AddRewardScienceSuffix(strContext, phase));
                 }
 
                 //will attempt to keep the entries that have more than N turns remaining
                 case Condition.Type.Filter_ScienceIncomes_TurnsRemainingGreaterThan:
                 {
                     var turns = condition.intArguments[0];
-                    return Filter(ref context.scienceIncomes, income => income != null && income.turnsRemaining > turns);
+                    return Filter(ref context.scienceIncomes, income => income != null && (income.endTurn - universe.turn) > turns);
                 }
 
                 //will attempt to keep the entries that have less than N turns remaining
                 case Condition.Type.Filter_ScienceIncomes_TurnsRemainingLessThan:
                 {
                     var turns = condition.intArguments[0];
-                    return Filter(ref context.scienceIncomes, income => income != null && income.turnsRemaining < turns);
+                    return Filter(ref context.scienceIncomes, income => income != null && (income.endTurn - universe.turn) < turns);
                 }
 
                 case Condition.Type.Filter_ScienceIncomes_ValueGreaterThan:
@@ -904,6 +878,11 @@ namespace Valrovel.View
                     context.crew[i] = lostCrew;
                 }
             }
+        }
+
+        private static RequestMissionData GetMissionRequestData(Mission mission)
+        {
+            return new RequestMissionData { templateInstance = mission.templateInstance, requestMissionContext = mission.requestMissionContext, requestMissionType = mission.requestMissionType };
         }
 
         /// <summary>

@@ -591,7 +591,7 @@ namespace Valrovel.View
                 {
                     // Only the experience is refreshed here, so any other readiness captured when
                     // the payload was built is kept.
-                    mission.marsReadiness.experience = @event.agency.marsReadinessCurrent.experience.Copy();
+                    mission.marsReadiness.experience = @event.agency.marsReadinessCurrent.experience.Copy<Data.MarsReadiness.Experience>();
                 }
             }
 

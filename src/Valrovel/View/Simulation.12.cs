@@ -40,7 +40,7 @@ namespace Valrovel.View
             if (phaseCount > 1 && mission.currentPhaseIndex < phaseCount){
                 if (agency.isAI){
                     if (!mission.IsRequestMission){
-                        EventLog.AddOccurred(new GameEventLog.GameEvent(agency, GameEventLog.GameEvent.EType.None, "AI_MissionPhase_Finish", universe.turn, "EventLog_AI_MissionPhaseFinish", false, false, new []{
+                        EventLog.AddOccurred(new GameEventLog.GameEvent(agency, GameEventLog.GameEvent.EType.AI, "AI_MissionPhase_Finish", universe.turn, "EventLog_AI_MissionPhaseFinish", false, false, new []{
                             "agency", agency.NameLocalised,
                             "mission", mission.LocalisationTag(),
                             "phase", mission.currentPhaseIndex.ToString()
@@ -59,7 +59,7 @@ namespace Valrovel.View
 
                     EventLog.AddUpcoming(agency, GameEventLog.GameEvent.EType.Mission_Phase, "MissionPhase_" + mission.guid, actualTurnStarted, "EventLog_MissionPhase", false, false, "mission", mission.LocalisationTag());
 
-                    EventLog.AddOccurred(new GameEventLog.GameEvent(agency, GameEventLog.GameEvent.EType.None, "AI_MissionPhase_Finish", universe.turn, "EventLog_AI_MissionPhaseFinish", false, false, new []{
+                    EventLog.AddOccurred(new GameEventLog.GameEvent(agency, GameEventLog.GameEvent.EType.Mission_Phase, "AI_MissionPhase_Finish", universe.turn, "EventLog_AI_MissionPhaseFinish", false, false, new []{
                         "agency", agency.NameLocalised,
                         "mission", mission.LocalisationTag(),
                         "phase", mission.currentPhaseIndex.ToString()
@@ -155,13 +155,13 @@ namespace Valrovel.View
                 if (@event.isJointPrompt)
                     @event.agency.previousJointPromptTurn = universe.turn;
                 if (!@event.agency.isAI){
-                    EventLog.AddOccurred(new GameEventLog.GameEvent(@event.agency, GameEventLog.GameEvent.EType.Asset, @event.requestMissionContext.localisationReference, universe.turn, "EventLog_JointGeneration", false, false, new []{"body", templateInstance.template.planetaryBody.ToString()}, false));
+                    EventLog.AddOccurred(new GameEventLog.GameEvent(@event.agency, GameEventLog.GameEvent.EType.Request_Mission_Generation, @event.requestMissionContext.localisationReference, universe.turn, "EventLog_JointGeneration", false, false, new []{"body", templateInstance.template.planetaryBody.ToString()}, false));
                 }
             }
             else{
                 @event.agency.missionRequests.Add(data);
                 if (!@event.agency.isAI){
-                    EventLog.AddOccurred(new GameEventLog.GameEvent(@event.agency, GameEventLog.GameEvent.EType.Asset, @event.requestMissionContext.localisationReference, universe.turn, "EventLog_RequestGeneration", false, false, new []{"body", templateInstance.template.planetaryBody.ToString()}, false));
+                    EventLog.AddOccurred(new GameEventLog.GameEvent(@event.agency, GameEventLog.GameEvent.EType.Request_Mission_Generation, @event.requestMissionContext.localisationReference, universe.turn, "EventLog_RequestGeneration", false, false, new []{"body", templateInstance.template.planetaryBody.ToString()}, false));
                 }
             }
         }

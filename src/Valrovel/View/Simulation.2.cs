@@ -412,7 +412,7 @@ namespace Valrovel.View
                 {
                     GameStats.Set("MarsPreparation", statisticsString);
                     EventLog.AddOccurred(new GameEventLog.GameEvent(agency,
-                        agency.isAI ? GameEventLog.GameEvent.EType.SimInterrupt : GameEventLog.GameEvent.EType.UI,
+                        agency.isAI ? GameEventLog.GameEvent.EType.AI : GameEventLog.GameEvent.EType.Mars_Readiness_Threshold,
                         agency.type + "_MarsPrepThresholdReached_" + threshold,
                         universe.turn, agency.isAI ? "EventLog_AI_MarsThresholdReached" : "EventLog_MarsThresholdReached", agency.isAI, false,
                         new[] { "agency", agency.NameLocalised, "threshold", threshold }));
@@ -445,7 +445,7 @@ namespace Valrovel.View
                     agency.notifications.Add(new Notification
                     {
                         id = "Notification_Mission_Attention",
-                        type = mission.currentPhaseIndex == 0 ? Notification.EType.Launch : Notification.EType.Mission,
+                        type = mission.currentPhaseIndex == 0 ? Notification.EType.LaunchDay : Notification.EType.MissionContinue,
                         turn = universe.turn,
                         lookupString = mission.guid,
                         parameters = new[] { "mission", mission.LocalisationTag() }
@@ -499,7 +499,7 @@ namespace Valrovel.View
                         {
                             int turns = GetTurnsTilMission(aiMission) - 2;
                             EventLog.AddOccurred(new GameEventLog.GameEvent(agency,
-                                GameEventLog.GameEvent.EType.SimInterrupt, "AI_MissionSchedule_Update12",
+                                GameEventLog.GameEvent.EType.AI, "AI_MissionSchedule_Update12",
                                 universe.turn + 2, "EventLog_AI_MissionSchedule_Update12", true, false,
                                 new[] { "agency", agency.NameLocalised, "mission", aiMission.LocalisationTag(),
                                     "turns", turns.ToString() },
@@ -509,7 +509,7 @@ namespace Valrovel.View
                         {
                             int turns = GetTurnsTilMission(aiMission) - 2;
                             EventLog.AddOccurred(new GameEventLog.GameEvent(agency,
-                                GameEventLog.GameEvent.EType.SimInterrupt, "AI_MissionSchedule_Update6", universe.turn + 2,
+                                GameEventLog.GameEvent.EType.AI, "AI_MissionSchedule_Update6", universe.turn + 2,
                                 "EventLog_AI_MissionSchedule_Update6", true, false,
                                 new[] { "agency", agency.NameLocalised, "mission", aiMission.LocalisationTag(),
                                     "turns", turns.ToString() },
@@ -519,7 +519,7 @@ namespace Valrovel.View
                         if (aiMission.isScheduled && aiMission.launchTurn == universe.turn + 1)
                         {
                             EventLog.AddOccurred(new GameEventLog.GameEvent(agency,
-                                GameEventLog.GameEvent.EType.SimInterrupt, "AI_MissionSchedule_Update1", universe.turn,
+                                GameEventLog.GameEvent.EType.AI, "AI_MissionSchedule_Update1", universe.turn,
                                 "EventLog_AI_MissionSchedule_Update1", true, false,
                                 new[] { "agency", agency.NameLocalised, "mission", aiMission.LocalisationTag(),
                                     "turns", GetTurnsTilMission(aiMission).ToString() },
@@ -560,7 +560,7 @@ namespace Valrovel.View
             // A new challenge is drawn whenever none is active or the current one is no longer
             // Active. The reward type is a random int from 0 to 3.
             if (agency.activeMilestoneChallenge == null ||
-                agency.activeMilestoneChallenge.Status != MilestoneChallenge.EStatus.Active)
+                agency.activeMilestoneChallenge.Status != MilestoneChallenge.EStatus.Incomplete)
             {
                 GetNewMilestoneChallenge(agency);
                 int rewardType = Random.Range(0, 4);
@@ -575,7 +575,7 @@ namespace Valrovel.View
                 }
             }
 
-            if (agency.milestoneChallengeResearchBonus.Type != ResearchBonus.EType.None)
+            if (agency.milestoneChallengeResearchBonus.Type != TechTree.Type.None)
             {
                 agency.milestoneChallengeResearchBonus.turnsElapsed++;
                 if (agency.milestoneChallengeResearchBonus.TurnsRemaining <= 0)

@@ -64,7 +64,7 @@ namespace Valrovel.View
                 // Era 1 is not logged for AI agencies. Player agencies log every era advance.
                 if ( !agency.isAI || agency.era > 1 )
                 {
-                    EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.AgencyIcon, $"{agency.type}_Era_Advanced", universe.turn, agency.isAI ? "EventLog_Era_AI" : "EventLog_Era", parameters: new [] { "agency", agency.NameLocalised, "era", agency.era.ToString() } ) );
+                    EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.Era_Advanced, $"{agency.type}_Era_Advanced", universe.turn, agency.isAI ? "EventLog_Era_AI" : "EventLog_Era", values: new [] { "agency", agency.NameLocalised, "era", agency.era.ToString() } ) );
                 }
 
                 if ( showNotifications )
@@ -481,7 +481,7 @@ namespace Valrovel.View
                 {
                     if ( agency.isAI )
                     {
-                        EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.AgencyIcon, "Agency_Mars_Prep_Unlocked", universe.turn, "EventLog_AI_MarsPrepUnlocked", highlight: true, parameters: new [] { "agency", agency.NameLocalised } ) );
+                        EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.AI, "Agency_Mars_Prep_Unlocked", universe.turn, "EventLog_AI_MarsPrepUnlocked", important: true, values: new [] { "agency", agency.NameLocalised } ) );
                     }
                     else
                     {
@@ -624,7 +624,7 @@ namespace Valrovel.View
                                                          type = Data.Notification.EType.ResearchComplete, 
                                                          turn = universe.turn } );
 
-            this.EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.Era, "Agency_Completed_Research", universe.turn, "EventLog_ResearchComplete", parameters: new [] { "research", research.id } ) );
+            this.EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.Research, "Agency_Completed_Research", universe.turn, "EventLog_ResearchComplete", values: new [] { "research", research.id } ) );
         }
 
         private void PerformAgencyResearch()
@@ -720,7 +720,7 @@ namespace Valrovel.View
             }
             else if ( !agency.isAI && building.ConstructionTimeRemaining > 0 )
             {
-                EventLog.AddUpcoming( agency, GameEventLog.GameEvent.EType.Building, building.Blueprint.id, universe.turn + building.ConstructionTimeRemaining, "EventLog_BuildingComplete", parameters: new [] { "buildingId", building.Blueprint.id } );
+                EventLog.AddUpcoming( agency, GameEventLog.GameEvent.EType.Building, building.Blueprint.id, universe.turn + building.ConstructionTimeRemaining, "EventLog_BuildingComplete", values: new [] { "buildingId", building.Blueprint.id } );
             }
             
             return building;
@@ -749,7 +749,7 @@ namespace Valrovel.View
 
             if ( !agency.isAI && building.ConstructionTimeRemaining > 0 )
             {
-                EventLog.AddUpcoming( agency, GameEventLog.GameEvent.EType.Building, building.Blueprint.id, universe.turn + building.ConstructionTimeRemaining, "EventLog_BuildingComplete", parameters: new [] { "buildingId", building.Blueprint.id } );
+                EventLog.AddUpcoming( agency, GameEventLog.GameEvent.EType.Building, building.Blueprint.id, universe.turn + building.ConstructionTimeRemaining, "EventLog_BuildingComplete", values: new [] { "buildingId", building.Blueprint.id } );
             }
         }
 

@@ -74,7 +74,7 @@ namespace Valrovel.View
             }
 
             //Check for retirement
-            if (crew.state == CrewMember.State.None || crew.state == CrewMember.State.Rehab)
+            if (crew.state == CrewMember.State.Available || crew.state == CrewMember.State.Rehab)
             {
                 // Retirement only happens in the None or Rehab states, so crew who are on a
                 // mission or in training keep serving past their retirement turn until they
@@ -95,7 +95,7 @@ namespace Valrovel.View
                     {
 						EventLog.AddOccurred(new GameEventLog.GameEvent(
 							agency,
-							GameEventLog.GameEvent.EType.CrewRetired,
+							GameEventLog.GameEvent.EType.Astronaut,
 							"CrewRetire_" + crew.guid,
 							universe.turn,
 							"EventLog_CrewRetire",
@@ -170,7 +170,7 @@ namespace Valrovel.View
 				{
 					EventLog.AddOccurred(new GameEventLog.GameEvent(
 						agency,
-						GameEventLog.GameEvent.EType.CrewRetired,
+						GameEventLog.GameEvent.EType.Astronaut,
 						"CrewRehab_" + crew.guid,
 						universe.turn,
 						"EventLog_CrewRehab",
@@ -344,7 +344,7 @@ namespace Valrovel.View
 		/// A mission counts for this turn if it launches now or if one of its phases lands on this
 		/// turn. Unscheduled missions have a negative launch or schedule turn and are skipped.
 		/// </summary>
-		public Mission[] GetAgencyCurrentTurnMissions ( Agency agency, bool requiresAttentionOnly )
+		public Mission[] GetAgencyCurrentTurnMissions ( Agency agency, bool requiresAttentionOnly = false )
 		{
 			List<Mission> currentMissions = new List<Mission> ( );
 

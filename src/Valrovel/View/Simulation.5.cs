@@ -504,7 +504,7 @@ namespace Valrovel.View
             {
                 foreach (var effect in contractor.effects)
                 {
-                    if (effect.effectType == Contractor.EffectType.BuildCost)
+                    if (effect.effectType == Contractor.EffectType.Cost)
                     {
                         var contractorEffectValue = GetAgencyContractorEffectValue(agency, effect, vehicle?.ConstructionTrait, payload?.ConstructionTrait);
                         modifiers.Add(new ValueModifier(EModifierSource.Contractor,

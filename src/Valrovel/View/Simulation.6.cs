@@ -349,7 +349,7 @@ namespace Valrovel.View
             }
             else
             {
-                AgencyTrait[] traits = agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.VehiclePartLevel);
+                var traits = agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.VehiclePartLevel);
                 foreach (var trait in traits)
                 {
                     level += MathUtility.RoundToInt(trait.value);
@@ -380,7 +380,7 @@ namespace Valrovel.View
             }
             else
             {
-                AgencyTrait[] traits = agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.VehiclePartLevel);
+                var traits = agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.VehiclePartLevel);
                 foreach (var trait in traits)
                 {
                     increase += MathUtility.RoundToInt(trait.value);

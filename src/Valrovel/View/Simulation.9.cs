@@ -119,7 +119,7 @@ namespace Valrovel.View
             {
                 // The request value is negated here, so the Publicised modifier below gets a
                 // negative amount while still being tagged Positive.
-                var rSupportPenalty = mRequest.GetValue() * -1;
+                var rSupportPenalty = mRequest.GetValue(false, out _) * -1;
 
                 switch (mRequest.type)
                 {
@@ -405,7 +405,7 @@ namespace Valrovel.View
             // The target is a random pick, so validating the same challenge twice can pick
             // different milestones.
             string targetMilestoneID = validMilestones.RandomElement();
-            NodeData activeResearch = agency.ActiveResearchNode;
+            TechNodeData activeResearch = agency.ActiveResearchNode;
             // Each target milestone needs a mission template whose primary milestone matches it.
             // Without one the challenge is rejected.
             Data.MissionTemplate targetMission = Array.Find(Data.instance.missionTemplates, m => m.primaryMilestone == targetMilestoneID);

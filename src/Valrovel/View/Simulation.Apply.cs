@@ -174,7 +174,7 @@ namespace Valrovel.View {
 					ApplyToItems<CrewMember>(
 						context.crew,
 						(crewMember) => {
-							AgencyFireCrew(target, crewMember);
+							AgencyDismissCrew(target, crewMember.guid);
 						}
 					);
 				}
@@ -314,7 +314,7 @@ namespace Valrovel.View {
 						(buildingItem) => {
 							// Remaining build time is clamped at 0, so advancing by more turns
 							// than remain finishes the building and goes no further.
-							buildingItem.buildTimeRemaining = Mathf.Max(0, buildingItem.buildTimeRemaining - turns);
+							buildingItem.age = buildingItem.buildTime - Mathf.Max(0, buildingItem.ConstructionTimeRemaining - turns);
 						}
 					);
 				}
@@ -338,12 +338,9 @@ namespace Valrovel.View {
 					ApplyToItems<Mission>(
 						context.scheduledMissions,
 						(mission) => {
-							mission.launchPayloadMutators.Add(new Data.PayloadMutator() {
-								reliabilityOffset = strength
+							mission.mutatorEffects.Add(new Data.Effect() {
+								type = Data.Effect.Type.Payload_Reliability, strength = strength
 							});
-							// The guaranteed-success flag depends on the mutators, so it is
-							// recalculated after each one is added.
-							AgencyRecalculateMissionGuaranteedSuccess(mission.agency, mission);
 						}
 					);
 				}
@@ -353,10 +350,9 @@ namespace Valrovel.View {
 					ApplyToItems<Mission>(
 						context.scheduledMissions,
 						(mission) => {
-							mission.launchVehicleMutators.Add(new Data.VehicleMutator() {
-								reliabilityOffset = strength
+							mission.mutatorEffects.Add(new Data.Effect() {
+								type = Data.Effect.Type.Vehicle_Reliability, strength = strength
 							});
-							AgencyRecalculateMissionGuaranteedSuccess(mission.agency, mission);
 						}
 					);
 				}
@@ -366,7 +362,7 @@ namespace Valrovel.View {
 					ApplyToItems<Mission>(
 						context.scheduledMissions,
 						(mission) => {
-							mission.additionalScienceDuration += turns;
+							foreach (var income in mission.agency.scienceIncomes.Where(i => i.missionGuid == mission.guid)) income.endTurn += turns;
 						}
 					);
 				}
@@ -376,7 +372,7 @@ namespace Valrovel.View {
 					ApplyToItems<Mission>(
 						context.scheduledMissions,
 						(mission) => {
-							mission.scienceReward += value;
+							foreach (var income in mission.agency.scienceIncomes.Where(i => i.missionGuid == mission.guid)) income.value += value;
 						}
 					);
 				}
@@ -721,7 +717,7 @@ namespace Valrovel.View {
 
 		// NOTE: Starter Plot Purchase
 		private void BaseLayoutCreate_ApplyEdits(NetMessages.BaseLayoutCreate @event) {
-			Data.BaseLayout layout = @event.baseLayout.Copy(preserveBuildings: false);
+			Data.BaseLayout layout = @event.baseLayout.Copy();
 			layout.Refresh();
 			@event.agency.baseLayout = layout;
 
@@ -793,7 +789,7 @@ namespace Valrovel.View {
 			}
 
 			// AI agencies skip the layout fit check.
-			bool fitsInBase = agency.isAI || agency.baseLayout.IsBuildingValid(building, applyBlockers: false, false);
+			bool fitsInBase = agency.isAI || agency.baseLayout.IsBuildingValid(building, ignoreBlockerObjects: true, false);
 			if (!fitsInBase) {
 				@event.AddError("Building does not fit on Agency's land");
 			}

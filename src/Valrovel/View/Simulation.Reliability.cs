@@ -65,7 +65,7 @@ namespace Valrovel.View
 
             // RequestMission bonuses
             if (requestMissionType != null && requestMissionType.type == Data.MissionTemplate.RequestMissionType.EType.ExperimentalFuel)
-                modifiers.Add(new ValueModifier(EModifierSource.RequestMission, requestMissionType.GetValue() * 100, requestMissionType.type.ToString()));
+                modifiers.Add(new ValueModifier(EModifierSource.RequestMission, requestMissionType.GetValue(false, out _) * 100, requestMissionType.type.ToString()));
 
             //Vehicle Upgrades
             if (vehicle.vehicleUpgrade != null && vehicle.vehicleUpgrade.effect.type == Data.VehicleUpgrade.Effect.EType.LaunchReliability)

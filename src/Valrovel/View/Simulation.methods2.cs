@@ -117,7 +117,7 @@ namespace Valrovel.View
         public bool TryGetSuitableVehicleDesignsForMission(Agency agency, Mission mission, out List<Vehicle> validVehicleDesigns, bool considerLaunchpad = false, bool considerResearch = false, bool ignoreShuttle = false) 
         {
             validVehicleDesigns = new List<Vehicle>();
-            var availableParts = GetSuggestedVehicleParts(agency, mission.template, mission.Payload, considerResearch).ToList();
+            var availableParts = GetSuggestedVehicleParts(agency, mission.template, mission.Payload, considerResearch, true).ToList();
             var researchedAgencyParts = GetAgencyResearchedParts(agency).ToHashSet();
             // One scratch vehicle is reused for all combinations; only the copies added to the
             // list are kept.
@@ -208,10 +208,10 @@ namespace Valrovel.View
                 var statusLabel = ScriptableObjectSingleton<Localisation>.instance.Localise(string.Format("Diplomacy_Agency_Status_{0}", diplomacy.status));
                 
                 if(!diplomacy.agencyA.isAI)
-                    EventLog.AddOccurred(new GameEventLog.GameEvent(diplomacy.agencyB, GameEventLog.GameEvent.EType.Diplomacy,
+                    EventLog.AddOccurred(new GameEventLog.GameEvent(diplomacy.agencyB, GameEventLog.GameEvent.EType.Diplomatic_Status,
                         "Diplomatic_Status_Changed", universe.turn, "EventLog_Diplomacy", false, false, new string[] { "agency", diplomacy.agencyB.NameLocalised, "diplomatic_state", statusLabel }));
                 else if (!diplomacy.agencyB.isAI)
-                    EventLog.AddOccurred(new GameEventLog.GameEvent(diplomacy.agencyA, GameEventLog.GameEvent.EType.Diplomacy,
+                    EventLog.AddOccurred(new GameEventLog.GameEvent(diplomacy.agencyA, GameEventLog.GameEvent.EType.Diplomatic_Status,
                         "Diplomatic_Status_Changed", universe.turn, "EventLog_Diplomacy", false, false, new string[] { "agency", diplomacy.agencyA.NameLocalised, "diplomatic_state", statusLabel }));
             }
         }

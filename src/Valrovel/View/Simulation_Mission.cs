@@ -79,7 +79,7 @@ namespace Valrovel.View
 
         public float GetMilestoneChallengeResearchCostModifier(Agency agency)
         {
-            if(agency.milestoneChallengeResearchBonus.Type != Model.MilestoneChallenge.ResearchBonus.BonusType.None)
+            if(agency.milestoneChallengeResearchBonus.Type != TechTrees.TechTree.Type.None)
             {
                 return agency.milestoneChallengeResearchBonus.costMultiplier * -1;
             }
@@ -164,7 +164,7 @@ namespace Valrovel.View
                     if (otherMission.IsComplete || otherMission.IsRequestMission) { continue; }
                     // A mission counts as scheduled if either its state or its isScheduled flag
                     // says so.
-                    if (otherMission.missionState != Mission.State.Scheduled && !otherMission.isScheduled) { continue; }
+                    if (otherMission.missionState != Mission.EState.Waiting && !otherMission.isScheduled) { continue; }
                     // Matching is by template id, so any human agency's pending mission of the
                     // same template makes this one relevant.
                     if (otherMission.template.id == mission.template.id)
@@ -414,7 +414,7 @@ namespace Valrovel.View
             contexts.Clear();
 
             // An event with no target on either side can never get a context.
-            if (@event.target1 == Data.Event.Context.AgencySpecifier.None && @event.target2 == Data.Event.Context.AgencySpecifier.None) { return false; }
+            if (@event.target1 == Data.Event.Agency.None && @event.target2 == Data.Event.Agency.None) { return false; }
 
             for (int i1 = 0; i1 < universe.agencies.Count; ++i1)
             {
@@ -422,8 +422,8 @@ namespace Valrovel.View
 
                 // When exactly one target is None, a matching agency forms a single-agency context
                 // with itself in both slots, and pairing is skipped for it.
-                if (@event.target2 == Data.Event.Context.AgencySpecifier.None && GetAgencyMatchesSpecifier(agency1, @event.target1)
-                    || @event.target1 == Data.Event.Context.AgencySpecifier.None && GetAgencyMatchesSpecifier(agency1, @event.target2))
+                if (@event.target2 == Data.Event.Agency.None && GetAgencyMatchesSpecifier(agency1, @event.target1)
+                    || @event.target1 == Data.Event.Agency.None && GetAgencyMatchesSpecifier(agency1, @event.target2))
                 {
                     contexts.Add(CreateContext(agency1, agency1));
                     continue;

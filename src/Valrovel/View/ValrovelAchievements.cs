@@ -433,14 +433,14 @@ namespace Valrovel.View
 				}
 			}
 
-			if(bonusObjectiveMet && MissionContainsResource(mission, nameof(MissionResource.EType.Heat)))
+			if(bonusObjectiveMet && MissionContainsResource(mission, "Heat"))
 			{
 				this.AwardAchievement(EAchievement.I_Am_Become_Heat);
 			}
 
 			// GetTaskResource sums the task requirements, so a Drift total of exactly 0 means they
 			// cancelled out or were zero.
-			if(GetTaskResource(task, nameof(MissionResource.EType.Drift), out MissionResource driftResource) && driftResource.amount == 0)
+			if(GetTaskResource(task, "Drift", out MissionResource driftResource) && driftResource.amount == 0)
 			{
 				this.AwardAchievement(EAchievement.On_Target);
 			}
@@ -697,7 +697,7 @@ namespace Valrovel.View
 
 			foreach(var planetaryBody in System.Enum.GetValues(typeof(PlanetaryBody)))
 			{
-				if((PlanetaryBody)planetaryBody != PlanetaryBody.INVALID)
+				if((PlanetaryBody)planetaryBody != PlanetaryBody.None)
 				{
 					if(!travelledDestinations.Contains((PlanetaryBody)planetaryBody))
 					{

@@ -107,10 +107,10 @@ namespace Valrovel.Model.ConstructionTraits
         }
 
         [JsonProperty]
-        public EType Type { get; set; }
+        public EType Type;
 
         [JsonProperty]
-        public EPolarity Polarity { get; set; }
+        public EPolarity Polarity;
 
         /// <summary>
         /// None maps to Neutral. An out-of-range value falls through to Positive.
@@ -134,7 +134,7 @@ namespace Valrovel.Model.ConstructionTraits
         }
 
         [JsonProperty]
-        public int Value { get; set; }
+        public int Value;
 
         /// <summary>
         /// Built from the enum names, so renaming a Type or Polarity member changes its

@@ -43,7 +43,7 @@ namespace Valrovel.View.Cinematics
 
             // The crossfade variant follows only the request flag; joint missions use the Without
             // layout.
-            crossfade.Type = mission.IsRequestMission? MissionControlUILaunchReadyInfo.MissionType.With: MissionControlUILaunchReadyInfo.MissionType.Without;
+            crossfade.Type = mission.IsRequestMission? MissionControlUILaunchReadyInfo.MissionType.Request: MissionControlUILaunchReadyInfo.MissionType.Milestone;
             missionDesc.tag = mission.LocalisationTagDescription();
             
             agencyStandings.RefreshMission(mission);

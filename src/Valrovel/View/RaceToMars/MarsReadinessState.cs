@@ -79,9 +79,8 @@ namespace Valrovel.View.RaceToMars
 			{
 				switch (activeMission.missionState)
 				{
-				case Mission.EState.Scheduled:
-				case Mission.EState.Launched:
-				case Mission.EState.Full: return EMissionProgress.InProgress;
+				case Mission.EState.Waiting:
+				case Mission.EState.Active: return EMissionProgress.InProgress;
 				case Mission.EState.Successful: return EMissionProgress.Completed;
 				default: return EMissionProgress.Available;
 				}

@@ -274,7 +274,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public static void ResetSelected(Data.VehiclePart.Type item)
         {
-            if (item == Data.VehiclePart.Type.Asset)
+            if (item == Data.VehiclePart.Type.None)
                 return;
 
             currentlySelected[item] = null;
@@ -282,7 +282,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public static void MarkSelectedAsSeen(Data.VehiclePart.Type item)
         {
-            if (item == Data.VehiclePart.Type.Asset)
+            if (item == Data.VehiclePart.Type.None)
                 return;
 
             if (currentlySelected[item] != null)
