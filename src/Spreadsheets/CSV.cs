@@ -96,11 +96,16 @@ namespace Spreadsheets
             }
 
             /// <summary>
-            /// The cell split into its entries: on commas and line breaks, each trimmed. Empty
-            /// entries are kept, so an empty cell gives one "".
+            /// The cell split into its entries: on commas and line breaks, each trimmed. An empty
+            /// cell gives no entries (a blank dependency cell means none); empty entries between
+            /// separators are kept.
             /// </summary>
             public IEnumerable<string> GetStrings(string column)
             {
+                if (IsEmpty(column))
+                {
+                    return new string[0];
+                }
                 return this[column].Replace("\r\n", "\n").Split(',', '\n', '\r').Select(s => s.Trim()).ToArray();
             }
 

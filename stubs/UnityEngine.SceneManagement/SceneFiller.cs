@@ -42,14 +42,27 @@ namespace UnityEngine.SceneManagement
             {
                 Component c = queue.Dequeue();
                 if (!c || c.GetType().Assembly == stubs) continue;
-                foreach (FieldInfo f in Serializer.Fields(c.GetType()))
-                {
-                    if (f.DeclaringType.Assembly == stubs || !typeof(Object).IsAssignableFrom(f.FieldType) || Serializer.IsHiddenInInspector(f)) continue;
-                    if (f.GetValue(c) is Object current && current) continue;
-                    Object value = Resolve(roots, c, f, queue);
-                    if (value) f.SetValue(c, value);
-                }
                 Serializer.FillDefaults(c);
+                FillFields(roots, c, c, queue, 0);
+            }
+        }
+
+        // The references of a component's fields, and those of the plain serializable classes it holds (as the inspector shows them nested).
+        static void FillFields(Func<IEnumerable<GameObject>> roots, Component c, object target, Queue<Component> queue, int depth)
+        {
+            Assembly stubs = typeof(Engine).Assembly;
+            foreach (FieldInfo f in Serializer.Fields(target.GetType()))
+            {
+                if (f.DeclaringType.Assembly == stubs || Serializer.IsHiddenInInspector(f)) continue;
+                if (!typeof(Object).IsAssignableFrom(f.FieldType))
+                {
+                    if (depth < 3 && !f.FieldType.IsValueType && Serializer.IsPlainSerializable(f.FieldType) && f.GetValue(target) is object nested)
+                        FillFields(roots, c, nested, queue, depth + 1);
+                    continue;
+                }
+                if (f.GetValue(target) is Object current && current) continue;
+                Object value = Resolve(roots, c, f, queue);
+                if (value) f.SetValue(target, value);
             }
         }
 
@@ -65,9 +78,16 @@ namespace UnityEngine.SceneManagement
             if (typeof(Transform).IsAssignableFrom(type)) return Child(owner, f.Name, type == typeof(RectTransform), queue).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {
-                if (type.IsAbstract || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+                if (type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) return null;
+                // An engine field of an abstract type (a LayoutGroup) holds one of its concrete kinds in a scene.
+                if (type.IsAbstract && type.Assembly == typeof(Engine).Assembly)
+                    type = Engine.SafeTypes(type.Assembly).FirstOrDefault(t => !t.IsAbstract && !t.IsGenericTypeDefinition && type.IsAssignableFrom(t)) ?? type;
+                if (type.IsAbstract) return null;
                 if (type.Assembly != typeof(Engine).Assembly)
                 {
+                    // A prefab the field names: the asset of that name under Resources.
+                    Object prefab = Resources.FindByFileName(f.Name, type);
+                    if (prefab) return prefab;
                     Component existing = Objects(roots).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
                     if (existing == null && owner.gameObject.prefab) existing = Engine.gameObjects.Where(go => go && go.sceneData != null).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
                     if (existing != null) return existing;

@@ -120,8 +120,7 @@ public class UIStateController : MonoBehaviour
             }
         }
 
-        yield return null;
-
+        // Initialised and closed in the frame they are made, so that no element updates before it has its controller.
         foreach (UIViewElement element in created)
         {
             element.Initialise(this, elementPrefabInstances.First(p => p.Value == element).Key);
@@ -279,6 +278,8 @@ public class UIStateController : MonoBehaviour
         popups.Add(popup);
         popup.Initialise(this);
         onCreated?.Invoke(popup);
+        // Hidden once set up (the subclasses find their parts while it is active), until shown.
+        popup.gameObject.SetActive(false);
         return popup;
     }
 

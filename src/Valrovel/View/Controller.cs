@@ -112,6 +112,8 @@ namespace Valrovel.View
 		{
 			Instance = this;
 
+			debug.Initialise();
+
 			loadingBlockerInGame.SetActive(false);
 
 			// Clearing the language first makes the next call apply the system locale, whatever

@@ -105,6 +105,9 @@ namespace UnityEngine
 
         internal bool waitsForEndOfFrame { get { return waitingOn is WaitForEndOfFrame; } }
 
+        // Waits on an operation that has finished: Unity resumes it as the operation completes.
+        internal bool waitsForFinishedOperation { get { return waitingOn is AsyncOperation op && op.isDone; } }
+
         // Whether the coroutine may go on now (in the coroutine phase or at the end of the frame).
         internal bool Ready(bool endOfFrame)
         {

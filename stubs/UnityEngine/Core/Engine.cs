@@ -24,11 +24,14 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static bool initialisedOnLoad;
 
-        // Runs one frame: operations, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys, time.
+        // Runs one frame: operations (and the coroutines waiting on them), Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys, time.
         public static void Step()
         {
             foreach (AsyncOperation op in operations.ToArray())
                 if (op.Tick()) operations.Remove(op);
+            // A coroutine that yielded a finished operation goes on at once, before the loaded scene's objects update.
+            foreach (Coroutine c in coroutines.ToArray())
+                if (c.waitsForFinishedOperation && c.Ready(false)) c.Advance();
             MonoBehaviour[] frame = behaviours.ToArray();
             foreach (MonoBehaviour mb in frame)
             {
@@ -262,16 +265,24 @@ namespace UnityEngine
             }
         }
 
-        // UI components live on objects with a RectTransform.
+        static readonly Dictionary<Type, bool> uiTypes = new Dictionary<Type, bool>();
+
+        // UI components live on objects with a RectTransform: the engine's UI kinds, and the game's
+        // components made in the UI, those whose inspector fields refer to UI parts.
         internal static bool IsUIType(Type type)
         {
-            for (Type t = type; t != null; t = t.BaseType)
+            if (uiTypes.TryGetValue(type, out bool known)) return known;
+            bool ui = false;
+            for (Type t = type; t != null && !ui; t = t.BaseType)
             {
                 string ns = t.Namespace ?? "";
                 if (t.Assembly == typeof(Engine).Assembly && (ns.StartsWith("UnityEngine.UI") || ns.StartsWith("UnityEngine.EventSystems") || ns == "TMPro" || t.Name == "Canvas" || t.Name == "CanvasGroup"))
-                    return true;
+                    ui = true;
             }
-            return false;
+            if (!ui && type.Assembly != typeof(Engine).Assembly && typeof(Component).IsAssignableFrom(type))
+                ui = Serializer.Fields(type).Select(f => f.FieldType.IsArray || Serializer.IsList(f.FieldType) ? Serializer.ElementType(f.FieldType) : f.FieldType)
+                    .Any(ft => ft == typeof(RectTransform) || (ft.Assembly == typeof(Engine).Assembly && typeof(Component).IsAssignableFrom(ft) && IsUIType(ft)));
+            return uiTypes[type] = ui;
         }
     }
 

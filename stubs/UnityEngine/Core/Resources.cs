@@ -167,18 +167,12 @@ namespace UnityEngine
         {
             if (type == typeof(GameObject))
             {
-                GameObject go = new GameObject(name, true);
+                List<(Component, JObject)> pending = new List<(Component, JObject)>();
+                GameObject go = new GameObject(name, true, Uses(jo["components"]));
                 register(go);
-                if (jo["components"] is JArray components)
-                    foreach (JObject cj in components.OfType<JObject>())
-                    {
-                        Type ct = Serializer.DeclaredType(cj, null);
-                        if (ct == null || !typeof(Component).IsAssignableFrom(ct)) continue;
-                        Component c = go.GetComponent(ct) ?? go.AddComponent(ct);
-                        Serializer.ReadInto(c, cj);
-                        Serializer.FillDefaults(c);
-                    }
-                SceneFiller.FillPrefab(go);
+                AddComponents(go, jo["components"] as JArray, pending);
+                BuildChildren(go, jo["children"], pending);
+                ReadPrefab(go, pending);
                 return go;
             }
             if (typeof(Component).IsAssignableFrom(type))
@@ -186,9 +180,9 @@ namespace UnityEngine
                 GameObject go = new GameObject(name, true, Engine.IsUIType(type));
                 Component c = go.AddComponent(type);
                 register(c);
-                Serializer.ReadInto(c, jo);
-                Serializer.FillDefaults(c);
-                SceneFiller.FillPrefab(go);
+                List<(Component, JObject)> pending = new List<(Component, JObject)> { (c, jo) };
+                BuildChildren(go, jo["$children"], pending);
+                ReadPrefab(go, pending);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -205,6 +199,56 @@ namespace UnityEngine
             register(o);
             Serializer.ReadInto(o, jo);
             return o;
+        }
+
+        // A prefab's own hierarchy: "children" (or "$children" beside a component's fields) lists
+        // { "name", "active", "components": [...], "children": [...] }; inside the prefab a reference
+        // "./a/b" is to the object at that path ("." the prefab itself), as a prefab file links its parts.
+        static void BuildChildren(GameObject parent, JToken children, List<(Component, JObject)> pending)
+        {
+            if (!(children is JArray list)) return;
+            foreach (JObject cj in list.OfType<JObject>())
+            {
+                GameObject go = new GameObject((string)cj["name"] ?? "GameObject", true, parent.transform is RectTransform || Uses(cj["components"]));
+                go.transform.SetParent(parent.transform, false);
+                AddComponents(go, cj["components"] as JArray, pending);
+                BuildChildren(go, cj["children"], pending);
+                if (cj["active"] is JValue active && active.Type == JTokenType.Boolean && !(bool)active) go.SetActive(false);
+            }
+        }
+
+        static bool Uses(JToken components)
+        {
+            return components is JArray list && list.OfType<JObject>().Any(cj => Serializer.DeclaredType(cj, null) is Type t && Engine.IsUIType(t));
+        }
+
+        static void AddComponents(GameObject go, JArray components, List<(Component, JObject)> pending)
+        {
+            if (components == null) return;
+            foreach (JObject cj in components.OfType<JObject>())
+            {
+                Type ct = Serializer.DeclaredType(cj, null);
+                if (ct == null || !typeof(Component).IsAssignableFrom(ct)) continue;
+                Component c = go.GetComponent(ct) ?? go.AddComponent(ct);
+                pending.Add((c, cj));
+            }
+        }
+
+        // The fields are read once the whole hierarchy exists, so that references inside it resolve.
+        static void ReadPrefab(GameObject root, List<(Component, JObject)> pending)
+        {
+            GameObject outer = Serializer.prefabRoot;
+            Serializer.prefabRoot = root;
+            try
+            {
+                foreach ((Component c, JObject cj) in pending)
+                {
+                    Serializer.ReadInto(c, cj);
+                    Serializer.FillDefaults(c);
+                }
+            }
+            finally { Serializer.prefabRoot = outer; }
+            SceneFiller.FillPrefab(root);
         }
 
         // A blank asset of this type, named.

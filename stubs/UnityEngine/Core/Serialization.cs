@@ -18,6 +18,8 @@ namespace UnityEngine
     internal static class Serializer
     {
         const int MaxDepth = 7;
+        // The prefab whose fields are being read: its own parts are referred to by "./path".
+        internal static GameObject prefabRoot;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
         static readonly Dictionary<string, Type> typeCache = new Dictionary<string, Type>();
 
@@ -89,8 +91,21 @@ namespace UnityEngine
                 Type ft = f.FieldType;
                 object v = f.GetValue(target);
                 if (ft == typeof(string)) { if (v == null) f.SetValue(target, ""); }
-                else if (ft.IsArray) { if (v == null) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0)); }
-                else if (IsList(ft)) { if (v == null) f.SetValue(target, Activator.CreateInstance(ft)); }
+                else if (ft.IsArray || IsList(ft))
+                {
+                    if (v == null) f.SetValue(target, v = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+                    // The elements of a list of plain classes are filled too: Unity never leaves them or their fields null.
+                    if (IsPlainSerializable(ElementType(ft)) && depth < MaxDepth)
+                    {
+                        IList items = (IList)v;
+                        for (int i = 0; i < items.Count; i++)
+                        {
+                            object item = items[i] ?? NewPlain(ElementType(ft));
+                            FillDefaults(item, depth + 1);
+                            items[i] = item;
+                        }
+                    }
+                }
                 else if (IsPlainSerializable(ft))
                 {
                     if (v == null)
@@ -132,6 +147,12 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
             {
                 string path = token.Type == JTokenType.String ? (string)token : null;
+                if (prefabRoot != null && path != null && (path == "." || path.StartsWith("./")))
+                {
+                    Transform part = path == "." ? prefabRoot.transform : prefabRoot.transform.Find(path.Substring(2));
+                    if (part == null) Debug.LogError("No part '" + path + "' in the prefab '" + prefabRoot.name + "'");
+                    return part == null ? null : Resources.Fit(part.gameObject, type);
+                }
                 return string.IsNullOrEmpty(path) ? null : Resources.Load(path, type);
             }
             if (type == typeof(string)) return token.Type == JTokenType.String ? (string)token : token.ToString();

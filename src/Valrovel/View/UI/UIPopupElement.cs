@@ -40,8 +40,6 @@ namespace Valrovel.View
             {
                 variables = GetComponent<LocalisationVariables>() ?? gameObject.AddComponent<LocalisationVariables>();
             }
-
-            gameObject.SetActive(false);
         }
 
         /// <summary>
