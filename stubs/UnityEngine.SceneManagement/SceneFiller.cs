@@ -94,6 +94,11 @@ namespace UnityEngine.SceneManagement
                 }
                 GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
                 Component added = child.AddComponent(type);
+                // The scene's object held the engine parts the component takes from its own object
+                // (one graphic at most, as Unity allows).
+                foreach (Type sibling in Siblings(type))
+                    if (child.GetComponent(sibling) == null && !(typeof(UI.Graphic).IsAssignableFrom(sibling) && child.GetComponent<UI.Graphic>() != null))
+                        child.AddComponent(sibling);
                 foreach (Component c in child.components) queue.Enqueue(c);
                 return added;
             }
@@ -104,6 +109,51 @@ namespace UnityEngine.SceneManagement
             Object blank = Resources.Blank(type, f.Name);
             Serializer.FillDefaults(blank);
             return blank;
+        }
+
+        static readonly Dictionary<Type, List<Type>> siblings = new Dictionary<Type, List<Type>>();
+
+        // The engine component types a game class gets from its own object: GetComponent<T>() called on
+        // itself (or on its gameObject), read from the IL of its methods and those of its game base classes.
+        static List<Type> Siblings(Type type)
+        {
+            if (siblings.TryGetValue(type, out List<Type> found)) return found;
+            found = new List<Type>();
+            Assembly stubs = typeof(Engine).Assembly;
+            for (Type t = type; t != null && t.Assembly != stubs; t = t.BaseType)
+            {
+                foreach (MethodBase m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Cast<MethodBase>()
+                    .Concat(t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)))
+                {
+                    byte[] il;
+                    try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { il = null; }
+                    if (il == null) continue;
+                    for (int i = 0; i + 6 <= il.Length; i++)
+                    {
+                        if (il[i] != 0x02 || (il[i + 1] != 0x28 && il[i + 1] != 0x6F)) continue;
+                        MethodBase called = Called(t, m, il, i + 2);
+                        int at = i + 6;
+                        if (called != null && called.Name == "get_gameObject" && at + 5 <= il.Length && (il[at] == 0x28 || il[at] == 0x6F))
+                            called = Called(t, m, il, at + 1);
+                        if (called is MethodInfo mi && mi.Name == "GetComponent" && mi.IsGenericMethod && mi.GetParameters().Length == 0 && mi.DeclaringType.Assembly == stubs)
+                        {
+                            Type wanted = mi.GetGenericArguments()[0];
+                            if (wanted.Assembly == stubs && typeof(Component).IsAssignableFrom(wanted) && !wanted.IsAbstract && !typeof(Transform).IsAssignableFrom(wanted) && !found.Contains(wanted))
+                                found.Add(wanted);
+                        }
+                    }
+                }
+            }
+            return siblings[type] = found;
+        }
+
+        static MethodBase Called(Type t, MethodBase m, byte[] il, int at)
+        {
+            try
+            {
+                return t.Module.ResolveMethod(BitConverter.ToInt32(il, at), t.IsGenericType ? t.GetGenericArguments() : null, m.IsGenericMethod ? m.GetGenericArguments() : null);
+            }
+            catch (Exception) { return null; }
         }
 
         static GameObject Child(Component owner, string name, bool rect, Queue<Component> queue)
