@@ -1,0 +1,80 @@
+using System.Linq;
+using Valrovel;
+using Valrovel.TechTrees.Runtime;
+using Valrovel.View;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The jobs of one run of the game, from its start, in order.</summary>
+public class GameTests
+{
+    [Fact]
+    public void T1_BootShowsTitleScreenBehindOwnershipPopup()
+    {
+        Controller controller = Game.Boot();
+
+        Assert.Same(controller.clientViewer.stateTitleScreen, controller.gameUI.state);
+        Assert.True(controller.gameUI.GetElement<TitleScreen>().gameObject.activeInHierarchy);
+        Assert.NotEmpty(controller.GameData.missionTemplates);
+        Assert.False(controller.skipValidation);
+        Assert.True(AudioManager.Instance.IsClipPlaying(AudioClipId.Music_Title));
+
+        // The ownership check fails without the platform: its popup shows the localised message.
+        Assert.True(controller.gameUI.popupsActive);
+        GenericPopupElement popup = OwnershipPopup(controller);
+        string message = Localisation.instance.Localise("Message_PC_Auth_Failure");
+        Assert.NotEqual("Message_PC_Auth_Failure", message);
+        Assert.Contains(popup.GetComponentsInChildren<TMP_Text>(true), t => t.text == message);
+    }
+
+    [Fact]
+    public void T2_NewGameTakesResearchAndAdvancesTurnOnceEveryAgencyHasEnded()
+    {
+        Controller controller = Game.Boot();
+        bool ready = false;
+        controller.gameUI.GetElement<NewGameScreen>().StartNewGame(Agency.Type.USA, false, () => ready = true);
+        Game.Pump(() => ready);
+
+        Simulation simulation = controller.host.simulation;
+        Universe universe = simulation.universe;
+        Assert.Equal(5, universe.agencies.Count);
+        Assert.Equal(4, universe.agencies.Count(a => a.isAI));
+        Assert.All(universe.agencies, a => Assert.True(a.funds > 0 && a.baseLayout != null));
+
+        Agency player = controller.activeClient.agency;
+        TechNodeData node = simulation.gamedata.techTrees.SelectMany(t => t.GetTechNodes()).First(n =>
+            n.GetResearch(player.type, simulation) is Data.Research r && !player.HasCompletedResearch(r) &&
+            n.GetNodeDependencies(player, simulation).All(d => d.GetResearch(player.type, simulation) is not Data.Research dr || player.HasCompletedResearch(dr)));
+        string research = node.GetResearch(player.type, simulation).id;
+        Assert.True(controller.activeClient.Send(new NetMessages.AgencySetActiveResearch { agency = player, node = node, research = research }, true));
+        Assert.Equal(research, player.activeResearch.id);
+
+        // The turn waits for the player; the AIs then end theirs on the engine's frames.
+        int turn = universe.turn;
+        for (int i = 0; i < 300; i++) UnityEngine.Engine.Step();
+        Assert.Equal(turn, universe.turn);
+        controller.clientViewer.EndTurn();
+        Game.Pump(() => universe.turn == turn + 1);
+    }
+
+    [Fact]
+    public void T9_OwnershipPopupOkQuitsTheGame()
+    {
+        Controller controller = Game.Boot();
+        Button ok = OwnershipPopup(controller).GetComponentsInChildren<Button>(true)
+            .First(b => b.GetComponentsInChildren<TMP_Text>(true).Any(t => t.text == Localisation.instance.Localise("button_ok")));
+
+        Assert.False(Engine.quitRequested);
+        ExecuteEvents.Execute(ok.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+
+        Assert.True(Engine.quitRequested);
+    }
+
+    static GenericPopupElement OwnershipPopup(Controller controller)
+    {
+        return (GenericPopupElement)controller.gameUI.popupInstances.Single(p => p is GenericPopupElement && p.gameObject.activeInHierarchy);
+    }
+}
