@@ -61,6 +61,33 @@ public class GameTests
     }
 
     [Fact]
+    public void T3_SavedGameLoadsBackWithItsUniverse()
+    {
+        Controller controller = Game.Boot();
+        Universe saved = controller.simulation.universe;
+        int turn = saved.turn;
+        var agencies = saved.agencies.Select(a => (a.type, a.funds, a.activeResearch?.id)).ToList();
+        SaveInfo info = controller.clientViewer.GenerateSaveInfo(SaveType.Normal, true);
+        SaveLoad.Outcome? outcome = null;
+        controller.clientViewer.SaveGame(info, o => outcome = o);
+        Game.Pump(() => outcome != null);
+        Assert.Equal(SaveLoad.Outcome.Success, outcome);
+
+        SaveInfo[] listed = null;
+        controller.StartCoroutine(Saves.GetAllSaveInfos(all => listed = all));
+        Game.Pump(() => listed != null);
+        bool? loaded = null;
+        controller.clientViewer.LoadAndEnterGame(listed.Single(i => i.name == info.name), ok => loaded = ok);
+        Game.Pump(() => loaded != null);
+
+        Assert.True(loaded);
+        Universe universe = controller.simulation.universe;
+        Assert.NotSame(saved, universe);
+        Assert.Equal(turn, universe.turn);
+        Assert.Equal(agencies, universe.agencies.Select(a => (a.type, a.funds, a.activeResearch?.id)));
+    }
+
+    [Fact]
     public void T9_OwnershipPopupOkQuitsTheGame()
     {
         Controller controller = Game.Boot();
