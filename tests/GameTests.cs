@@ -61,7 +61,30 @@ public class GameTests
     }
 
     [Fact]
-    public void T3_SavedGameLoadsBackWithItsUniverse()
+    public void T3_BuildingIsRefusedWhereOneStandsAndBuiltWhereFree()
+    {
+        Controller controller = Game.Boot();
+        Simulation simulation = controller.simulation;
+        Agency player = controller.activeClient.agency;
+        Data.Blueprint lab = simulation.gamedata.blueprints.First(b => b.id == "Building_ResearchLab");
+        Assert.True(simulation.GetAgencyIsBlueprintAvailable(player, lab));
+        int funds = player.funds;
+        int count = player.buildings.Count;
+
+        Data.Building onTaken = new Data.Building { blueprintId = lab.id, position = player.buildings[0].position };
+        Assert.False(controller.activeClient.Send(new NetMessages.BuildingCreate { agency = player, building = onTaken }, true));
+        Assert.Equal(funds, player.funds);
+
+        Data.Building onFree = player.baseLayout.cells
+            .Select(c => new Data.Building { blueprintId = lab.id, position = c.coordinates })
+            .First(b => player.baseLayout.IsBuildingValid(b, true));
+        Assert.True(controller.activeClient.Send(new NetMessages.BuildingCreate { agency = player, building = onFree }, true));
+        Assert.Equal(count + 1, player.buildings.Count);
+        Assert.True(player.funds < funds);
+    }
+
+    [Fact]
+    public void T4_SavedGameLoadsBackWithItsUniverse()
     {
         Controller controller = Game.Boot();
         Universe saved = controller.simulation.universe;
