@@ -26,6 +26,26 @@ namespace TMPro
         }
     }
 
+    // The project's text settings, the asset "TMP Settings" under Resources: the sprite asset that
+    // <sprite name="..."> tags use when the text has none of its own.
+    public class TMP_Settings : ScriptableObject
+    {
+        [SerializeField] TMP_SpriteAsset m_defaultSpriteAsset;
+
+        static TMP_Settings s_Instance;
+
+        public static TMP_Settings instance
+        {
+            get
+            {
+                if (s_Instance == null) s_Instance = Resources.Load<TMP_Settings>("TMP Settings");
+                return s_Instance;
+            }
+        }
+
+        public static TMP_SpriteAsset defaultSpriteAsset { get { return instance != null ? instance.m_defaultSpriteAsset : null; } }
+    }
+
     [Flags]
     public enum FontStyles
     {

@@ -232,6 +232,8 @@ namespace TMPro
             string name = SpriteName.Match(attributes).Groups[1].Value;
             if (m_spriteAsset != null && m_spriteAsset.GetSpriteIndexFromName(name) >= 0)
                 return true;
+            if (TMP_Settings.defaultSpriteAsset != null && TMP_Settings.defaultSpriteAsset.GetSpriteIndexFromName(name) >= 0)
+                return true;
             if (PlatformGlyphNameLookup == null)
                 return false;
             string glyph = PlatformGlyphNameLookup(GetSimpleHashCode(name));

@@ -10,13 +10,23 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
 
-        // The game's component class named like the scene, if any.
+        // The game's component class named like the scene, if any; an engine component by its full name (a scene's EventSystem).
         internal static Type ComponentType(string name)
         {
             if (componentTypes.TryGetValue(name, out Type found)) return found;
             found = Engine.GameAssemblies().SelectMany(Engine.SafeTypes)
-                .FirstOrDefault(t => (t.Name == name || t.FullName == name) && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(MonoBehaviour).IsAssignableFrom(t));
+                .FirstOrDefault(t => (t.Name == name || t.FullName == name) && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(MonoBehaviour).IsAssignableFrom(t))
+                ?? typeof(Engine).Assembly.GetType(name);
             return componentTypes[name] = found;
+        }
+
+        // The references a prefab's data leaves None on purpose (a field written as null): not filled.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Component, HashSet<string>> none = new System.Runtime.CompilerServices.ConditionalWeakTable<Component, HashSet<string>>();
+
+        internal static void SetNone(Component c, IEnumerable<string> fields)
+        {
+            HashSet<string> names = new HashSet<string>(fields);
+            if (names.Count > 0) none.AddOrUpdate(c, names);
         }
 
         // Fills the null inspector references of every component of the scene, the new objects too.
@@ -61,6 +71,7 @@ namespace UnityEngine.SceneManagement
                     continue;
                 }
                 if (f.GetValue(target) is Object current && current) continue;
+                if (target == c && none.TryGetValue(c, out HashSet<string> left) && left.Contains(f.Name)) continue;
                 Object value = Resolve(roots, c, f, queue);
                 if (value) f.SetValue(target, value);
             }
@@ -93,6 +104,8 @@ namespace UnityEngine.SceneManagement
                     if (existing != null) return existing;
                 }
                 GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
+                // A selectable made in the editor comes with its Image, the target graphic it finds on Awake.
+                if (typeof(UI.Selectable).IsAssignableFrom(type)) child.AddComponent<UI.Image>();
                 Component added = child.AddComponent(type);
                 // The scene's object held the engine parts the component takes from its own object
                 // (one graphic at most, as Unity allows).

@@ -169,7 +169,7 @@ namespace UnityEngine.SceneManagement
                 return false;
             }
             index = buildScenes.IndexOf(sceneName);
-            if (index >= 0 || SceneFiller.ComponentType(sceneName) != null) return true;
+            if (index >= 0 || SceneFiller.ComponentType(sceneName) != null || Resources.Load<TextAsset>("Scenes/" + sceneName + ".roots") != null) return true;
             Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
             return false;
         }
@@ -188,6 +188,11 @@ namespace UnityEngine.SceneManagement
             {
                 Type type = SceneFiller.ComponentType(name);
                 if (type != null) new GameObject(name).AddComponent(type);
+                // The scene's other root objects, by component class, one a line (Resources/Scenes/<scene>.roots.txt).
+                TextAsset others = Resources.Load<TextAsset>("Scenes/" + name + ".roots");
+                if (others != null)
+                    foreach (string line in others.text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
+                        new GameObject(line).AddComponent(SceneFiller.ComponentType(line));
                 SceneFiller.Fill(d);
                 roots = Engine.gameObjects.Where(go => go.sceneData == d && go.transform.parent == null).ToList();
             }

@@ -42,6 +42,14 @@ public class LocalisationVariables : MonoBehaviour
         OnChanged?.Invoke();
     }
 
+    /// <summary>
+    /// Sets the name, value pairs of a list built up as name, value, name, value...
+    /// </summary>
+    public void Set(List<string> pairs)
+    {
+        Set(pairs.ToArray());
+    }
+
     public void Clear()
     {
         variables.Clear();

@@ -181,6 +181,7 @@ public class UIStateController : MonoBehaviour
             if (elementPrefabInstances.TryGetValue(entry.element, out UIViewElement instance))
             {
                 shown.Add(instance);
+                instance.SetMode(entry.mode);
             }
             else
             {

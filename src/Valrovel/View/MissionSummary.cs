@@ -479,7 +479,7 @@ namespace Valrovel.View
         /// <returns>The footer action data or null to hide.</returns>
         IFooterActionData IFooterData.ContinueAction()
         {
-            return null;
+            return default;
         }
 
         /// <summary>

@@ -78,7 +78,7 @@ namespace Valrovel.View
 				// Needs to update the glyphs properly for RefreshGlyphs()
 				scene.ClearCurrentSelectableView();
 				// Set active so the labels and models update path visibility etc	
-				scene.SetState(SolarSystemScene.State.Navigate);
+				scene.SetState(SolarSystemScene.State.Navigate, true);
 				// Enable name tags
 				scene.SetNameTagsActive(true);
 

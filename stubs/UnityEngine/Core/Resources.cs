@@ -245,6 +245,7 @@ namespace UnityEngine
                 {
                     Serializer.ReadInto(c, cj);
                     Serializer.FillDefaults(c);
+                    SceneFiller.SetNone(c, cj.Properties().Where(p => p.Value.Type == JTokenType.Null).Select(p => p.Name));
                 }
             }
             finally { Serializer.prefabRoot = outer; }

@@ -24,7 +24,7 @@ namespace Valrovel.View
     /// <summary>
     /// The footer's continue button: its action, label tag and interactable test.
     /// </summary>
-    public class IFooterActionData
+    public struct IFooterActionData
     {
         public Action action;
         public string tag;

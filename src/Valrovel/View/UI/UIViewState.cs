@@ -16,6 +16,12 @@ namespace Valrovel.View
             /// The element prefab; the controller shows the instance it made from it.
             /// </summary>
             public UIViewElement element;
+
+            /// <summary>
+            /// The mode the element is put in when the state is entered (the value of the
+            /// element's own mode enum).
+            /// </summary>
+            public int mode;
         }
 
         [Serializable]
