@@ -1,4 +1,7 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Valrovel;
 using Valrovel.TechTrees.Runtime;
 using Valrovel.View;
@@ -31,7 +34,24 @@ public class GameTests
     }
 
     [Fact]
-    public void T2_NewGameTakesResearchAndAdvancesTurnOnceEveryAgencyHasEnded()
+    public void T2_OptionChangedOnTheOptionsScreenIsSaved()
+    {
+        Controller controller = Game.Boot();
+        bool before = controller.settings.general.gameplayTurnWarning;
+        controller.gameUI.GetElement<TitleScreen>().Options();
+        Game.Pump(() => controller.gameUI.state.name.StartsWith("stateOptions"));
+        OptionsScreen options = controller.gameUI.GetElement<OptionsScreen>();
+
+        Field<OptionsScreenToggle>(options, "turnWarningToggle").GetComponentInChildren<Toggle>(true).isOn = !before;
+        Field<Button>(options, "backButton").onClick.Invoke();
+
+        Assert.Equal(!before, controller.settings.general.gameplayTurnWarning);
+        string saved = File.ReadAllText(Path.Combine(Application.persistentDataPath, "settings", "general.json"));
+        Assert.Equal(!before, (bool)JObject.Parse(saved)["gameplayTurnWarning"]);
+    }
+
+    [Fact]
+    public void T3_NewGameTakesResearchAndAdvancesTurnOnceEveryAgencyHasEnded()
     {
         Controller controller = Game.Boot();
         bool ready = false;
@@ -61,7 +81,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T3_BuildingIsRefusedWhereOneStandsAndBuiltWhereFree()
+    public void T4_BuildingIsRefusedWhereOneStandsAndBuiltWhereFree()
     {
         Controller controller = Game.Boot();
         Simulation simulation = controller.simulation;
@@ -84,7 +104,7 @@ public class GameTests
     }
 
     [Fact]
-    public void T4_SavedGameLoadsBackWithItsUniverse()
+    public void T5_SavedGameLoadsBackWithItsUniverse()
     {
         Controller controller = Game.Boot();
         Universe saved = controller.simulation.universe;
@@ -121,6 +141,11 @@ public class GameTests
         ExecuteEvents.Execute(ok.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 
         Assert.True(Engine.quitRequested);
+    }
+
+    static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
     }
 
     static GenericPopupElement OwnershipPopup(Controller controller)

@@ -68,6 +68,12 @@ namespace UnityEngine.SceneManagement
                 {
                     if (depth < 3 && !f.FieldType.IsValueType && Serializer.IsPlainSerializable(f.FieldType) && f.GetValue(target) is object nested)
                         FillFields(roots, c, nested, queue, depth + 1);
+                    // A game's serializable struct is filled as a copy and stored back.
+                    else if (depth < 3 && f.FieldType.IsValueType && f.FieldType.Assembly != stubs && Serializer.IsPlainSerializable(f.FieldType) && f.GetValue(target) is object boxed)
+                    {
+                        FillFields(roots, c, boxed, queue, depth + 1);
+                        f.SetValue(target, boxed);
+                    }
                     continue;
                 }
                 if (f.GetValue(target) is Object current && current) continue;
@@ -99,8 +105,12 @@ namespace UnityEngine.SceneManagement
                     // A prefab the field names: the asset of that name under Resources.
                     Object prefab = Resources.FindByFileName(f.Name, type);
                     if (prefab) return prefab;
-                    Component existing = Objects(roots).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
-                    if (existing == null && owner.gameObject.prefab) existing = Engine.gameObjects.Where(go => go && go.sceneData != null).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+                    // In a scene, the scene's object of that type. In a prefab each such field refers to its own part:
+                    // the screen the owner sits under (a part referring back to its screen), else a manager in the
+                    // loaded scenes, else its own new part below.
+                    Component existing = owner.gameObject.prefab
+                        ? Ancestor(owner, type) ?? Engine.gameObjects.Where(go => go && go.sceneData != null).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null)
+                        : Objects(roots).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
                     if (existing != null) return existing;
                 }
                 GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
@@ -112,6 +122,10 @@ namespace UnityEngine.SceneManagement
                 foreach (Type sibling in Siblings(type))
                     if (child.GetComponent(sibling) == null && !(typeof(UI.Graphic).IsAssignableFrom(sibling) && child.GetComponent<UI.Graphic>() != null))
                         child.AddComponent(sibling);
+                // A virtual camera set up in the editor holds the pipeline stages its owner asks of it.
+                if (added is Cinemachine.CinemachineVirtualCamera)
+                    foreach (Type stage in PipelineStages(owner.GetType()))
+                        if (child.GetComponent(stage) == null) child.AddComponent(stage);
                 foreach (Component c in child.components) queue.Enqueue(c);
                 return added;
             }
@@ -160,6 +174,27 @@ namespace UnityEngine.SceneManagement
             return siblings[type] = found;
         }
 
+        // The Cinemachine stages a game class takes from its cameras: GetCinemachineComponent<T>() in the IL of its methods
+        // (its coroutines and lambdas are nested classes).
+        static List<Type> PipelineStages(Type type, List<Type> found = null)
+        {
+            found = found ?? new List<Type>();
+            foreach (Type nested in type.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic)) PipelineStages(nested, found);
+            foreach (MethodBase m in type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                byte[] il;
+                try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { il = null; }
+                if (il == null) continue;
+                for (int i = 0; i + 5 <= il.Length; i++)
+                {
+                    if (il[i] != 0x28 && il[i] != 0x6F) continue;
+                    if (Called(type, m, il, i + 1) is MethodInfo mi && mi.Name == "GetCinemachineComponent" && mi.IsGenericMethod && !found.Contains(mi.GetGenericArguments()[0]))
+                        found.Add(mi.GetGenericArguments()[0]);
+                }
+            }
+            return found;
+        }
+
         static MethodBase Called(Type t, MethodBase m, byte[] il, int at)
         {
             try
@@ -169,10 +204,34 @@ namespace UnityEngine.SceneManagement
             catch (Exception) { return null; }
         }
 
+        // The owner's own object (another component than itself) or one above it holding a component of that type.
+        static Component Ancestor(Component owner, Type type)
+        {
+            Component own = owner.gameObject.components.FirstOrDefault(x => x != owner && type.IsInstanceOfType(x));
+            if (own != null) return own;
+            for (Transform t = owner.transform.parent; t != null; t = t.parent)
+                if (t.gameObject.GetComponent(type) is Component above) return above;
+            return null;
+        }
+
+        // A scene's component holding a GameObject named root (a scene's controller: everything the scene shows hangs
+        // under its root, which shows or hides the scene) has its other parts made under that root.
+        static Transform PartsParent(Component owner, string name)
+        {
+            FieldInfo root = name == "root" || owner.gameObject.prefab ? null : Serializer.Fields(owner.GetType()).FirstOrDefault(f => f.Name == "root" && f.FieldType == typeof(GameObject));
+            if (root == null) return owner.transform;
+            if (!(root.GetValue(owner) is GameObject go && go))
+            {
+                go = Child(owner, "root", false, null);
+                root.SetValue(owner, go);
+            }
+            return go.transform;
+        }
+
         static GameObject Child(Component owner, string name, bool rect, Queue<Component> queue)
         {
             GameObject go = new GameObject(name, owner.gameObject.prefab, rect || owner.transform is RectTransform);
-            go.transform.SetParent(owner.transform, false);
+            go.transform.SetParent(PartsParent(owner, name), false);
             queue?.Enqueue(go.transform);
             return go;
         }

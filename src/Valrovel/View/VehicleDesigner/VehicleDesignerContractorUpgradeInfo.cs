@@ -143,6 +143,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public void Refresh(Data.Contractor contractor)
         {
+            state = screen.DesignerState;
             selectButtonText.tag = "Contractor_Select_Contractor";
             SetPartText(contractor);
             // The fallen flag picks which flag sprite is shown for contractors from another
@@ -285,6 +286,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public void Refresh(Data.VehicleUpgrade upgrade)
         {
+            state = screen.DesignerState;
             selectButtonText.tag = "Vehicle_Designer_Select_Upgrade";
             SetPartText(upgrade);
             SetIcon(ViewData.GetVehicleUpgradeSprite(upgrade));

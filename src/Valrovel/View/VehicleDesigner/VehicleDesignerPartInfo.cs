@@ -147,6 +147,7 @@ namespace Valrovel.View.VehicleDesigner
 
             this.type = type;
             this.part = part;
+            state = screen.DesignerState;
 
             SetPartText(part);
             // Each new part starts collapsed. This runs before SetDirty, so its rows are replaced
