@@ -131,6 +131,29 @@ public class GameTests
     }
 
     [Fact]
+    public void T6_FinalMarsMissionWinsTheGame()
+    {
+        Controller controller = Game.Boot();
+        ClientViewer viewer = controller.clientViewer;
+        Agency agency = viewer.client.agency;
+        bool Cheat(Simulation.Cheat cheat) => viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = cheat }, true);
+
+        viewer.EnterRaceToMarsContext();
+        Game.Pump(() => controller.gameUI.state == viewer.stateRace);
+        Assert.False(controller.simulation.HasAgencyUnlockedMarsPreparation(agency));
+
+        Assert.True(Cheat(Simulation.Cheat.StartEra3));
+        Assert.True(controller.simulation.HasAgencyUnlockedMarsPreparation(agency));
+        Assert.True(Cheat(Simulation.Cheat.ScheduleMarsMission));
+        Mission final = agency.missions.Single(m => m.template.IsFinalMarsMission);
+        Assert.True(Cheat(Simulation.Cheat.SucceedCurrentMissions));
+
+        Assert.Equal(Mission.EState.Successful, final.missionState);
+        Assert.True(agency.victorious);
+        Assert.True(controller.simulation.universe.IsFinished);
+    }
+
+    [Fact]
     public void T9_OwnershipPopupOkQuitsTheGame()
     {
         Controller controller = Game.Boot();
