@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using Valrovel;
 using Valrovel.View;
 using Xunit;
 using Xunit.Abstractions;
@@ -25,6 +26,29 @@ public static class Game
             Pump(() => Controller.Initialised);
         }
         return Controller.Instance;
+    }
+
+    /// <summary>
+    /// Leaves any game for the title as Main Menu does, starts a new game from the new game screen
+    /// and enters the solar view as the closed popup queue would.
+    /// </summary>
+    public static Controller NewGame(Agency.Type agency = Agency.Type.USA)
+    {
+        Controller controller = Boot();
+        ClientViewer viewer = controller.clientViewer;
+        if (viewer.client != null || controller.gameUI.state != viewer.stateTitleScreen)
+        {
+            viewer.EnterTitleContext();
+            Pump(() => viewer.client == null && controller.gameUI.state == viewer.stateTitleScreen);
+            for (int i = 0; i < 120; i++)
+                Engine.Step();
+        }
+        bool ready = false;
+        controller.gameUI.GetElement<NewGameScreen>().StartNewGame(agency, false, () => ready = true);
+        Pump(() => ready);
+        controller.gameUI.GetElement<SolarScreen>().EnterNavigateState();
+        Pump(() => !controller.gameUI.IsProcessing);
+        return controller;
     }
 
     public static void Pump(Func<bool> until, int maxFrames = 20000, [CallerArgumentExpression("until")] string what = null)

@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The jobs of one run of the game, from its start, in order.</summary>
-public class GameTests
+public partial class GameTests
 {
     [Fact]
     public void T1_BootShowsTitleScreenBehindOwnershipPopup()

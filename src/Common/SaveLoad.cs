@@ -103,17 +103,14 @@ public class SaveLoad
         }
 
         string fullPath = FullPath(path);
-        string tempPath = fullPath + ".tmp";
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
-            // Written beside the file first, so a failed write leaves the old file whole.
-            using (var stream = new FileStream(tempPath, FileMode.Create, FileAccess.Write))
+            using (var stream = new FileStream(fullPath, FileMode.Create, FileAccess.Write))
             {
                 stream.Write(bytes, 0, bytes.Length);
                 stream.Flush(flush);
             }
-            File.Move(tempPath, fullPath, true);
         }
         catch (Exception e)
         {

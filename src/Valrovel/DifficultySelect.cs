@@ -210,7 +210,7 @@ namespace Valrovel
             public override void OnBack()
             {
                 // Leaving asks for confirmation first; only Confirm returns to backState, which is
-                // ValrovelEdition unless SetBackState changed it.
+                // DifficultySelect unless SetBackState changed it.
                 astroController.clientViewer.GetPopup<GenericPopupElement>(astroController.clientViewer.genericPopupPrefab, true, true).Setup
                 (
                     "Custom_Difficulty_Exit_Title",

@@ -6,18 +6,11 @@ using UnityEngine;
 /// </summary>
 public class BlurBehind : MonoBehaviour
 {
-    /// <summary>
-    /// True while a camera that is excluded from the blur is drawing.
-    /// </summary>
-    public static bool ViewportSet { get; private set; }
-
     public static void SetViewport()
     {
-        ViewportSet = true;
     }
 
     public static void ResetViewport()
     {
-        ViewportSet = false;
     }
 }

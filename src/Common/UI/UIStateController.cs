@@ -44,7 +44,6 @@ public class UIStateController : MonoBehaviour
     private UIPopupElement activePopup;
     private IInputActionsOverride actionsOverride;
     private bool actionsBlocked;
-    private bool controllerCursorActive = true;
 
     public UIViewState state { get; private set; }
     private readonly HashSet<UIViewElement> processing = new HashSet<UIViewElement>();
@@ -529,7 +528,6 @@ public class UIStateController : MonoBehaviour
     /// </summary>
     public void SetControllerUICursorActive(bool active)
     {
-        controllerCursorActive = active;
         GamepadUICursor.instance.SetVisible(active && ActiveInputDeviceTracker.LastSourceWasController);
         OnControllerCursorStateChange?.Invoke(active);
     }
@@ -542,6 +540,4 @@ public class UIStateController : MonoBehaviour
         SetControllerUICursorActive(true);
         onControllerCursorReset?.Invoke();
     }
-
-    public bool ControllerUICursorActive => controllerCursorActive;
 }

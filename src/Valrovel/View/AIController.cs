@@ -7,6 +7,8 @@ using Valrovel.Model.LaunchConditions;
 
 namespace Valrovel.View
 {
+    using GUI = UnityEngine.GUI;
+
     /// <summary>
     /// Drives one AI agency from a coroutine. Each turn it asks its AIStrategy for actions, turns
     /// them into network messages, rolls launch and mission outcomes locally and then ends the
@@ -710,18 +712,18 @@ namespace Valrovel.View
             // pixels apart.
             Rect areaRect = new Rect(screenRect.width, 0.0f, 100.0f, 20.0f);
             areaRect.x -= areaRect.width;
-            var originalColor = UnityEngine.GUI.color;
+            var originalColor = GUI.color;
             if (simulation.universe.agencies.All(x => x.isAI))
             {
-                if (UnityEngine.GUI.Button(areaRect, "Main Menu"))
+                if (GUI.Button(areaRect, "Main Menu"))
                 {
                     Controller.Instance.clientViewer.EnterTitleContext();
                 }
                 areaRect.y += areaRect.height + 2.0f;
-                UnityEngine.GUI.enabled = !autoPlay;
+                GUI.enabled = !autoPlay;
                 // The second step leaves an empty row under Main Menu.
                 areaRect.y += areaRect.height + 2.0f;
-                if (UnityEngine.GUI.Button(areaRect, "Save Game"))
+                if (GUI.Button(areaRect, "Save Game"))
                 {
                     var info = GenerateSaveInfo();
                     Saves.Save(simulation, info, (outcome) =>
@@ -733,34 +735,34 @@ namespace Valrovel.View
                         RefreshSaveInfos();
                     });
                 }
-                UnityEngine.GUI.enabled = true;
+                GUI.enabled = true;
                 // Load is disabled during auto play and when there are no known saves.
-                UnityEngine.GUI.enabled = !autoPlay && savesInfos != null && savesInfos.Count > 0;
+                GUI.enabled = !autoPlay && savesInfos != null && savesInfos.Count > 0;
                 areaRect.y += areaRect.height + 2.0f;
-                if (UnityEngine.GUI.Button(areaRect, "Load Game"))
+                if (GUI.Button(areaRect, "Load Game"))
                 {
                     RefreshSaveInfos();
                     showSavesInfos = !showSavesInfos;
                     debugSelectedAgency = null;
                     saveInfoAreaY = areaRect.y;
                 }
-                UnityEngine.GUI.enabled = true;
+                GUI.enabled = true;
                 areaRect.y += 10.0f;
-                UnityEngine.GUI.color = Color.green;
+                GUI.color = Color.green;
                 areaRect.y += areaRect.height + 2.0f;
-                if (UnityEngine.GUI.Button(areaRect, autoPlay ? "Stop Auto" : "Play Auto"))
+                if (GUI.Button(areaRect, autoPlay ? "Stop Auto" : "Play Auto"))
                 {
                     autoPlay = !autoPlay;
                 }
-                UnityEngine.GUI.enabled = !autoPlay;
+                GUI.enabled = !autoPlay;
                 areaRect.y += areaRect.height + 2.0f;
-                if (UnityEngine.GUI.Button(areaRect, "Next Turn"))
+                if (GUI.Button(areaRect, "Next Turn"))
                 {
                     nextTurn = true;
                 }
-                UnityEngine.GUI.enabled = true;
+                GUI.enabled = true;
 
-                UnityEngine.GUI.color = originalColor;
+                GUI.color = originalColor;
                 areaRect.y += areaRect.height + 2.0f;
                 // A finished universe stops auto play. Continue moves it on to Continued and
                 // resumes auto play.
@@ -768,7 +770,7 @@ namespace Valrovel.View
                 {
                     autoPlay = false;
                     nextTurn = false;
-                    if (UnityEngine.GUI.Button(areaRect, "Continue"))
+                    if (GUI.Button(areaRect, "Continue"))
                     {
                         simulation.universe.state = Universe.EState.Continued;
                         autoPlay = true;
@@ -856,7 +858,7 @@ namespace Valrovel.View
                     buildingInfo.Add(string.Format("{0}: Remaining construction time:{1}", item.Blueprint.id, item.ConstructionTimeRemaining));
                 }
             }
-            if (UnityEngine.GUI.Button(areaRect, agency.NameLocalised))
+            if (GUI.Button(areaRect, agency.NameLocalised))
             {
                 if (debugSelectedAgency != agency)
                 {
@@ -890,8 +892,8 @@ namespace Valrovel.View
             }
             Rect scrollRect = regionRect;
             scrollRect.height = 1000.0f;
-            UnityEngine.GUI.Box(regionRect, GUIContent.none);
-            UnityEngine.GUI.Box(regionRect, GUIContent.none);
+            GUI.Box(regionRect, GUIContent.none);
+            GUI.Box(regionRect, GUIContent.none);
             regionRect.x += 10.0f;
             regionRect.y += 10.0f;
             regionRect.width -= 20.0f;
@@ -899,7 +901,7 @@ namespace Valrovel.View
             GUILayout.BeginArea(regionRect);
             GUILayout.Label(showSavesInfos ? "AI Saves" : agency.NameLocalised);
             GUILayout.Space(10.0f);
-            scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUIStyle.none, UnityEngine.GUI.skin.verticalScrollbar);
+            scrollPosition = GUILayout.BeginScrollView(scrollPosition, GUIStyle.none, GUI.skin.verticalScrollbar);
             if (showSavesInfos)
             {
                 foreach (var item in savesInfos)
@@ -952,7 +954,7 @@ namespace Valrovel.View
                 GUILayout.Label("Active Research: " + sActiveResearch);
                 GUILayout.Space(10.0f);
                 // Mars Readiness
-                UnityEngine.GUI.color = Color.red;
+                GUI.color = Color.red;
                 if (simulation.HasAgencyUnlockedMarsPreparation(agency) && DrawFoldout("Mars Readiness: " + agency.marsReadinessCurrent.GetPercentage() + "% (Target: " + aiStrategy.MarsReadinessTargetPercentage + "%)", "Mars Readiness"))
                 {
                     GUILayout.BeginHorizontal();
@@ -964,7 +966,7 @@ namespace Valrovel.View
                     GUILayout.EndVertical();
                     GUILayout.EndHorizontal();
                 }
-                UnityEngine.GUI.color = originalColor;
+                GUI.color = originalColor;
 
                 if (DrawFoldout("Research Completed: " + agency.researchCompleted.Count + "  (missions: " + agency.missionResearchCompletedCount + "  base: " + agency.baseResearchCompletedCount + "  vehicle parts: " +
                         agency.vehicleResearchCompletedCount + "  other: " + agency.otherResearchCompletedCount + ")", "Research"))
@@ -1000,7 +1002,7 @@ namespace Valrovel.View
                             {
                                 // The date shown is the launch turn plus the mission duration.
                                 success += " (" + simulation.gamedata.GetDate(item.launchTurn + item.Duration) + ")";
-                                UnityEngine.GUI.color = Color.yellow;
+                                GUI.color = Color.yellow;
                             }
                         }
                         else if (showFailedMissions && item.missionState == Mission.EState.Failed)
@@ -1038,7 +1040,7 @@ namespace Valrovel.View
                             GUILayout.EndVertical();
                             GUILayout.EndHorizontal();
                         }
-                        UnityEngine.GUI.color = originalColor;
+                        GUI.color = originalColor;
                     }
                     GUILayout.EndVertical();
                     GUILayout.EndHorizontal();
@@ -1108,7 +1110,7 @@ namespace Valrovel.View
                 GUILayout.Space(10.0f);
                 if (aiStrategy.HasEnded)
                 {
-                    UnityEngine.GUI.color = Color.green;
+                    GUI.color = Color.green;
                     if (aiStrategy.IsVictorious)
                     {
                         GUILayout.Label("VICTORIOUS! - " + dateEnded);
@@ -1119,13 +1121,13 @@ namespace Valrovel.View
                     }
                     else
                     {
-                        UnityEngine.GUI.color = Color.red;
+                        GUI.color = Color.red;
                         GUILayout.Label("FAILED - " + dateEnded);
                     }
                 }
                 else
                 {
-                    UnityEngine.GUI.color = Color.green;
+                    GUI.color = Color.green;
                     foreach (LogAction item in turnLogActions)
                     {
                         if (item.action != null)
@@ -1139,7 +1141,7 @@ namespace Valrovel.View
                     }
                 }
             }
-            UnityEngine.GUI.color = originalColor;
+            GUI.color = originalColor;
             GUILayout.EndScrollView();
             GUILayout.EndArea();
         }
@@ -1150,8 +1152,8 @@ namespace Valrovel.View
         /// </summary>
         private bool DrawFoldout(string label, string id = null)
         {
-            // The style is built lazily because UnityEngine.GUI.skin can only be read during OnGUI.
-            foldoutStyle = foldoutStyle ?? new GUIStyle(UnityEngine.GUI.skin.GetStyle("Label"));
+            // The style is built lazily because GUI.skin can only be read during OnGUI.
+            foldoutStyle = foldoutStyle ?? new GUIStyle(GUI.skin.GetStyle("Label"));
             bool foldout;
             if (!foldoutLookup.TryGetValue(id ?? label, out foldout))
             {

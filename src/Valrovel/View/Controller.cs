@@ -14,6 +14,8 @@ using static Valrovel.View.NetMessages;
 
 namespace Valrovel.View
 {
+	using GUI = UnityEngine.GUI;
+
 	/// <summary>
 	/// Start-up and session controller: runs the staged load behind a loading screen, owns the
 	/// current host, forwards the active player's events and drives gamepad rumble.
@@ -586,11 +588,11 @@ namespace Valrovel.View
 
 		/// <summary>
 		/// The scroll arguments are accepted but ignored. This overload behaves exactly like
-		/// UnityEngine.GUI.Button.
+		/// GUI.Button.
 		/// </summary>
 		public bool GamepadGUIButton(Rect pos, Vector2 scrollOffset, Rect scrollRect, string text, GUIStyle style)
 		{
-			return UnityEngine.GUI.Button(pos, text, style);
+			return GUI.Button(pos, text, style);
 		}
 
 		public delegate void GUICallback(Rect screenRect);

@@ -37,7 +37,7 @@ namespace Valrovel.View {
 					return MissionPlanTrainingAndLaunchButton.EState.Disabled;
 				}
 			}
-			// Disabled while crew is short, or while training is available but still Skimped.
+			// Disabled while crew is short, or while training is available but still None.
 			if (mission.AstronautCount < mission.template.minCrew || (simulation != null && simulation.IsMissionTrainingAvailable(mission) && mission.missionTraining.type == Data.MissionTraining.EType.None)) {
 				return MissionPlanTrainingAndLaunchButton.EState.Disabled;
 			}

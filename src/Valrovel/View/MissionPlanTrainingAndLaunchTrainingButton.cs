@@ -36,7 +36,7 @@ namespace Valrovel.View {
 		public override void OnSetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			Simulation simulation = Controller.Instance.simulation;
 			this.button.interactable = (state != EState.Disabled);
-			// Any training other than Skimped counts as set. Skimped shows locked if training is
+			// Any training other than None counts as set. None shows locked if training is
 			// unavailable, and not set otherwise.
 			if (mission.missionTraining.type != Data.MissionTraining.EType.None) {
 				this.trainingSetObject.gameObject.SetActive(true);

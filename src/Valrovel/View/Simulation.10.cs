@@ -169,8 +169,7 @@ namespace Valrovel.View
                 // follow, and its result decides whether the event may continue.
                 case Condition.Type.Filter_Buildings_Owner:
                     {
-                        // Compares owner names without regard to case by lowering both sides. The
-                        // check is for a non-null owner, but the comparison uses ownerName.
+                        // Keeps the buildings the target owns.
                         return Filter(ref context.buildings, building => building != null && target.buildings.Contains(building));
                     }
 

@@ -57,11 +57,6 @@ namespace Valrovel.View
             bindings.Clear();
         }
 
-        public bool HasAction(object action)
-        {
-            return bindings.ContainsKey(Key(action));
-        }
-
         /// <summary>
         /// Calls what the action does for this trigger in this mode; true if something answered.
         /// </summary>
