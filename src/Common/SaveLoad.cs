@@ -73,7 +73,7 @@ public class SaveLoad
 
     /// <summary>
     /// Gives the names (not paths) of the files and of the folders inside the folder, which is
-    /// created when it does not exist yet.
+    /// created when it does not exist yet; newest first, so the first save listed is the latest.
     /// </summary>
     public void GetFolderContents(string path, Action<Outcome, string[], string[]> onOutcome)
     {
@@ -83,8 +83,8 @@ public class SaveLoad
         {
             string fullPath = FullPath(path);
             Directory.CreateDirectory(fullPath);
-            files = Directory.GetFiles(fullPath).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray();
-            dirs = Directory.GetDirectories(fullPath).Select(Path.GetFileName).OrderBy(d => d, StringComparer.Ordinal).ToArray();
+            files = Directory.GetFiles(fullPath).OrderByDescending(File.GetLastWriteTimeUtc).Select(Path.GetFileName).ToArray();
+            dirs = Directory.GetDirectories(fullPath).OrderByDescending(Directory.GetLastWriteTimeUtc).Select(Path.GetFileName).ToArray();
         }
         catch (Exception e)
         {

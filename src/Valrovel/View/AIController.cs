@@ -1297,6 +1297,9 @@ namespace Valrovel.View
         }
         private void RefreshSaveInfos()
         {
+            // Read from storage as the load screen reads the player's saves; this list holds the
+            // AI saves only.
+            CoroutineSingleton.Start(Saves.GetAllSaveInfos(all => savesInfos = all.Where(x => x.type == SaveType.AI).ToList()));
         }
         private SaveInfo GenerateSaveInfo()
         {
@@ -1314,6 +1317,7 @@ namespace Valrovel.View
                 version = Controller.Instance.version,
                 ai = aiAgencies.Select(a => a.type).ToList(),
                 aiMarsReadiness = aiAgencies.Select(a => simulation.HasAgencyUnlockedMarsPreparation(a) ? a.marsReadinessCurrent.GetPercentage() : -1).ToList(),
+                completedMilestonePositions = new int[0],
             };
         }
         private void Log(string message)

@@ -51,6 +51,7 @@ namespace Valrovel.View
         public UIViewState stateLoadingScenario;
         public UIViewState stateTitleScreen;
         public UIViewState stateNewGameScreen;
+        public UIViewState stateScenarioSelection;
         public UIViewState statePauseScreen;
         public UIViewState stateResearch;
         public UIViewState stateCalendar;
@@ -292,6 +293,9 @@ namespace Valrovel.View
             {
                 this.DelayWhile(() => !IsReady, UniverseStart);
             };
+            // The toast sits in the scene, so it is given the UI controller as GetPopup gives a
+            // popup it makes.
+            spacepediaToast.Initialise(controller.gameUI);
             spacepediaToast.AstroInitialise(Controller.Instance);
         }
         
@@ -1206,7 +1210,8 @@ namespace Valrovel.View
 
         public void EnterScenarioSelectionContext()
         {
-            
+            controller.gameUI.SetViewState(stateScenarioSelection);
+            controller.scenes.Switch<TitleScene>();
         }
 
         public void CleanupExistingGame(Action callback, bool stopMusic)

@@ -573,8 +573,7 @@ namespace Valrovel.View
 				if ( outcome == SaveLoad.Outcome.Failure )
 					return;
 
-					// This takes the first listed zip in the order the folder listing returns;
-					// nothing here compares times.
+					// The folder listing comes newest first, so the first zip is the latest save.
 					var file = files.FirstOrDefault(x => x.Contains(".zip"));
 
 					if(string.IsNullOrEmpty(file))
