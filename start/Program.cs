@@ -3,7 +3,6 @@
 // Application.Quit.
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Valrovel.View;
 
 public static class Program
 {
@@ -24,17 +23,6 @@ public static class Program
         Engine.Reset();
         SceneManager.buildScenes.Clear();
         SceneManager.buildScenes.AddRange(buildScenes);
-        SceneManager.sceneLoaded -= OnSceneLoaded;
-        SceneManager.sceneLoaded += OnSceneLoaded;
         SceneManager.LoadScene(0);
-    }
-
-    // The few values only the core scene file would hold: the scenes preloaded at start-up.
-    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.buildIndex != 1)
-            return;
-        Scenes scenes = Object.FindObjectOfType<Scenes>();
-        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("CoreScene/Scenes").text, scenes);
     }
 }

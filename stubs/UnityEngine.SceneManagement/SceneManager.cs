@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine.SceneManagement
 {
@@ -193,6 +194,17 @@ namespace UnityEngine.SceneManagement
                 if (others != null)
                     foreach (string line in others.text.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0))
                         new GameObject(line).AddComponent(SceneFiller.ComponentType(line));
+                // The scene's own values (Resources/Scenes/<scene>.json): the fields and child objects of its root
+                // component of the type the file names, read with the prefab reader.
+                TextAsset values = Resources.Load<TextAsset>("Scenes/" + name);
+                if (values != null)
+                {
+                    JObject jo = JObject.Parse(values.text);
+                    Type root = Serializer.DeclaredType(jo, type);
+                    Component c = Engine.gameObjects.Where(go => go.sceneData == d && go.transform.parent == null).Select(go => go.GetComponent(root)).FirstOrDefault(x => x != null)
+                        ?? new GameObject(root.Name).AddComponent(root);
+                    Resources.ReadObject(c, jo);
+                }
                 SceneFiller.Fill(d);
                 roots = Engine.gameObjects.Where(go => go.sceneData == d && go.transform.parent == null).ToList();
             }

@@ -180,9 +180,7 @@ namespace UnityEngine
                 GameObject go = new GameObject(name, true, Engine.IsUIType(type));
                 Component c = go.AddComponent(type);
                 register(c);
-                List<(Component, JObject)> pending = new List<(Component, JObject)> { (c, jo) };
-                BuildChildren(go, jo["$children"], pending);
-                ReadPrefab(go, pending);
+                ReadObject(c, jo);
                 return c;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -201,16 +199,26 @@ namespace UnityEngine
             return o;
         }
 
+        // A component's fields and its "$children", read into its object: a prefab's, or a scene's root
+        // object as the scene file would hold it (Resources/Scenes/<scene>.json).
+        internal static void ReadObject(Component c, JObject jo)
+        {
+            List<(Component, JObject)> pending = new List<(Component, JObject)> { (c, jo) };
+            BuildChildren(c.gameObject, jo["$children"], pending);
+            ReadPrefab(c.gameObject, pending);
+        }
+
         // A prefab's own hierarchy: "children" (or "$children" beside a component's fields) lists
-        // { "name", "active", "components": [...], "children": [...] }; inside the prefab a reference
+        // { "name", "active", "localPosition", "components": [...], "children": [...] }; inside the prefab a reference
         // "./a/b" is to the object at that path ("." the prefab itself), as a prefab file links its parts.
         static void BuildChildren(GameObject parent, JToken children, List<(Component, JObject)> pending)
         {
             if (!(children is JArray list)) return;
             foreach (JObject cj in list.OfType<JObject>())
             {
-                GameObject go = new GameObject((string)cj["name"] ?? "GameObject", true, parent.transform is RectTransform || Uses(cj["components"]));
+                GameObject go = new GameObject((string)cj["name"] ?? "GameObject", parent.prefab, parent.transform is RectTransform || Uses(cj["components"]));
                 go.transform.SetParent(parent.transform, false);
+                if (cj["localPosition"] is JObject at) go.transform.localPosition = (Vector3)Serializer.Read(at, typeof(Vector3));
                 AddComponents(go, cj["components"] as JArray, pending);
                 BuildChildren(go, cj["children"], pending);
                 if (cj["active"] is JValue active && active.Type == JTokenType.Boolean && !(bool)active) go.SetActive(false);
@@ -249,7 +257,8 @@ namespace UnityEngine
                 }
             }
             finally { Serializer.prefabRoot = outer; }
-            SceneFiller.FillPrefab(root);
+            // A scene's objects are filled with the rest of the scene once it is built.
+            if (root.prefab) SceneFiller.FillPrefab(root);
         }
 
         // A blank asset of this type, named.
