@@ -3,11 +3,13 @@
 // Application.Quit.
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Valrovel.View;
 
 public static class Program
 {
-    // The scenes of the build, by index: scene 1 is the core scene, named after its root component.
-    static readonly string[] buildScenes = { "SplashDelayScene", "Controller" };
+    // The scenes of the build, by index: scene 1 is the core scene, named after its root component
+    // (which also makes the build reference the game's scripts, as the player loads them).
+    static readonly string[] buildScenes = { "SplashDelayScene", typeof(Controller).Name };
 
     public static int Main(string[] args)
     {
