@@ -7,8 +7,9 @@ using Valrovel.View;
 
 public static class Program
 {
-    // The scenes of the build, by index: scene 1 is the core scene, named after its root component.
-    static readonly string[] buildScenes = { "SplashDelayScene", "Controller" };
+    // The scenes of the build, by index: scene 1 is the core scene, named after its root component
+    // (which also makes the build reference the game's scripts, as the player loads them).
+    static readonly string[] buildScenes = { "SplashDelayScene", typeof(Controller).Name };
 
     public static int Main(string[] args)
     {
@@ -24,17 +25,6 @@ public static class Program
         Engine.Reset();
         SceneManager.buildScenes.Clear();
         SceneManager.buildScenes.AddRange(buildScenes);
-        SceneManager.sceneLoaded -= OnSceneLoaded;
-        SceneManager.sceneLoaded += OnSceneLoaded;
         SceneManager.LoadScene(0);
-    }
-
-    // The few values only the core scene file would hold: the scenes preloaded at start-up.
-    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
-    {
-        if (scene.buildIndex != 1)
-            return;
-        Scenes scenes = Object.FindObjectOfType<Scenes>();
-        JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("CoreScene/Scenes").text, scenes);
     }
 }
