@@ -269,6 +269,7 @@ namespace Valrovel.View
         void OnCrewAddRecruit(NetMessages.CrewAddRecruit @event){
             @event.agency.astronautRecruitPool.Add(new CrewMember {
                 guid = @event.guid,
+                agency = @event.agency,
                 type = @event.type,
                 gender = @event.gender,
                 firstName = @event.firstName,
