@@ -65,16 +65,74 @@ public partial class GameTests
         Assert.Single(list.GetComponentsInChildren<CrewMemberNameButton>());
     }
 
+    [Fact]
+    public void T7F_TrainingChosenForACrewedMissionRaisesItsReliability()
+    {
+        Controller controller = Game.NewGame();
+        ClientViewer viewer = controller.clientViewer;
+        Simulation simulation = controller.simulation;
+        Agency agency = viewer.client.agency;
+        BuildAstronautTraining(controller, "Building_AstronautTraining_Centrifuge");
+        Mission mission = PlanCrewedMission(controller);
+
+        // The plan's training button opens the training screen.
+        MissionControl.Open(MissionControl.EState.PlannedMissions, mission, MissionPlanScreen.EState.Training);
+        MissionPlanScreen plan = controller.gameUI.GetElement<MissionPlanScreen>();
+        Game.Pump(() => controller.gameUI.state == viewer.stateMissionControlPlannedMissions && Field<Mission>(plan, "mission")?.guid == mission.guid);
+        MissionPlanTrainingAndLaunchTrainingButton open = plan.GetComponentInChildren<MissionPlanTrainingAndLaunchTrainingButton>(true);
+        Button openButton = Field<Button>(open, "button");
+        Assert.True(openButton.interactable);
+        openButton.onClick.Invoke();
+        Game.Pump(() => controller.gameUI.state == viewer.stateMissionTraining && !controller.gameUI.IsProcessing);
+
+        // The one training the centrifuge unlocks is offered, selected and confirmed.
+        MissionTrainingScreen screen = controller.gameUI.GetElement<MissionTrainingScreen>();
+        MissionTrainingScreenToggle offered = Assert.Single(screen.GetComponentsInChildren<MissionTrainingScreenToggle>());
+        Assert.Equal(Data.MissionTraining.EType.LaunchReliability, offered.MissionTraining.type);
+        Button confirm = Field<Button>(screen, "confirmButton");
+        Game.Pump(() => Field<Toggle>(offered, "toggle").isOn);
+        Assert.True(confirm.interactable);
+        float Reliability() => simulation.GetAgencyVehicleReliability(agency, mission.vehicle, mission.launchRecommendation, mission.vehicle.contractor, mission.requestMissionType, mission.astronauts.ToArray(), mission.mutatorEffects, mission.Payload, mission.missionTraining);
+        float untrained = Reliability();
+        confirm.onClick.Invoke();
+
+        Assert.Equal(Data.MissionTraining.EType.LaunchReliability, mission.missionTraining.type);
+        Assert.True(Reliability() > untrained);
+    }
+
+    // A crewed mission planned up to its training (planning is its own job): payload and vehicle
+    // built, a hired astronaut assigned and a launch some months away.
+    static Mission PlanCrewedMission(Controller controller)
+    {
+        Client client = controller.clientViewer.client;
+        Simulation simulation = controller.simulation;
+        Agency agency = client.agency;
+        CrewMember recruit = agency.astronautRecruitPool[0];
+        Assert.True(client.Send(new NetMessages.CrewHire { agency = agency, guid = recruit.guid, firstName = recruit.firstName, lastName = recruit.lastName, type = recruit.type, birthDate = recruit.birthDate, retirementDate = recruit.retirementDate, monthlySalary = recruit.monthlySalary, hireCost = recruit.hireCost, trait = recruit.traitId }, true));
+
+        Mission planned = new Mission { agency = agency, guid = System.Guid.NewGuid().ToString(), templateInstance = new Data.MissionTemplateInstance(simulation.gamedata.missionTemplates.First(t => t.minCrew > 0)) };
+        Assert.True(client.Send(new NetMessages.MissionCreate { agency = agency, missionGuid = planned.guid, templateInstance = planned.templateInstance }, true));
+        Mission mission = agency.missions.Single(m => m.guid == planned.guid);
+        Assert.True(client.Send(new NetMessages.MissionPayloadBuildOrModify { agency = agency, missionGuid = mission.guid, payload = mission.template.GetDefaultPayload(agency, agency.marsReadinessCurrent).Copy(), immediate = true, isFree = true, planState = Mission.EPlanState.Editing }, true));
+        Assert.True(simulation.TryGetSuitableVehicleDesignsForMission(agency, mission, out var designs, false, false, true));
+        Assert.True(client.Send(new NetMessages.MissionVehicleBuildOrModify { agency = agency, missionGuid = mission.guid, vehicleDesign = designs[0], immediate = true, isFree = true, planState = Mission.EPlanState.Editing }, true));
+        Assert.True(client.Send(new NetMessages.MissionScheduleOrReschedule { agency = agency, missionGuid = mission.guid, astronauts = new[] { recruit.guid }, launchTurn = agency.universe.turn + 6, launchRecommendation = Data.LaunchRecommendation.Optimal, planState = Mission.EPlanState.Editing }, true));
+        return mission;
+    }
+
     // The astronaut training building, researched and built as the base job does, then finished.
-    static void BuildAstronautTraining(Controller controller)
+    static void BuildAstronautTraining(Controller controller, params string[] more)
     {
         ClientViewer viewer = controller.clientViewer;
         Agency agency = viewer.client.agency;
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.CompleteAllResearch }, true));
-        Data.Building training = agency.baseLayout.cells
-            .Select(c => new Data.Building { blueprintId = "Building_AstronautTraining", position = c.coordinates })
-            .First(b => agency.baseLayout.IsBuildingValid(b, true));
-        Assert.True(viewer.client.Send(new NetMessages.BuildingCreate { agency = agency, building = training }, true));
+        foreach (string blueprint in more.Prepend("Building_AstronautTraining"))
+        {
+            Data.Building building = agency.baseLayout.cells
+                .Select(c => new Data.Building { blueprintId = blueprint, position = c.coordinates })
+                .First(b => agency.baseLayout.IsBuildingValid(b, true));
+            Assert.True(viewer.client.Send(new NetMessages.BuildingCreate { agency = agency, building = building }, true));
+        }
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.FinishCurrentBuildings }, true));
     }
 
