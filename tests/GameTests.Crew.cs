@@ -100,6 +100,59 @@ public partial class GameTests
         Assert.True(Reliability() > untrained);
     }
 
+    [Fact]
+    public void T7F_ResourcesScreenShowsTheAgencysIncomeAndExpenses()
+    {
+        Controller controller = Game.NewGame();
+        ClientViewer viewer = controller.clientViewer;
+        Simulation simulation = controller.simulation;
+        Agency agency = viewer.client.agency;
+
+        // The HUD's resources button opens the resources screen on its finances tab.
+        Button overview = Field<Button>(controller.gameUI.GetElement<HUDResourceElement>(), "overviewButton");
+        Assert.True(overview.interactable);
+        overview.onClick.Invoke();
+        Game.Pump(() => controller.gameUI.state == viewer.stateResources && !controller.gameUI.IsProcessing);
+        ResourcesScreen screen = controller.gameUI.GetElement<ResourcesScreen>();
+        ResourcesScreenFinances finances = screen.GetComponentInChildren<ResourcesScreenFinances>();
+
+        int expenses = simulation.GetAgencyUpkeepCosts(agency);
+        int net = simulation.GetAgencyIncomeFunds(agency);
+        Assert.True(expenses > 0);
+        Assert.Equal($"+{net + expenses:N0}K <sprite name=\"FundsSmall\">", Field<TextSetter>(finances, "grossMonthlyIncome").text);
+        Assert.Equal($"-{expenses:N0}K <sprite name=\"FundsSmall\">", Field<TextSetter>(finances, "totalMonthlyExpenses").text);
+        Assert.Equal($"+{net:N0}K <sprite name=\"FundsSmall\">", Field<TextSetter>(finances, "netMonthlyIncome").text);
+
+        // The science tab charts the months ahead from this one.
+        Field<ResourcesScreen.TabViewBinding[]>(screen, "bindings")[2].Tab.isOn = true;
+        ResourcesScreenScience science = screen.GetComponentInChildren<ResourcesScreenScience>();
+        Assert.Equal(Data.instance.FormatDate(simulation.universe.turn), Field<TextSetter>(science, "selectedDate").text);
+    }
+
+    [Fact]
+    public void T7F_FundingReviewPopupShowsTheAgencysTier()
+    {
+        Controller controller = Game.NewGame();
+        ClientViewer viewer = controller.clientViewer;
+        Universe universe = controller.simulation.universe;
+        Agency agency = viewer.client.agency;
+
+        // The review comes after a year of turns; its popup waits behind the ownership popup.
+        do
+        {
+            int turn = universe.turn;
+            viewer.EndTurn();
+            Game.Pump(() => universe.turn == turn + 1);
+        } while (agency.turnsSinceLastFundingReview != 0);
+        FundingPopupElement popup = null;
+        Game.Pump(() => (popup = QueuedPopup<FundingPopupElement>(controller)) != null);
+
+        TextSetter tier = Field<TextSetter>(popup, "currentTierValue");
+        Assert.True(tier.transform.IsChildOf(popup.transform));
+        Assert.Equal(controller.simulation.GetAgencyFundingTier(agency).tier.ToString(), tier.text);
+    }
+
+
     // A crewed mission planned up to its training (planning is its own job): payload and vehicle
     // built, a hired astronaut assigned and a launch some months away.
     static Mission PlanCrewedMission(Controller controller)
@@ -139,6 +192,6 @@ public partial class GameTests
     // The popup a screen queued last: it waits behind the ownership popup.
     static T QueuedPopup<T>(Controller controller) where T : UIPopupElement
     {
-        return Field<System.Collections.Generic.List<UIPopupElement>>(controller.gameUI, "waiting").OfType<T>().Last();
+        return Field<System.Collections.Generic.List<UIPopupElement>>(controller.gameUI, "waiting").OfType<T>().LastOrDefault();
     }
 }
