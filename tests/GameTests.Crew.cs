@@ -152,7 +152,6 @@ public partial class GameTests
         Assert.Equal(controller.simulation.GetAgencyFundingTier(agency).tier.ToString(), tier.text);
     }
 
-
     // A crewed mission planned up to its training (planning is its own job): payload and vehicle
     // built, a hired astronaut assigned and a launch some months away.
     static Mission PlanCrewedMission(Controller controller)
