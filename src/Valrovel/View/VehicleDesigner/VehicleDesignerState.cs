@@ -124,6 +124,11 @@ namespace Valrovel.View.VehicleDesigner
 
         public void UpdateSupplementary(Data.VehiclePart part, bool silent = false)
         {
+            // "None" is the list entry for no supplementary. It is stored on the vehicle as null.
+            if (part?.id == "None")
+            {
+                part = null;
+            }
             TempVehicle.supplementary = part;
             TempVehicle.supplementaryCount = part != null ? Mathf.Max(TempVehicle.supplementaryCount, 1) : 0;
             Changed(silent, null);
@@ -329,7 +334,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public List<ValueModifier> GetLaunchModifiers()
         {
-            Sim.GetAgencyVehicleReliability(Agency, TempVehicle, out List<ValueModifier> modifiers, Mission.launchRecommendation, GetContractor(), Mission.requestMissionType, Mission.astronauts.ToArray(), Mission.mutatorEffects, Payload);
+            Sim.GetAgencyVehicleReliability(Agency, TempVehicle, out List<ValueModifier> modifiers, Mission.launchRecommendation, GetContractor(), Mission.requestMissionType, Mission.astronauts.ToArray(), Mission.mutatorEffects, Payload, Mission.ModifiedMissionTraining);
             return modifiers;
         }
 
@@ -338,12 +343,12 @@ namespace Valrovel.View.VehicleDesigner
         /// </summary>
         public float GetLaunchReliability(bool includeRequest, bool includeContractor)
         {
-            return Mathf.Clamp01(Sim.GetAgencyVehicleReliability(Agency, TempVehicle, Mission.launchRecommendation, includeContractor ? GetContractor() : null, includeRequest ? Mission.requestMissionType : null, Mission.astronauts.ToArray(), Mission.mutatorEffects, Payload) / 100f);
+            return Mathf.Clamp01(Sim.GetAgencyVehicleReliability(Agency, TempVehicle, Mission.launchRecommendation, includeContractor ? GetContractor() : null, includeRequest ? Mission.requestMissionType : null, Mission.astronauts.ToArray(), Mission.mutatorEffects, Payload, Mission.ModifiedMissionTraining) / 100f);
         }
 
         public List<ValueModifier> GetPayloadModifiers()
         {
-            Sim.GetAgencyPayloadReliability(Agency, Payload, out List<ValueModifier> modifiers, TempVehicle, new Data.MissionTraining(), Mission.requestMissionType, Mission.marsReadiness, Mission.astronauts.ToArray(), Mission.mutatorEffects, TempVehicle.vehicleUpgrade, GetContractor(), Mission.launchRecommendation);
+            Sim.GetAgencyPayloadReliability(Agency, Payload, out List<ValueModifier> modifiers, TempVehicle, Mission.ModifiedMissionTraining, Mission.requestMissionType, Mission.marsReadiness, Mission.astronauts.ToArray(), Mission.mutatorEffects, TempVehicle.vehicleUpgrade, GetContractor(), Mission.launchRecommendation);
             return modifiers;
         }
 
@@ -353,7 +358,7 @@ namespace Valrovel.View.VehicleDesigner
             {
                 return 0f;
             }
-            return Mathf.Clamp01(Sim.GetAgencyPayloadReliability(Agency, Payload, TempVehicle, new Data.MissionTraining(), includeRequest ? Mission.requestMissionType : null, Mission.marsReadiness, Mission.astronauts.ToArray(), Mission.mutatorEffects, TempVehicle.vehicleUpgrade, includeContractor ? GetContractor() : null, Mission.launchRecommendation) / 100f);
+            return Mathf.Clamp01(Sim.GetAgencyPayloadReliability(Agency, Payload, TempVehicle, Mission.ModifiedMissionTraining, includeRequest ? Mission.requestMissionType : null, Mission.marsReadiness, Mission.astronauts.ToArray(), Mission.mutatorEffects, TempVehicle.vehicleUpgrade, includeContractor ? GetContractor() : null, Mission.launchRecommendation) / 100f);
         }
 
         public int GetMissionTotalScienceReward(bool includeContractor)
