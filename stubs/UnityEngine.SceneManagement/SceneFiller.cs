@@ -88,6 +88,14 @@ namespace UnityEngine.SceneManagement
             return roots().SelectMany(go => go.Walk(true)).ToList();
         }
 
+        // A scene's manager of that type: a component on one of its root objects, or on a part made directly under one
+        // (the core scene's controller holds its UI and viewer so). A part deeper in belongs to another object.
+        static Component Manager(IEnumerable<GameObject> roots, Type type)
+        {
+            return roots.SelectMany(go => new[] { go }.Concat(Enumerable.Range(0, go.transform.childCount).Select(i => go.transform.GetChild(i).gameObject)))
+                .Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+        }
+
         static Object Resolve(Func<IEnumerable<GameObject>> roots, Component owner, FieldInfo f, Queue<Component> queue)
         {
             Type type = f.FieldType;
@@ -105,12 +113,12 @@ namespace UnityEngine.SceneManagement
                     // A prefab the field names: the asset of that name under Resources.
                     Object prefab = Resources.FindByFileName(f.Name, type);
                     if (prefab) return prefab;
-                    // In a scene, the scene's object of that type. In a prefab each such field refers to its own part:
+                    // In a scene, the scene's manager of that type. In a prefab each such field refers to its own part:
                     // the screen the owner sits under (a part referring back to its screen), else a manager in the
                     // loaded scenes, else its own new part below.
                     Component existing = owner.gameObject.prefab
-                        ? Ancestor(owner, type) ?? Engine.gameObjects.Where(go => go && go.sceneData != null).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null)
-                        : Objects(roots).Select(go => go.GetComponent(type)).FirstOrDefault(x => x != null);
+                        ? Ancestor(owner, type) ?? Manager(Engine.gameObjects.Where(go => go && go.sceneData != null && go.transform.parent == null), type)
+                        : Manager(roots(), type);
                     if (existing != null) return existing;
                 }
                 GameObject child = Child(owner, f.Name, Engine.IsUIType(type), null);
