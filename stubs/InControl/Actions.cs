@@ -28,20 +28,8 @@ namespace InControl
 
         public ReadOnlyCollection<BindingSource> Bindings => bindings.AsReadOnly();
 
-        /// <summary>No device is attached, so every binding reads zero.</summary>
-        public float Value
-        {
-            get
-            {
-                float value = 0f;
-                foreach (var binding in bindings)
-                {
-                    var v = binding.GetValue(InputManager.ActiveDevice);
-                    if (Math.Abs(v) > Math.Abs(value)) value = v;
-                }
-                return Enabled ? value : 0f;
-            }
-        }
+        /// <summary>The strongest of the bindings' values at this frame's update.</summary>
+        public float Value { get; private set; }
 
         public float LastValue { get; private set; }
         public bool IsPressed => Value != 0f;
@@ -102,12 +90,54 @@ namespace InControl
             foreach (var binding in defaultBindings) AddBinding(binding);
         }
 
-        /// <summary>Waits for an input to bind; with no device attached none ever arrives.</summary>
+        /// <summary>Waits for a key to bind: the next one pressed, taken at the action's update.</summary>
         public void ListenForBinding()
         {
             if (Owner != null)
                 foreach (var action in Owner.Actions) action.IsListeningForBinding = false;
             IsListeningForBinding = true;
+        }
+
+        /// <summary>Once a frame: the value of the bindings, and a key pressed for a binding listened for.</summary>
+        internal void Update()
+        {
+            LastValue = Value;
+            float value = 0f;
+            foreach (var binding in bindings)
+            {
+                var v = binding.GetValue(InputManager.ActiveDevice);
+                if (Math.Abs(v) > Math.Abs(value)) value = v;
+            }
+            Value = Enabled && (Owner == null || Owner.Enabled) ? value : 0f;
+            if (IsListeningForBinding) DetectBinding();
+        }
+
+        void DetectBinding()
+        {
+            var options = ListenOptions ?? (Owner != null ? Owner.ListenOptions : null) ?? new BindingListenOptions();
+            var binding = options.IncludeKeys ? KeyBindingSource.Pressed() : null;
+            if (binding == null) return;
+            if (options.OnBindingFound != null && !options.OnBindingFound(this, binding)) return;
+            if (HasBinding(binding))
+            {
+                if (options.RejectRedundantBindings)
+                {
+                    if (options.OnBindingRejected != null) options.OnBindingRejected(this, binding, BindingSourceRejectionType.DuplicateBindingOnAction);
+                    return;
+                }
+                StopListeningForBinding();
+                if (options.OnBindingAdded != null) options.OnBindingAdded(this, binding);
+                return;
+            }
+            if (!options.AllowDuplicateBindingsPerSet && Owner != null && Owner.HasBinding(binding))
+            {
+                if (options.OnBindingRejected != null) options.OnBindingRejected(this, binding, BindingSourceRejectionType.DuplicateBindingOnActionSet);
+                return;
+            }
+            StopListeningForBinding();
+            if (options.ReplaceBinding == null) AddBinding(binding);
+            else ReplaceBinding(options.ReplaceBinding, binding);
+            if (options.OnBindingAdded != null) options.OnBindingAdded(this, binding);
         }
 
         public void ListenForBindingReplacing(BindingSource binding)
@@ -163,6 +193,16 @@ namespace InControl
     {
         readonly List<PlayerAction> actions = new List<PlayerAction>();
 
+        protected PlayerActionSet()
+        {
+            InputManager.AttachPlayerActionSet(this);
+        }
+
+        internal void Update()
+        {
+            foreach (var action in actions) action.Update();
+        }
+
         public BindingListenOptions ListenOptions { get; set; } = new BindingListenOptions();
         public bool Enabled { get; set; } = true;
         public InputDevice Device { get; set; }
@@ -201,6 +241,7 @@ namespace InControl
 
         public void Destroy()
         {
+            InputManager.DetachPlayerActionSet(this);
             foreach (var action in actions) action.ClearBindings();
             actions.Clear();
         }

@@ -1,4 +1,4 @@
-// Stand-in for the InControl input plug-in (InControl): binding sources (keys, mouse, device controls) and listen options.
+// Stand-in for the InControl input plug-in (InControl): binding sources (keys read from the engine's Input, mouse, device controls) and listen options.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,7 @@ namespace InControl
         /// <summary>The text Save writes for this binding; Parse reads it back.</summary>
         internal abstract string Code { get; }
 
-        /// <summary>Nothing is attached, so every source reads zero.</summary>
+        /// <summary>A source with nothing attached reads zero.</summary>
         public virtual float GetValue(InputDevice device) => 0f;
 
         public bool GetState(InputDevice device) => GetValue(device) != 0f;
@@ -108,6 +108,46 @@ namespace InControl
         public KeyBindingSource(params Key[] keys)
         {
             Control = new KeyCombo(keys);
+        }
+
+        /// <summary>1 while every key of the combo is held.</summary>
+        public override float GetValue(InputDevice device)
+        {
+            if (Control.IncludeCount == 0) return 0f;
+            for (int i = 0; i < Control.IncludeCount; i++)
+                if (!Array.Exists(KeyCodes(Control.GetInclude(i)), UnityEngine.Input.GetKey)) return 0f;
+            return 1f;
+        }
+
+        /// <summary>The first key pressed down this frame, if any.</summary>
+        internal static KeyBindingSource Pressed()
+        {
+            foreach (Key key in Enum.GetValues(typeof(Key)))
+                if (key != Key.None && Array.Exists(KeyCodes(key), UnityEngine.Input.GetKeyDown)) return new KeyBindingSource(key);
+            return null;
+        }
+
+        static readonly Dictionary<Key, UnityEngine.KeyCode[]> keyCodes = new Dictionary<Key, UnityEngine.KeyCode[]>();
+
+        static readonly Dictionary<string, string> engineNames = new Dictionary<string, string>
+        {
+            { "Backquote", "BackQuote" }, { "ExclamationMark", "Exclaim" }, { "LeftBrace", "LeftCurlyBracket" }, { "RightBrace", "RightCurlyBracket" },
+            { "LessThan", "Less" }, { "GreaterThan", "Greater" }, { "QuestionMark", "Question" }
+        };
+
+        /// <summary>
+        /// The engine key codes a key reads, as the plug-in's keyboard provider maps them: by name, the digit keys as
+        /// Alpha and the pad keys as Keypad codes, a modifier as either of its left and right keys.
+        /// </summary>
+        static UnityEngine.KeyCode[] KeyCodes(Key key)
+        {
+            if (keyCodes.TryGetValue(key, out var found)) return found;
+            string name = key.ToString();
+            if (name == "Shift" || name == "Alt" || name == "Command" || name == "Control") name = "Left" + name + ",Right" + name;
+            else if (name.Length == 4 && name.StartsWith("Key")) name = "Alpha" + name.Substring(3);
+            else if (name.StartsWith("Pad")) name = "Keypad" + name.Substring(3);
+            else if (engineNames.TryGetValue(name, out var engineName)) name = engineName;
+            return keyCodes[key] = name.Split(',').Select(n => (UnityEngine.KeyCode)Enum.Parse(typeof(UnityEngine.KeyCode), n)).ToArray();
         }
 
         public override string Name => Control.ToString();

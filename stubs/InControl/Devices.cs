@@ -1,4 +1,4 @@
-// Stand-in for the InControl input plug-in (InControl): devices and the manager; no device is ever attached.
+// Stand-in for the InControl input plug-in (InControl): devices and the manager, which updates the player actions each frame; no device is ever attached.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -108,5 +108,17 @@ namespace InControl
         public static InputDevice ActiveDevice => InputDevice.Null;
 
         public static ReadOnlyCollection<InputDevice> Devices => devices.AsReadOnly();
+
+        static readonly List<PlayerActionSet> playerActionSets = new List<PlayerActionSet>();
+
+        internal static void AttachPlayerActionSet(PlayerActionSet playerActionSet) => playerActionSets.Add(playerActionSet);
+
+        internal static void DetachPlayerActionSet(PlayerActionSet playerActionSet) => playerActionSets.Remove(playerActionSet);
+
+        /// <summary>Once a frame, before the scripts update (as the manager object does): the actions read their bindings.</summary>
+        internal static void Update()
+        {
+            foreach (var playerActionSet in playerActionSets.ToArray()) playerActionSet.Update();
+        }
     }
 }

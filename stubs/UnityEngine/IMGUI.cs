@@ -1,15 +1,30 @@
-// Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI (GUI, GUILayout, styles, Event); with no input device no control is ever clicked and layout draws nothing.
+// Stand-in for the Unity engine (UnityEngine): the immediate-mode GUI (GUI, GUILayout, styles, Event); a button answers the
+// mouse fed to Input, layout draws nothing.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, Repaint = 7, Layout = 8 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, Repaint = 7, Layout = 8, Used = 12 }
 
     public class Event
     {
-        // Without input the only events are layout and repaint.
-        public static Event current { get; } = new Event { type = EventType.Repaint };
+        public static Event current { get; internal set; } = new Event { type = EventType.Repaint };
 
         public EventType type { get; set; }
+        // In GUI space: pixels from the top left.
         public Vector2 mousePosition { get; set; }
+
+        // The events of this frame: a mouse button pressed or let go, then the repaint.
+        internal static IEnumerable<Event> OfFrame()
+        {
+            Vector2 position = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+            for (int button = 0; button < 3; button++)
+            {
+                if (Input.GetMouseButtonDown(button)) yield return new Event { type = EventType.MouseDown, mousePosition = position };
+                if (Input.GetMouseButtonUp(button)) yield return new Event { type = EventType.MouseUp, mousePosition = position };
+            }
+            yield return new Event { type = EventType.Repaint, mousePosition = position };
+        }
     }
 
     public class GUIContent
@@ -67,8 +82,18 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static GUISkin skin { get; set; } = new GUISkin();
 
-        public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static bool Button(Rect position, string text) => Clicked(position);
+        public static bool Button(Rect position, string text, GUIStyle style) => Clicked(position);
+
+        // A button is clicked when the mouse is let go over it; the event is then used.
+        static bool Clicked(Rect position)
+        {
+            Event e = Event.current;
+            if (!enabled || e.type != EventType.MouseUp || !position.Contains(e.mousePosition)) return false;
+            e.type = EventType.Used;
+            return true;
+        }
+
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, GUIContent content) { }

@@ -136,10 +136,14 @@ public class UIActionSet : ScriptableObject
         actions?.Destroy();
         actions = new Actions();
 
+        // The asset's keys are the actions' default bindings, which ResetBindings puts back.
         foreach (ButtonEntry entry in buttons)
         {
             entry.playerAction = actions.Add(entry.action);
-            BindKeys(entry);
+            foreach (Key key in entry.keys ?? new Key[0])
+            {
+                Bind(entry.playerAction, key);
+            }
         }
 
         foreach (StickEntry entry in sticks)
@@ -296,7 +300,17 @@ public class UIActionSet : ScriptableObject
             IncludeControllers = false,
             IncludeKeys = true,
             ReplaceBinding = replacing,
-            OnBindingFound = (action, binding) => filter == null || filter(binding),
+            // A key the filter refuses (one bound elsewhere) goes through the rejection path as a duplicate in the set.
+            OnBindingFound = (action, binding) =>
+            {
+                if (filter == null || filter(binding))
+                {
+                    return true;
+                }
+
+                onRejected?.Invoke(action, binding, BindingSourceRejectionType.DuplicateBindingOnActionSet);
+                return false;
+            },
             OnBindingAdded = (action, binding) =>
             {
                 // The other actions of the row take the same keys as the first.

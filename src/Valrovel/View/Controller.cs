@@ -482,6 +482,12 @@ namespace Valrovel.View
 
 		public static event GUICallback onGUI = screenRect => { };
 
+		// The engine's immediate-mode GUI pass: the overlays draw on the whole screen.
+		private void OnGUI()
+		{
+			onGUI(new Rect(0f, 0f, Screen.width, Screen.height));
+		}
+
 		public static void GamepadRumble(float strength, float duration)
 		{
 			if (Instance && Instance.settings.controller.useRumble)

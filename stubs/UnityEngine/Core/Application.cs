@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): Application, the player's facts and settings.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -37,7 +38,26 @@ namespace UnityEngine
             }
         }
 
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+        // The language of the machine's user interface: its neutral culture's English name, Chinese by script, the languages
+        // the engine joins under one name, Unknown where none is set (the invariant culture of a C locale).
+        public static SystemLanguage systemLanguage
+        {
+            get
+            {
+                CultureInfo culture = CultureInfo.CurrentUICulture;
+                switch (culture.TwoLetterISOLanguageName)
+                {
+                    case "zh":
+                        return culture.Name.Contains("Hant") || culture.Name.EndsWith("TW") || culture.Name.EndsWith("HK") || culture.Name.EndsWith("MO")
+                            ? SystemLanguage.ChineseTraditional : SystemLanguage.ChineseSimplified;
+                    case "nb": case "nn": case "no": return SystemLanguage.Norwegian;
+                    case "sr": case "hr": case "bs": return SystemLanguage.SerboCroatian;
+                    case "iv": return SystemLanguage.Unknown;
+                }
+                string name = CultureInfo.GetCultureInfo(culture.TwoLetterISOLanguageName).EnglishName;
+                return Enum.TryParse(name, out SystemLanguage language) ? language : SystemLanguage.Unknown;
+            }
+        }
 
         public static RuntimePlatform platform
         {

@@ -24,9 +24,13 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         static bool initialisedOnLoad;
 
-        // Runs one frame: operations (and the coroutines waiting on them), Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, destroys, time.
+        // Runs one frame: input, operations (and the coroutines waiting on them), Start, FixedUpdate, Update, coroutines, LateUpdate,
+        // OnGUI, end of frame, destroys, time.
         public static void Step()
         {
+            // The devices are read first; the input plug-in's manager updates its actions before the scripts.
+            Input.NextFrame();
+            InControl.InputManager.Update();
             foreach (AsyncOperation op in operations.ToArray())
                 if (op.Tick()) operations.Remove(op);
             // A coroutine that yielded a finished operation goes on at once, before the loaded scene's objects update.
@@ -49,6 +53,13 @@ namespace UnityEngine
                 if (c.Ready(false)) c.Advance();
             foreach (MonoBehaviour mb in frame)
                 if (mb && mb.started && mb.isActiveAndEnabled) Send(mb, "LateUpdate");
+            // The immediate-mode GUI: OnGUI once for each mouse event of the frame, then to repaint.
+            foreach (Event e in Event.OfFrame())
+            {
+                Event.current = e;
+                foreach (MonoBehaviour mb in frame)
+                    if (mb && mb.started && mb.isActiveAndEnabled) Send(mb, "OnGUI");
+            }
             foreach (Coroutine c in coroutines.ToArray())
                 if (c.Ready(true)) c.Advance();
             foreach (var entry in destroyQueue.ToArray())
