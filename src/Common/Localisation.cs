@@ -174,7 +174,8 @@ public class Localisation : ScriptableObjectSingleton<Localisation>
 
     /// <summary>
     /// Replaces each {name} in the text with its variable; a name without a variable is left as
-    /// it is.
+    /// it is. A variable holding a key, bare or in braces (a mission's "Name_" key, or
+    /// "{Load_Save_Slot_Type_Normal}"), gives that key's text.
     /// </summary>
     public string Interpolate(string text, Dictionary<string, string> variables)
     {
@@ -186,7 +187,12 @@ public class Localisation : ScriptableObjectSingleton<Localisation>
         return variablePattern.Replace(text, match =>
         {
             string value;
-            return variables.TryGetValue(match.Groups[1].Value, out value) ? value : match.Value;
+            if (!variables.TryGetValue(match.Groups[1].Value, out value))
+            {
+                return match.Value;
+            }
+            string key = value != null && value.Length > 2 && value[0] == '{' && value[value.Length - 1] == '}' ? value.Substring(1, value.Length - 2) : value;
+            return IsValidPath(key) ? Localise(key) : value;
         });
     }
 
