@@ -29,12 +29,14 @@ public static class Program
         SceneManager.LoadScene(0);
     }
 
-    // The few values only the core scene file would hold: the scenes preloaded at start-up.
+    // The few values only the core scene file would hold: the scenes preloaded at start-up, and
+    // the debug menu held inactive (the editor's user shows it).
     static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (scene.buildIndex != 1)
             return;
         Scenes scenes = Object.FindObjectOfType<Scenes>();
         JsonUtility.FromJsonOverwrite(Resources.Load<TextAsset>("CoreScene/Scenes").text, scenes);
+        Object.FindObjectOfType<DebugMenu>().gameObject.SetActive(false);
     }
 }
