@@ -47,6 +47,8 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, parentTransform)) return;
+            // Unity refuses a parent that is the transform itself or one of its descendants.
+            if (p != null && p.IsChildOf(this)) return;
             Vector3 pos = position;
             Quaternion rot = rotation;
             Vector3 scale = lossyScale;
