@@ -3089,6 +3089,8 @@ namespace Valrovel.View
 				client.Send(new NetMessages.MissionTaskRestart() {agency = agency, missionGuid = Mission.guid}, true);
 			}
 
+			// The task starts afresh: a null gameplayData is seeded again by the new MissionSim.
+			Mission.gameplayData = null;
 			SetupMission(Mission, onMissionEnd, playTestMode, ignoreInitialDeploy:true);
 		}
 
