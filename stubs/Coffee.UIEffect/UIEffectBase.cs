@@ -25,8 +25,6 @@ namespace Coffee.UIExtensions
         /// <summary>True when the graphic is a TextMesh Pro text.</summary>
         public bool isTMPro => graphic != null && graphic.GetType().Namespace == "TMPro";
 
-        public Material effectMaterial => m_EffectMaterial;
-
         /// <summary>The material the graphic draws with.</summary>
         public virtual Material material
         {

@@ -219,9 +219,6 @@ namespace InControl
 
         protected PlayerAction CreatePlayerAction(string name) => new PlayerAction(name, this);
 
-        protected PlayerOneAxisAction CreateOneAxisPlayerAction(PlayerAction negativeAction, PlayerAction positiveAction) =>
-            new PlayerOneAxisAction(negativeAction, positiveAction);
-
         protected PlayerTwoAxisAction CreateTwoAxisPlayerAction(PlayerAction negativeXAction, PlayerAction positiveXAction, PlayerAction negativeYAction, PlayerAction positiveYAction) =>
             new PlayerTwoAxisAction(negativeXAction, positiveXAction, negativeYAction, positiveYAction);
 

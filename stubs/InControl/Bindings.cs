@@ -72,12 +72,6 @@ namespace InControl
 
         public Key GetInclude(int index) => index >= 0 && index < IncludeCount ? includes[index] : Key.None;
 
-        public void AddInclude(Key key)
-        {
-            if (key == Key.None || (includes != null && includes.Contains(key))) return;
-            includes = (includes ?? new Key[0]).Concat(new[] { key }).ToArray();
-        }
-
         public void Clear()
         {
             includes = new Key[0];
@@ -201,15 +195,8 @@ namespace InControl
     public class BindingListenOptions
     {
         public bool IncludeControllers = true;
-        public bool IncludeNonStandardControls = true;
-        public bool IncludeMouseButtons;
-        public bool IncludeMouseScrollWheel;
         public bool IncludeKeys = true;
-        public bool IncludeModifiersAsFirstClassKeys;
-        public uint MaxAllowedBindings;
-        public uint MaxAllowedBindingsPerType;
         public bool AllowDuplicateBindingsPerSet;
-        public bool UnsetDuplicateBindingsOnSet;
         public bool RejectRedundantBindings;
         public BindingSource ReplaceBinding;
 

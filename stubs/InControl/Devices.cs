@@ -32,8 +32,6 @@ namespace InControl
         readonly Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
 
         public string Name { get; }
-        public InputDeviceClass DeviceClass { get; protected set; }
-        public InputDeviceStyle DeviceStyle { get; protected set; }
         public bool IsAttached { get; internal set; }
         public float VibrationStrength { get; private set; }
 
@@ -98,16 +96,11 @@ namespace InControl
     {
         static readonly List<InputDevice> devices = new List<InputDevice>();
 
-        public static event Action<InputDevice> OnDeviceAttached;
-        public static event Action<InputDevice> OnDeviceDetached;
-        public static event Action<InputDevice> OnActiveDeviceChanged;
 
         public static bool Enabled { get; set; } = true;
 
         /// <summary>No device is attached, so this is always the detached null device.</summary>
         public static InputDevice ActiveDevice => InputDevice.Null;
-
-        public static ReadOnlyCollection<InputDevice> Devices => devices.AsReadOnly();
 
         static readonly List<PlayerActionSet> playerActionSets = new List<PlayerActionSet>();
 

@@ -61,15 +61,4 @@ namespace InControl
         DuplicateBindingOnAction,
         DuplicateBindingOnActionSet
     }
-
-    public enum InputDeviceClass
-    {
-        Unknown, Controller, Keyboard, Mouse, Remote, FlightStick, Wheel
-    }
-
-    public enum InputDeviceStyle
-    {
-        Unknown, Xbox360, XboxOne, XboxSeriesX, PlayStation2, PlayStation3, PlayStation4, PlayStation5,
-        Steam, NintendoSwitch, Ouya, AppleMFi, AmazonFireTV, NVIDIAShield
-    }
 }

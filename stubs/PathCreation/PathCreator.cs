@@ -87,11 +87,6 @@ namespace PathCreation
             return Vector3.Lerp(vertices[next - 1], vertices[next], k);
         }
 
-        public Vector3 GetPointAtDistance(float distance, EndOfPathInstruction endOfPathInstruction = EndOfPathInstruction.Loop)
-        {
-            return GetPointAtTime(length > 0f ? distance / length : 0f, endOfPathInstruction);
-        }
-
         /// <summary>The time of the point on the path nearest to the given one.</summary>
         public float GetClosestTimeOnPath(Vector3 point)
         {

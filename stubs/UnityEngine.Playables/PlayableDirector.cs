@@ -33,8 +33,6 @@ namespace UnityEngine.Playables
             }
         }
 
-        public DirectorWrapMode extrapolationMode { get { return m_ExtrapolationMode; } set { m_ExtrapolationMode = value; } }
-
         public double time { get { return m_Time; } set { m_Time = value; } }
 
         public double duration { get { return m_PlayableAsset != null ? m_PlayableAsset.duration : 0d; } }

@@ -84,7 +84,6 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        public static int sceneCount { get { return scenes.Count; } }
         public static int sceneCountInBuildSettings { get { return buildScenes.Count; } }
 
         public static Scene GetActiveScene()
@@ -100,8 +99,6 @@ namespace UnityEngine.SceneManagement
             activeScene = d;
             return true;
         }
-
-        public static Scene GetSceneAt(int index) { return new Scene(scenes[index]); }
 
         public static Scene GetSceneByName(string name)
         {

@@ -19,11 +19,6 @@ namespace UnityEngine
             m_Color = color;
         }
 
-        public Material GetMaterial()
-        {
-            return m_Material;
-        }
-
         public void SetMaterial(Material material, Texture texture)
         {
             m_Material = material;

@@ -66,11 +66,6 @@ namespace UnityEngine.UI
             set { normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         }
 
-        public virtual void StopMovement()
-        {
-            m_Velocity = Vector2.zero;
-        }
-
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -181,11 +181,6 @@ namespace UnityEngine.UI
             DoStateTransition(currentSelectionState, false);
         }
 
-        protected bool IsHighlighted()
-        {
-            return IsActive() && IsInteractable() && isPointerInside && !isPointerDown && !hasSelection;
-        }
-
         protected bool IsPressed()
         {
             return IsActive() && IsInteractable() && isPointerDown;

@@ -70,10 +70,6 @@ namespace UnityEngine
             paused = true;
         }
 
-        public void UnPause()
-        {
-            if (paused) Play();
-        }
     }
 
     public sealed class AudioListener : Behaviour

@@ -44,7 +44,6 @@ namespace UnityEngine
         public Vector3 normal;
         public Color32 color;
         public Vector4 uv0;
-        public Vector4 uv1;
         public Vector4 uv2;
     }
 

@@ -5,12 +5,9 @@ namespace UnityEngine
     {
         private bool playOnAwake = true;
         private bool emissionEnabled = true;
-        private int particles;
 
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public bool isStopped => !isPlaying && !isPaused;
-        public int particleCount => particles;
 
         // The modules are views on their system: a copy still changes the system.
         public MainModule main => new MainModule(this);
@@ -52,9 +49,9 @@ namespace UnityEngine
                 if (s.isPlaying) { s.isPlaying = false; s.isPaused = true; }
         }
 
+        // No particle is ever emitted, so there is none to clear.
         public void Clear(bool withChildren = true)
         {
-            foreach (ParticleSystem s in Systems(withChildren)) s.particles = 0;
         }
     }
 }

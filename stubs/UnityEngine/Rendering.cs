@@ -36,7 +36,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<int, object> properties = new Dictionary<int, object>();
-        private readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
 
@@ -46,7 +45,6 @@ namespace UnityEngine
             name = source.name;
             renderQueue = source.renderQueue;
             foreach (var p in source.properties) properties[p.Key] = p.Value;
-            keywords.UnionWith(source.keywords);
         }
 
         public Shader shader { get; set; }
@@ -84,11 +82,7 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => properties.TryGetValue(nameID, out var v) ? v as Texture : null;
 
         public void SetTextureOffset(string name, Vector2 value) => properties[Shader.PropertyToID(name + "_ST_Offset")] = value;
-        public Vector2 GetTextureOffset(string name) => properties.TryGetValue(Shader.PropertyToID(name + "_ST_Offset"), out var v) && v is Vector2 o ? o : Vector2.zero;
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
     }
 
     public sealed class MaterialPropertyBlock
@@ -225,11 +219,6 @@ namespace UnityEngine
             if (properties != null) foreach (var p in properties.values) block[p.Key] = p.Value;
         }
 
-        public void GetPropertyBlock(MaterialPropertyBlock dest)
-        {
-            dest.Clear();
-            foreach (var p in block) dest.values[p.Key] = p.Value;
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -284,7 +273,6 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
         public static ShadowResolution shadowResolution { get; set; } = ShadowResolution.Medium;
 
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
     }
 

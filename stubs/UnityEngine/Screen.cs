@@ -48,14 +48,12 @@ namespace UnityEngine
 
         public static int width => current.width;
         public static int height => current.height;
-        public static Resolution currentResolution => current;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static bool fullScreen
         {
             get => fullScreenMode != FullScreenMode.Windowed;
             set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
         }
-        public static float dpi => 96f;
         public static Rect safeArea => new Rect(0f, 0f, width, height);
 
         // The modes of the stand-in monitor, smallest first.
@@ -104,7 +102,6 @@ namespace UnityEngine
         static HashSet<KeyCode> fed = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), last = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; private set; }
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => held.Any(k => !last.Contains(k));
 
         public static bool GetKey(KeyCode key) => held.Contains(key);

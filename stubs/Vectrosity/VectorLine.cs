@@ -105,8 +105,6 @@ namespace Vectrosity
         /// <summary>Drawing is the renderer's work; there is none.</summary>
         public void Draw() { }
 
-        public void Draw3D() { }
-
         /// <summary>Places the line's points on a circle round origin in the XY plane, the last point closing it.</summary>
         public void MakeCircle(Vector3 origin, float radius)
         {

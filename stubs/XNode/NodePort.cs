@@ -26,13 +26,10 @@ namespace XNode
 
         public bool IsInput => direction == IO.Input;
         public bool IsOutput => direction == IO.Output;
-        public int ConnectionCount => connections.Count;
         public bool IsConnected => connections.Count > 0;
 
         /// <summary>The first connected port, or null.</summary>
         public NodePort Connection => connections.Count > 0 ? connections[0] : null;
-
-        public NodePort GetConnection(int i) => i >= 0 && i < connections.Count ? connections[i] : null;
 
         public List<NodePort> GetConnections() => new List<NodePort>(connections);
 

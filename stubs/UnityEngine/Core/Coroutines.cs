@@ -55,8 +55,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     public class AsyncOperation : YieldInstruction
     {
         internal Action onActivate;
@@ -102,8 +100,6 @@ namespace UnityEngine
             this.routine = routine;
             stack.Push(routine);
         }
-
-        internal bool waitsForEndOfFrame { get { return waitingOn is WaitForEndOfFrame; } }
 
         // Waits on an operation that has finished: Unity resumes it as the operation completes.
         internal bool waitsForFinishedOperation { get { return waitingOn is AsyncOperation op && op.isDone; } }

@@ -68,7 +68,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static ILogger unityLogger { get; } = new Logger(new ConsoleLogHandler());
-        public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { unityLogger.Log(LogType.Log, message); }
         public static void Log(object message, Object context) { unityLogger.LogFormat(LogType.Log, context, "{0}", message); }

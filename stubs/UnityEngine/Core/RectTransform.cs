@@ -118,8 +118,6 @@ namespace UnityEngine
             sizeDelta = d;
         }
 
-        public void ForceUpdateRectTransforms() { }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;

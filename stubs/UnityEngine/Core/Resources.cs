@@ -283,7 +283,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets { get { return asset ? new[] { asset } : new Object[0]; } }
     }
 
     // An asset bundle file is a JSON object: asset name (a path such as "assets/x/name.prefab") to that asset's serialized fields.

@@ -235,9 +235,5 @@ namespace UnityEngine
             return value;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            Serializer.ReadInto(objectToOverwrite, JObject.Parse(json));
-        }
     }
 }
