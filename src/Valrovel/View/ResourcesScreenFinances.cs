@@ -266,9 +266,8 @@ namespace Valrovel.View
                 noXMessage.gameObject.SetActive(false);
             }
 
-            // This is to ensure the manual refresh has been completed. The shared coroutine host
-            // runs it, as Show fills this view before showing it.
-            DelayExtension.Delay(MonoBehaviourSingleton<CoroutineSingleton>.instance, 1, view.NotifyScrollableChange);
+            // This is to ensure the manual refresh has been completed.
+            this.Delay(1, view.NotifyScrollableChange);
         }
 
         /// <summary>
