@@ -121,21 +121,94 @@ public partial class GameTests
     public void T7D_4_ScenarioScreenStartsAGameWithTheScenariosAgencies()
     {
         Controller controller = Game.Boot();
-        ClientViewer viewer = controller.clientViewer;
-        viewer.EnterTitleContext();
-        Game.Pump(() => viewer.client == null && controller.gameUI.state == viewer.stateTitleScreen);
-
-        controller.gameUI.GetElement<TitleScreen>().Scenario();
-        Game.Pump(() => controller.gameUI.state == viewer.stateScenarioSelection);
-        ScenarioScreen screen = controller.gameUI.GetElement<ScenarioScreen>();
-        Data.Scenario scenario = controller.GameData.scenarios.Single(s => s.id == "Scenario_AIOnly");
-        ScenarioItem item = screen.GetComponentsInChildren<ScenarioItem>().Single(i => MetaField<AutoLocalise>(i, "nameText").tag == ("Name_" + scenario.id).ToLowerInvariant());
-        ExecuteEvents.Execute(item.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-        MetaField<Button>(screen, "confirmButton").onClick.Invoke();
+        Data.Scenario scenario = MetaConfirmScenario(controller, "Scenario_AIOnly");
         Game.Pump(() => controller.host != null && controller.simulation.universe.agencies.Count == 5);
 
         Assert.Equal(scenario.agencies.Where(a => a.isActive).Select(a => a.type), controller.simulation.universe.agencies.Select(a => a.type));
         Assert.True(controller.host.isAIGame);
+    }
+
+    [Fact]
+    public void T7D_5_AIOnlyOverlayButtonsStepATurnSaveAndListTheSave()
+    {
+        Controller controller = Game.Boot();
+        MetaConfirmScenario(controller, "Scenario_AIOnly");
+        Game.Pump(() => controller.host != null && controller.simulation.universe.agencies.Count == 5 && controller.simulation.universe.IsActive);
+        Universe universe = controller.simulation.universe;
+        controller.host.TryGetAgencyClient(universe.agencies[0], out Client first);
+        AIController ai = first.aiController;
+        int turn = universe.turn;
+
+        // The overlay's buttons are 100 by 20 at the screen's top right, 2 apart (GUI rows from the
+        // top); Input takes pixels from the bottom left.
+        MetaClickOverlay(5);
+        Game.Pump(() => universe.turn == turn + 1);
+
+        // AI saves of earlier runs stay on disk: the new one is told by its time.
+        DateTime before = DateTime.UtcNow;
+        MetaClickOverlay(2);
+        Game.Pump(() => MetaField<List<SaveInfo>>(ai, "savesInfos")?.Any(i => i.time >= before) == true);
+        SaveInfo saved = MetaField<List<SaveInfo>>(ai, "savesInfos").Single(i => i.time >= before);
+        Assert.Equal(turn + 1, saved.turn);
+        Assert.Equal(SaveType.AI, saved.type);
+        Assert.Equal("Scenario_AIOnly", saved.scenario);
+
+        MetaClickOverlay(3);
+        Game.Pump(() => MetaField<bool>(ai, "showSavesInfos"));
+        Assert.Contains(MetaField<List<SaveInfo>>(ai, "savesInfos"), i => i.name == saved.name);
+    }
+
+    [Fact]
+    public void T7D_6_ScenarioWithAChoiceStartsWithTheAgencyPickedInThePicker()
+    {
+        Controller controller = Game.Boot();
+        ClientViewer viewer = controller.clientViewer;
+        Data.Scenario scenario = MetaConfirmScenario(controller, "Scenario_Default");
+        Assert.True(scenario.canChooseAgency);
+        Game.Pump(() => controller.gameUI.state == viewer.stateNewGameScreen);
+        NewGameScreen picker = controller.gameUI.GetElement<NewGameScreen>();
+        AgencySelect agencies = picker.GetScreenElement<AgencySelect>();
+
+        // Back returns to the scenario screen; picking again and continuing starts the scenario.
+        MetaField<Button>(picker, "backButton").onClick.Invoke();
+        Game.Pump(() => controller.gameUI.state == viewer.stateScenarioSelection);
+        MetaConfirmScenario(controller, "Scenario_Default");
+        Game.Pump(() => controller.gameUI.state == viewer.stateNewGameScreen);
+        object tab = ((Array)MetaField<object>(agencies, "agencyTabMappings")).Cast<object>().Single(m => (Agency.Type)m.GetType().GetField("agency").GetValue(m) == Agency.Type.Japan);
+        AgencySelectToggle toggle = (AgencySelectToggle)tab.GetType().GetField("agencySelectToggle").GetValue(tab);
+        ExecuteEvents.Execute(MetaField<UIOnClicks>(toggle, "toggleEvents").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(Agency.Type.Japan, agencies.SelectedAgencyType);
+        MetaField<Button>(picker, "continueButton").onClick.Invoke();
+        Game.Pump(() => controller.host != null && controller.simulation.universe.agencies.Count == 5 && viewer.client != null);
+
+        Assert.Equal(Agency.Type.Japan, viewer.client.agency.type);
+        Assert.Equal(new[] { Agency.Type.Japan }, controller.simulation.universe.agencies.Where(a => !a.isAI).Select(a => a.type));
+    }
+
+    /// <summary>From the title, the Scenario button, then the scenario's list item and Confirm.</summary>
+    static Data.Scenario MetaConfirmScenario(Controller controller, string id)
+    {
+        ClientViewer viewer = controller.clientViewer;
+        if (controller.gameUI.state != viewer.stateScenarioSelection)
+        {
+            viewer.EnterTitleContext();
+            Game.Pump(() => viewer.client == null && controller.gameUI.state == viewer.stateTitleScreen);
+            controller.gameUI.GetElement<TitleScreen>().Scenario();
+            Game.Pump(() => controller.gameUI.state == viewer.stateScenarioSelection);
+        }
+        ScenarioScreen screen = controller.gameUI.GetElement<ScenarioScreen>();
+        Data.Scenario scenario = controller.GameData.scenarios.Single(s => s.id == id);
+        ScenarioItem item = screen.GetComponentsInChildren<ScenarioItem>().Single(i => MetaField<AutoLocalise>(i, "nameText").tag == ("Name_" + scenario.id).ToLowerInvariant());
+        ExecuteEvents.Execute(item.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        MetaField<Button>(screen, "confirmButton").onClick.Invoke();
+        return scenario;
+    }
+
+    /// <summary>Clicks the AI overlay's button in the given row (0 Main Menu, 2 Save, 3 Load, 4 Play Auto, 5 Next Turn; 10 more pixels from row 4), as the mouse does.</summary>
+    static void MetaClickOverlay(int row)
+    {
+        float top = row * 22f + (row >= 4 ? 10f : 0f);
+        Input.Click(new Vector2(Screen.width - 50f, Screen.height - (top + 10f)));
     }
 
     static string MetaSpacepediaFile => Path.Combine(Application.persistentDataPath, "spacepedia", "spacepedia.json");

@@ -228,10 +228,15 @@ namespace Valrovel.View
         public override void OnBack()
         {
             this.Screen.Scene.SetEarthFocus(this.SelectedAgencyType, true, false);
-            this.astroController.clientViewer.EnterTitleContext();
+            (this.Screen.OnCancelOverride ?? this.astroController.clientViewer.EnterTitleContext)();
         }
         public override void OnContinue()
         {
+            if (this.Screen.OnAgencyConfirmOverride != null)
+            {
+                this.Screen.OnAgencyConfirmOverride(this.SelectedAgencyType);
+                return;
+            }
             this.Screen.SetState(NewGameScreen.EState.DifficultySelect);
             this.Screen.GetScreenElement<ExperienceSelect>().SetBackState(NewGameScreen.EState.AgencySelect);
             this.Screen.GetScreenElement<ExperienceSelect>().SetupScreen();

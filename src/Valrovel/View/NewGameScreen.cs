@@ -48,6 +48,12 @@ namespace Valrovel.View {
 
         public Agency.Type SelectedAgencyType { get; private set; }
         public TitleScene Scene { get; private set; }
+        /// <summary>
+        /// Set by <see cref="EnterAgencySelect"/>: when given, the picker's confirm and cancel call
+        /// these instead of its normal flow.
+        /// </summary>
+        public Action<Agency.Type> OnAgencyConfirmOverride { get; private set; }
+        public Action OnCancelOverride { get; private set; }
 
         /// <summary>
         /// The current scenario being used to start the game.
@@ -161,6 +167,8 @@ namespace Valrovel.View {
         }
 
         public void EnterAgencySelect( Action<Agency.Type> onAgencyConfirmOverride, Action onCancelOverride = null ) {
+            OnAgencyConfirmOverride = onAgencyConfirmOverride;
+            OnCancelOverride = onCancelOverride;
             controller.SetViewState( astroController.clientViewer.stateNewGameScreen, true );
 
             SetState( EState.AgencySelect );

@@ -68,6 +68,7 @@ namespace Valrovel.View
         {
             Scenario.Modification mods = new Scenario.Modification();
             mods.activeAgencies = scenario.agencies.Select(x => x.type).ToArray();
+            mods.humanAgencyType = human;
             mods.startingEra = 0;
             mods.diplomacyGeneration = Scenario.DiplomacyGeneration.Default;
             astroController.clientViewer.StartScenarioGame(scenario, mods);
