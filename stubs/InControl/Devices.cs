@@ -1,4 +1,4 @@
-// Stand-in for the InControl input plug-in (InControl): devices and the manager; no device is ever attached.
+// Stand-in for the InControl input plug-in (InControl): devices and the manager, which updates the player actions each frame; no device is ever attached.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -32,8 +32,6 @@ namespace InControl
         readonly Dictionary<InputControlType, InputControl> controls = new Dictionary<InputControlType, InputControl>();
 
         public string Name { get; }
-        public InputDeviceClass DeviceClass { get; protected set; }
-        public InputDeviceStyle DeviceStyle { get; protected set; }
         public bool IsAttached { get; internal set; }
         public float VibrationStrength { get; private set; }
 
@@ -98,15 +96,22 @@ namespace InControl
     {
         static readonly List<InputDevice> devices = new List<InputDevice>();
 
-        public static event Action<InputDevice> OnDeviceAttached;
-        public static event Action<InputDevice> OnDeviceDetached;
-        public static event Action<InputDevice> OnActiveDeviceChanged;
 
         public static bool Enabled { get; set; } = true;
 
         /// <summary>No device is attached, so this is always the detached null device.</summary>
         public static InputDevice ActiveDevice => InputDevice.Null;
 
-        public static ReadOnlyCollection<InputDevice> Devices => devices.AsReadOnly();
+        static readonly List<PlayerActionSet> playerActionSets = new List<PlayerActionSet>();
+
+        internal static void AttachPlayerActionSet(PlayerActionSet playerActionSet) => playerActionSets.Add(playerActionSet);
+
+        internal static void DetachPlayerActionSet(PlayerActionSet playerActionSet) => playerActionSets.Remove(playerActionSet);
+
+        /// <summary>Once a frame, before the scripts update (as the manager object does): the actions read their bindings.</summary>
+        internal static void Update()
+        {
+            foreach (var playerActionSet in playerActionSets.ToArray()) playerActionSet.Update();
+        }
     }
 }

@@ -47,6 +47,8 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, parentTransform)) return;
+            // Unity refuses a parent that is the transform itself or one of its descendants.
+            if (p != null && p.IsChildOf(this)) return;
             Vector3 pos = position;
             Quaternion rot = rotation;
             Vector3 scale = lossyScale;
@@ -107,11 +109,6 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t.parentTransform)
                 if (ReferenceEquals(t, p)) return true;
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray()) child.SetParent(null, true);
         }
 
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
@@ -228,10 +225,8 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
-        public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero); }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 
