@@ -1,6 +1,5 @@
 using System.Linq;
 using Valrovel;
-using Valrovel.TechTrees.Runtime;
 using Valrovel.Tutorial.Objectives;
 using Valrovel.View;
 using Valrovel.View.Research;
@@ -9,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The tutorial: its objective list, popups and tooltips, with the new game's tutorial toggle on.</summary>
+/// <summary>The tutorial, with the new game's tutorial toggle on: its first objective set.</summary>
 public partial class GameTests
 {
     [Fact]
