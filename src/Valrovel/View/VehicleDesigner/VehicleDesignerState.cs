@@ -176,7 +176,7 @@ namespace Valrovel.View.VehicleDesigner
 
         public void NewDesign()
         {
-            ApplyDesign(new Vehicle { contractor = Sim.GetAgencyStateContractor(Agency) });
+            ApplyDesign(new Vehicle { localisedName = ScriptableObjectSingleton<ViewData>.instance.GenerateRandomVehicleName(Agency), contractor = Sim.GetAgencyStateContractor(Agency) });
         }
 
         public void UseSoundingRocket()
