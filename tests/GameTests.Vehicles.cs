@@ -99,15 +99,18 @@ public partial class GameTests
     }
 
     /// <summary>
-    /// A new game's first mission, chosen as the mission select sidebar's plan button does, its
+    /// A new game's first mission, chosen in mission select with the sidebar's plan button (the
+    /// plan screen shows the chosen mission first, so it keeps nothing from an earlier game), its
     /// payload designed and built, then its vehicle step's edit button: the designer.
     /// </summary>
     static VehicleDesignerScreen OpenDesignerForNewMission(Controller controller, out int payloadCharged)
     {
-        Simulation sim = controller.simulation;
         Agency agency = controller.activeClient.agency;
-        Data.MissionTemplateInstance template = new Data.MissionTemplateInstance(sim.gamedata.missionTemplates.First(t => t.id == "Artificial_Satellite"));
-        MissionControl.Open(MissionControl.EState.PlannedMissions, template, null, null, controller.clientViewer.EnterDefaultContext);
+        controller.clientViewer.EnterMissionSelectContext(Data.PlanetaryBody.Earth);
+        Game.Pump(() => !controller.gameUI.IsProcessing);
+        MissionSelectSidebarScreen select = controller.gameUI.GetElement<MissionSelectSidebarScreen>();
+        Click(Field<Toggle>(select.GetComponentsInChildren<MissionSelectSidebarToggle>(false).Single(t => t.Mission.template.id == "Artificial_Satellite"), "toggle"));
+        ConfirmButton(controller.gameUI.GetElement<MissionSidebarScreen>()).onClick.Invoke();
         MissionPlanScreen plan = MissionControl.MissionPlan;
         Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload);
 
