@@ -39,7 +39,15 @@ public partial class GameTests
         Reach(LaunchEventsScreen.Mode.LaunchPartLevelling);
         next.onClick.Invoke();
 
+        // The launch goes on to its resting screen: gameplay's task card for a success, the summary otherwise.
         Mission.LaunchResult result = agency.missions.Single(m => m.guid == mission.guid).launchResult;
+        if (result.state == Mission.LaunchResult.State.Success)
+        {
+            MissionGameplayScreen gameplay = controller.gameUI.GetElement<MissionGameplayScreen>();
+            Game.Pump(() => gameplay.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.TaskMessage && !controller.gameUI.IsProcessing, 5000);
+        }
+        else
+            SummaryShown(controller);
         Mission.LaunchResult.LaunchEvent.Type type = controller.simulation.GetLaunchEvent(selected).type;
         bool lost = type == Mission.LaunchResult.LaunchEvent.Type.LoseRocket || type == Mission.LaunchResult.LaunchEvent.Type.LoseRocketAndCrew;
         Assert.Equal(selected, result.launchEvent.id);

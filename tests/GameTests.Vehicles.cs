@@ -28,7 +28,8 @@ public partial class GameTests
 
         MissionPlanScreen plan = MissionControl.MissionPlan;
         MissionPlanVehicle vehiclePanel = plan.GetComponentInChildren<MissionPlanVehicle>(true);
-        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Vehicle && vehiclePanel.isActiveAndEnabled);
+        // The plan takes the mission back a frame after it reopens: its vehicle panel then shows the design.
+        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Vehicle && vehiclePanel.isActiveAndEnabled && vehiclePanel.infoObject.activeSelf);
         Assert.True(vehiclePanel.confirmConstructionButton.gameObject.activeSelf && vehiclePanel.confirmConstructionButton.interactable);
         mission = agency.missions.Single();
         int vehicleCost = sim.GetAgencyVehicleMissionCost(agency, mission.vehicle, mission, mission.vehicle.contractor);
@@ -117,7 +118,7 @@ public partial class GameTests
         MissionPlanPayload payloadPanel = plan.GetComponentInChildren<MissionPlanPayload>(true);
         payloadPanel.buildEditButton.onClick.Invoke();
         Field<Button>(controller.gameUI.GetElement<PayloadSelectScreen>(), "continueButton").onClick.Invoke();
-        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload && controller.gameUI.state == controller.clientViewer.stateMissionControlPlannedMissions);
+        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload && controller.gameUI.state == controller.clientViewer.stateMissionControlPlannedMissions && payloadPanel.infoObject.activeSelf);
         int funds = agency.funds;
         payloadPanel.confirmConstructionButton.onClick.Invoke();
         payloadCharged = funds - agency.funds;
