@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Valrovel;
@@ -18,12 +19,15 @@ using Xunit.Sdk;
 /// </summary>
 public static class Game
 {
+    static UIPopupElement ownershipPopup;
+
     public static Controller Boot()
     {
         if (Controller.Instance == null)
         {
             Program.Boot();
             Pump(() => Controller.Initialised);
+            ownershipPopup = Controller.Instance.gameUI.popupInstances.Single(p => p.gameObject.activeInHierarchy);
         }
         return Controller.Instance;
     }
@@ -38,6 +42,13 @@ public static class Game
         ClientViewer viewer = controller.clientViewer;
         if (viewer.client != null || controller.gameUI.state != viewer.stateTitleScreen)
         {
+            // A player leaves a game with its popups answered; behind the ownership popup they wait
+            // on, and a screen forcing its own popup forward (crew rename) would bring one up in
+            // front of the ownership popup in a later game.
+            var waiting = (List<UIPopupElement>)typeof(UIStateController).GetField("waiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.gameUI);
+            foreach (UIPopupElement popup in waiting.Concat(controller.gameUI.popupInstances.Where(p => p.open)).Where(p => p != ownershipPopup).ToList())
+                popup.Close(false);
+            controller.gameUI.RefreshPopups();
             viewer.EnterTitleContext();
             Pump(() => viewer.client == null && controller.gameUI.state == viewer.stateTitleScreen);
             for (int i = 0; i < 120; i++)

@@ -147,7 +147,8 @@ public partial class GameTests
     {
         controller.clientViewer.EnterMissionGameplayContext(mission);
         MissionGameplayScreen screen = controller.gameUI.GetElement<MissionGameplayScreen>();
-        Game.Pump(() => screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.TaskMessage, 600);
+        // The screen keeps the last gameplay's mode until the fade sets this mission up.
+        Game.Pump(() => screen.Mission?.guid == mission.guid && screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.TaskMessage, 600);
         Call(screen, "ContinueToGameplayKBAM");
         Game.Pump(() => screen.GetMode<MissionGameplayScreen.Mode>() == MissionGameplayScreen.Mode.ActionSelect, 600);
         Game.Pump(() => Field<CanvasGroup>(screen, "modulesCanvasGroup").alpha >= 0.95f, 600);
