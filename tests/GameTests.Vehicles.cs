@@ -28,7 +28,8 @@ public partial class GameTests
 
         MissionPlanScreen plan = MissionControl.MissionPlan;
         MissionPlanVehicle vehiclePanel = plan.GetComponentInChildren<MissionPlanVehicle>(true);
-        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Vehicle && vehiclePanel.isActiveAndEnabled);
+        // The plan takes the mission back a frame after it reopens: its vehicle panel then shows the design.
+        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Vehicle && vehiclePanel.isActiveAndEnabled && vehiclePanel.infoObject.activeSelf);
         Assert.True(vehiclePanel.confirmConstructionButton.gameObject.activeSelf && vehiclePanel.confirmConstructionButton.interactable);
         mission = agency.missions.Single();
         int vehicleCost = sim.GetAgencyVehicleMissionCost(agency, mission.vehicle, mission, mission.vehicle.contractor);
@@ -99,22 +100,25 @@ public partial class GameTests
     }
 
     /// <summary>
-    /// A new game's first mission, chosen as the mission select sidebar's plan button does, its
+    /// A new game's first mission, chosen in mission select with the sidebar's plan button (the
+    /// plan screen shows the chosen mission first, so it keeps nothing from an earlier game), its
     /// payload designed and built, then its vehicle step's edit button: the designer.
     /// </summary>
     static VehicleDesignerScreen OpenDesignerForNewMission(Controller controller, out int payloadCharged)
     {
-        Simulation sim = controller.simulation;
         Agency agency = controller.activeClient.agency;
-        Data.MissionTemplateInstance template = new Data.MissionTemplateInstance(sim.gamedata.missionTemplates.First(t => t.id == "Artificial_Satellite"));
-        MissionControl.Open(MissionControl.EState.PlannedMissions, template, null, null, controller.clientViewer.EnterDefaultContext);
+        controller.clientViewer.EnterMissionSelectContext(Data.PlanetaryBody.Earth);
+        Game.Pump(() => !controller.gameUI.IsProcessing);
+        MissionSelectSidebarScreen select = controller.gameUI.GetElement<MissionSelectSidebarScreen>();
+        Click(Field<Toggle>(select.GetComponentsInChildren<MissionSelectSidebarToggle>(false).Single(t => t.Mission.template.id == "Artificial_Satellite"), "toggle"));
+        ConfirmButton(controller.gameUI.GetElement<MissionSidebarScreen>()).onClick.Invoke();
         MissionPlanScreen plan = MissionControl.MissionPlan;
         Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload);
 
         MissionPlanPayload payloadPanel = plan.GetComponentInChildren<MissionPlanPayload>(true);
         payloadPanel.buildEditButton.onClick.Invoke();
         Field<Button>(controller.gameUI.GetElement<PayloadSelectScreen>(), "continueButton").onClick.Invoke();
-        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload && controller.gameUI.state == controller.clientViewer.stateMissionControlPlannedMissions);
+        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload && controller.gameUI.state == controller.clientViewer.stateMissionControlPlannedMissions && payloadPanel.infoObject.activeSelf);
         int funds = agency.funds;
         payloadPanel.confirmConstructionButton.onClick.Invoke();
         payloadCharged = funds - agency.funds;
