@@ -57,9 +57,9 @@ public partial class GameTests
         Game.Pump(() => controller.gameUI.state == viewer.stateSpacepedia);
         SpacepediaScreen screen = controller.gameUI.GetElement<SpacepediaScreen>();
         SpacepediaEntryArticle entry = screen.GetComponentsInChildren<SpacepediaEntryArticle>()
-            .Single(e => MetaField<Article>(e, "article")?.ID == "Agency_Overview");
+            .Single(e => Field<Article>(e, "article")?.ID == "Agency_Overview");
         entry.parentCategory.toggle.isOn = true;
-        MetaField<Button>(entry, "button").onClick.Invoke();
+        Field<Button>(entry, "button").onClick.Invoke();
 
         Assert.Equal("Agency_Overview", screen.articleViewer.activeArticle.ID);
         Assert.True(controller.spacepedia.unlockedArticles["Agency_Overview"]);
@@ -96,7 +96,7 @@ public partial class GameTests
 
         Assert.False(controller.spacepedia.unlockedArticles["Space_Moon"]);
         Game.Pump(() => File.ReadAllText(MetaSpacepediaFile).Contains("Space_Moon"));
-        List<string> queued = MetaField<List<string>>(viewer.spacepediaToast, "articlesToDisplay");
+        List<string> queued = Field<List<string>>(viewer.spacepediaToast, "articlesToDisplay");
         Assert.Contains("Space_Moon", queued);
 
         // The toast is played as the default context plays it once no popup is queued; it then
@@ -147,15 +147,15 @@ public partial class GameTests
         // AI saves of earlier runs stay on disk: the new one is told by its time.
         DateTime before = DateTime.UtcNow;
         MetaClickOverlay(2);
-        Game.Pump(() => MetaField<List<SaveInfo>>(ai, "savesInfos")?.Any(i => i.time >= before) == true);
-        SaveInfo saved = MetaField<List<SaveInfo>>(ai, "savesInfos").Single(i => i.time >= before);
+        Game.Pump(() => Field<List<SaveInfo>>(ai, "savesInfos")?.Any(i => i.time >= before) == true);
+        SaveInfo saved = Field<List<SaveInfo>>(ai, "savesInfos").Single(i => i.time >= before);
         Assert.Equal(turn + 1, saved.turn);
         Assert.Equal(SaveType.AI, saved.type);
         Assert.Equal("Scenario_AIOnly", saved.scenario);
 
         MetaClickOverlay(3);
-        Game.Pump(() => MetaField<bool>(ai, "showSavesInfos"));
-        Assert.Contains(MetaField<List<SaveInfo>>(ai, "savesInfos"), i => i.name == saved.name);
+        Game.Pump(() => Field<bool>(ai, "showSavesInfos"));
+        Assert.Contains(Field<List<SaveInfo>>(ai, "savesInfos"), i => i.name == saved.name);
     }
 
     [Fact]
@@ -170,15 +170,15 @@ public partial class GameTests
         AgencySelect agencies = picker.GetScreenElement<AgencySelect>();
 
         // Back returns to the scenario screen; picking again and continuing starts the scenario.
-        MetaField<Button>(picker, "backButton").onClick.Invoke();
+        Field<Button>(picker, "backButton").onClick.Invoke();
         Game.Pump(() => controller.gameUI.state == viewer.stateScenarioSelection);
         MetaConfirmScenario(controller, "Scenario_Default");
         Game.Pump(() => controller.gameUI.state == viewer.stateNewGameScreen);
-        object tab = ((Array)MetaField<object>(agencies, "agencyTabMappings")).Cast<object>().Single(m => (Agency.Type)m.GetType().GetField("agency").GetValue(m) == Agency.Type.Japan);
+        object tab = ((Array)Field<object>(agencies, "agencyTabMappings")).Cast<object>().Single(m => (Agency.Type)m.GetType().GetField("agency").GetValue(m) == Agency.Type.Japan);
         AgencySelectToggle toggle = (AgencySelectToggle)tab.GetType().GetField("agencySelectToggle").GetValue(tab);
-        ExecuteEvents.Execute(MetaField<UIOnClicks>(toggle, "toggleEvents").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        ExecuteEvents.Execute(Field<UIOnClicks>(toggle, "toggleEvents").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         Assert.Equal(Agency.Type.Japan, agencies.SelectedAgencyType);
-        MetaField<Button>(picker, "continueButton").onClick.Invoke();
+        Field<Button>(picker, "continueButton").onClick.Invoke();
         Game.Pump(() => controller.host != null && controller.simulation.universe.agencies.Count == 5 && viewer.client != null);
 
         Assert.Equal(Agency.Type.Japan, viewer.client.agency.type);
@@ -198,9 +198,9 @@ public partial class GameTests
         }
         ScenarioScreen screen = controller.gameUI.GetElement<ScenarioScreen>();
         Data.Scenario scenario = controller.GameData.scenarios.Single(s => s.id == id);
-        ScenarioItem item = screen.GetComponentsInChildren<ScenarioItem>().Single(i => MetaField<AutoLocalise>(i, "nameText").tag == ("Name_" + scenario.id).ToLowerInvariant());
+        ScenarioItem item = screen.GetComponentsInChildren<ScenarioItem>().Single(i => Field<AutoLocalise>(i, "nameText").tag == ("Name_" + scenario.id).ToLowerInvariant());
         ExecuteEvents.Execute(item.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
-        MetaField<Button>(screen, "confirmButton").onClick.Invoke();
+        Field<Button>(screen, "confirmButton").onClick.Invoke();
         return scenario;
     }
 
@@ -238,10 +238,5 @@ public partial class GameTests
     {
         yield return routine;
         then();
-    }
-
-    static T MetaField<T>(object owner, string name)
-    {
-        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
     }
 }

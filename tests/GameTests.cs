@@ -168,7 +168,7 @@ public partial class GameTests
 
     static T Field<T>(object owner, string name)
     {
-        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
     }
 
     static GenericPopupElement OwnershipPopup(Controller controller)
