@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Valrovel;
 using Valrovel.View;
 using UnityEngine;
@@ -118,7 +117,7 @@ public partial class GameTests
     static void EndTurnAnsweringEvents(Controller controller)
     {
         Universe universe = controller.simulation.universe;
-        List<UIPopupElement> waiting = (List<UIPopupElement>)typeof(UIStateController).GetField("waiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.gameUI);
+        List<UIPopupElement> waiting = Field<List<UIPopupElement>>(controller.gameUI, "waiting");
         for (int i = 0; i < 10 && universe.currentEvents.Any(e => !e.@event.background); i++)
         {
             Field<EventPopupElement.ButtonTextBinding[]>(waiting.OfType<EventPopupElement>().Last(), "buttons")[0].button.onClick.Invoke();
