@@ -83,6 +83,11 @@ public class AssetViewerAsset : MonoBehaviour
         // Rebuild the list
         for (int i = 0; i < components.Length; i++)
         {
+            if (components[i] == this)
+            {
+                continue;
+            }
+
             var type = components[i].GetType();
 
             // New components outside UnityEngine/TMPro namespaces, or with no namespace, start out
