@@ -345,6 +345,7 @@ public class AudioManager : MonoBehaviour
 
         var audioData = new AudioData(clipInfo, source)
         {
+            targetVolume = clipInfo.volume,
             fadeDuration = fadeInTime,
             autoManage = autoManage,
             onClearedCallback = clearedCallback,
@@ -528,6 +529,7 @@ public class AudioManager : MonoBehaviour
             foreach (var audioData in playingList)
             {
                 var source = audioData.audioSource;
+                audioData.targetVolume = target;
 
                 if (Math.Abs(time) < Mathf.Epsilon)
                 {
@@ -564,9 +566,9 @@ public class AudioManager : MonoBehaviour
                         continue;
                     }
                     
-                    // targetVolume is never set in the shown code, so it stays 0. Any tracked
-                    // source faded to volume 0 through AdjustVolumeIfPlaying is therefore treated
-                    // as finished.
+                    // targetVolume is the volume the source is heading to. Any tracked source
+                    // faded to volume 0 through AdjustVolumeIfPlaying is therefore treated as
+                    // finished.
                     if (!playing.audioSource.isPlaying || (Math.Abs(playing.targetVolume) < Mathf.Epsilon && playing.audioSource.volume <= 0f))
                     {
                         // Stop haptic gamepad vibration
@@ -608,11 +610,11 @@ public class AudioManager : MonoBehaviour
         
         if (focus)
         {
-            // Converts the 0-100 setting to decibels with 20·ln(x). 100 gives 0 dB and 50 gives
-            // about -13.9 dB. The floor of 0.001 keeps the log finite at about -138 dB.
-            var target = Mathf.Max(0.001f, settings.audio.masterVolume / 100f);
+            // Converts the 0-100 setting to decibels with 20·log10(x). 100 gives 0 dB and 50 gives
+            // about -6 dB. The floor of 0.0001 keeps the log finite at -80 dB, the mixer's silence.
+            var target = Mathf.Max(0.0001f, settings.audio.masterVolume / 100f);
 
-            mixer.DOSetFloat(MasterVolume, Mathf.Log(target) * 20, MusicFadeTime)
+            mixer.DOSetFloat(MasterVolume, Mathf.Log10(target) * 20, MusicFadeTime)
                 .SetEase(Ease.OutQuad);
         }
         else

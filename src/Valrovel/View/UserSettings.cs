@@ -569,41 +569,41 @@ namespace Valrovel.View
         {
             audio.masterVolume = volume;
             // Mathf.Log doesn't accept values of 0, so fudging it!
-            var vol = Mathf.Max(0.001f, volume / 100f);
-            // Volume is a 0–100 percentage turned into decibels as 20·ln(v), not 20·log10(v). For
-            // example, 100 gives ln(1)·20 = 0 dB, 50 gives ln(0.5)·20 ≈ -13.9 dB, and 0 is clamped
-            // to 0.001 first, which gives ln(0.001)·20 ≈ -138 dB.
-            AudioManager.Instance.SetExposedParam("_MasterVolume", Mathf.Log(vol) * 20f);
+            var vol = Mathf.Max(0.0001f, volume / 100f);
+            // Volume is a 0–100 percentage turned into decibels as 20·log10(v). For example, 100
+            // gives 0 dB, 50 gives about -6 dB, and 0 is clamped to 0.0001 first, which gives
+            // -80 dB, the mixer's silence.
+            AudioManager.Instance.SetExposedParam("_MasterVolume", Mathf.Log10(vol) * 20f);
         }
 
         public void SetEffectsVolume(int volume)
         {
             audio.effectsVolume = volume;
             // Mathf.Log doesn't accept values of 0, so fudging it!
-            var vol = Mathf.Max(0.001f, volume / 100f);
-            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.001, which
-            // gives about -138 dB instead of negative infinity.
-            AudioManager.Instance.SetExposedParam("_SFXVolume", Mathf.Log(vol) * 20f);
+            var vol = Mathf.Max(0.0001f, volume / 100f);
+            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.0001, which
+            // gives -80 dB instead of negative infinity.
+            AudioManager.Instance.SetExposedParam("_SFXVolume", Mathf.Log10(vol) * 20f);
         }
 
         public void SetMusicVolume(int volume)
         {
             audio.musicVolume = volume;
             // Mathf.Log doesn't accept values of 0, so fudging it!
-            var vol = Mathf.Max(0.001f, volume / 100f);
-            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.001, which
-            // gives about -138 dB instead of negative infinity.
-            AudioManager.Instance.SetExposedParam("_MusicVolume", Mathf.Log(vol) * 20f);
+            var vol = Mathf.Max(0.0001f, volume / 100f);
+            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.0001, which
+            // gives -80 dB instead of negative infinity.
+            AudioManager.Instance.SetExposedParam("_MusicVolume", Mathf.Log10(vol) * 20f);
         }
 
         public void SetAmbientVolume(int volume)
         {
             audio.ambientVolume = volume;
             // Mathf.Log doesn't accept values of 0, so fudging it!
-            var vol = Mathf.Max(0.001f, volume / 100f);
-            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.001, which
-            // gives about -138 dB instead of negative infinity.
-            AudioManager.Instance.SetExposedParam("_AmbienceVolume", Mathf.Log(vol) * 20f);
+            var vol = Mathf.Max(0.0001f, volume / 100f);
+            // Same mapping as the master volume. 100 gives 0 dB, and 0 is clamped to 0.0001, which
+            // gives -80 dB instead of negative infinity.
+            AudioManager.Instance.SetExposedParam("_AmbienceVolume", Mathf.Log10(vol) * 20f);
         }
 
         public void SetRunInBackground(bool isEnabled)
