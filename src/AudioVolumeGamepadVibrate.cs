@@ -51,7 +51,11 @@ public class AudioVolumeGamepadVibrate : MonoBehaviour
     public void OnAudioFilterRead(float[] data, int channels)
     {
         if (!sourcePlaying)
+        {
+            if (muteSound)
+                System.Array.Clear(data, 0, data.Length);
             return;
+        }
         
         float maxAmplitude = 0;
         
