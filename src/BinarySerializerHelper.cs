@@ -1653,6 +1653,10 @@ public class BinarySerializerHelper
                     {
                         Put((string)obj);
                     }
+                    else if (type == typeof(long))
+                    {
+                        Put((long)obj);
+                    }
                     else
                     {
                         Debug.LogError("Unsupported primitive of type '" + type + "' in list! " + obj);
@@ -1903,6 +1907,16 @@ public class BinarySerializerHelper
         else if (type == DataType.RectData)
         {
             Get(out Rect o, fieldName);
+            return o;
+        }
+        else if (type == DataType.DoubleData)
+        {
+            Get(out double o, fieldName);
+            return o;
+        }
+        else if (type == DataType.LongData)
+        {
+            Get(out long o, fieldName);
             return o;
         }
         else if(type == DataType.StringReferenceData)
