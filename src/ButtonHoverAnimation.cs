@@ -32,8 +32,11 @@ public class ButtonHoverAnimation : MonoBehaviour
 
     public void OnHover()
     {
-        // The previous tween is not killed here, so a fast re-hover runs alongside the old
+        // The previous tween is killed here, so a fast re-hover does not run alongside the old
         // sequence.
+        if (activeTween != null)
+            activeTween.Kill();
+
         activeTween = DOTween.Sequence();
         activeTween.Join(highlighter.rectTransform.DOScale(scaleIn, time));
         activeTween.Join(highlighter.DOFade(1f, time));
