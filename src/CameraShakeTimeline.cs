@@ -12,6 +12,7 @@ public class CameraShakeTimeline : MonoBehaviour
      public float decreaseFactor = 1.0f;
      
      Vector3 originalPos;
+     bool shaking;
 
      void Awake()
      {
@@ -26,13 +27,23 @@ public class CameraShakeTimeline : MonoBehaviour
      {
             if (shakeDuration > 0)
             {
-                camTransform.localPosition = transform.localPosition + Random.insideUnitSphere * shakeAmount;
+                if (!shaking)
+                {
+                    originalPos = camTransform.localPosition;
+                    shaking = true;
+                }
+                camTransform.localPosition = originalPos + Random.insideUnitSphere * shakeAmount;
                 // Countdown in seconds scaled by decreaseFactor; for example 0.5 with factor 2
                 // ends after 0.25 s.
                 shakeDuration -= Time.deltaTime * decreaseFactor;
             }
             else
             {
+                if (shaking)
+                {
+                    camTransform.localPosition = originalPos;
+                    shaking = false;
+                }
                 shakeDuration = 0f;
             }
      }
