@@ -407,6 +407,8 @@ public static class CirclecastExtensionMethods
                         if (screenPos.z > eventCamera.farClipPlane)
                             cansee = true;
                     }
+                    else
+                        screenPos = RectTransformUtility.WorldToScreenPoint(null, graphic.rectTransform.TransformPoint(sillyCorrectionPoint));
 
 
                     if (!cansee && //Make sure the point it's at isn't behind the camera

@@ -63,5 +63,11 @@ namespace UnityEngine
             localPoint = rect.InverseTransformPoint(ray.GetPoint(distance));
             return true;
         }
+
+        // Without a camera (an overlay canvas) world space is screen space.
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            return cam != null ? (Vector2)cam.WorldToScreenPoint(worldPoint) : new Vector2(worldPoint.x, worldPoint.y);
+        }
     }
 }
