@@ -316,9 +316,9 @@ namespace Coffee.UIExtensions
 			m_valueDecrease = decreaseValue;
 
 			// Example: current 30, total 120, increase 12 gives progress 0.25 and increase 0.1.
-			m_progress = Mathf.Clamp01(m_valueCurrent / m_valueTotal);
-			m_decrease = Mathf.Clamp01(m_valueDecrease / m_valueTotal);
-			m_increase = Mathf.Clamp01(m_valueIncrease / m_valueTotal);
+			m_progress = Mathf.Clamp01(m_valueTotal != 0f ? m_valueCurrent / m_valueTotal : 0f);
+			m_decrease = Mathf.Clamp01(m_valueTotal != 0f ? m_valueDecrease / m_valueTotal : 0f);
+			m_increase = Mathf.Clamp01(m_valueTotal != 0f ? m_valueIncrease / m_valueTotal : 0f);
 
 			SetDirty();
 		}
@@ -417,6 +417,7 @@ namespace Coffee.UIExtensions
 		public void UnregisterMaterial()
 		{
 			MaterialCache.Unregister(_materialCache);
+			_materialCache = null;
 		}
 
 		/// <summary>
