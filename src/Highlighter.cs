@@ -25,7 +25,7 @@ public class Highlighter : MonoBehaviour
         {
             // Without a collider the centre is the world origin.
             if (collider == null) return Vector3.zero;
-            return collider.transform.position + collider.center;
+            return collider.transform.TransformPoint(collider.center);
         }
     }
 

@@ -35,7 +35,7 @@ namespace Valrovel.View
             }
         }
 
-        private Vector3 locatorCenter => locatorCollider.transform.position + locatorCollider.center;
+        private Vector3 locatorCenter => locatorCollider.transform.TransformPoint(locatorCollider.center);
 
         /// <summary>
         /// Uses the largest axis of the lossy scale, so a non-uniformly scaled locator still gives

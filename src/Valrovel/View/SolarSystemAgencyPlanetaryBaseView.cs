@@ -17,7 +17,7 @@ namespace Valrovel.View
 
         private SolarSystemLineData lineData => MonoBehaviourSingleton<SolarSystemLineData>.instance;
 
-        public Vector3 locatorCenter => locatorCollider.transform.position + locatorCollider.center;
+        public Vector3 locatorCenter => locatorCollider.transform.TransformPoint(locatorCollider.center);
 
         public float locatorRadius => Mathf.Max(locatorCollider.transform.lossyScale.x, locatorCollider.transform.lossyScale.y, locatorCollider.transform.lossyScale.z) * locatorCollider.radius;
 
