@@ -10,6 +10,6 @@ public class KeepWorldRotation : MonoBehaviour
     void Update()
     {
         // Skew 0 keeps the fixed angles; 1 fully faces the camera's forward.
-        this.transform.rotation = Quaternion.Lerp(Quaternion.EulerRotation(Vector3.up + angles), Quaternion.LookRotation(trackedCamera.forward, Vector3.right), skew);
+        this.transform.rotation = Quaternion.Lerp(Quaternion.Euler(angles), Quaternion.LookRotation(trackedCamera.forward, Vector3.right), skew);
     }
 }
