@@ -553,6 +553,9 @@ public class LaunchVehiclePhysics : MonoBehaviour
             timeSinceLaunch += Time.deltaTime;
             timeSinceExplosion += Time.deltaTime;
 
+            // Only the first explosion is triggered here; later ones chain from DoExplosion
+            if (launchExplosionIndex == 0) { TryDoExplosion(); }
+
             // Invoke launch callback once the launch offset time is reached
             if (timeSinceLaunch >= launchOffsetTime && onLaunchActive != null)
             {
