@@ -123,7 +123,10 @@ public class MissionGameplayPopup : UIPopupElement
 	protected override void OnAnimatorInitialised()
 	{
 		base.OnAnimatorInitialised();
-		this.buttonPooler.MapActive(new MonoBehaviourPooler<MissionGameplayPopup.ButtonData, MissionGameplayPopupButton>.Process(this.RefreshButtonGlyphs));
+		if (this.buttonPooler != null)
+		{
+			this.buttonPooler.MapActive(new MonoBehaviourPooler<MissionGameplayPopup.ButtonData, MissionGameplayPopupButton>.Process(this.RefreshButtonGlyphs));
+		}
 		this.toggleGlyph.Refresh();
 	}
 
