@@ -691,8 +691,8 @@ public class MissionPath : MonoBehaviour
         bool drawParks = true;
 
         float scale = 1f;
-        // startBodyView is only set when the mission has an origin body. RedrawStep depends on it.
-        float distanceOffset = EndPoint.z - startBodyView.transform.position.z;
+        // startBodyView is only set when the mission has an origin body. Without it no scaling is applied.
+        float distanceOffset = startBodyView != null ? EndPoint.z - startBodyView.transform.position.z : 0f;
         if (distanceOffset > 0f)
         {
             scale += distanceOffset/Mathf.Max(1, (1000f - distanceOffsetMultiplier));
