@@ -209,7 +209,7 @@ public class ReliabilityBar : MonoBehaviour
     public void Setup(int _criticalChance, int _warningChance, int _neutralChance, int _positiveChance, bool _use4thRange = true,
         bool isSoundingRocket = false)
     {
-        m_use4thValue = _use4thRange;
+        Use4thRange = _use4thRange;
         SetOutcomeChances(_criticalChance, _warningChance, _neutralChance, _positiveChance);
 
         RefreshLaunchEventTooltipData(_criticalChance, _warningChance, _neutralChance, _positiveChance, isSoundingRocket);
@@ -227,7 +227,7 @@ public class ReliabilityBar : MonoBehaviour
         // Seeds the animated range values from the previous targets before new ones are computed,
         // so the shader tween starts from what is currently shown instead of jumping.
         SetDefaultForAnimatedMaterialRefresh();
-        m_use4thValue = _use4thRange;
+        Use4thRange = _use4thRange;
         // The sounding rocket flag lands in the unused fourth range parameter of
         // SetOutcomeChances; it only matters for the tooltip refresh below.
         SetOutcomeChances(_criticalChance, _warningChance, _neutralChance, _positiveChance, isSoundingRocket);
@@ -277,8 +277,8 @@ public class ReliabilityBar : MonoBehaviour
 
     public Tween TweenShowRanges(bool show, float _time = 0.5f)
     {
-        // Group alpha starts at the opposite of the requested state, while the text itself fades
-        // to the target.
+        // Group alpha starts at the opposite of the requested state and fades to 1, while the
+        // text itself fades to the target, so the texts decide what shows.
         float defAlpha = show ? 0 : 1;
         float alpha = show && CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt) ? 1 : 0;
         float alpha1 = show && CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt) ? 1 : 0;
@@ -288,6 +288,8 @@ public class ReliabilityBar : MonoBehaviour
 
         Sequence s = DOTween.Sequence();
         s.Join(tmpWarningRange.DOFade(alpha, _time))
+        .Join(warningRangeCg.DOFade(1, _time))
+        .Join(neutralRangeCg.DOFade(1, _time))
         .Join(tmpNeutralRange.DOFade(alpha1, _time)); 
         
         return s;
