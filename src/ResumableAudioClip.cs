@@ -25,9 +25,10 @@ public class ResumableAudioClip
     {
         if(this.clipId != clipId)
         {
-            // Switching tracks stops the old one and saves its position in time. That position is
-            // then applied to the new clip too.
+            // Switching tracks stops the old one and drops its saved position, so the new clip
+            // starts from its beginning.
             Stop();
+            time = 0;
         }
         this.clipId = clipId;
         if (clipId == AudioClipId.None)
