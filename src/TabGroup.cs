@@ -69,11 +69,9 @@ public class TabGroup : MonoBehaviour
             tab.onTabDisabled = SetSelectionToActiveTab;
         }
 
-        // The handler is added on every Setup and is never removed, so each Refresh adds one more.
-        ScriptableObjectSingleton<Localisation>.instance.localisationChanged += () =>
-        {
-            if (Application.isPlaying) SetSelectionToActiveTab();
-        };
+        // The handler is removed before it is added, so repeated setups keep a single subscription.
+        ScriptableObjectSingleton<Localisation>.instance.localisationChanged -= OnLocalisationChanged;
+        ScriptableObjectSingleton<Localisation>.instance.localisationChanged += OnLocalisationChanged;
 
         // Returns early with nothing done when no tab is on, active and interactable.
         SetSelectionToActiveTab();
@@ -104,6 +102,16 @@ public class TabGroup : MonoBehaviour
             tab.onValueChanged.RemoveAllListeners();
             tab.onTabDisabled = null;
         }
+    }
+
+    private void OnLocalisationChanged()
+    {
+        if (Application.isPlaying) SetSelectionToActiveTab();
+    }
+
+    private void OnDestroy()
+    {
+        ScriptableObjectSingleton<Localisation>.instance.localisationChanged -= OnLocalisationChanged;
     }
 
     //Re-sets the selection when enabling the tab group
@@ -211,7 +219,8 @@ public class TabGroup : MonoBehaviour
                 // the new width and position tweens are queued one after the other.
                 MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, () =>
                 {
-                    sequence.Complete();
+                    sequence.Kill(true);
+                    sequence = DOTween.Sequence();
                     sequence.Append(selection.DOSizeDelta(new Vector2(tab.rectT.sizeDelta.x, 0), tweenTime));
                     sequence.Append(selection.DOAnchorPosX(tab.rectT.anchoredPosition.x, tweenTime));
                 });
