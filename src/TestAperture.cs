@@ -32,6 +32,7 @@ public class TestAperture : MonoBehaviour
         {
             depth.aperture.Override(aperture);
         }
+        if (extension.m_Profile != null && extension.m_Profile != profile) Destroy(extension.m_Profile);
         extension.m_Profile = Instantiate(profile);
         profile.isDirty = true;
     }
