@@ -4,8 +4,8 @@ using UnityEngine.Playables;
 using UnityEngine.Audio;
 
 /// <summary>
-/// Mixer for the vibration track: hands each input's audio clip and the track time to the bound
-/// vibrator.
+/// Mixer for the vibration track: hands each weighted input's audio clip and the track time to the
+/// bound vibrator.
 /// </summary>
 public class TimelineVibrationMixerBehaviour : PlayableBehaviour
 {
@@ -25,7 +25,8 @@ public class TimelineVibrationMixerBehaviour : PlayableBehaviour
             float inputWeight = playable.GetInputWeight(i);
             AudioClipPlayable inputPlayable = (AudioClipPlayable)playable.GetInput(i);
             AudioClip currentClip = inputPlayable.GetClip();
-            trackBindVibrationAudioClip.SetClip(currentClip, playable.GetTime<Playable>());
+            if (inputWeight > 0f)
+                trackBindVibrationAudioClip.SetClip(currentClip, playable.GetTime<Playable>());
         }
     }
 }
