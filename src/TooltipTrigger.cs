@@ -14,11 +14,18 @@ public class TooltipTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitH
     
     public void Update()
     {
-        // Only the hovered trigger advances the shared timer.
-        if (hovering)
+        // Only the innermost hovered trigger advances the shared timer.
+        if (hovering && !ChildHovering())
         {
             Tooltip.Hover(this, Time.deltaTime);
         }
+    }
+
+    private bool ChildHovering()
+    {
+        foreach (TooltipTrigger t in GetComponentsInChildren<TooltipTrigger>())
+            if (t != this && t.hovering) return true;
+        return false;
     }
 
     
