@@ -76,6 +76,7 @@ public class TransparentBackgroundScreenshotRecorder : MonoBehaviour
         whiteCam = whiteCamGameObject.AddComponent<Camera>();
         whiteCam.CopyFrom(mainCam);
         whiteCam.backgroundColor = Color.white;
+        whiteCam.enabled = false;
         whiteCamGameObject.transform.SetParent(gameObject.transform, true);
 
         //black
@@ -84,6 +85,7 @@ public class TransparentBackgroundScreenshotRecorder : MonoBehaviour
         blackCam = blackCamGameObject.AddComponent<Camera>();
         blackCam.CopyFrom(mainCam);
         blackCam.backgroundColor = Color.black;
+        blackCam.enabled = false;
         blackCamGameObject.transform.SetParent(gameObject.transform, true);
     }
 
