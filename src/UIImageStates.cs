@@ -130,7 +130,7 @@ public class UIImageStates : MonoBehaviour
 
             // Fades from the current colour over the button's fade duration, ignoring timescale
             // and including alpha.
-            image.CrossFadeColor(imageBaseColor * colourState, settings.fadeDuration, true, true);
+            image.CrossFadeColor(colourState, settings.fadeDuration, true, true);
         }
 
         //Set the text state
