@@ -26,7 +26,7 @@ public class UISkipPromptUniversal : MonoBehaviour
     {
         this.stateController = stateController;
 
-        ActiveInputDeviceTracker.instance.OnSourceSwitched += type => GetGlyphSprite();
+        ActiveInputDeviceTracker.instance.OnSourceSwitched += type => { if (this != null) GetGlyphSprite(); };
 
         UIStateController.onAllowSkipStarted += OnAllowSkipBegan;
         UIStateController.onAllowSkipFinished += OnAllowSkipFinished;
@@ -36,6 +36,15 @@ public class UISkipPromptUniversal : MonoBehaviour
         
         GetGlyphSprite();
         SetTweenDefaults();
+    }
+
+    private void OnDestroy()
+    {
+        UIStateController.onAllowSkipStarted -= OnAllowSkipBegan;
+        UIStateController.onAllowSkipFinished -= OnAllowSkipFinished;
+
+        Valrovel.View.CinematicSceneController.onCinematicStarted -= OnCinematicBegan;
+        Valrovel.View.CinematicSceneController.onCinematicFinished -= OnCinematicFinished;
     }
 
     private void OnCinematicBegan(Valrovel.View.CinematicSceneController sc, Valrovel.View.CinematicBinding.Type binding, Valrovel.View.Cinematics.CinematicData data)
