@@ -649,9 +649,10 @@ namespace Valrovel
                 }
                 else
                 {
-                  // Without crew the state stays here, but training and launch turn are still
-                  // worked out this pass and may move the action to MissionSchedule.
+                  // Without crew the state stays here, and training and launch turn wait for a
+                  // later pass.
                   nextState = false;
+                  break;
                 }
 
                 if(TryGetMissionTraining(action.mission, out MissionTraining missionTraining))
@@ -1513,13 +1514,15 @@ namespace Valrovel
       // picked first.
       crewMembers = agency.astronauts.Where(x => IsCrewEmployable(x)).OrderByDescending(x => x.Trait.Level).ToList();
 
-      // Hiring only queues an action and does not add to crewMembers, so this loop leaves through
-      // the else branch or by a failed hire; the mission waits a turn for hires to take effect.
-      while(crewMembers.Count < mission.template.minCrew)
+      // Hiring only queues an action and does not add to crewMembers, so queued hires are counted
+      // separately; the mission waits a turn for hires to take effect.
+      int hireCount = 0;
+      while(crewMembers.Count + hireCount < mission.template.minCrew)
       {
         if(TryGetAvailableCrewMember(out CrewMember crewMember, out crewBlock) == true)
         {
           TryHireCrewMember(crewMember, isPriority);
+          hireCount++;
         }
         else
         {
