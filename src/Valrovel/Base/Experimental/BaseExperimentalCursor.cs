@@ -273,9 +273,8 @@ namespace Valrovel.Base.Experimental
 
 			targetOffset += new Vector3(0.0f, -zoomInput * zoomYScaler * deltaTime, zoomInput * zoomZScaler * deltaTime);
 			targetOffset.y = Mathf.Clamp(targetOffset.y, minMaxZoomY.x, minMaxZoomY.y);
-			// minMaxZoomZ defaults to (-5, -11), and Mathf.Clamp with min above max returns max,
-			// so that default pins z at -11.
-			targetOffset.z = Mathf.Clamp(targetOffset.z, minMaxZoomZ.x, minMaxZoomZ.y);
+			// minMaxZoomZ defaults to (-5, -11), so its bounds are ordered before clamping.
+			targetOffset.z = Mathf.Clamp(targetOffset.z, Mathf.Min(minMaxZoomZ.x, minMaxZoomZ.y), Mathf.Max(minMaxZoomZ.x, minMaxZoomZ.y));
 		}
 
 		/// <summary>
