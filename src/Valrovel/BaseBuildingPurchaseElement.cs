@@ -216,12 +216,16 @@ namespace Valrovel
                     buildingList.SetActive(buildings);
                     buildingList.MapActive(RefreshBuildingBlueprintElement);
     
-                    // With an empty list the selected-building panel and confirm button keep their
-                    // previous state.
+                    // With an empty list the selected-building panel keeps its previous state and
+                    // the confirm button is disabled.
                     if (buildingsCount > 0)
                     {
                         buildingSelectedElement.SetBlueprint(buildingList.current);
                         confirmButton.interactable = buildingSelectedElement.CanBuild;
+                    }
+                    else
+                    {
+                        confirmButton.interactable = false;
                     }
                 }
             }
