@@ -47,6 +47,11 @@ namespace Valrovel
                 CustomiseAgencyTraits.onTraitsUpdate += RefreshStatus;
             }
 
+            private void OnDestroy()
+            {
+                CustomiseAgencyTraits.onTraitsUpdate -= RefreshStatus;
+            }
+
             private void RefreshStatus(Data.AgencyTrait[] agencyTraits)
             {
                 // Any trait of this kind forces every rival to show Neutral, whatever the scenario
