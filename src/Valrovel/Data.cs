@@ -374,10 +374,12 @@ namespace Valrovel
                 int[] versionArr = version.Replace("v", "").Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x)).ToArray();
                 int[] minVersionArr = minVersion.Replace("v", "").Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.Parse(x)).ToArray();
 
-                for(int i = 0; i < versionArr.Length; i++)
+                for(int i = 0; i < Math.Max(versionArr.Length, minVersionArr.Length); i++)
                 {
-                    if(versionArr[i] > minVersionArr[i]) break;
-                    if (versionArr[i] < minVersionArr[i]) return false;
+                    int v = i < versionArr.Length ? versionArr[i] : 0;
+                    int m = i < minVersionArr.Length ? minVersionArr[i] : 0;
+                    if(v > m) break;
+                    if (v < m) return false;
                 }
 
                 return true;
