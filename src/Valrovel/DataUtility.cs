@@ -89,8 +89,11 @@ namespace Valrovel
 			}
 			else
 			{
-				// If the preload has not happened yet, vehiclePartsView is null here and this line
-				// throws.
+				// If the preload has not happened yet, the repository is initialised first.
+				if (instance == null || instance.vehiclePartsView == null)
+				{
+					Initialise();
+				}
 				callback(instance.vehiclePartsView.FirstOrDefault(x => x.name.ToLowerInvariant() == id.ToLowerInvariant()));
 			}
         }
@@ -99,13 +102,17 @@ namespace Valrovel
 		{
 			// If the repository is still empty, initialise it once; in play mode it stays null
 			// until the bundles finish loading.
-			if(instance.vehiclePartsView == null)
+			if(instance == null || instance.vehiclePartsView == null)
 			{
 				Initialise();
 			}
 			
-			// No null guard, unlike GetCinematicAssets, so this throws in play mode before the
+			// Like GetCinematicAssets, nothing is returned in play mode before the
 			// bundles have loaded.
+			if (instance.vehiclePartsView == null)
+			{
+				yield break;
+			}
 			foreach (var part in instance.vehiclePartsView)
 			{
 				if (type == ModuleView.EType.None || part.HasType(type))
@@ -161,13 +168,17 @@ namespace Valrovel
 			}
 			else
 			{
+				if (instance == null || instance.cinematicAssets == null)
+				{
+					Initialise();
+				}
 				callback(instance.cinematicAssets.FirstOrDefault(x => x.name.ToLowerInvariant() == id.ToLowerInvariant()));
 			}
 		}
 
 		public static IEnumerable<ModuleView> GetCinematicAssets(ModuleView.EType type = ModuleView.EType.None, Func<ModuleView, bool> predicate = null)
 		{
-			if (instance.cinematicAssets == null)
+			if (instance == null || instance.cinematicAssets == null)
 			{
 				Initialise();
 			}
