@@ -16,7 +16,7 @@ namespace Valrovel.Diplomacy
 
         public void Set(int height = -1)
         {
-            height = defaultHeight;
+            if (height < 0) height = defaultHeight;
             // Minimum and preferred height are set together, so the layout cannot shrink the gap.
             layoutElement.minHeight = layoutElement.preferredHeight = height;
         }
