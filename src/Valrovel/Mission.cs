@@ -406,7 +406,10 @@ namespace Valrovel
             cachedMarsPreparation = mission.cachedMarsPreparation;
             cachedPhaseRewards = mission.cachedPhaseRewards;
 
-            ClearActions();
+            if (Payload != null)
+                SetupModules();
+            else
+                ClearActions();
         }
 
         private const string RewardScienceSuffix = "_RewardScience";
