@@ -78,10 +78,11 @@ namespace Valrovel.Model.PayloadVariation
                 }
                 Func<Data.Payload.Module, bool> predicate = GetModulePredicate();
                 Data.Payload.Module[] gameDataModules = ScriptableObjectSingleton<GameDataLoader>.instance.GameData.modules;
-                // Array.Find yields null for an id missing from the game data; the Comms,
-                // Observation and Navigation predicates would then read the type of a null module.
+                // Array.Find yields null for an id missing from the game data, so such ids are
+                // dropped before the type predicate is applied.
                 return this.modules.ids
                     .Select((id) => Array.Find(gameDataModules, (m) => m.id == id))
+                    .Where((m) => m != null)
                     .Where(predicate)
                     .ToArray();
             }
