@@ -86,7 +86,7 @@ namespace Valrovel
             {
                 id = scenario.id;
                 startTurn = scenario.startTurn;
-                // startFunds is not copied here, so a copy keeps the default of 0 for it.
+                startFunds = scenario.startFunds;
                 endTurn = scenario.endTurn;
                 targetPoints = scenario.targetPoints;
                 // WinCondition is a class, so this copies references only; the copy shares its win
