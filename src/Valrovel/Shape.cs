@@ -17,7 +17,7 @@ namespace Valrovel
         /// <summary>
         /// The size of the shape.
         /// </summary>
-        public IntVector2 size { get { return maxSize + minSize; } }
+        public IntVector2 size { get { return maxSize - minSize; } }
 
         /// <summary>
         /// The relative cell sizes by size (which may be negative).
@@ -96,6 +96,14 @@ namespace Valrovel
                 cell.y -= MathUtility.RoundToInt((size.y - 1) * 0.5f);
                 cells[i] = cell;
             }
+
+            // Move the bounds by the same offset so they stay in line with the cells.
+            int shiftX = MathUtility.RoundToInt((size.x - 1) * 0.5f);
+            int shiftY = MathUtility.RoundToInt((size.y - 1) * 0.5f);
+            minSize.x -= shiftX;
+            maxSize.x -= shiftX;
+            minSize.y -= shiftY;
+            maxSize.y -= shiftY;
         }
 
         /// <summary>
