@@ -49,10 +49,13 @@ namespace Valrovel.TechTrees.Runtime
                     }
                     else
                     {
-                        // The new search copies the stack with parent 0 already pushed and
-                        // continues from there, not from parents[i]. Every search joins the shared
+                        // The new search copies the stack with parents[i] in place of parent 0 and
+                        // continues from there. Every search joins the shared
                         // set.
-                        searches.Add(new TreeParentSearch(searches, stack, validate));
+                        var branch = new Stack<BaseNodeData>(stack.Reverse());
+                        branch.Pop();
+                        branch.Push(parents[i]);
+                        searches.Add(new TreeParentSearch(searches, branch, validate));
                     }
                 }
             }
