@@ -52,6 +52,11 @@ namespace DG.Tweening
             t.isPlaying = true;
         }
 
+        public static bool IsActive(this Tween t)
+        {
+            return t != null && !t.isKilled;
+        }
+
         public static bool IsComplete(this Tween t)
         {
             return t != null && t.isComplete;

@@ -208,7 +208,12 @@ namespace Valrovel.Tutorial.Objectives
 
             // The intro animation plays only when the panel was hidden, so refreshing a visible
             // panel does not replay it.
-            var wasActive = gameObject.activeSelf;
+            var hiding = tweenOut != null && tweenOut.IsActive();
+            if (hiding)
+            {
+                tweenOut.Kill();
+            }
+            var wasActive = gameObject.activeSelf && !hiding;
             
             gameObject.SetActive(true);
 
@@ -222,10 +227,10 @@ namespace Valrovel.Tutorial.Objectives
         {
             ActiveSet = null;
 
-            // The fade-out is stored in tweenIn, so starting the animate-in sequence kills a
-            // fade-out that is still running and the panel is not switched off partway through.
-            tweenIn = cgContent.DOFade(0, contentFadeTime);
-            tweenIn.onComplete += () =>
+            // The fade-out is stored in tweenOut, so a Show that arrives while it is still running
+            // stops it and the panel is not switched off partway through.
+            tweenOut = cgContent.DOFade(0, contentFadeTime);
+            tweenOut.onComplete += () =>
             {
                 gameObject.SetActive(false);
             };
