@@ -135,8 +135,8 @@ namespace Valrovel.Tutorial.Popups
 		{
 			float num = -(parentWidth * rect.anchorMin.x) + targetWidth * rect.pivot.x + 16f;
 			float num2 = -(parentHeight * rect.anchorMin.y) + targetHeight * rect.pivot.y + 16f;
-			float num3 = (parentWidth * rect.anchorMax.x) - targetWidth * (1f - rect.pivot.x) - 16f;
-			float num4 = (parentHeight * rect.anchorMax.y) - targetHeight * (1f - rect.pivot.y) - 16f;
+			float num3 = (parentWidth * (1f - rect.anchorMax.x)) - targetWidth * (1f - rect.pivot.x) - 16f;
+			float num4 = (parentHeight * (1f - rect.anchorMax.y)) - targetHeight * (1f - rect.pivot.y) - 16f;
 			Vector2 anchoredPosition = rect.anchoredPosition;
 			delta = default(Vector2);
 			if (anchoredPosition.x < num)
