@@ -256,6 +256,7 @@ namespace Valrovel.Tutorial.Popups
             // Also unlocks on complete in case no update lands past the threshold, for example
             // when the sequence is very short.
             seq.onComplete += () => canInteract = true;
+            tweenCurrent = seq;
         }
 
         [ContextMenu("Tween In")]
