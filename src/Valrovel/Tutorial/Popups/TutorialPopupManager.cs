@@ -32,6 +32,8 @@ namespace Valrovel.Tutorial.Popups
 
 		private TutorialPopupElement activePopupElement;
 
+		private Coroutine openNextRoutine;
+
 		private ITutorialBackground bgSetter;
 
 		public UIStateController GetController()
@@ -182,7 +184,11 @@ namespace Valrovel.Tutorial.Popups
 			}
 			else
 			{
-				StartCoroutine(OpenNextRoutine(newSequence));
+				if (openNextRoutine != null)
+				{
+					StopCoroutine(openNextRoutine);
+				}
+				openNextRoutine = StartCoroutine(OpenNextRoutine(newSequence));
 			}
 		}
 
