@@ -32,7 +32,7 @@ namespace Valrovel.Tutorial.Popups
 			TutorialPopup[] array = popupChain;
 			foreach (TutorialPopup tutorialPopup in array)
 			{
-				if (tutorialPopup.popupData.IsValid(agency, simulation, mission))
+				if (tutorialPopup != null && tutorialPopup.popupData != null && tutorialPopup.popupData.IsValid(agency, simulation, mission))
 				{
 					list.Add(tutorialPopup);
 				}
