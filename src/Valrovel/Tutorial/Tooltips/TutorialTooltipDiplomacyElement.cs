@@ -48,7 +48,7 @@ namespace Valrovel.Tutorial.Tooltips
                 this.positiveSlider.CurrentValue = 0.0f;
                 // The positive bar only shows the part of the increase that crosses zero; example:
                 // current -30 with increase 20 shows nothing there.
-                this.positiveSlider.IncreaseValue = current + increase > 0 ? increase : 0;
+                this.positiveSlider.IncreaseValue = current + increase > 0 ? current + increase : 0;
             }
         }
     }
