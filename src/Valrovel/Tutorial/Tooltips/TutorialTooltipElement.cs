@@ -320,6 +320,7 @@ namespace Valrovel.Tutorial.Tooltips
 
             this.targetPosition += actualPositionOffset;
             // The offset is applied before clamping so it cannot push the tooltip off screen.
+            this.rt.pivot = this.targetPivot;
             this.targetPosition = EnsureOnScreen(this.container, this.rt, this.targetPosition);
 
             this.rt.anchoredPosition = this.targetPosition;
