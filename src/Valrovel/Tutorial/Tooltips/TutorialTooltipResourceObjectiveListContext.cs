@@ -20,7 +20,7 @@ namespace Valrovel.Tutorial.Tooltips
 		{
 			return new Type[2]
 			{
-				typeof(MissionResource),
+				typeof(MissionResourceModifier),
 				typeof(MissionGameplayResourcesBar)
 			};
 		}
