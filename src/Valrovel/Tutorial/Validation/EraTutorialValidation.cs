@@ -43,14 +43,14 @@ namespace Valrovel.Tutorial.Validation
 			var agencyEra = agency.era;
 
 			switch( check ) {
-				// The configured value sits on the left, so LessThan passes when the agency era is
-				// above value: value 2 and era 3 gives true.
-				case EEraCheck.LessThan: return value < agencyEra;
-				case EEraCheck.LTE: return value <= agencyEra;
+				// The agency era sits on the left, so LessThan passes when the agency era is
+				// below value: value 2 and era 3 gives false.
+				case EEraCheck.LessThan: return agencyEra < value;
+				case EEraCheck.LTE: return agencyEra <= value;
 				case EEraCheck.Equal: return value == agencyEra;
-				// Likewise GTE passes when the era is at or below value.
-				case EEraCheck.GTE: return value >= agencyEra;
-				case EEraCheck.GreaterThan: return value > agencyEra;
+				// Likewise GTE passes when the era is at or above value.
+				case EEraCheck.GTE: return agencyEra >= value;
+				case EEraCheck.GreaterThan: return agencyEra > value;
 				default: return false;
 			}
 		}
