@@ -96,7 +96,7 @@ namespace Valrovel.Tutorial.Validation
 					// The null or "none" test runs first so that reading the type never meets a
 					// null booster.
 					return !PartIsNullOrNone(vehicleDesignerScreen.DesignerState.TempVehicle.booster)
-					       && vehicleDesignerScreen.DesignerState.TempVehicle.booster.type == VehiclePart.Type.Rocket;
+					       && vehicleDesignerScreen.DesignerState.TempVehicle.isShuttle;
 				}
 				default:
 				{
