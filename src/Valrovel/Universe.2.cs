@@ -58,10 +58,18 @@ namespace Valrovel
         public List<GameEventLog.GameEvent> upcomingEvents = new List<GameEventLog.GameEvent>();
         public List<GameEventLog.GameEvent> expiredEvents = new List<GameEventLog.GameEvent>();
 
+        private static Universe subscribedUniverse;
+
         public Universe()
         {
-            // Each Universe subscribes to static events and never unsubscribes, so a replaced
-            // instance keeps receiving them for as long as it stays alive.
+            // Each Universe subscribes to static events; the previously subscribed instance is
+            // unsubscribed first, so only the newest one receives them.
+            if (subscribedUniverse != null)
+            {
+                GameEventLog.OnEventsRefreshed -= subscribedUniverse.OnEventsRefreshed;
+                GameEventLog.OnEventExpired -= subscribedUniverse.OnEventExpired;
+            }
+            subscribedUniverse = this;
             GameEventLog.OnEventsRefreshed += OnEventsRefreshed;
             GameEventLog.OnEventExpired += OnEventExpired;
         }
