@@ -317,6 +317,11 @@ namespace Valrovel
         public bool IsReadyToBuild(View.Simulation simulation, Mission mission)
         {
             // It's not complete the base rocket design requirements.
+            if (!(singular ? booster.id != "None" : IsBaseValid()))
+            {
+                return false;
+            }
+
             foreach (var part in GetParts())
             {
                 // Each part's id must also be a completed research id for the agency.
