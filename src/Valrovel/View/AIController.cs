@@ -293,6 +293,8 @@ namespace Valrovel.View
                     {
                         case AIStrategy.AIAction.EState.HireCrewMember:
                             return HireCrewMember(action);
+                        case AIStrategy.AIAction.EState.FireCrewMember:
+                            return FireCrewMember(action);
                     }
                     break;
             }
