@@ -221,7 +221,7 @@ namespace Valrovel.View
                 return;
 
             this.Screen.GetScreenElement<CustomiseAgency>().ClearCustomAgencyData();
-            AgencySelect.onAgencySelected(this.SelectedAgencyType);
+            AgencySelect.onAgencySelected(agencyType);
             this.Screen.SetState(NewGameScreen.EState.CustomiseAgency);
         }
 
