@@ -243,6 +243,7 @@ namespace Valrovel.View
         private Tween PlayInTween()
         {
             activeTween?.Kill();
+            skippingActiveTween = false;
             var sequence = DOTween.Sequence()
                 .OnPlay(OnTweenStart)
                 .Append(contentCg.DOFade(1f, 0.33f))
