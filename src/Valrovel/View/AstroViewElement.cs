@@ -60,8 +60,9 @@ namespace Valrovel.View
         public virtual void AstroInitialise(Controller astroController)
         {
             this.astroController = astroController;
-            // This handler is subscribed here and never removed in the code shown, so calling
-            // AstroInitialise twice adds it twice.
+            // The handler is removed before it is added, so calling AstroInitialise twice keeps
+            // one subscription.
+            Controller.onGUI -= this.OnSafeGUIInternal;
             Controller.onGUI += this.OnSafeGUIInternal;
         }
 
@@ -70,13 +71,22 @@ namespace Valrovel.View
             base.PostInitialise();
 
             // The device-switch handler is only passed on while the view is visible.
-            ActiveInputDeviceTracker.instance.OnSourceSwitched += (source) =>
+            ActiveInputDeviceTracker.instance.OnSourceSwitched -= this.OnSourceSwitchedInternal;
+            ActiveInputDeviceTracker.instance.OnSourceSwitched += this.OnSourceSwitchedInternal;
+        }
+
+        private void OnSourceSwitchedInternal(ActiveInputDeviceTracker.SourceType source)
+        {
+            if (this == null)
             {
-                if (this.visible)
-                {
-                    this.OnSourceSwitched(source);
-                }
-            };
+                ActiveInputDeviceTracker.instance.OnSourceSwitched -= this.OnSourceSwitchedInternal;
+                return;
+            }
+
+            if (this.visible)
+            {
+                this.OnSourceSwitched(source);
+            }
         }
 
         protected virtual void OnSourceSwitched(ActiveInputDeviceTracker.SourceType source)
@@ -318,6 +328,12 @@ namespace Valrovel.View
         /// </summary>
         private void OnSafeGUIInternal(Rect screenRect)
         {
+            if (this == null)
+            {
+                Controller.onGUI -= this.OnSafeGUIInternal;
+                return;
+            }
+
             if (this.visible)
             {
                 OnSafeGUI(screenRect);
