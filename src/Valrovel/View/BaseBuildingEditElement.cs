@@ -380,6 +380,10 @@ namespace Valrovel.View
                     isRebuild = isRebuild
                 });
             }
+            else
+            {
+                return;
+            }
 
             AudioManager.Instance.Play(AudioClipId.SFX_BuildingConstructionConfirmed);
 
