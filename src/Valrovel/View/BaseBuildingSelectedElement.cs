@@ -245,7 +245,7 @@ namespace Valrovel.View
                 if (progressSlider != null)
                 {
                     progressSlider.gameObject.SetActive(true);
-                    float n = Simulation.GetAgencyBuildingBuildTime(agency, Blueprint) / 10f * Building.age;
+                    float n = (float)Building.age / Simulation.GetAgencyBuildingBuildTime(agency, Blueprint);
                     progressSlider.value = n;
                     print(progressSlider.value);
                 }
@@ -449,9 +449,9 @@ namespace Valrovel.View
                 buildingIssueTextSetter.gameObject.SetActive(true);
                 return true;
             }
-            // When there is a critical-warning parent, the text is left as is, so a
-            // critical-building message written earlier stays visible.
-            if (!criticalWarningTextParent)
+            // When there is a critical-warning parent and the blueprint is critical, the text is
+            // left as is, so a critical-building message written earlier stays visible.
+            if (!criticalWarningTextParent || !Blueprint.isCritical)
             {
                 buildingIssueTextSetter.text = string.Empty;
                 buildingIssueTextSetter.gameObject.SetActive(false);
@@ -488,9 +488,9 @@ namespace Valrovel.View
             }
             if (removeButton)
             {
-                // Reads Building, so this needs a placed BuildingObject even when the blueprint is
-                // set.
-                bool canRemove = !Building.Blueprint.isCritical;
+                // Uses the placed building's blueprint when there is one, else the shown
+                // blueprint.
+                bool canRemove = !(BuildingObject != null ? Building.Blueprint : Blueprint).isCritical;
                 removeButton.interactable = canRemove;
                 if (criticalWarning)
                 {
