@@ -126,7 +126,7 @@ namespace Valrovel.View
             {
                 return;
             }
-            bool controller = ActiveInputDeviceTracker.LastSourceWasController;
+            bool controller = ActiveInputDeviceTracker.LastSourceWasController && ActionSet != null;
             if(controller)
             {
                 float x = ActionSet.GetDirection(UIAction.Navigate_Scroll).x;
