@@ -980,6 +980,7 @@ namespace Valrovel.View
             if (TryGetBuildingObject(building, out buildingObject))
             {
                 RemoveBuildingObjectFromLookups(buildingObject);
+                buildingObjects.Remove(buildingObject);
                 DestroyObject(buildingObject);
                 return true;
             }
@@ -997,6 +998,7 @@ namespace Valrovel.View
                 blockerObject.SetState(BlockerObject.EState.Inactive);
 
                 RemoveBlockerObjectFromLookups(blockerObject);
+                blockerObjects.Remove(blockerObject);
                 DestroyObject(blockerObject);
                 return true;
             }
