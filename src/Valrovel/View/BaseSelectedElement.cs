@@ -50,13 +50,15 @@ namespace Valrovel.View
 
                 if (isActive)
                 {
-                    // The object must be active before the tween is visible; deactivation leaves
-                    // it active and only slides it out.
+                    // The object must be active before the tween is visible; with doTween,
+                    // deactivation keeps it active and only slides it out.
                     gameObject.SetActive(isActive);
                     TweenIn(0.25f);
                 }
                 else
                 {
+                    if (doTween)
+                        gameObject.SetActive(true);
                     TweenOut(0.25f);
                 }
             }
