@@ -466,7 +466,7 @@ namespace Valrovel.View
             {
                 foreach (var module in modules)
                 {
-                    Destroy(module.Value.gameObject);
+                    if (module.Value != fallbackModule) Destroy(module.Value.gameObject);
                 }
 
                 // Unload(true) also destroys objects already loaded from the bundle, so the cached
@@ -498,7 +498,7 @@ namespace Valrovel.View
             {
                 foreach (var spacepediaTexture in spacepediaTextures)
                 {
-                    Destroy(spacepediaTexture.Value);
+                    if (spacepediaTexture.Value != fallbackSpacepedia) Destroy(spacepediaTexture.Value);
                 }
                 spacepediaBundle.Unload(true);
                 var req = LoadBundleAsync("spacepedia");
@@ -564,7 +564,7 @@ namespace Valrovel.View
             {
                 foreach (var installationTexture in installationTextures)
                 {
-                    Destroy(installationTexture.Value);
+                    if (installationTexture.Value != fallbackInstallation) Destroy(installationTexture.Value);
                 }
                 installationsBundle.Unload(true);
                 var req = LoadBundleAsync("installations");
@@ -589,7 +589,7 @@ namespace Valrovel.View
             {
                 foreach (var spacepediaTexture in spacepediaTextures)
                 {
-                    Destroy(spacepediaTexture.Value);
+                    if (spacepediaTexture.Value != fallbackSpacepedia) Destroy(spacepediaTexture.Value);
                 }
                 spacepediaBundle.Unload(true);
                 var req = LoadBundleAsync("spacepedia");
@@ -605,7 +605,7 @@ namespace Valrovel.View
             {
                 foreach (var module in modules)
                 {
-                    Destroy(module.Value.gameObject);
+                    if (module.Value != fallbackModule) Destroy(module.Value.gameObject);
                 }
 
                 rocketsBundle.Unload(true);
@@ -833,10 +833,15 @@ namespace Valrovel.View
             }
 
             // A name missing from the manifest caches the fallback under that key, so later
-            // requests for the same id skip the lookup and the error log. If bundle is null here,
-            // building the log message throws, because bundle.name is read before any null check.
+            // requests for the same id skip the lookup and the error log. With a null bundle the
+            // fallback is returned without being cached, matching the GameObject path above.
             if (!manifest.ContainsKey(key))
             {
+                if (bundle == null)
+                {
+                    callback(fallback);
+                    return;
+                }
                 Debug.LogError($"Could not load: '{key}' in bundle: '{bundle.name}' using fallback");
                 if (cache != null)
                 {
