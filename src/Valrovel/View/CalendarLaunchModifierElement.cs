@@ -44,6 +44,11 @@ namespace Valrovel.View {
 			CalendarScreen.onSelectedTurnUpdated += OnSelectedTurnUpdated;
 		}
 
+		private void OnDestroy() {
+			CalendarScreen.onPlayerMissionUpdated  -= OnPlayerMissionUpdated;
+			CalendarScreen.onSelectedTurnUpdated -= OnSelectedTurnUpdated;
+		}
+
 		private void OnPlayerMissionUpdated(Mission mission) {
 			this.mission = mission;
 			launchWindow = client.simulation.GetAgencyLaunchWindow(agency, mission.template.planetaryBody);

@@ -65,6 +65,15 @@ namespace Valrovel.View {
 			CalendarScreen.onAlignCalendar += OnAlignCalendar;
 		}
 
+		public override void OnDestroy() {
+			base.OnDestroy();
+
+			CalendarScreen.onPlayerMissionUpdated -= OnPlayerMissionUpdated;
+			CalendarScreen.onMinTurnUpdated -= OnMinTurnUpdated;
+			CalendarScreen.onSelectedTurnUpdated -= OnSelectedTurnUpdated;
+			CalendarScreen.onAlignCalendar -= OnAlignCalendar;
+		}
+
 		private void OnPlayerMissionUpdated(Mission mission) {
 			this.mission = mission;
 		}

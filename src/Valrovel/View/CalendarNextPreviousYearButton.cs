@@ -37,6 +37,12 @@ namespace Valrovel.View {
 			CalendarScreen.onSelectedTurnUpdated += OnSelectedTurnUpdated;
 		}
 
+		private void OnDestroy() {
+			CalendarScreen.onVisibleRangeUpdated -= OnVisibleRangeUpdated;
+			CalendarScreen.onMinTurnUpdated      -= OnMinTurnUpdated;
+			CalendarScreen.onSelectedTurnUpdated -= OnSelectedTurnUpdated;
+		}
+
 		private void OnMinTurnUpdated(int minTurn) {
 			this.minTurn = minTurn;
 		}
