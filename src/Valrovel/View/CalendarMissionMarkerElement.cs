@@ -60,7 +60,7 @@ namespace Valrovel.View {
 			base.AstroInitialise(astroController);
 
 			CalendarScreen.onPlayerMissionUpdated += OnPlayerMissionUpdated;
-			CalendarScreen.onMinTurnUpdated += OnSelectedTurnUpdated;
+			CalendarScreen.onMinTurnUpdated += OnMinTurnUpdated;
 			CalendarScreen.onSelectedTurnUpdated += OnSelectedTurnUpdated;
 			CalendarScreen.onAlignCalendar += OnAlignCalendar;
 		}
