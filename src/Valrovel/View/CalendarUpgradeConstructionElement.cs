@@ -25,6 +25,11 @@ namespace Valrovel.View
             CalendarScreen.onPlayerMissionUpdated += OnPlayerMissionUpdated;
         }
 
+        private void OnDestroy()
+        {
+            CalendarScreen.onPlayerMissionUpdated -= OnPlayerMissionUpdated;
+        }
+
         private void OnPlayerMissionUpdated(Mission mission)
         {
             // Every update starts from an empty list; rows from the previous mission are released
