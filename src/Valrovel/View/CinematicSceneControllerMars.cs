@@ -31,7 +31,7 @@ namespace Valrovel.View
         }
 
         /// <summary>
-        /// Only acts while the credits timeline is current. Its object is left active while the
+        /// Only acts while the credits timeline is current. Its object is hidden and the
         /// director reference is cleared.
         /// </summary>
         public void DisableCreditsTimeline()
@@ -39,7 +39,7 @@ namespace Valrovel.View
             if (currentPlayableDirector == scenePlayable)
             {
                 currentPlayableDirector.Stop();
-                currentPlayableDirector.gameObject.SetActive(true);
+                currentPlayableDirector.gameObject.SetActive(false);
                 currentPlayableDirector = null;
             }
         }
