@@ -258,10 +258,9 @@ namespace Valrovel.View.Cinematics
                 // agency list and fails when there is no agency.
                 if (base.IsValid(cinematicData, cinematicBinding))
                 {
-                    // The building id is the value searched for and the agency's building ids are
-                    // the list, so an agency with no buildings passes, because an empty list
-                    // counts as no limit.
-                    return IsValid(validBuildingId, cinematicData.agency.buildings.Select(x => x.Blueprint.id).ToArray());
+                    // An unset building id puts no limit; otherwise the agency must own a
+                    // building with that id.
+                    return string.IsNullOrEmpty(validBuildingId) || cinematicData.agency.buildings.Any(x => x.Blueprint.id == validBuildingId);
                 }
 
                 return false;
