@@ -55,6 +55,9 @@ namespace Valrovel.View.Cinematics
 
 		private Coroutine executeCoroutine;
 
+		// Bumped by Reset so load callbacks started before it add no parts.
+		private int resetCount;
+
 		/// <summary>
 		/// Stops any build still running before destroying instances, so a pending load callback
 		/// cannot add parts after the cleanup.
@@ -64,7 +67,10 @@ namespace Valrovel.View.Cinematics
 			if (executeCoroutine != null)
 			{
 				StopCoroutine(executeCoroutine);
+				executeCoroutine = null;
 			}
+			resetCount++;
+			IsLoading = false;
 			while (instances.Count > 0)
 			{
 				ModuleView instance = instances[0];
@@ -91,7 +97,7 @@ namespace Valrovel.View.Cinematics
 
 		private IEnumerator CoExecute(CinematicData data, CinematicBinding cinematicBinding, bool forceDeployPayloads = false)
 		{
-			// IsLoading stays true if the coroutine exits early through yield break, because only
+			// Every early exit through yield break clears IsLoading itself, because otherwise only
 			// the last line clears it.
 			IsLoading = true;
 			bool loading = false;
@@ -100,6 +106,7 @@ namespace Valrovel.View.Cinematics
 			{
 				if (data.payload == null)
 				{
+					IsLoading = false;
 					yield break;
 				}
 				// Prefers the cinematic asset id and falls back to the model name when it is null.
@@ -118,6 +125,11 @@ namespace Valrovel.View.Cinematics
 				// CreateVehiclePart may call back at once or after the bundle loads, so each step
 				// polls this flag a frame at a time.
 				while (loading) { yield return null; }
+				if (payload == null)
+				{
+					IsLoading = false;
+					yield break;
+				}
 				ViewData.ApplySwatchToPayload(payload, data.payload);
 				bool showLaunchAnimations = validTypesForLaunchAnimations.Contains(cinematicBinding.type);
 				InitialiseVehiclePart(payload, cinematicBinding.playableDirector, showLaunchAnimations);
@@ -145,6 +157,7 @@ namespace Valrovel.View.Cinematics
 				if (data.vehicle == null)
 				{
 					Debug.LogError("Vehicle is null");
+					IsLoading = false;
 					yield break;
 				}
 				List<GameObject> loadedObjects = new List<GameObject>();
@@ -172,6 +185,13 @@ namespace Valrovel.View.Cinematics
 					}
 				);
 				while (loading) { yield return null; }
+				// booster may be null if its id was null or no prefab was found, and the build
+				// then ends here.
+				if (booster == null)
+				{
+					IsLoading = false;
+					yield break;
+				}
 				// A singular vehicle, or a vehicle with no payload, is shown as the booster alone,
 				// with no fairing, upper stage or connectors.
 				if (data.vehicle.singular || data.payload == null)
@@ -180,8 +200,6 @@ namespace Valrovel.View.Cinematics
 					{
 						gameObject.SetActive(true);
 					}
-					// booster may be null if its id was null or no prefab was found, and
-					// GetComponent would then throw.
 					CustomPivot component = booster.GetComponent<CustomPivot>();
 					if ((bool)component)
 					{
@@ -366,8 +384,13 @@ namespace Valrovel.View.Cinematics
 			}
 			// Bundle module names are looked up in lower case.
 			string name = id.ToLowerInvariant();
+			int build = resetCount;
 			MonoBehaviourSingleton<Bundles>.instance.GetModule(name, delegate (ModuleView prefab)
             {
+				if (build != resetCount)
+				{
+					return;
+				}
 				CreateVehiclePart(agency, prefab, playableDirector, parent, callback);
 				return;
 			});
