@@ -41,8 +41,11 @@ namespace Valrovel.View.Cinematics
 			}
 			for (int i = 0; i < gameObjects.Length; i++)
 			{
-				// Unlike Execute, this loop does not skip null entries.
-				gameObjects[i].SetActive(!isActive);
+				// Like Execute, this loop skips null entries.
+				if (!(gameObjects[i] == null))
+				{
+					gameObjects[i].SetActive(!isActive);
+				}
 			}
 		}
 
