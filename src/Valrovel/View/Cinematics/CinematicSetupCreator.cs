@@ -184,7 +184,7 @@ namespace Valrovel.View.Cinematics
             }
 
             // An unknown template id passes null to the constructor; the result is never null, so
-            // the null check below does not guard a missing template.
+            // the check below tests its template instead.
             var templateInstance = new Data.MissionTemplateInstance ( Data.instance.missionTemplates.FirstOrDefault(x=>x.id == data.missionTemplateId));
             templateInstance.isRequestMission =   data.requestMissionType != Data.MissionTemplate.RequestMissionType.EType.None;
 
@@ -206,7 +206,7 @@ namespace Valrovel.View.Cinematics
                 },
                 
                 templateInstance = templateInstance,
-                requestMissionType = templateInstance == null ? default : templateInstance.template.requestMissionTypes.FirstOrDefault(x => x.type == data.requestMissionType)
+                requestMissionType = templateInstance.template == null ? default : templateInstance.template.requestMissionTypes.FirstOrDefault(x => x.type == data.requestMissionType)
                 ,
                 Payload = payload,
                 vehicle =vehicle,
