@@ -301,8 +301,8 @@ namespace Valrovel.View
         
         /// <summary>
         /// Lookups are cached per type in a static dictionary. A cached entry that Unity has
-        /// destroyed compares equal to null and is skipped here. That case falls through to Add,
-        /// which throws because the key is already present.
+        /// destroyed compares equal to null and is skipped here. That case falls through to the
+        /// lookup, and the live element replaces the destroyed entry.
         /// </summary>
         public static T GetViewElement<T>() where T : AstroViewElement
         {
@@ -325,7 +325,7 @@ namespace Valrovel.View
             T element = Controller.Instance.gameUI.GetElement<T>();
             if (element != null)
             {
-                viewElementCache.Add(typeof(T), element);
+                viewElementCache[typeof(T)] = element;
             }
             return element;
         }
@@ -1369,8 +1369,11 @@ namespace Valrovel.View
                     {
                         Blackout.instance.Fade(false);
                     }
-                    sceneController.Play(cinematicSetup.Type, false);
-                    sceneController.SkipToLastFrame();
+                    if (sceneController != null)
+                    {
+                        sceneController.Play(cinematicSetup.Type, false);
+                        sceneController.SkipToLastFrame();
+                    }
 
                     List<Agency> agencyList = new List<Agency>() { mission.agency };
                     if (mission.IsJointMission)
@@ -1713,13 +1716,16 @@ namespace Valrovel.View
                         controller.gameUI.SetViewState(stateLaunchEvents, false);
                         controller.gameUI.SetControllerUICursorActive(false);
 
-                        this.DelayWhile(() => sceneController.IsLoading, () => { isLoaded = true; });
+                        this.DelayWhile(() => sceneController != null && sceneController.IsLoading, () => { isLoaded = true; });
                     },
                     (sceneController, cinematicSetup) =>
                     {
 
                         controller.gameUI.ResetControllerUICursor();
-                        sceneController.ResetCinematics();
+                        if (sceneController != null)
+                        {
+                            sceneController.ResetCinematics();
+                        }
                         GetViewElement<LaunchEventsScreen>()
                             .OnIntroFinished(sceneController as LaunchCinematicSceneController, cinematicSetup, mission);
                         
@@ -2443,8 +2449,8 @@ namespace Valrovel.View
             SaveInfo info = GenerateSaveInfo(SaveType.Quicksave);
             LoadSaveGameScreen loadSave = controller.gameUI.GetElement<LoadSaveGameScreen>();
 
-            // Here, unlike AutoSave, the old quicksaves are removed straight away, without waiting
-            // for this save's outcome. Deletion also runs when the save itself fails.
+            // As in AutoSave, the old quicksaves are only removed once this save has been written
+            // successfully.
             Saves.Save(simulation, info, (outcome) =>
             {
                 Debug.LogFormat("Create New Quicksave {0}? {1}", info.name, outcome);
@@ -2453,25 +2459,30 @@ namespace Valrovel.View
                 {
                     loadSave.AddSaveInfo(info);
                 }
-            });
 
-            Saves.GetSaveInfos(
-                (previous) =>
+                if (outcome == SaveLoad.Outcome.Failure)
                 {
-                    if (previous.type == SaveType.Quicksave && previous.name != info.name)
+                    return;
+                }
+
+                Saves.GetSaveInfos(
+                    (previous) =>
                     {
-                        Saves.Delete(previous, (outcome) =>
+                        if (previous.type == SaveType.Quicksave && previous.name != info.name)
                         {
-                            Debug.LogFormat("Erase Old Quicksave {0}? {1}", previous.name, outcome);
-                            
-                            if (loadSave)
+                            Saves.Delete(previous, (deleteOutcome) =>
                             {
-                                loadSave.RemoveSaveInfo(previous);
-                            }
-                        });
-                    }
-                },
-                file => file.Contains("Quicksave-") && !file.Contains(info.name));
+                                Debug.LogFormat("Erase Old Quicksave {0}? {1}", previous.name, deleteOutcome);
+                                
+                                if (loadSave)
+                                {
+                                    loadSave.RemoveSaveInfo(previous);
+                                }
+                            });
+                        }
+                    },
+                    file => file.Contains("Quicksave-") && !file.Contains(info.name));
+            });
         }
 
         /// <summary>
