@@ -352,9 +352,9 @@ namespace Valrovel.View
             // releases the ones not reused in this pass.
             crewMemberContentPooler.SetDirty();
 
-            // Buttons are created in guid order, so the first pooled entry is the one with the
-            // lowest guid, not the first in the state and name sorting.
-            foreach (var crew in content.OrderBy(x => x.guid))
+            // Buttons are created in the given order, so the first pooled entry is the first in
+            // the state and name sorting.
+            foreach (var crew in content)
             {
                 var uiListItem = crewMemberContentPooler.Reuse();
                 SetupContentListItem(crew, uiListItem);
