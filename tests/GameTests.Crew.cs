@@ -28,10 +28,7 @@ public partial class GameTests
         CrewMember Pick(int index)
         {
             CrewMemberNameButton name = list.GetComponentsInChildren<CrewMemberNameButton>().OrderBy(b => b.Crew.guid).ElementAt(index);
-            PointerEventData click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
-            ExecuteEvents.Execute(name.gameObject, click, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(name.gameObject, click, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.Execute(name.gameObject, click, ExecuteEvents.pointerClickHandler);
+            LeftClick(name.gameObject);
             Assert.Same(name.Crew, list.SelectedCrewMember);
             Assert.Equal(name.Crew.Name, cardName.text);
             return name.Crew;
@@ -98,6 +95,33 @@ public partial class GameTests
 
         Assert.Equal(Data.MissionTraining.EType.LaunchReliability, mission.missionTraining.type);
         Assert.True(Reliability() > untrained);
+
+        // The mission's crew screen: its astronaut unassigned, a recruit hired, then Back leaves the astronaut as it was.
+        CrewMember assigned = agency.astronauts.Single(a => a.guid == mission.astronauts[0].guid);
+        CrewMember.State before = assigned.state;
+        viewer.EnterCrewContext(mission);
+        Game.Pump(() => controller.gameUI.state == viewer.stateCrew && !controller.gameUI.IsProcessing);
+        CrewScreen crew = controller.gameUI.GetElement<CrewScreen>();
+        CrewPanelMemberList list = Field<CrewPanelMemberList>(crew, "crewList");
+        GameObject NameOf(CrewMember member) => list.GetComponentsInChildren<CrewMemberNameButton>().Single(b => b.Crew.guid == member.guid).gameObject;
+        LeftClick(NameOf(assigned));
+        Field<Button>(crew, "assignUnassignButton").onClick.Invoke();
+        Assert.Equal(CrewMember.State.Available, assigned.state);
+        Field<Toggle>(list, "hireCrewTab").isOn = true;
+        LeftClick(NameOf(agency.astronautRecruitPool.First(a => a.isEmployable)));
+        Field<Button>(crew, "hireButton").onClick.Invoke();
+        ((IFooterData)crew).BackAction()();
+        Assert.Contains(mission.astronauts, a => a.guid == assigned.guid);
+        Assert.Equal(before, assigned.state);
+    }
+
+    /// <summary>A left click on a UI object, as the event system sends it.</summary>
+    static void LeftClick(GameObject target)
+    {
+        PointerEventData click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
+        ExecuteEvents.Execute(target, click, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(target, click, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.Execute(target, click, ExecuteEvents.pointerClickHandler);
     }
 
     [Fact]

@@ -122,8 +122,8 @@ namespace Valrovel.View
         public bool CanHireCrew => agency.buildings.Any(b => b.Blueprint.id == AstronautTrainingBuildingId && b.IsComplete);
 
         /// <summary>
-        /// Snapshots taken on entry, hire and dismiss so the back action can undo local assignment
-        /// edits that were never sent to the server.
+        /// Snapshot taken on entry and extended with new members on hire and dismiss, so the back
+        /// action can undo local assignment edits that were never sent to the server.
         /// </summary>
         Dictionary<CrewMember, CrewMember.State> agencyAstronautsCachedState = new Dictionary<CrewMember, CrewMember.State>();
         List<CrewMember> missionAstronautsCached = new List<CrewMember>();
@@ -456,9 +456,20 @@ namespace Valrovel.View
 
             client.Send(GetCrewHireMessage(crewList.SelectedCrewMember), true);
 
-            // Snapshots after sending so that a later back action restores states as they are
-            // after the hire, not as they were on entry.
-            agencyAstronautsCachedState = agency.astronauts.ToDictionary(x => x, x => x.state);
+            // Adds members missing from the snapshot after sending; members already in it keep
+            // the state they had on entry.
+            CacheNewCrewStates();
+        }
+
+        private void CacheNewCrewStates()
+        {
+            foreach (var crewMember in agency.astronauts)
+            {
+                if (!agencyAstronautsCachedState.ContainsKey(crewMember))
+                {
+                    agencyAstronautsCachedState[crewMember] = crewMember.state;
+                }
+            }
         }
 
         private void DismissCrewMember()
@@ -624,9 +635,9 @@ namespace Valrovel.View
                 {
                     client.Send(confirmMessage, true);
 
-                    // The snapshot is taken only when the dismiss is confirmed, so pressing Back
+                    // The snapshot is extended only when the dismiss is confirmed, so pressing Back
                     // in the popup leaves it unchanged.
-                    agencyAstronautsCachedState = agency.astronauts.ToDictionary(x => x, x => x.state);
+                    CacheNewCrewStates();
                 })
             );
             controller.RefreshPopups(true, true);
