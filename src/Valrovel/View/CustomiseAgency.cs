@@ -160,14 +160,14 @@ namespace Valrovel.View
             return null;
         }
         /// <summary>
-        /// Returns the first active sub screen, or null. Unlike the other loops this does not skip
+        /// Returns the first active sub screen, or null. Like the other loops this skips
         /// entries with no screen.
         /// </summary>
         public CustomiseAgencySubScreen GetActiveSubScreenElement()
         {
             foreach (StateMapper map in stateMappings)
             {
-                if (map.customiseAgencySubScreen.IsActive)
+                if (map.customiseAgencySubScreen && map.customiseAgencySubScreen.IsActive)
                     return map.customiseAgencySubScreen;
             }
             return null;
