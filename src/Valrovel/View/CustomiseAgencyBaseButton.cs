@@ -50,7 +50,7 @@ namespace Valrovel.View
             if (string.IsNullOrWhiteSpace(text) || text == defaultTitle)
             {
                 this.textInput.text = text;
-                this.BaseNameTEMP = null;
+                this.CustomiseAgency.CustomAgencyData.customBaseName = this.BaseNameTEMP = null;
                 return;
             }
 
