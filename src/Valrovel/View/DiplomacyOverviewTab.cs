@@ -17,6 +17,7 @@ namespace Valrovel.View
         {
             base.SetAgency(agency);
             text.variables.Set("agencyIcon", agency.IconNameSmall);
+            textToggled.variables.Set("agencyIcon", agency.IconNameSmall);
         }
 
         /// <summary>
