@@ -80,9 +80,9 @@ namespace Valrovel.View.Elements.MissionGameplay
                     || type == MissionResourceModifier.Modifier.EType.Ephemeral
                     || type == MissionResourceModifier.Modifier.EType.Fluctuating)
                 {
-                    // Dictionary.Add throws if a resource gets a second change in the same turn.
+                    // A second change to the same resource in one turn is added to the first.
                     // PrepareForTurn clears the dictionary at the start of each turn.
-                    ModifiedResources.Add(resource, change);
+                    ModifiedResources[resource] = ModifiedResources.TryGetValue(resource, out int previous) ? previous + change : change;
                 }
             };
 
@@ -324,10 +324,9 @@ namespace Valrovel.View.Elements.MissionGameplay
         {
             queuedActionsPooler.ForEach((instance, index) =>
             {
-                // The pooled index is used as an index into QueuedActions. This only lines up when
-                // the list holds no recharges, because recharges get no instance in
-                // queuedActionsPooler.
-                instance.IsFailing = !screen.IsActionValid(QueuedActions[index].action);
+                // The pooled index is used as an index into QueuedActions without the recharges,
+                // because recharges get no instance in queuedActionsPooler.
+                instance.IsFailing = !screen.IsActionValid(QueuedActions.Where(q => q.action.name != "Power_Generation").ElementAt(index).action);
             });
         }
 
