@@ -148,8 +148,9 @@ namespace Valrovel.View.Elements.MissionGameplay
 
 		private void SetObjectiveTick()
 		{
-			// Requires a non-null modifier; Setup with a null modifier throws here through
-			// SetValue.
+			// With a null modifier there is no objective to show.
+			if (modifier == null) return;
+
 			foreach (var m in modifier.modifiers)
 			{
 				switch (m.type)
