@@ -16,11 +16,16 @@ namespace Valrovel.View.Elements.MissionGameplay
 		private bool active;
 
 	    private float current;
+
+	    private float targetValue;
+
+	    private Tween stabilityTween;
 	    public void Setup(float currentReliability)
 		{
 			active = true;
 			gameObject.SetActive(true);
 	        current = currentReliability;
+	        targetValue = currentReliability;
 			valueText.text = string.Format("{0:0%}", currentReliability);
 		}
 
@@ -28,12 +33,14 @@ namespace Valrovel.View.Elements.MissionGameplay
 		{
 			if (!active) return;
 
-			float target = Mathf.Clamp(current - reduction, 0, 1);
+			float target = Mathf.Clamp(targetValue - reduction, 0, 1);
+			targetValue = target;
 
 			animator.SetTrigger("Flash");
-			// Repeated calls before a tween ends start from the partly animated value, so
+			// Repeated calls before a tween ends reduce from the previous target, so
 			// reductions add up.
-			DOTween.To(() => current, x =>
+			if (stabilityTween.IsActive()) stabilityTween.Kill();
+			stabilityTween = DOTween.To(() => current, x =>
 			{
 				current = x;
 				valueText.text = string.Format("{0:0%}", current);
