@@ -62,6 +62,7 @@ namespace Valrovel.View.Elements.MissionGameplay
                 gameObject.SetActive(false);
                 return;
             }
+            gameObject.SetActive(true);
             resourceName = resourceModifier.resourceName;
 
             if (ViewData.TryGetResourceSprite(resourceName, out Sprite icon))
