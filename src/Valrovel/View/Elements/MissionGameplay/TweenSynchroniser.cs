@@ -30,8 +30,9 @@ namespace Valrovel.View.Elements.MissionGameplay
         {
             if (sequence != null)
             {
-                // Completing before dropping the reference stops the loop; the element tweens are
-                // then reset to their rest state.
+                // Clearing the loop callback and completing before dropping the reference stops the
+                // loop; the element tweens are then reset to their rest state.
+                sequence.onComplete = null;
                 sequence.Complete();
                 sequence = null;
             }
