@@ -114,10 +114,10 @@ namespace Valrovel.View {
 
                             if(scrollRect.horizontal) {
                                 float offsetInVerticalScroll = (offsetScroll.x * scrollRect.viewport.rect.width) / scrollRect.content.rect.width;
-                                // Horizontal adds the offset while vertical subtracts it, because
-                                // the two normalized axes run in opposite directions relative to
-                                // the cursor's local coordinates.
-                                float horizontalNormalizedPosition = scrollRect.horizontalNormalizedPosition + offsetInVerticalScroll;
+                                // Horizontal subtracts the offset just like vertical, because both
+                                // normalized axes run in the same direction as the cursor's local
+                                // coordinates.
+                                float horizontalNormalizedPosition = scrollRect.horizontalNormalizedPosition - offsetInVerticalScroll;
                                 if(horizontalNormalizedPosition < 0f) {
                                     offsetScroll.x = 0f;
                                     horizontalNormalizedPosition = 0f;
