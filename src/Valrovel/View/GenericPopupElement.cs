@@ -221,7 +221,8 @@ namespace Valrovel.View
                 // Limit the text to the input field's own character limit.
                 this.inputField.characterLimit = popupInputField.inputLimit;
 
-                // Add an additional listener for sending text value to client via callback
+                // Add a listener for sending text value to client via callback
+                this.inputField.onEndEdit.RemoveAllListeners();
                 this.inputField.onEndEdit.AddListener((string text) =>
                 {
                     popupInputField.perform(text);
@@ -331,12 +332,14 @@ namespace Valrovel.View
         public void Setup(string title, string prompt, params Option[] options)
         {
             enterDefaultContextOnClose = false;
+            refreshPopupsOnClose = true;
             Setup(title, prompt, null, null, options);
         }
 
         public void Setup(string title, string prompt, PopupInputField inputField, params Option[] options)
         {
             enterDefaultContextOnClose = false;
+            refreshPopupsOnClose = true;
             Setup(title, prompt, null, inputField, options);
         }
 
