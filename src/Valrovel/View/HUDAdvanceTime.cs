@@ -113,14 +113,21 @@ namespace Valrovel.View
 			researchButton.onClick.AddListener(bigCV.EnterResearchContext);
 			missionsButton.onClick.AddListener(() => bigCV.EnterMissionControl(MissionControl.EState.PlannedMissions, currentMission));
 			nextEventAudio.selectClipPositive = AudioClipId.SFX_AdvanceTime;
-			HUDEventsLog.OnEventHistoryToggled += (isOn) =>
+			HUDEventsLog.OnEventHistoryToggled += OnEventHistoryToggled;
+        }
+
+        private void OnDestroy()
+        {
+			HUDEventsLog.OnEventHistoryToggled -= OnEventHistoryToggled;
+        }
+
+        private void OnEventHistoryToggled(bool isOn)
+        {
+			var cg = GetComponent<CanvasGroup>();
+			if (cg)
 			{
-				var cg = GetComponent<CanvasGroup>();
-				if (cg)
-				{
-					cg.alpha = isOn ? 0.5f : 1f;
-				}
-			};
+				cg.alpha = isOn ? 0.5f : 1f;
+			}
         }
 
         private void ToggleNextEvent()

@@ -111,17 +111,24 @@ namespace Valrovel.View
 
 			}, Mode.SolarSystem);
 
-			HUDEventsLog.OnEventHistoryToggled += isOn =>
-			{
-				// The history toggle dims this element to half opacity while it is on, if a
-				// CanvasGroup is present.
-				var cg = GetComponent<CanvasGroup>();
-
-				if (cg)
-					cg.alpha = isOn ? 0.5f : 1;
-			};
+			HUDEventsLog.OnEventHistoryToggled += OnEventHistoryToggled;
 
 			MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.OnSourceSwitched += OnSourceSwitched;
+		}
+
+		private void OnDestroy()
+		{
+			HUDEventsLog.OnEventHistoryToggled -= OnEventHistoryToggled;
+		}
+
+		private void OnEventHistoryToggled(bool isOn)
+		{
+			// The history toggle dims this element to half opacity while it is on, if a
+			// CanvasGroup is present.
+			var cg = GetComponent<CanvasGroup>();
+
+			if (cg)
+				cg.alpha = isOn ? 0.5f : 1;
 		}
 
 		protected override void OnVisible()

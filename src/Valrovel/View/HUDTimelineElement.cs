@@ -20,14 +20,21 @@ namespace Valrovel.View
             ScriptableObjectSingleton<Localisation>.instance.localisationChanged += Refresh;
 
             // Dims the date to half opacity while the event history is open.
-            HUDEventsLog.OnEventHistoryToggled += (isOn) =>
+            HUDEventsLog.OnEventHistoryToggled += OnEventHistoryToggled;
+        }
+
+        private void OnDestroy()
+        {
+            HUDEventsLog.OnEventHistoryToggled -= OnEventHistoryToggled;
+        }
+
+        private void OnEventHistoryToggled(bool isOn)
+        {
+            var canvasGroup = GetComponent<CanvasGroup>();
+            if (canvasGroup)
             {
-                var canvasGroup = GetComponent<CanvasGroup>();
-                if (canvasGroup)
-                {
-                    canvasGroup.alpha = isOn ? 0.5f : 1f;
-                }
-            };
+                canvasGroup.alpha = isOn ? 0.5f : 1f;
+            }
         }
 
         protected override void _Refresh()
