@@ -118,7 +118,7 @@ namespace Valrovel.View {
 
             ResetFade();
             
-            base.Setup(cinematicData, cinematicBindingType);
+            base.Setup(cinematicData, cinematicBindingType, forceDeployPlayloads);
 
             // The default camera is enabled and the countdown camera disabled before the intro or
             // outro camera is chosen.
