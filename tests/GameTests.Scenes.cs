@@ -23,6 +23,8 @@ public partial class GameTests
         viewer.EnterMissionReadyContext(mission);
         LaunchDayScreen day = controller.gameUI.GetElement<LaunchDayScreen>();
         Field<Button>(day, "continueButton").onClick.Invoke();
+        // A skip pressed while the launch fades in does not undo the launch.
+        Call(day, "DismissOrSkip");
 
         // The intro cinematic ends by itself; inspection shows the launch conditions and events.
         LaunchEventsScreen events = controller.gameUI.GetElement<LaunchEventsScreen>();

@@ -298,6 +298,9 @@ namespace Valrovel.View
 
         private void Continue()
         {
+            if (exiting)
+                return;
+
             if (astroController.clientViewer.HasMissionNotifications())
             {
                 Exit();
@@ -305,11 +308,11 @@ namespace Valrovel.View
             else
             {
                 var planState = isPayload ? MissionPlanScreen.EState.Payload : MissionPlanScreen.EState.Vehicle;
+                exiting = true;
                 // With no notifications waiting, returns to mission planning on the payload or
                 // vehicle tab matching this report.
                 Blackout.instance.FadeInOut(() =>
                 {
-                    exiting = true;
                     CameraCleanup();
                     MissionControl.Open(MissionControl.EState.PlannedMissions, mission, planState);
                 });
@@ -318,6 +321,10 @@ namespace Valrovel.View
 
         private void DismissOrSkip()
         {
+            // Once a transition has started, a skip's fade would kill it.
+            if (exiting)
+                return;
+
             if (routine != null)
             {
                 StopCoroutine(routine);

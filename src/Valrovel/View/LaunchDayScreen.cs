@@ -136,24 +136,30 @@ namespace Valrovel.View
         }
         void Continue()
         {
+            if (exiting)
+                return;
+
             if (astroController.clientViewer.HasMissionNotifications())
             {
                 Exit();
                 return;
             }
 
+            exiting = true;
+
             //fade and transition to the launch screen, which needs to be set up
             Blackout.instance.FadeInOut(() => 
             {
-                // Setting exiting here stops a later Exit from starting a second transition once
-                // launch has begun.
-                exiting = true;
                 scenePlayable.gameObject.SetActive(false);
                 astroController.clientViewer.EnterLaunchContext(mission);
             });
         }
         void DismissOrSkip()
         {
+            // Once a transition has started, a skip's fade would kill it.
+            if (exiting)
+                return;
+
             //while the animation runs, skip both playables to their end behind a short fade
             if (routine != null)
             {
