@@ -93,8 +93,8 @@ namespace Valrovel.View
             overviewContent.Populate(this, mission);
             currentObjectivesContent.Populate(mission);
 
-            viewDatesButton.gameObject.SetActive(showContinue);
-            continueButton.gameObject.SetActive(showContinue);
+            if (viewDatesButton != null) viewDatesButton.gameObject.SetActive(showContinue);
+            if (continueButton != null) continueButton.gameObject.SetActive(showContinue);
         }
 
         private void InvokeIfEnabled(Button button)
