@@ -352,8 +352,8 @@ namespace Valrovel.View
                 }
             }
 
-            // Returns a copy; if creation failed, the copy is built from a null mission.
-            return new Mission(mission);
+            // Returns a copy; if creation failed, returns null.
+            return mission == null ? null : new Mission(mission);
         }
 
         public static bool IsMissionScheduled(Data.MissionTemplateInstance missionTemplateInstance, Data.MissionTemplate.RequestMissionContext requestMissionContext = null, Data.MissionTemplate.RequestMissionType requestMissionType = null, bool ignoreJointMissionMatch = false)
