@@ -571,14 +571,17 @@ namespace Valrovel.View
             {
                 StopCoroutine(bgCoroutine);
             }
+            bgLoadId++;
             bgCoroutine = StartCoroutine(CoSetMissionBackgroundElements(sim, mission, vehicle));
         }
 
         private Coroutine bgCoroutine;
+        private int bgLoadId;
 
         private IEnumerator CoSetMissionBackgroundElements(Simulation sim, Mission mission, Vehicle vehicle)
         {
             payloadsRendered = false;
+            int loadId = bgLoadId;
 
             // Default to spawning stuff in the mission scene.
             Transform stationParent = spaceStationParent;
@@ -606,8 +609,8 @@ namespace Valrovel.View
                     var station = stationCache[installationId];
                     station.SetActive(true);
                     var stationScript = station.GetComponent<MissionGameplayStation>();
-                    // Unlike the load path below, this does not check for a missing booster.
-                    if (stationScript != null && vehicle != null && stationScript.ContainsShuttle(vehicle.booster.missionGameplayShuttleOverride))
+                    // Like the load path below, this checks for a missing booster.
+                    if (stationScript != null && vehicle != null && vehicle.booster != null && stationScript.ContainsShuttle(vehicle.booster.missionGameplayShuttleOverride))
                     {
                         stationScript.EnableShuttle(vehicle.booster.missionGameplayShuttleOverride);
                         setShuttle = false;
@@ -621,6 +624,10 @@ namespace Valrovel.View
                     MonoBehaviourSingleton<Bundles>.instance.GetStation(installationId, (station) =>
                     {
                         loading = false;
+                        if (loadId != bgLoadId)
+                        {
+                            return;
+                        }
                         if (station != null)
                         {
                             var stationInstance = Instantiate(station, stationParent);
@@ -664,6 +671,10 @@ namespace Valrovel.View
                         MonoBehaviourSingleton<Bundles>.instance.GetModule(shuttleId, (shuttle) =>
                         {
                             loading = false;
+                            if (loadId != bgLoadId)
+                            {
+                                return;
+                            }
                             if (shuttle != null)
                             {
                                 shuttle.SetAgencyDecals(agency);
