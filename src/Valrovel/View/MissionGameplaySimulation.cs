@@ -1064,7 +1064,11 @@ namespace Valrovel.View
                 // resolved-turn callback for a task that has already ended.
                 taskComplete = false;
                 ApplyResourceModifiers(Mission.gameplayData.currentResourcesLookup.Values, GetTaskResourceModifiers(GetTask()), ref Mission.gameplayData.reliabiltyModifier);
+                if (Mission.gameplayData == null)
+                    return false;
                 ApplyCustomResourceModifiers(Mission.gameplayData.currentResourcesLookup.Values, ref Mission.gameplayData.reliabiltyModifier);
+                if (Mission.gameplayData == null)
+                    return false;
                 MissionTemplate.Phase.Task.TurnBonus[] modifiedBonuses;
                 ApplyBonuses(GetTask().turnBonusesLegacy, out modifiedBonuses);
                 ApplyLaunchEvent();
@@ -1126,7 +1130,7 @@ namespace Valrovel.View
                 // the total is capped at 0.5.
                 float playerRoll = UnityEngine.Random.Range(playerEventChanceMod, 1f);
 
-                var (positiveEventChance, negativeEventChance) = GetPayloadActionChances(Client.agency, Mission, GetPayloadReliability());
+                var (positiveEventChance, negativeEventChance) = GetPayloadActionChances(Client?.agency, Mission, GetPayloadReliability());
 
                 float payloadRoll = positiveEventChance;
                 MissionEvent.EAttribute attribute;
@@ -1157,6 +1161,7 @@ namespace Valrovel.View
         public static Tuple<float, float> GetPayloadActionChances(Agency agency, Mission mission, float payloadReliability)
         {
             float positiveEventChance = Data.instance.rules.missionGameplayRules.positiveEventOccurrence;
+            if (agency != null)
             foreach (AgencyTrait agencyTrait in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.PositiveMissionEventChance))
             {
                 positiveEventChance += agencyTrait.value;
@@ -1517,6 +1522,8 @@ namespace Valrovel.View
 
             foreach (var resourceModifier in modifiers)
             {
+                if (Mission.gameplayData == null)
+                    return;
                 switch (resourceModifier.type)
                 {
                     case MissionResourceModifier.Modifier.EType.Generating:
@@ -2116,7 +2123,8 @@ namespace Valrovel.View
 
             // Get all the module types involved in this phase task.
             List<string> phaseModules = new List<string>();
-            foreach (Module.EType moduleType in Mission.currentTask.validModuleTypes)
+            // An empty list of valid module types means every payload module type is used.
+            foreach (Module.EType moduleType in Mission.currentTask.validModuleTypes.Length == 0 ? payloadModules.Select(m => m.type) : Mission.currentTask.validModuleTypes)
             {
                 if (!phaseModules.Contains(moduleType.ToString()))
                 {
