@@ -369,6 +369,7 @@ namespace Valrovel.View
 			
 			payload = null;
 			vehicle = null;
+			rewardType = default(ERewardType);
         }
 		
 		/// <summary>
