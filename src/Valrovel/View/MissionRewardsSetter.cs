@@ -143,9 +143,9 @@ namespace Valrovel.View
             scienceLabel.tag = "MissionReward_Science";
 
             //Set the values
-            SetValue(fundsObject, fundsValue, -Mathf.Abs(penalty.funds), "N0");
+            SetValue(fundsObject, fundsValue, -Mathf.Abs(missionPenalties.Funds), "N0");
             // Turns is fixed at 1 because a penalty is not spread over turns.
-            SetValue(scienceObject, scienceVariables, -Mathf.Abs(penalty.science), 1, "");
+            SetValue(scienceObject, scienceVariables, -Mathf.Abs(missionPenalties.Science), 1, "");
             SetValue(supportObject, prValue, -Mathf.Abs(missionPenalties.Support), "");
 
             if (mission.IsJointMission)
