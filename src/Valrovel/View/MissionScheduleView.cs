@@ -51,6 +51,7 @@ namespace Valrovel.View
             // Resets the phase state before the null check, so Increment/Decrement find an empty
             // array after a null mission and do nothing.
             phaseCount = 0;
+            CurrentIndex = 0;
             phaseElements = new MissionScheduleViewStage[phaseCount];
             
             if (mission == null)
