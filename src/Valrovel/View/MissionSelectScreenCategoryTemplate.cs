@@ -90,10 +90,9 @@ namespace Valrovel.View
 
             if (!isLastRow)
             {
-                // An index above the row length is wrapped into the first row, e.g. index 7 with
-                // rows of 3 gives 1. An index equal to the row length is passed on unchanged, and
-                // TrySelectMission then selects it only if the list has that many missions.
-                var newIndex = index > rowLength ? index % rowLength : index;
+                // An index at or above the row length is wrapped into the first row, e.g. index 7
+                // with rows of 3 gives 1, and an index equal to the row length gives 0.
+                var newIndex = index >= rowLength ? index % rowLength : index;
                 if (this.TrySelectMission(newIndex))
                 {
                     return true;
