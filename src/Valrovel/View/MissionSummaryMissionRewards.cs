@@ -428,6 +428,12 @@ namespace Valrovel.View
                     upgradeDiplomacyChange.Prepare(upgradeDiplomacyRewards, delta.upgradeDiplomacy, "{0}{1:N0} <sprite name=" + otherAgencyDiplomacyChangeString + ">");
                 }
             }
+            else if (mission.IsJointMission)
+            {
+                string diplomacyChangeString = mission.templateInstance.jointMission.friendlyAgency.IconName;
+                diplomacyChange.Prepare(diplomacyRewards, delta.diplomacy, "{0}{1:N0} <sprite name=" + diplomacyChangeString + ">");
+                upgradeDiplomacyChange.gameObject.SetActive(false);
+            }
             else if (upgradeDiplomacy > 0)
             {
                 diplomacyChange.gameObject.SetActive(false);
