@@ -137,6 +137,14 @@ namespace Valrovel.View
 					// toggles are set up.
 					this.Delay(1, () => { selectedToggle.Select(); });
 				}
+				else if(trainingTogglePooler.Count > 0)
+				{
+					this.Delay(1, () => { trainingTogglePooler[0].Select(); });
+				}
+				else
+				{
+					SelectTraining(mission.missionTraining);
+				}
 			}
 			else if(trainingTogglePooler.Count > 0)
 			{
@@ -290,8 +298,11 @@ namespace Valrovel.View
 				
 				// Max months bonus is the monthly bonus times the month count. For example, 2 per
 				// month over 6 months shows +12.
-				monthBonusValue.text = $"+{local.Localise("PercentageValue", "value", missionTraining.MonthBonus)}";
-				maxMonthsValue.text = $"+{local.Localise("PercentageValue", "value", missionTraining.MonthBonus * missionTraining.MaxMonths)}";
+				if(missionTraining.type != MissionTraining.EType.PayloadReliability)
+				{
+					monthBonusValue.text = $"+{local.Localise("PercentageValue", "value", missionTraining.MonthBonus)}";
+					maxMonthsValue.text = $"+{local.Localise("PercentageValue", "value", missionTraining.MonthBonus * missionTraining.MaxMonths)}";
+				}
 			}
 		}
 
