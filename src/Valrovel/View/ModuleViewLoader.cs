@@ -95,16 +95,18 @@ namespace Valrovel.View
             string moduleId = (id ?? string.Empty).ToLowerInvariant();
             if (moduleViews.TryGetValue(moduleId, out moduleView))
             {
-                // A cached entry can be a destroyed object; the callback still receives it so
-                // callers must handle null.
+                // A cached entry can be a destroyed object; it is dropped and the view is loaded
+                // again.
                 if (moduleView != null)
                 {
                     moduleView.transform.parent = parent;
                     moduleView.gameObject.SetActive(true);
+
+                    callback(moduleView);
+                    return;
                 }
 
-                callback(moduleView);
-                return;
+                moduleViews.Remove(moduleId);
             }
 
             // The cache entry is added only once the bundle returns, so two requests for the same
@@ -128,7 +130,11 @@ namespace Valrovel.View
                     catch (Exception)
                     {
                         // to tell ourselves that we've failed
-                        moduleViews.Remove(moduleId);
+                        ModuleView cached;
+                        if (moduleViews.TryGetValue(moduleId, out cached) && ReferenceEquals(cached, moduleView))
+                        {
+                            moduleViews.Remove(moduleId);
+                        }
 
                         callback(null);
                     }
@@ -150,7 +156,7 @@ namespace Valrovel.View
             string moduleId = (prefab.name + suffix).ToLowerInvariant();
 
             ModuleView moduleView;
-            if (!moduleViews.TryGetValue(moduleId, out moduleView))
+            if (!moduleViews.TryGetValue(moduleId, out moduleView) || moduleView == null)
             {
                 moduleView = Instantiate(prefab, parent);
                 moduleView.transform.localPosition = Vector3.zero;
@@ -158,7 +164,7 @@ namespace Valrovel.View
                 // name.
                 moduleView.name = moduleId;
 
-                moduleViews.Add(moduleId, moduleView);
+                moduleViews[moduleId] = moduleView;
                 DisableModuleViewExtras(moduleView);
             }
 
