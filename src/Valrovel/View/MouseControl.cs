@@ -125,6 +125,11 @@ namespace Valrovel.View
                 {
                     UpdateEdgePan();
                 }
+                else
+                {
+                    PanDelta = Vector2.zero;
+                    IsPanning = false;
+                }
             }
         }
 
@@ -198,6 +203,7 @@ namespace Valrovel.View
             float screenHeight = Screen.height;
             // Cleared first so leaving the screen or starting a drag stops panning the same frame.
             PanDelta = Vector2.zero;
+            IsPanning = false;
             if (!IsEdgePanningEnabled() || IsDragging || mousePosition.x < 0.0f || mousePosition.x > screenWidth || mousePosition.y < 0.0f || mousePosition.y > screenHeight)
             {
                 return;
