@@ -157,9 +157,9 @@ namespace Valrovel.View
             }
 
             // The span is measured between cell anchors, e.g. three columns 100 apart with cell
-            // width 100 give 200 / 100 = 2; Max keeps it at least 1.
-            columnsTotal = Mathf.Max(1, Mathf.CeilToInt((max.x - min.x) / layoutGroup.cellSize.x));
-            rowsTotal = Mathf.Max(1, Mathf.CeilToInt((max.y - min.y) / layoutGroup.cellSize.y));
+            // width 100 give 200 / 100 + 1 = 3; Max keeps it at least 1.
+            columnsTotal = Mathf.Max(1, Mathf.RoundToInt((max.x - min.x) / layoutGroup.cellSize.x) + 1);
+            rowsTotal = Mathf.Max(1, Mathf.RoundToInt((max.y - min.y) / layoutGroup.cellSize.y) + 1);
         }
 
         #region Control functions
@@ -181,12 +181,12 @@ namespace Valrovel.View
                 if (scrollRect.vertical)
                 {
                     // Vertical scroll position 1 is the top, so row 0 maps to 1; with a single row
-                    // the divisor is 0 and Clamp01 limits the result.
-                    scrollRectTweener.ScrollVertical(1f - Mathf.Clamp01((float)GetCurrentRow() / (GetTotalRows() - 1)));
+                    // the divisor is kept at 1 and Clamp01 limits the result.
+                    scrollRectTweener.ScrollVertical(1f - Mathf.Clamp01((float)GetCurrentRow() / Mathf.Max(1, GetTotalRows() - 1)));
                 }
                 else if (scrollRect.horizontal)
                 {
-                    scrollRectTweener.ScrollHorizontal(1f - Mathf.Clamp01((float)GetCurrentColumn() / (GetTotalColumns() - 1)));
+                    scrollRectTweener.ScrollHorizontal(Mathf.Clamp01((float)GetCurrentColumn() / Mathf.Max(1, GetTotalColumns() - 1)));
                 }
             }
 
