@@ -97,6 +97,11 @@ namespace Valrovel.View
                     // try to select closest results
                     Select(Mathf.Min(currentIndex, pooler.active - 1));
                 }
+                else
+                {
+                    // The same shortcut is still present, possibly at another index.
+                    currentIndex = pooler.Shortcuts.TakeWhile(item => !item.Equals(current)).Count();
+                }
             }
 
             // Deferred by one step so the layout group has positioned the new entries before their

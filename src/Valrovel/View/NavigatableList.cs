@@ -93,6 +93,7 @@ namespace Valrovel.View
                 {
                     // The same shortcut is still present but its instance may have been
                     // reassigned, so the visual selection is reapplied.
+                    currentIndex = pooler.Shortcuts.TakeWhile(item => !item.Equals(current)).Count();
                     SelectInstance(pooler.Get(current));
                 }
             }
@@ -158,11 +159,11 @@ namespace Valrovel.View
                 {
                     // Vertical position 1 is the top, so the first entry scrolls to the top;
                     // horizontally the first entry maps to 0, the left edge.
-                    scrollRectTweener.ScrollVertical(1f - Mathf.Clamp01((float)currentIndex/ (count - 1)));
+                    scrollRectTweener.ScrollVertical(1f - Mathf.Clamp01((float)currentIndex/ Mathf.Max(1, count - 1)));
                 }
                 else if (scrollRect.horizontal)
                 {
-                    scrollRectTweener.ScrollHorizontal(Mathf.Clamp01((float)currentIndex / (count - 1)));
+                    scrollRectTweener.ScrollHorizontal(Mathf.Clamp01((float)currentIndex / Mathf.Max(1, count - 1)));
                 }
             }
 
