@@ -57,8 +57,8 @@ namespace Valrovel.View
 
     public void SetActive(IEnumerable<TShortcut> shortcuts, int parentIndex)
     {
-      // An out-of-range index falls back to a null parent, which then gets its own pooler keyed by
-      // null.
+      // An out-of-range index falls back to a null parent, which then gets its own pooler kept
+      // apart from the dictionary.
       Transform parent = parentIndex < _parents.Count ? _parents[parentIndex] : null;
       SetActive(shortcuts, parent);
     }
@@ -94,8 +94,12 @@ namespace Valrovel.View
       return GetPooler(parent).active;
     }
 
+    private MonoBehaviourPooler<TShortcut, TInstance> nullParentPooler;
+
     private MonoBehaviourPooler<TShortcut, TInstance> GetPooler(Transform parent)
     {
+      if (ReferenceEquals(parent, null))
+        return nullParentPooler ?? (nullParentPooler = new MonoBehaviourPooler<TShortcut, TInstance>(prefab, parent, initialise, cleanup));
       MonoBehaviourPooler<TShortcut, TInstance> pooler;
       if (!poolers.TryGetValue(parent, out pooler))
       {
@@ -116,12 +120,12 @@ namespace Valrovel.View
       // nothing navigable is selected yet, wrapping is allowed so the first move can still find an
       // item.
       bool isNav = currentShortcut != null && isNavigable(currentShortcut);
-      for (int k = 0; k < parentCount; k++)
+      for (int k = 0; k <= parentCount; k++)
       {
         // The extra add and second modulo keep the index non-negative. With 3 parents, current 0
         // and k 1, (0-1)%3 is -1, then (-1+3)%3 gives 2.
         int i = ((currentParentIndex - k) % parentCount + parentCount) % parentCount; // Index wrapping trick.
-        if (!looping && i > currentParentIndex && isNav)
+        if (!looping && isNav && (i > currentParentIndex || k == parentCount))
           continue;
 
         Transform parent = _parents[i];
@@ -136,9 +140,9 @@ namespace Valrovel.View
         if (pooler.active <= 0)
           continue;
 
-        // In the current parent the search starts just before the selected item; in other parents
-        // it starts from the last active item.
-        for (int j = (i == currentParentIndex ? currentShortcutIndex - 1 : pooler.active - 1); j >= 0; j--)
+        // On the first visit to the current parent the search starts just before the selected item;
+        // otherwise it starts from the last active item.
+        for (int j = (i == currentParentIndex && k == 0 ? currentShortcutIndex - 1 : pooler.active - 1); j >= 0; j--)
         {
           TShortcut shortcut = pooler.Shortcuts.ElementAt(j);
           if (!isNavigable(shortcut))
@@ -158,11 +162,11 @@ namespace Valrovel.View
         return;
 
       bool isNav = currentShortcut != null && isNavigable(currentShortcut);
-      for (int k = 0; k < parentCount; k++)
+      for (int k = 0; k <= parentCount; k++)
       {
         // Adding parentCount is not needed for k at least 0 but keeps the form matching Prev.
         int i = (currentParentIndex + k + parentCount) % parentCount;
-        if (!looping && i < currentParentIndex && isNav)
+        if (!looping && isNav && (i < currentParentIndex || k == parentCount))
           continue;
 
         Transform parent = _parents[i];
@@ -177,9 +181,9 @@ namespace Valrovel.View
         if (pooler.active <= 0)
           continue;
 
-        // In the current parent the search starts just after the selected item; in other parents
-        // it starts at the first one.
-        for (int j = (i == currentParentIndex ? currentShortcutIndex + 1 : 0); j < pooler.active; j++)
+        // On the first visit to the current parent the search starts just after the selected item;
+        // otherwise it starts at the first one.
+        for (int j = (i == currentParentIndex && k == 0 && currentShortcut != null ? currentShortcutIndex + 1 : 0); j < pooler.active; j++)
         {
           TShortcut shortcut = pooler.Shortcuts.ElementAt(j);
           if (!isNavigable(shortcut))
