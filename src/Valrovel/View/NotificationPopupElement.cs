@@ -110,7 +110,7 @@ namespace Valrovel.View
             
             // This runs after the milestone branch, so a setup with no milestoneIcon sprite hides
             // the icon even for opponent milestones.
-            AssignOrDeactivate(milestoneIcon, notification.milestoneIcon);
+            AssignOrDeactivate(milestoneIcon, notification.milestoneIcon == null || notificationData.type != Data.Notification.EType.OpponentMilestoneComplete ? notification.milestoneIcon : milestoneIcon.sprite);
             AssignOrDeactivate(notificationTopic, notification.topicLocalisationTag);
             AssignOrDeactivate(notificationTitle, notification.titleNotificationTag);
             AssignOrDeactivate(notificationDescription, notification.descriptionNotificationTag);
