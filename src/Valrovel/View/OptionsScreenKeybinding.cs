@@ -211,7 +211,10 @@ namespace Valrovel.View
                         OptionsScreenKeybinding duplicate = activeKeybindings.FirstOrDefault(kb => kb.HasKey(key));
                         // The toggles are still on at this point, so the one that is on says which
                         // slot receives the key; they are switched off afterwards.
-                        ShowOverwriteConfirmationPopup(mainToggle.IsOn ? 0 : 1, source, duplicate);
+                        if (duplicate != null)
+                        {
+                            ShowOverwriteConfirmationPopup(mainToggle.IsOn ? 0 : 1, source, duplicate);
+                        }
                     }
 
                     response = EResponse.Reject;
