@@ -11,6 +11,12 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        // Kills the tweens started on this target; returns how many.
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return DOTween.Create<Vector3, Vector3, VectorOptions>(() => target.position, x => target.position = x, endValue, duration, ValuePlugins.Lerp, target);

@@ -103,7 +103,7 @@ namespace Valrovel.View.Payload
         {
             // Stops at the first payload instead of wrapping round; the button is also made
             // non-interactable there by RefreshPayload.
-            if (currentPayloadIndex == 0)
+            if (currentPayloadIndex <= 0)
             {
                 return;
             }
@@ -181,7 +181,7 @@ namespace Valrovel.View.Payload
             }
             else
             {
-                previousButton.interactable = currentPayloadIndex != 0;
+                previousButton.interactable = currentPayloadIndex > 0;
                 nextButton.interactable = currentPayloadIndex != maxPayloadIndex;
 
                 previousButton.gameObject.SetActive(true);
