@@ -27,14 +27,15 @@ namespace Valrovel.View.Payload
 
         public void Enable(PayloadSelectState state)
         {
-            // The final Mars mission returns early and does not call EnableCanvasGroup, so
-            // mainCanvasGroup keeps whatever alpha and active state it already had.
+            // The final Mars mission returns early after showing mainCanvasGroup with the
+            // Mars readiness display.
             if (state.Mission.template.IsFinalMarsMission)
             {
                 modifier.gameObject.SetActive(false);
 
                 marsReadiness.gameObject.SetActive(true);
                 marsReadiness.Set(state.GetAgency());
+                EnableCanvasGroup(mainCanvasGroup);
 
                 return;
             }
