@@ -75,7 +75,7 @@ namespace Valrovel.View.Payload
         /// </summary>
         public void PreviousPayload()
         {
-            if (currentPayloadIndex == 0)
+            if (currentPayloadIndex <= 0)
                 return;
             
             currentPayloadIndex--;
@@ -105,8 +105,8 @@ namespace Valrovel.View.Payload
             
             if (state.TempPayload != null)
             {
-                // FindIndex returns -1 when the payload is not in the available list, which leaves
-                // both arrows behaving as if at the first entry.
+                // FindIndex returns -1 when the payload is not in the available list; the previous
+                // arrow is then disabled and the next arrow steps to the first entry.
                 currentPayloadIndex = state.AvailablePayloads.FindIndex(p => p.id == state.TempPayload.id);
                 RefreshPayload(state);
                 RefreshVariant(state.TempPayload.SelectedVaration);
@@ -144,7 +144,7 @@ namespace Valrovel.View.Payload
             }
             else
             {
-                previousButton.interactable = currentPayloadIndex != 0;
+                previousButton.interactable = currentPayloadIndex > 0;
                 nextButton.interactable = currentPayloadIndex != maxPayloadIndex;
                 
                 previousButton.gameObject.SetActive(true);
