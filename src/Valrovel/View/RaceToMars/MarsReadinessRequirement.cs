@@ -141,6 +141,7 @@ namespace Valrovel.View.RaceToMars
 
             onSelect = () => screen.EnterMissionSelect(mission);
             image.sprite  = ViewData.GetMilestoneSprite(mission.id);
+            image.enabled = image.sprite != null;
             shadow.enabled = false;
 
             completed = state.HasCompletedMilestone(mission);
