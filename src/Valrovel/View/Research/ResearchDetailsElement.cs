@@ -164,7 +164,7 @@ namespace Valrovel.View.Research
                 // Get mission icon.
                 if (state.FilteredMission != null)
                 {
-                    ViewData.GetMilestoneSprite(state.FilteredMission.template.id);
+                    missionImage.sprite = ViewData.GetMilestoneSprite(state.FilteredMission.template.id);
                     missionImage.gameObject.SetActive(true);
                 }
             }
@@ -193,7 +193,7 @@ namespace Valrovel.View.Research
                 // Set mission icon.
                 if (state.FilteredMission != null)
                 {
-                    ViewData.GetMilestoneSprite(state.FilteredMission.template.id);
+                    missionImage.sprite = ViewData.GetMilestoneSprite(state.FilteredMission.template.id);
                     missionImage.gameObject.SetActive(true);
                 }
             }
@@ -525,6 +525,8 @@ namespace Valrovel.View.Research
 
             // Setting the offset to infinity means the next Show never matches it and always runs.
             offset = float.PositiveInfinity;
+
+            showHideTween?.Kill();
 
             float duration = instant ? 0 : tweenTime;
             var seq = DOTween.Sequence();
