@@ -112,8 +112,8 @@ namespace Valrovel.View.Research
 
             if (mission != null)
             {
-                // Reads the name from the state's filtered mission, not from the argument.
-                string missionName = state.FilteredMission.template.id;
+                // Reads the name from the argument, which may not be in the state yet.
+                string missionName = mission.template.id;
                 missionFilterMessage.tag = "ResearchTree_MissionFilter_ShowResearchFor";
                 missionFilterMessage.variables.Set("mission", $"Name_{missionName}");
             }
