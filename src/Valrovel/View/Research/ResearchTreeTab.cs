@@ -150,11 +150,14 @@ namespace Valrovel.View.Research
 		}
 
 		/// <summary>
-		/// Calls the group again with the tab's current toggle state, so it can refresh after
-		/// padding or icons change.
+		/// Applies the current padding to the label and tab width, then calls the group again with
+		/// the tab's current toggle state, so it can refresh after padding or icons change.
 		/// </summary>
 		public void ResizeTab()
 		{
+			textRect.offsetMin = new Vector2(LeftTextPadding, textRect.offsetMin.y);
+			textRect.offsetMax = new Vector2(-RightTextPadding, textRect.offsetMax.y);
+			layout.preferredWidth = textSize.preferredWidth + LeftTextPadding + RightTextPadding;
 			tabGroup.SetSelectionObject(tab, tab.isOn, false, false);
 		}
 
