@@ -29,6 +29,11 @@ namespace Valrovel.View
             UpdateGlyph(ResourcesScreen.LastIndex, ResourcesScreen.CurrentViewScrollable);
         }
 
+        private void OnDestroy()
+        {
+            ResourcesScreen.OnGlyphUpdateRequired -= UpdateGlyph;
+        }
+
         public void UpdateGlyph(int index, bool scrollable)
         {
             // Skips repeat calls with unchanged inputs, leaving the object's active state
