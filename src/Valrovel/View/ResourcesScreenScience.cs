@@ -408,7 +408,7 @@ namespace Valrovel.View
 
 						Data.MissionTemplate.MissionReward template = mission.template.GetPhaseMissionRewards(i);
 						ModifiedMissionRewards rewards = sim.GetModifiedAgencyMissionRewards(agency, mission, template, false, false, false);
-						int missionIndex = Mathf.Abs(latestPlannedTurn - startedTurn - incomes.Count);
+						int missionIndex = Mathf.Abs(latestPlannedTurn - startedTurn - (latestPlannedTurn - currentTurn));
 						
 						// Count the remaining turns for each phase
 						int remaining = template.scienceTurns;
@@ -437,7 +437,7 @@ namespace Valrovel.View
 					UnifiedMissionRewards rewards = mission.GetTotalMissionRewards(agency, sim, false, false, false);
 					
 					// Count the remaining turns
-					int missionIndex = Mathf.Abs(latestPlannedTurn - startedTurn - incomes.Count);
+					int missionIndex = Mathf.Abs(latestPlannedTurn - startedTurn - (latestPlannedTurn - currentTurn));
 				
 					int remaining = rewards.ScienceTurns;
 					int science = rewards.Science;
