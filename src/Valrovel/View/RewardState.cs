@@ -88,7 +88,7 @@ namespace Valrovel.View
 
         public static bool operator == (RewardState left, RewardState right)
         {
-            return left.Equals (right);
+            return left.Equals ((object)right);
         }
 
         public static bool operator != (RewardState left, RewardState right)
