@@ -333,6 +333,7 @@ namespace Valrovel.View
 			catch(Exception e)
 			{
 				Debug.LogException(e);
+				zip = null;
 			}
 
 			onOutcome.Invoke( zip );
@@ -408,9 +409,9 @@ namespace Valrovel.View
 
 					Package( dataBytes, universeBytes, statsBytes, infoByte, packagedBytes =>
 					{
-						// This checks the loaded bytes, not packagedBytes; a null package from a
-						// failed zip still goes to SaveBytes.
-						if ( bytes.Length != 0 )
+						// A null or empty package from a failed zip is reported as Failure and is
+						// not written.
+						if ( packagedBytes != null && packagedBytes.Length != 0 )
 							SaveLoad.instance.SaveBytes( path, packagedBytes, saveOutcome => OnOutcome.Invoke( saveOutcome ) );
 						else
 							OnOutcome.Invoke( SaveLoad.Outcome.Failure );
