@@ -29,10 +29,14 @@ namespace Valrovel.View
             stageIcon.sprite = isComplete ? completeSprite : incompleteSprite;
             iconText.text = (index + 1).ToString();
 
-            // Completed stages return early, so phaseName is not updated for them. This branch
+            // Completed stages set phaseName and then return early. This branch
             // also uses launchDate without the null check used below.
             if (isComplete)
             {
+                if (phaseName != null)
+                {
+                    phaseName.tag = stage.name;
+                }
                 launchDate.gameObject.SetActive(false);
                 completed.gameObject.SetActive(true);
                 return;
