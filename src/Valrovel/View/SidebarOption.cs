@@ -106,7 +106,7 @@ namespace Valrovel.View
 
 		/// <summary>
 		/// Snaps the message height up to whole rows: with rowHeight 40, maxRows 4 and a preferred
-		/// height of 50, rows 1 fail, then 2 and 3 each set minHeight, leaving 120. A height of at
+		/// height of 50, row 1 fails, then row 2 sets minHeight and the loop stops, leaving 80. A height of at
 		/// least (maxRows - 1) rows changes nothing.
 		/// </summary>
 		private void SetDisabledMessageBackgroundHeightToRowHeight() {
@@ -119,6 +119,7 @@ namespace Valrovel.View
 					// This is done because the margin that the layout is on isn't large enough to fit the element if opening anim is running. 
 					marginInsertRt.sizeDelta = new Vector2(marginInsertRt.sizeDelta.x, minHeight);
 				}
+				break;
 			}
 		}
 	}
