@@ -101,6 +101,15 @@ public partial class GameTests
         Assert.True(controller.activeClient.Send(new NetMessages.BuildingCreate { agency = player, building = onFree }, true));
         Assert.Equal(count + 1, player.buildings.Count);
         Assert.True(player.funds < funds);
+
+        // A lab going up beside mission control adds no science until it is built.
+        Data.Building control = player.buildings.First(b => b.blueprintId == "Building_MissionControl");
+        int science = simulation.GetAgencyIncomeScience(player);
+        Data.Building byControl = player.baseLayout.cells
+            .Select(c => new Data.Building { blueprintId = lab.id, position = c.coordinates })
+            .First(b => player.baseLayout.IsBuildingValid(b, true) && Data.Building.Adjacent(b, control));
+        Assert.True(controller.activeClient.Send(new NetMessages.BuildingCreate { agency = player, building = byControl }, true));
+        Assert.Equal(science, simulation.GetAgencyIncomeScience(player));
     }
 
     [Fact]

@@ -426,9 +426,9 @@ namespace Valrovel.View
 				}
 
 				// AI agencies never get adjacency bonuses in these totals.
-				if (agency.isAI || ignoreAdjacencyBonuses) continue;
-				// Adjacency bonuses are added even when the building itself is still incomplete,
-				// as long as the neighbour is complete.
+				if (agency.isAI || ignoreAdjacencyBonuses || !building.IsComplete) continue;
+				// Adjacency bonuses are added only when both the building and the neighbour are
+				// complete.
 				List<Data.Building> connectedBuildings = agency.buildingAdjacencies[building.guid].ToList();
 				for (int j = 0; j < connectedBuildings.Count; j++)
 				{
