@@ -225,7 +225,10 @@ namespace Valrovel.View
             Vehicle vehicle = @event.vehicleDesign;
             // A new build gets a fresh guid so it never shares one with the design it came from. A
             // refit keeps its guid so its log entries and references still match.
-            vehicle.guid = ((@event.isRefit) ? @event.vehicleDesign.guid : Guid.NewGuid().ToString()); // create a new Guid to override the *DESIGN GUID*, either refit or new build
+            if (vehicle != null)
+            {
+                vehicle.guid = ((@event.isRefit) ? @event.vehicleDesign.guid : Guid.NewGuid().ToString()); // create a new Guid to override the *DESIGN GUID*, either refit or new build
+            }
             mission.planState = @event.planState;
 
             // While the plan is unconfirmed, -1 marks the relevant timer as not started. Nothing
@@ -418,7 +421,7 @@ namespace Valrovel.View
             }
 
             // launch now, costly!
-            if (mission.launchTurn == universe.turn)
+            if (mission.launchTurn == universe.turn && mission.vehicle != null)
             {
                 // Launching on the turn of scheduling costs a percentage of the vehicle build
                 // cost, at least 1, e.g. a cost of 200 at 0.25 gives 50.
