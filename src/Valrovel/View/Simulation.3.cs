@@ -467,25 +467,27 @@ namespace Valrovel.View
                 return false;
             }
 
-            // Mars preparation access is sampled before and after the change, so the unlock notice
-            // fires only on the research that crosses the threshold.
+            // Mars preparation access is sampled before the change and worked out for after it
+            // from the research's era (the agency's era only moves later, in
+            // AgencyTryProgressEra), so the unlock notice fires only on the research that crosses
+            // the threshold.
             var hasMarsPreparationBefore = this.HasAgencyUnlockedMarsPreparation( agency );
 
             // Progress is set to the full cost so the progress map agrees that this research is
             // done.
             agency.researchProgress[ research.id ] = research.GetCost( agency, this, false );
 
-            if ( this.HasAgencyUnlockedMarsPreparation( agency ) )
+            var researchNode = this.GetNodeFromResearch( research );
+            var hasMarsPreparationAfter = hasMarsPreparationBefore || ( researchNode != null && Mathf.Clamp( researchNode.era, 0, 4 ) >= gamedata.rules.marsUnlockEra );
+
+            if ( hasMarsPreparationAfter )
             {
                 if ( !hasMarsPreparationBefore )
                 {
+                    // The player's notice comes from AgencyTryProgressEra when the era advances.
                     if ( agency.isAI )
                     {
                         EventLog.AddOccurred( new GameEventLog.GameEvent( agency, GameEventLog.GameEvent.EType.AI, "Agency_Mars_Prep_Unlocked", universe.turn, "EventLog_AI_MarsPrepUnlocked", important: true, values: new [] { "agency", agency.NameLocalised } ) );
-                    }
-                    else
-                    {
-                        agency.notifications.Add( new Data.Notification { id = "Notification_Mars_Preparation_Unlocked", type = Data.Notification.EType.MarsPreparationUnlocked, turn = universe.turn } );
                     }
                 }
 
