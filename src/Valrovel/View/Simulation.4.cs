@@ -887,7 +887,7 @@ namespace Valrovel.View
 				s [ mission.launchTurn ] = mission;
 				if (followups)
 				{
-					foreach (var turn in GetMissionPhaseTurns ( mission ))
+					foreach (var turn in GetMissionPhaseTurns ( mission, mission.launchTurn ))
 					{
                         s[turn] = mission;
 					}
