@@ -469,6 +469,7 @@ namespace Valrovel.View
         {
             modifiers = new List<ValueModifier>();
             var rawCost = GetAgencyPartBuildCost(agency, vehicle.booster, vehicle, payload);
+            vehicleUpgrade = vehicleUpgrade ?? vehicle.vehicleUpgrade;
             ConstructionTraitEffect constructionTraitEffect;
             if (!vehicle.singular)
             {
@@ -495,7 +496,6 @@ namespace Valrovel.View
                 }
             }
 
-            vehicleUpgrade = vehicleUpgrade ?? vehicle.vehicleUpgrade;
             if (vehicleUpgrade != null)
             {
                 rawCost += GetAgencyUpgradeBuildCost(agency, vehicleUpgrade, vehicle, payload);
