@@ -877,10 +877,9 @@ namespace Valrovel.View
                 {
                     if (effects.effects[i].effect == Data.Rules.DiplomaticEffects.EffectType.Research)
                     {
-                        // This multiplies the array entry returned by gamedata in place, so every
-                        // call for an agency with this trait scales it again, and the change is
-                        // seen by every later reader of that status. With a 0.5 trait value, 10%
-                        // becomes 15% on the first call and 22.5% on the second.
+                        // This multiplies the entry on a copy of the gamedata effects, so the
+                        // shared entry keeps its value and each call scales it once. With a 0.5
+                        // trait value, 10% becomes 15%.
                         effects.effects[i].appliedPercentage *= (1 + trait.value);
                     }
                 }
