@@ -82,7 +82,10 @@ namespace Valrovel.View
 
             // When preferredTemplateIds is non-empty and none of its ids were generated, the
             // filtered sequence is empty.
-            var randomlySelectedMission = generatedTemplates.Where(r => preferredTemplateIds.Length == 0 || preferredTemplateIds.Contains(r.templateInstance.template.id)).RandomElement();
+            var preferredTemplates = generatedTemplates.Where(r => preferredTemplateIds.Length == 0 || preferredTemplateIds.Contains(r.templateInstance.template.id)).ToList();
+            if (preferredTemplates.Count == 0)
+                return false;
+            var randomlySelectedMission = preferredTemplates.RandomElement();
             var selectedMission = randomlySelectedMission.templateInstance.template;
             message.requestMissionContext = randomlySelectedMission.requestMissionContext;
             message.requestMissionType = randomlySelectedMission.requestMissionType;
