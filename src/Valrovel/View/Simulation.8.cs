@@ -265,10 +265,10 @@ namespace Valrovel.View
 				int num2 = GetAgencyBuildingEffectStrength(agency, Data.Effect.Type.Request_Mission_Boost);
 				if (num2 != 0)
 				{
-					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, (float)num2));
-					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, (float)num2));
-					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, (float)num2));
-					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, (float)num2));
+					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, num2 / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, num2 / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, num2 / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, num2 / 100f));
 				}
 			}
 
