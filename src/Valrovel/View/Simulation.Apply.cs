@@ -250,9 +250,8 @@ namespace Valrovel.View {
 						break;
 					}
 					string randomSwitch = pool.RandomElement();
-					// Despite the case name, the chosen switch is toggled rather than set on, so a
-					// switch that is already on turns off.
-					ToggleSwitch(null, randomSwitch);
+					// The chosen switch is set on, so a switch that is already on stays on.
+					SetSwitch(null, randomSwitch, true);
 				}
 				break;
 				case Data.Event.Effect.Type.MemorySwitch_Global_SetTemporary: {
