@@ -46,7 +46,7 @@ namespace Valrovel.View
             vehicleReliability = Mathf.Clamp(vehicleReliability, 1, 99);
 
             float successMutiplier = 1, failureMultplier = 1;
-            Data.VehicleUpgrade.Effect vUpgradeEffect = mission?.vehicle?.vehicleUpgrade?.effect;
+            Data.VehicleUpgrade.Effect vUpgradeEffect = vehicle?.vehicleUpgrade?.effect;
             if (vUpgradeEffect != null)
             {
                 switch (vUpgradeEffect.type)
