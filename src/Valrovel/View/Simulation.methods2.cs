@@ -146,11 +146,11 @@ namespace Valrovel.View
                 foreach (var upper in availableParts.Where(x => x.type == VehiclePart.Type.Upper))
                 {
                     vehicle.upper = upper;
+                    vehicle.supplementary = null;
                     if(considerResearch && !HasAgencyResearchedPart(agency, upper))
                         continue;
 
-                    // The pair is checked with whatever supplementary the scratch vehicle holds at
-                    // this point, which is none only until the first supplementary loop has run.
+                    // The pair is checked on its own, with no supplementary on the scratch vehicle.
                     if (IsAgencyVehicleDesignSuitableForMission(agency, mission.template, mission.Payload, vehicle, considerLaunchpad))
                     {
                         validVehicleDesigns.Add(new Vehicle(vehicle));
@@ -392,18 +392,21 @@ namespace Valrovel.View
                 
                 agency.support = setup.support;
                 
-                // This reads scenarioModification without a null check, while
-                // UniverseApplyScenarioModification returns early when it is null.
-                agency.researchCostMultiplier = agency.isAI ? gamedata.rules.aiResearchCostMultiplier.Get(universe.scenarioModification.aiDifficulty) : 
-                    gamedata.rules.playerResearchCostMultiplier.Get(universe.scenarioModification.resourceDifficulty);
-                
-                agency.monthlyIncomeMultiplier = agency.isAI ? gamedata.rules.aiFundingTierIncomeMultiplier.Get(universe.scenarioModification.aiDifficulty) : 
-                    gamedata.rules.playerFundingTierIncomeMultiplier.Get(universe.scenarioModification.resourceDifficulty);
-
-                if (!agency.isAI)
+                // These are only set when a scenario modification exists, as in
+                // UniverseApplyScenarioModification; otherwise the agency's values stay.
+                if (universe.scenarioModification != null)
                 {
-                    agency.taskRequirementMultiplier =
-                        gamedata.rules.playerTaskRequirementsMultiplier.Get(universe.scenarioModification.missionDifficulty);
+                    agency.researchCostMultiplier = agency.isAI ? gamedata.rules.aiResearchCostMultiplier.Get(universe.scenarioModification.aiDifficulty) : 
+                        gamedata.rules.playerResearchCostMultiplier.Get(universe.scenarioModification.resourceDifficulty);
+                    
+                    agency.monthlyIncomeMultiplier = agency.isAI ? gamedata.rules.aiFundingTierIncomeMultiplier.Get(universe.scenarioModification.aiDifficulty) : 
+                        gamedata.rules.playerFundingTierIncomeMultiplier.Get(universe.scenarioModification.resourceDifficulty);
+
+                    if (!agency.isAI)
+                    {
+                        agency.taskRequirementMultiplier =
+                            gamedata.rules.playerTaskRequirementsMultiplier.Get(universe.scenarioModification.missionDifficulty);
+                    }
                 }
 
                 // Funding tier is worked out after support is set, so the first history entry
