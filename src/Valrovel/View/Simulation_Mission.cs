@@ -84,7 +84,7 @@ namespace Valrovel.View
                 return agency.milestoneChallengeResearchBonus.costMultiplier * -1;
             }
 
-            return 0.5f;
+            return 0f;
         }
 
         public static bool HasSovietUnionFallen()
@@ -276,9 +276,9 @@ namespace Valrovel.View
             do
             {
                 // failedEvents holds every event that failed since the last GenerateEvents call,
-                // across both the background and the foreground passes. Once it holds as many
-                // entries as this array, no pick can succeed, so the loop stops early.
-                if (failedEvents.Count >= events.Length) { break; }
+                // across both the background and the foreground passes. Once it holds every
+                // entry of this array, no pick can succeed, so the loop stops early.
+                if (events.All(e => e == null || failedEvents.Contains(e))) { break; }
                 
                 attempts += 1;
                 Data.Event randomEvent = GetRandomEvent(events, totalEventWeight);
