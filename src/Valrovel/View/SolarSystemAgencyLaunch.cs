@@ -61,7 +61,7 @@ namespace Valrovel.View
             #endregion
             transform.position = new Vector3(x, y, z);
             // Faces the site straight outward from Earth's centre.
-            transform.localRotation = Quaternion.LookRotation(transform.position - earthBodyView.transform.position);
+            transform.rotation = Quaternion.LookRotation(transform.position - earthBodyView.transform.position);
         }
 
         private void OnDrawGizmos()
