@@ -296,10 +296,10 @@ namespace Valrovel.View
                 var steps = Mathf.Abs(toAngle - angle);
                 var angleDirection = toAngle > angle ? +1 : -1;
 
-                // If steps is zero, t is 0/0 (NaN) for the single point added.
+                // If steps is zero, t is 1 for the single point added.
                 for (int a = 0; a <= steps; a++)
                 {
-                    var t = a / steps;
+                    var t = steps > 0 ? a / steps : 1f;
                     // angle is carried over between legs, so each leg starts where the previous
                     // one ended.
                     angle += angleDirection;
@@ -388,10 +388,14 @@ namespace Valrovel.View
         /// </summary>
         public float GetPhaseProgress(int turn)
         {
-            // Checks the serialized test turn field, not the turn argument; any turn past the
+            // Checks the turn argument; a negative turn or any turn past the
             // total duration counts as complete.
-            if (this.missionTemplate == null || this.turn < 0 || turn > this.missionDuration) 
+            if (this.missionTemplate == null || turn < 0 || turn > this.missionDuration) 
                 return 1;
+
+            // Turn 0 is the launch turn, before the first phase range: nothing is reached yet.
+            if (turn == 0)
+                return 0;
 
             var result = 1f;
             var previousProgressTurn = 0;
@@ -405,9 +409,7 @@ namespace Valrovel.View
                 {
                     // A phase without a progress point ends the search and treats the path as
                     // fully reached.
-                    progressTurn = 1;
-                    result = 1f;
-                    break;
+                    return 1f;
                 }
 
                 result = progress.progressPoint;
