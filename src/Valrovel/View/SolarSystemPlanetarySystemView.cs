@@ -265,6 +265,8 @@ namespace Valrovel.View
 
 			if (progress > 0)
 				StartCoroutine(AnimateLineCo(line, lineData.missionLines.animationDuration, 0f, progress));
+			else
+				line.drawEnd = 0;
 		}
 
 		private void UpdateMissionLine(MissionLineData missionLineData)
