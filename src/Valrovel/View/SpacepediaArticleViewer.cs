@@ -116,14 +116,14 @@ namespace Valrovel.View
 
             currentArticleModelContents = article;
 
+            // Payload takes priority over booster inside SetModelView, so an article with both
+            // shows only the payload.
+            SetModelView(article.payloadID, article.payloadDeployable, article.boosterID, article.upperID, article.fairingID, article.suppID, article.suppCount);
+
             if (article.planet != Article.Planet.None)
             {
                 SetPlanetView(article.planet);
             }
-
-            // Payload takes priority over booster inside SetModelView, so an article with both
-            // shows only the payload.
-            SetModelView(article.payloadID, article.payloadDeployable, article.boosterID, article.upperID, article.fairingID, article.suppID, article.suppCount);
         }
 
         public bool CheckIfModelsAreLoadedForArticle(Article article)
@@ -375,6 +375,8 @@ namespace Valrovel.View
             // bring the model back.
             screen.spacepediaScene.CancelLoadRoutine();
             screen.spacepediaScene.ClearVehicle();
+            // The models are gone, so the next article (even the same one) loads them again.
+            currentArticleModelContents = null;
             isAudioPaused = false;
             audioParent.SetActive(false);
             foreach (var item in imageParent)
