@@ -463,6 +463,7 @@ namespace Valrovel.View
             // height readout use the payload's own size.
             ModuleViewLoader.Get(payloadId, vehicleParent, module =>
             {
+                if (!module) return;
                 module.HideDecals();
                 
                 var presentationHelper = module.GetComponent<CameraPresentationHelper>();
