@@ -76,9 +76,10 @@ namespace Valrovel.View
                 foreach (var modifier in resourceModifiers)
                 {
                     // Heat, Drift and Radiation modifiers get a zero-amount entry, showing an icon
-                    // with no number. Add throws if the same name is already present, for example
+                    // with no number, unless the same name is already present, for example
                     // from a second rule or a requirement.
-                    if (modifier.resourceName == Heat || modifier.resourceName == Drift || modifier.resourceName == Radiation)
+                    if ((modifier.resourceName == Heat || modifier.resourceName == Drift || modifier.resourceName == Radiation)
+                        && !this.requirementValues.ContainsKey (modifier.resourceName))
                     {
                         this.requirementValues.Add(modifier.resourceName, 0);
                     }
