@@ -96,8 +96,8 @@ namespace Valrovel.View
                 return false;
             }
 
-            // This overload sets the card inactive even when it is valid.
-            gameObject.SetActive(false);
+            // A valid effect shows the card.
+            gameObject.SetActive(true);
 
             descriptionText.tag = effect.NameLocalised;
             if (icon)
