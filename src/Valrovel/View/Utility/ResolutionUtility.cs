@@ -31,12 +31,12 @@ namespace Valrovel.View.Utility
         /// </summary>
         private static List<Resolution> INTERNAL_GetSupportedResolutions()
         {
-            // Fills the cache once before Screen.resolutions is read below.
+            // Fills the cache once before it is read below.
             CacheResolutions();
 
             List<Resolution> resolutions = new List<Resolution>();
 
-            foreach (var r in Screen.resolutions)
+            foreach (var r in supportedResolutionsCache)
             {
                 resolutions.Add(r);
             }
@@ -44,7 +44,7 @@ namespace Valrovel.View.Utility
             // Fallback for the display not supporting the current refresh rate.
             if (resolutions.Count == 0)
             {
-                // Refills from the same Screen.resolutions source as the loop above.
+                // Falls back to the live Screen.resolutions source.
                 resolutions.AddRange(Screen.resolutions);
             }
 
