@@ -76,6 +76,14 @@ public partial class GameTests
         Game.Pump(() => controller.simulation.universe.turn == turn + 1 && mission.RequiresAttention, 3000);
         int funds = agency.funds;
 
+        // The default mode autoresolves request missions alone: this milestone offers no autoresolve.
+        MissionControl.Open(MissionControl.EState.PlannedMissions, mission);
+        Game.Pump(() => Field<Mission>(MissionControl.MissionSidebar, "mission")?.guid == mission.guid, 200);
+        Assert.False(Field<Button>(MissionControl.MissionSidebar, "autoResolveButton").gameObject.activeSelf);
+        // All missions, as the options screen's game difficulty sends it.
+        Data.Scenario.Modification modification = controller.simulation.universe.scenarioModification;
+        Assert.True(viewer.client.Send(new NetMessages.ChangeDifficulty { agency = agency, missionDifficulty = modification.missionDifficulty,
+            resourceDifficult = modification.resourceDifficulty, aiDifficulty = modification.aiDifficulty, autoResolve = Data.EAutoResolve.AllMissions }, true));
         MissionControl.Open(MissionControl.EState.PlannedMissions, mission);
         Game.Pump(() => Field<AutoresolveMission>(MissionControl.MissionSidebar, "autoResolveRoll") != null, 200);
         Button autoresolve = Field<Button>(MissionControl.MissionSidebar, "autoResolveButton");

@@ -525,7 +525,7 @@ namespace Valrovel.View
 
 		public bool CanAgencyAutoResolveMission(Mission mission)
 		{
-			return universe.scenarioModification.autoResolve == EAutoResolve.AllMissions || universe.scenarioModification.autoResolve == EAutoResolve.RequestMissions;
+			return universe.scenarioModification.autoResolve == EAutoResolve.AllMissions || (universe.scenarioModification.autoResolve == EAutoResolve.RequestMissions && mission?.requestMissionType != null);
 		}
 
 		private void AdvancePayloadAge()
@@ -573,7 +573,7 @@ namespace Valrovel.View
 
 			// A vehicle already assigned to a different mission is rejected. Only the first
 			// mission using the vehicle is checked.
-			Mission otherMission = agency.missions.FirstOrDefault(m => m.vehicle.guid == vehicle.guid);
+			Mission otherMission = agency.missions.FirstOrDefault(m => m.vehicle != null && m.vehicle.guid == vehicle.guid);
 			if (otherMission != null && otherMission != mission)
 			{
 				return false;
