@@ -140,9 +140,10 @@ namespace Valrovel.View.VehicleDesigner
         }
         else
         {
-          // This path does not reactivate the text, so a line hidden by an earlier empty tag stays
-          // hidden.
+          // This path also reactivates the text, so a line hidden by an earlier empty tag shows
+          // again.
           primaryText.text = Localisation.instance.Localise(primaryTag);
+          primaryText.gameObject.SetActive(true);
         }
       }
 
@@ -161,6 +162,7 @@ namespace Valrovel.View.VehicleDesigner
         else
         {
           secondaryText.text = Localisation.instance.Localise(secondaryTag);
+          secondaryText.gameObject.SetActive(true);
         }
       }
     }
