@@ -412,6 +412,7 @@ namespace Valrovel.View.VehicleDesigner
 
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1f;
@@ -436,8 +437,9 @@ namespace Valrovel.View.VehicleDesigner
             else
             {
                 // The object is deactivated only when the fade completes, so the fade-out stays
-                // visible. A later EnableCanvasGroup does not kill this tween, so its callback can
-                // still deactivate the object after it has been re-enabled.
+                // visible. A later EnableCanvasGroup kills this tween, so its callback cannot
+                // deactivate the object after it has been re-enabled.
+                cg.DOKill();
                 cg.DOFade(0f, tweenTime).SetEase(tweenEase).onComplete += delegate
                 {
                     cg.gameObject.SetActive(false);
