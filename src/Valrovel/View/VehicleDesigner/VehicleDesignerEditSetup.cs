@@ -61,6 +61,7 @@ namespace Valrovel.View.VehicleDesigner
 
 		private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
 		{
+			cg.DOKill();
 			if (instant)
 			{
 				cg.alpha = 1f;
