@@ -121,6 +121,10 @@ namespace Valrovel.View.VehicleDesigner
 					shuttleText.gameObject.SetActive(false);
 				}
 			}
+			else if(shuttleText != null)
+			{
+				shuttleText.gameObject.SetActive(false);
+			}
 
 			// Locked items keep the invalid colours and skip the checklist, so their warning icon
 			// is not updated here.
