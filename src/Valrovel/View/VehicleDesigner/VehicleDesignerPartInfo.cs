@@ -535,14 +535,14 @@ namespace Valrovel.View.VehicleDesigner
             state.UpdateSupplementary(supp, !forceRefresh);
             forceRefresh = false;
 
-            SetDirty(false);
             // With no part, the supplementary is still stored, but the rows stay as they were.
             if (part != null)
             {
+                SetDirty(false);
                 SetPartText(part);
                 SetPartStats(type, part);
+                Clean();
             }
-            Clean();
         }
 
         private void SetDirty(bool dirtySupplementary = true)
@@ -581,6 +581,7 @@ namespace Valrovel.View.VehicleDesigner
         #region Tweening
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1;
