@@ -24,6 +24,12 @@ public partial class GameTests
         // A new design of booster and upper stage: no supplementary is chosen for it.
         DesignNewVehicle(designer, "Booster_Small", "Upper_Small");
         Assert.Null(designer.DesignerState.TempVehicle.supplementary);
+        // A stage list reopened while it still fades out from the last pick stays shown.
+        Press(Field<VehicleDesignerSelectVehicle>(designer, "vehicleSelect"), "boosterStageButton");
+        Step(30);
+        Assert.True(Field<CanvasGroup>(Field<VehicleDesignerPartList>(designer, "partList"), "mainCanvasGroup").gameObject.activeInHierarchy);
+        Assert.True(Field<CanvasGroup>(Field<VehicleDesignerPartInfo>(designer, "partInfo"), "mainCanvasGroup").gameObject.activeInHierarchy);
+        PickPart(designer, "Booster_Small");
         PressContinue(designer);
 
         MissionPlanScreen plan = MissionControl.MissionPlan;

@@ -242,6 +242,7 @@ namespace Valrovel.View.VehicleDesigner
         /// </summary>
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1f;
@@ -256,6 +257,7 @@ namespace Valrovel.View.VehicleDesigner
 
         private void DisableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 0f;
@@ -264,7 +266,7 @@ namespace Valrovel.View.VehicleDesigner
             else
             {
                 // The object is deactivated only after the fade finishes. An EnableCanvasGroup
-                // started during the fade does not cancel this callback.
+                // started during the fade kills this tween, so the callback does not run.
                 cg.DOFade(0f, tweenTime).SetEase(tweenEase).onComplete += () => { cg.gameObject.SetActive(false); };
             }        
         }
