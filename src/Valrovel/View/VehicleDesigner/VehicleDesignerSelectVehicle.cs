@@ -310,14 +310,14 @@ namespace Valrovel.View.VehicleDesigner
                 reuseShuttleButton.gameObject.SetActive(false);
             }
 
-            // Reports every visible option button through OnInteraction on each refresh, not only
-            // the one the player pressed. Listeners therefore receive one event per shown option.
-            // The order follows optionButtons.
+            // Reports the first visible option button through OnInteraction on each refresh, so
+            // listeners receive one event for it. The order follows optionButtons.
             foreach (VehicleDesignerButtonBase button in optionButtons)
             {
                 if (button.gameObject.activeSelf)
                 {
                     InteractionUpdate(button);
+                    break;
                 }
             }
 
@@ -549,6 +549,7 @@ namespace Valrovel.View.VehicleDesigner
 
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1f;
@@ -566,6 +567,7 @@ namespace Valrovel.View.VehicleDesigner
 
         private void DisableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 0f;
@@ -574,8 +576,8 @@ namespace Valrovel.View.VehicleDesigner
             else
             {
                 // The object is deactivated only after the fade completes, so it stays visible
-                // while fading out. Enabling the same group again before then does not kill this
-                // tween, so its completion can still switch the object off.
+                // while fading out. Enabling the same group again before then kills this tween,
+                // so its completion does not switch the object off.
                 cg.DOFade(0f, tweenTime).SetEase(tweenEase).onComplete += () => cg.gameObject.SetActive(false);
             }
         }
