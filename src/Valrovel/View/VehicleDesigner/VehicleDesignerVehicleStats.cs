@@ -544,6 +544,7 @@ namespace Valrovel.View.VehicleDesigner
 		/// </summary>
 		private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
 		{
+			cg.DOKill();
 			if (instant)
 			{
 				cg.alpha = 1;
