@@ -79,15 +79,17 @@ namespace Valrovel.View
 
         #region MonoBehaviour Implementation
 
+        // Fixed frame time (60 frames a second) a mouse delta is scaled by.
+        private const float MouseFrameTime = 1f / 60f;
         private float currentInput;
         Vector3 lastMousePosition;
 
-        private void ProcessInput(float x)
+        private void ProcessInput(float x, bool mouseDelta = false)
         {
             x = invertInput ? -x : x;
-            // The rotation is scaled by frame time, so the same input turns at the same rate at
-            // any frame rate.
-            currentInput = x * Time.smoothDeltaTime;
+            // A rate is scaled by frame time, so the same input turns at the same rate at any
+            // frame rate; a mouse delta is a distance, so it takes the fixed MouseFrameTime.
+            currentInput = x * (mouseDelta ? MouseFrameTime : Time.smoothDeltaTime);
         }
 
         private void Update()
@@ -136,7 +138,7 @@ namespace Valrovel.View
                 rotationSpeed = controllerRotationSpeed;
             }
 
-            ProcessInput(input);
+            ProcessInput(input, ActiveInputDeviceTracker.LastSourceWasMouse);
             // With no input, currentInput is zero and the target does not turn.
             target.RotateAround(transform.position, Vector3.up, currentInput * rotationSpeed);
             lastMousePosition = Input.mousePosition;

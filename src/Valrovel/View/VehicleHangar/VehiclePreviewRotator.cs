@@ -82,6 +82,11 @@ namespace Valrovel.View.VehicleHangar
 
         #region Private variables
         /// <summary>
+        /// Fixed frame time (60 frames a second) a mouse delta is scaled by, so a drag turns the same at any frame rate.
+        /// </summary>
+        private const float MouseFrameTime = 1.0F / 60.0F;
+
+        /// <summary>
         /// Current scene controller for checking input.
         /// </summary>
         private SceneController controller;
@@ -149,9 +154,10 @@ namespace Valrovel.View.VehicleHangar
         private void ProcessInput(float x)
         {
             x = invertInput ? -x : x;
-            // Scaling by smoothDeltaTime makes the turn depend on time, not on the frame rate.
+            // Controller input is a rate, so scaling it by smoothDeltaTime makes the turn depend on time, not on the frame rate.
+            // A mouse delta is already a distance moved since the last frame, so it takes the fixed MouseFrameTime instead.
             // With no input x is 0, so the preview stops at once with no drift.
-            currentInput = x * Time.smoothDeltaTime;
+            currentInput = ActiveInputDeviceTracker.LastSourceWasController ? x * Time.smoothDeltaTime : x * MouseFrameTime;
         }
 
         /// <inheritdoc />
