@@ -30,9 +30,9 @@ public static class VehicleUtility
 
     /// <summary>
     /// Radius difference below which two stages count as the same width; 2.0 against 4.5 differs by
-    /// 2.5, so it is treated as equal.
+    /// 2.5, so it is not treated as equal.
     /// </summary>
-    private const float DiameterEpsilon = 4f;
+    private const float DiameterEpsilon = float.Epsilon;
 
     /// <summary>
     /// Halves a sum to average two radii, and halves a diameter to get a connector's height.
