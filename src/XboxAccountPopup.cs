@@ -96,14 +96,17 @@ public class XboxAccountPopup : UIPopupElement
     }
 
     /// <summary>
-    /// Glyphs are refreshed again once the animator is ready; this needs SetButtons to have run
+    /// Glyphs are refreshed again once the animator is ready, if SetButtons has run
     /// first.
     /// </summary>
     protected override void OnAnimatorInitialised()
     {
         base.OnAnimatorInitialised();
 
-        buttonPooler.MapActive(RefreshButtonGlyphs);
+        if (buttonPooler != null)
+        {
+            buttonPooler.MapActive(RefreshButtonGlyphs);
+        }
     }
 
     private void RefreshButtonGlyphs(ButtonData buttonData, XboxAccountPopupButton element)
