@@ -422,6 +422,7 @@ namespace Valrovel.View.Payload
 
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1f;
@@ -443,7 +444,7 @@ namespace Valrovel.View.Payload
             }
 
             // The object is deactivated only once the fade finishes; a later EnableCanvasGroup
-            // reactivates it and fades it back in.
+            // kills this fade, so its callback cannot hide the object after it is enabled again.
             cg.DOFade(0f, tweenTime).SetEase(tweenEase).onComplete += () => cg.gameObject.SetActive(false);
         }
     }

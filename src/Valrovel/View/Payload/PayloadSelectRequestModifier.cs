@@ -63,6 +63,7 @@ namespace Valrovel.View.Payload
 
         private void EnableCanvasGroup(CanvasGroup cg, bool instant = false)
         {
+            cg.DOKill();
             if (instant)
             {
                 cg.alpha = 1f;
