@@ -176,7 +176,7 @@ public partial class GameTests
         Assert.Equal(controller.simulation.GetAgencyFundingTier(agency).tier.ToString(), tier.text);
     }
 
-    // A crewed mission planned up to its training (planning is its own job): payload and vehicle
+    // A crewed mission planned up to its training (planning is tested on its own): payload and vehicle
     // built, a hired astronaut assigned and a launch some months away.
     static Mission PlanCrewedMission(Controller controller)
     {
@@ -196,7 +196,7 @@ public partial class GameTests
         return mission;
     }
 
-    // The astronaut training building, researched and built as the base job does, then finished.
+    // The astronaut training building, researched (by cheat) and built, then finished.
     static void BuildAstronautTraining(Controller controller, params string[] more)
     {
         ClientViewer viewer = controller.clientViewer;

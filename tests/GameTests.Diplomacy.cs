@@ -17,7 +17,7 @@ public partial class GameTests
         Simulation simulation = controller.simulation;
         Agency agency = viewer.client.agency;
         // A proposal needs a joint-capable milestone done in the agency's era (eras and missions
-        // are other jobs: the cheats reach that state).
+        // are tested elsewhere: the cheats reach that state).
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.StartEra1 }, true));
         Assert.True(simulation.TryCheatMission(agency, "Artificial_Satellite", true));
 

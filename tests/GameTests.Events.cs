@@ -15,7 +15,7 @@ public partial class GameTests
         ClientViewer viewer = controller.clientViewer;
         Universe universe = controller.simulation.universe;
         Agency agency = viewer.client.agency;
-        // The player's events begin in the first era (reaching it is the milestones' job).
+        // The player's events begin in the first era (reaching it is tested elsewhere).
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.StartEra1 }, true));
         for (int i = 0; i < 60 && !universe.currentEvents.Any(e => !e.@event.background); i++)
         {
@@ -82,7 +82,7 @@ public partial class GameTests
         Simulation simulation = controller.simulation;
         Universe universe = simulation.universe;
         Agency agency = viewer.client.agency;
-        // Two missions whose payloads are built over the same turn (planning is another job).
+        // Two missions whose payloads are built over the same turn (planning is tested elsewhere).
         Mission[] missions = new[] { "Artificial_Satellite", "Earth_Observation" }.Select(id =>
         {
             string guid = System.Guid.NewGuid().ToString();

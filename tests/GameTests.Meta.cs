@@ -82,7 +82,7 @@ public partial class GameTests
         Data.Research research = simulation.GetResearch("Lunar_Flyby");
         Assert.False(controller.spacepedia.unlockedArticles.ContainsKey("Space_Moon"));
 
-        // Research itself is another job's ground: science by cheat, then the research's turns.
+        // Research itself is tested elsewhere: science by cheat, then the research's turns.
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = player, cheat = Simulation.Cheat.IncreaseScienceIncome }, true));
         TechNodeData node = simulation.GetNodeFromResearch(research);
         Assert.True(viewer.client.Send(new NetMessages.AgencySetActiveResearch { agency = player, node = node, research = research.id }, true));

@@ -44,7 +44,7 @@ public partial class GameTests
         Controller controller = Game.NewGame();
         ClientViewer viewer = controller.clientViewer;
         Agency agency = viewer.client.agency;
-        // Requests come in era 1 once a milestone is done (research and missions are other jobs).
+        // Requests come in era 1 once a milestone is done (research and missions are tested elsewhere).
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.StartEra1 }, true));
         Assert.True(controller.simulation.TryCheatMission(agency, "Artificial_Satellite", true));
         for (int i = 0; i < 60 && (agency.RequestMissionCount == 0 || agency.activeMilestoneChallenge == null); i++)
@@ -80,7 +80,7 @@ public partial class GameTests
         ClientViewer viewer = controller.clientViewer;
         Agency agency = viewer.client.agency;
         Universe universe = controller.simulation.universe;
-        // Its planning, launch and success are other jobs.
+        // Its planning, launch and success are tested elsewhere.
         Assert.True(controller.simulation.TryCheatMission(agency, "Orbital_Station", true));
         Mission station = agency.missions.Single(m => m.template.id == "Orbital_Station");
         Installation installation = controller.simulation.GetInstallation(station.template.installationId);

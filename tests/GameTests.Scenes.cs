@@ -17,7 +17,7 @@ public partial class GameTests
         Controller controller = Game.NewGame();
         ClientViewer viewer = controller.clientViewer;
         Agency agency = viewer.client.agency;
-        // A planned, built mission for this turn, as the game's own cheat makes it (planning is another job).
+        // A planned, built mission for this turn, as the game's own cheat makes it (planning is tested elsewhere).
         Assert.True(controller.simulation.TryCheatMission(agency, "Artificial_Satellite", false, out Mission mission));
 
         viewer.EnterMissionReadyContext(mission);
@@ -71,7 +71,7 @@ public partial class GameTests
         Game.Pump(() => controller.gameUI.state == viewer.stateMissionControlMissionSelect);
         Assert.Equal(Data.PlanetaryBody.Earth, MissionControl.PlanetaryBody);
 
-        // A launch (as the launch events screen sends it, T7B_1) draws the mission's path from Earth.
+        // A launch (as the launch events screen sends it) draws the mission's path from Earth.
         Assert.True(controller.simulation.TryCheatMission(agency, "Lunar_Flyby", false, out Mission mission));
         var errors = new List<string>();
         Application.LogCallback log = (text, stack, type) => { if (type == LogType.Error || type == LogType.Exception) errors.Add(text); };

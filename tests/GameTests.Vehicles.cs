@@ -71,7 +71,7 @@ public partial class GameTests
     {
         Controller controller = Game.NewGame();
         Agency agency = controller.activeClient.agency;
-        // Private contractors come with research (the research job's ground): the cheat completes it.
+        // Private contractors come with research (research is tested elsewhere): the cheat completes it.
         Assert.True(controller.activeClient.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.CompleteAllResearch }, true));
         VehicleDesignerScreen designer = OpenDesignerForNewMission(controller, out _);
         VehicleDesignerSelectVehicle select = Field<VehicleDesignerSelectVehicle>(designer, "vehicleSelect");

@@ -11,7 +11,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The jobs of one run of the game, from its start, in order.</summary>
+/// <summary>The tests of one run of the game, from its start, in order.</summary>
 public partial class GameTests
 {
     [Fact]
