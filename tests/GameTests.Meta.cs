@@ -174,7 +174,7 @@ public partial class GameTests
         Game.Pump(() => controller.gameUI.state == viewer.stateScenarioSelection);
         MetaConfirmScenario(controller, "Scenario_Default");
         Game.Pump(() => controller.gameUI.state == viewer.stateNewGameScreen);
-        object tab = ((Array)Field<object>(agencies, "agencyTabMappings")).Cast<object>().Single(m => (Agency.Type)m.GetType().GetField("agency").GetValue(m) == Agency.Type.Japan);
+        object tab = Field<Array>(agencies, "agencyTabMappings").Cast<object>().Single(m => (Agency.Type)m.GetType().GetField("agency").GetValue(m) == Agency.Type.Japan);
         AgencySelectToggle toggle = (AgencySelectToggle)tab.GetType().GetField("agencySelectToggle").GetValue(tab);
         ExecuteEvents.Execute(Field<UIOnClicks>(toggle, "toggleEvents").gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         Assert.Equal(Agency.Type.Japan, agencies.SelectedAgencyType);
