@@ -300,10 +300,10 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; } = 1f / 60f;
+        public static float deltaTime { get; private set; } = Engine.frameStep;
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; } = 1f / 60f;
-        public static float smoothDeltaTime { get; private set; } = 1f / 60f;
+        public static float unscaledDeltaTime { get; private set; } = Engine.frameStep;
+        public static float smoothDeltaTime { get; private set; } = Engine.frameStep;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup { get; private set; }
