@@ -98,7 +98,7 @@ namespace UnityEngine
                 foreach (object item in (IList)value) to.Add(Copy(item, t.GetGenericArguments()[0], map, depth + 1));
                 return to;
             }
-            if (depth > 7 || !Serializer.IsPlainSerializable(t)) return value;
+            if (depth > Serializer.MaxDepth || !Serializer.IsPlainSerializable(t)) return value;
             object copy = Serializer.NewPlain(t);
             CopyFields(value, copy, map, depth + 1);
             return copy;

@@ -17,7 +17,7 @@ namespace UnityEngine
 
     internal static class Serializer
     {
-        const int MaxDepth = 7;
+        internal const int MaxDepth = 7;
         // The prefab whose fields are being read: its own parts are referred to by "./path".
         internal static GameObject prefabRoot;
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
