@@ -5,8 +5,8 @@ public static class Bezier
 	public static Vector3 GetPoint(Vector3 p0, Vector3 p1, Vector3 p2, float t)
 	{
 		t = Mathf.Clamp01(t);
-		float num = 1f - t;
-		return num * num * p0 + 2f * num * t * p1 + t * t * p2;
+		float oneMinusT = 1f - t;
+		return oneMinusT * oneMinusT * p0 + 2f * oneMinusT * t * p1 + t * t * p2;
 	}
 
 	public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, float t)
@@ -17,16 +17,16 @@ public static class Bezier
 	public static Vector3 GetPoint(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
 	{
 		t = Mathf.Clamp01(t);
-		float num = 1f - t;
+		float oneMinusT = 1f - t;
 		// Cubic Bernstein form. Clamping t means the curve is never extrapolated.
-		return num * num * num * p0 + 3f * num * num * t * p1 + 3f * num * t * t * p2 + t * t * t * p3;
+		return oneMinusT * oneMinusT * oneMinusT * p0 + 3f * oneMinusT * oneMinusT * t * p1 + 3f * oneMinusT * t * t * p2 + t * t * t * p3;
 	}
 
 	public static Vector3 GetFirstDerivative(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
 	{
 		t = Mathf.Clamp01(t);
-		float num = 1f - t;
-		return 3f * num * num * (p1 - p0) + 6f * num * t * (p2 - p1) + 3f * t * t * (p3 - p2);
+		float oneMinusT = 1f - t;
+		return 3f * oneMinusT * oneMinusT * (p1 - p0) + 6f * oneMinusT * t * (p2 - p1) + 3f * t * t * (p3 - p2);
 	}
 
 	/// <summary>
@@ -35,7 +35,7 @@ public static class Bezier
 	/// </summary>
 	public static float GetArcLength(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3)
 	{
-		float magnitude = (p3 - p0).magnitude;
-		return ((p0 - p1).magnitude + (p2 - p1).magnitude + (p3 - p2).magnitude + magnitude) / 2f;
+		float chord = (p3 - p0).magnitude;
+		return ((p0 - p1).magnitude + (p2 - p1).magnitude + (p3 - p2).magnitude + chord) / 2f;
 	}
 }

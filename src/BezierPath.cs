@@ -158,15 +158,15 @@ public class BezierPath : MonoBehaviour
 
 	public void SetControlPointMode(int index, BezierControlPointMode mode)
 	{
-		int num = (index + 1) / 3;
-		this.modes[num] = mode;
+		int modeIndex = (index + 1) / 3;
+		this.modes[modeIndex] = mode;
 		if (this.loop)
 		{
-			if (num == 0)
+			if (modeIndex == 0)
 			{
 				this.modes[this.modes.Length - 1] = mode;
 			}
-			else if (num == this.modes.Length - 1)
+			else if (modeIndex == this.modes.Length - 1)
 			{
 				this.modes[0] = mode;
 			}
@@ -176,65 +176,65 @@ public class BezierPath : MonoBehaviour
 
 	private void EnforceMode(int index)
 	{
-		int num = (index + 1) / 3;
-		BezierControlPointMode bezierControlPointMode = this.modes[num];
+		int modeIndex = (index + 1) / 3;
+		BezierControlPointMode bezierControlPointMode = this.modes[modeIndex];
 		// Free mode is left alone. So are the ends of an open path, which have only one handle.
-		if (bezierControlPointMode == BezierControlPointMode.Free || (!this.loop && (num == 0 || num == this.modes.Length - 1)))
+		if (bezierControlPointMode == BezierControlPointMode.Free || (!this.loop && (modeIndex == 0 || modeIndex == this.modes.Length - 1)))
 		{
 			return;
 		}
-		int num2 = num * 3;
-		int num3;
-		int num4;
+		int middleIndex = modeIndex * 3;
+		int fixedIndex;
+		int enforcedIndex;
 		// The handle on the edited side stays fixed and the opposite handle is adjusted. Indices
 		// wrap to Length-2 or 1 so a loop's first junction works.
-		if (index <= num2)
+		if (index <= middleIndex)
 		{
-			num3 = num2 - 1;
-			if (num3 < 0)
+			fixedIndex = middleIndex - 1;
+			if (fixedIndex < 0)
 			{
-				num3 = this.points.Length - 2;
+				fixedIndex = this.points.Length - 2;
 			}
-			num4 = num2 + 1;
-			if (num4 >= this.points.Length)
+			enforcedIndex = middleIndex + 1;
+			if (enforcedIndex >= this.points.Length)
 			{
-				num4 = 1;
+				enforcedIndex = 1;
 			}
 		}
 		else
 		{
-			num3 = num2 + 1;
-			if (num3 >= this.points.Length)
+			fixedIndex = middleIndex + 1;
+			if (fixedIndex >= this.points.Length)
 			{
-				num3 = 1;
+				fixedIndex = 1;
 			}
-			num4 = num2 - 1;
-			if (num4 < 0)
+			enforcedIndex = middleIndex - 1;
+			if (enforcedIndex < 0)
 			{
-				num4 = this.points.Length - 2;
+				enforcedIndex = this.points.Length - 2;
 			}
 		}
-		Vector3 a = this.points[num2];
-		Vector3 a2 = a - this.points[num3];
+		Vector3 middle = this.points[middleIndex];
+		Vector3 enforcedTangent = middle - this.points[fixedIndex];
 		// Aligned keeps the opposite handle's own length and only mirrors its direction. Any other
 		// mode reflects the handle exactly.
 		if (bezierControlPointMode == BezierControlPointMode.Aligned)
 		{
-			a2 = a2.normalized * Vector3.Distance(a, this.points[num4]);
+			enforcedTangent = enforcedTangent.normalized * Vector3.Distance(middle, this.points[enforcedIndex]);
 		}
-		this.points[num4] = a + a2;
+		this.points[enforcedIndex] = middle + enforcedTangent;
 	}
 
 	public void AddCurve()
 	{
 		// The new points step +1 in x from the last point. Example: (4,0,0) becomes (5,0,0),
 		// (6,0,0), (7,0,0).
-		Vector3 vector = this.points[this.points.Length - 1];
+		Vector3 point = this.points[this.points.Length - 1];
 		Array.Resize<Vector3>(ref this.points, this.points.Length + 3);
 		for (int i = 3; i >= 1; i--)
 		{
-			vector.x += 1f;
-			this.points[this.points.Length - i] = vector;
+			point.x += 1f;
+			this.points[this.points.Length - i] = point;
 		}
 		Array.Resize<BezierControlPointMode>(ref this.modes, this.modes.Length + 1);
 		this.modes[this.modes.Length - 1] = this.modes[this.modes.Length - 2];
@@ -255,14 +255,14 @@ public class BezierPath : MonoBehaviour
 
 	public float GetDistanceBetween(int startNode, int endNode)
 	{
-		float num = 0f;
+		float distance = 0f;
 		// Sums curves startNode through endNode-1. When endNode ≤ startNode the result is 0.
 		for (int i = 0; i < endNode - startNode; i++)
 		{
-			int num2 = (i + startNode) * 3;
-			num += Bezier.GetArcLength(this.points[num2], this.points[num2 + 1], this.points[num2 + 2], this.points[num2 + 3]);
+			int pointIndex = (i + startNode) * 3;
+			distance += Bezier.GetArcLength(this.points[pointIndex], this.points[pointIndex + 1], this.points[pointIndex + 2], this.points[pointIndex + 3]);
 		}
-		return num;
+		return distance;
 	}
 
 	public float GetDistanceAtT(float inT, bool precalculated = true)
@@ -273,23 +273,23 @@ public class BezierPath : MonoBehaviour
 		}
 		// Each curve gets an equal share of t, scaled linearly within it. Example with lengths 3
 		// and 5 at t=0.75: 3 + 5·0.5 = 5.5.
-		float num = 1f / (float)this.CurveCount;
-		float num2 = 0f;
+		float tPerCurve = 1f / (float)this.CurveCount;
+		float distance = 0f;
 		for (int i = 0; i < this.CurveCount; i++)
 		{
 			float distanceBetween = this.GetDistanceBetween(i, i + 1);
-			float num3 = (float)i * num;
-			float num4 = (float)(i + 1) * num;
-			float num5 = num4 - num3;
-			float num6 = (inT - num3) / num5;
-			if (num4 > inT)
+			float curveStartT = (float)i * tPerCurve;
+			float curveEndT = (float)(i + 1) * tPerCurve;
+			float curveSpanT = curveEndT - curveStartT;
+			float localT = (inT - curveStartT) / curveSpanT;
+			if (curveEndT > inT)
 			{
-				num2 += distanceBetween * num6;
+				distance += distanceBetween * localT;
 				break;
 			}
-			num2 += distanceBetween;
+			distance += distanceBetween;
 		}
-		return num2;
+		return distance;
 	}
 
 	private float GetDistanceAtT_Precalculated(float inT)
@@ -303,10 +303,10 @@ public class BezierPath : MonoBehaviour
 		// The node before the first node at or above inT brackets the value, and the distance is
 		// interpolated linearly inside that curve.
 		BezierPath.Node node = this.nodes[Mathf.Max(0, index - 1)];
-		BezierPath.Node node2 = this.nodes[index];
-		float num = node2.distance - node.distance;
-		float num2 = 1f / (float)this.CurveCount;
-		return node.distance + (inT - node.t) / num2 * num;
+		BezierPath.Node nextNode = this.nodes[index];
+		float curveDistance = nextNode.distance - node.distance;
+		float tPerCurve = 1f / (float)this.CurveCount;
+		return node.distance + (inT - node.t) / tPerCurve * curveDistance;
 	}
 
 	public float GetTAtDistance(float distance, bool precalculated = true)
@@ -319,22 +319,22 @@ public class BezierPath : MonoBehaviour
 		// Distance is capped at the path length. The epsilon test picks the first curve whose end
 		// reaches the distance.
 		distance = Mathf.Min(distance, this.GetPathDistance());
-		float num = 1f / (float)this.CurveCount;
-		float num2 = 0f;
-		int num3 = 0;
-		float num4 = 0f;
+		float tPerCurve = 1f / (float)this.CurveCount;
+		float localT = 0f;
+		int curveIndex = 0;
+		float startDistance = 0f;
 		for (int i = 0; i < this.CurveCount; i++)
 		{
 			float distanceBetween = this.GetDistanceBetween(i, i + 1);
-			if (distance - (num4 + distanceBetween) <= float.Epsilon)
+			if (distance - (startDistance + distanceBetween) <= float.Epsilon)
 			{
-				num3 = i;
-				num2 = (distance - num4) / distanceBetween;
+				curveIndex = i;
+				localT = (distance - startDistance) / distanceBetween;
 				break;
 			}
-			num4 += distanceBetween;
+			startDistance += distanceBetween;
 		}
-		return Mathf.Clamp01(((float)num3 + num2) * num);
+		return Mathf.Clamp01(((float)curveIndex + localT) * tPerCurve);
 	}
 
 	private float GetTAtDistance_Precalculated(float distance)
@@ -346,15 +346,15 @@ public class BezierPath : MonoBehaviour
 		BezierPath.NodeFinder nodeFinder = default(BezierPath.NodeFinder);
 		int index = nodeFinder.FindByDistance(this.nodes, distance, BezierPath.NodeFinder.CompareType.FirstGreaterOrEqual);
 		BezierPath.Node node = this.nodes[Mathf.Max(0, index - 1)];
-		BezierPath.Node node2 = this.nodes[index];
-		float num = node2.distance - node.distance;
+		BezierPath.Node nextNode = this.nodes[index];
+		float curveDistance = nextNode.distance - node.distance;
 		// A zero-length curve would divide by zero, so 1 is used instead.
-		if (num.Equals(0f))
+		if (curveDistance.Equals(0f))
 		{
-			num = 1f;
+			curveDistance = 1f;
 		}
-		float num2 = 1f / (float)this.CurveCount;
-		return node.t + (distance - node.distance) / num * num2;
+		float tPerCurve = 1f / (float)this.CurveCount;
+		return node.t + (distance - node.distance) / curveDistance * tPerCurve;
 	}
 
 	/// <summary>
@@ -364,66 +364,66 @@ public class BezierPath : MonoBehaviour
 	/// </summary>
 	public float GetTBetween(float inT, int startNode, int endNode)
 	{
-		float num = this.nodes[endNode].distance - this.nodes[startNode].distance;
-		float num2 = 1f / (float)this.CurveCount;
-		float num3 = inT * num;
-		float num4 = 0f;
-		int num5 = 0;
-		float num6 = 0f;
+		float totalDistance = this.nodes[endNode].distance - this.nodes[startNode].distance;
+		float tPerCurve = 1f / (float)this.CurveCount;
+		float targetDistance = inT * totalDistance;
+		float localT = 0f;
+		int curveIndex = 0;
+		float startDistance = 0f;
 		for (int i = 0; i < endNode - startNode; i++)
 		{
-			float num7 = this.nodes[startNode + i + 1].distance - this.nodes[startNode + i].distance;
-			float num8 = (num6 + num7) / num;
-			if (inT - num8 <= float.Epsilon)
+			float curveDistance = this.nodes[startNode + i + 1].distance - this.nodes[startNode + i].distance;
+			float endFraction = (startDistance + curveDistance) / totalDistance;
+			if (inT - endFraction <= float.Epsilon)
 			{
-				num5 = startNode + i;
-				num4 = (num3 - num6) / num7;
+				curveIndex = startNode + i;
+				localT = (targetDistance - startDistance) / curveDistance;
 				break;
 			}
-			num6 += num7;
+			startDistance += curveDistance;
 		}
-		return ((float)num5 + num4) * num2;
+		return ((float)curveIndex + localT) * tPerCurve;
 	}
 
 	public Vector3 GetPoint(float t)
 	{
-		int num;
+		int startIndex;
 		// At t ≥ 1, CurveCount·t would index past the last curve, so the end of the last curve is
 		// used instead.
 		if (t >= 1f)
 		{
 			t = 1f;
-			num = this.points.Length - 4;
+			startIndex = this.points.Length - 4;
 		}
 		else
 		{
 			// Example: with 3 curves, t=0.5 becomes 1.5, which is curve 1 (points 3 to 6) at local
 			// t 0.5.
 			t = Mathf.Clamp01(t) * (float)this.CurveCount;
-			num = (int)t;
-			t -= (float)num;
-			num *= 3;
+			startIndex = (int)t;
+			t -= (float)startIndex;
+			startIndex *= 3;
 		}
-		return base.transform.TransformPoint(Bezier.GetPoint(this.points[num], this.points[num + 1], this.points[num + 2], this.points[num + 3], t));
+		return base.transform.TransformPoint(Bezier.GetPoint(this.points[startIndex], this.points[startIndex + 1], this.points[startIndex + 2], this.points[startIndex + 3], t));
 	}
 
 	public Vector3 GetVelocity(float t)
 	{
-		int num;
+		int startIndex;
 		if (t >= 1f)
 		{
 			t = 1f;
-			num = this.points.Length - 4;
+			startIndex = this.points.Length - 4;
 		}
 		else
 		{
 			t = Mathf.Clamp01(t) * (float)this.CurveCount;
-			num = (int)t;
-			t -= (float)num;
-			num *= 3;
+			startIndex = (int)t;
+			t -= (float)startIndex;
+			startIndex *= 3;
 		}
 		// Subtracting the transformed origin keeps rotation and scale but drops translation.
-		return base.transform.TransformPoint(Bezier.GetFirstDerivative(this.points[num], this.points[num + 1], this.points[num + 2], this.points[num + 3], t)) - base.transform.position;
+		return base.transform.TransformPoint(Bezier.GetFirstDerivative(this.points[startIndex], this.points[startIndex + 1], this.points[startIndex + 2], this.points[startIndex + 3], t)) - base.transform.position;
 	}
 
 	public Vector3 GetDirection(float t)
@@ -447,58 +447,58 @@ public class BezierPath : MonoBehaviour
 		/// </summary>
 		public int FindByT(List<BezierPath.Node> list, float value, BezierPath.NodeFinder.CompareType compareType)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = list.Count - 1;
-			while (num <= num3)
+			int low = 0;
+			int middle = 0;
+			int high = list.Count - 1;
+			while (low <= high)
 			{
-				num2 = (num + num3) / 2;
-				if (compareType == BezierPath.NodeFinder.CompareType.Equal && list[num2].t.Equals(value))
+				middle = (low + high) / 2;
+				if (compareType == BezierPath.NodeFinder.CompareType.Equal && list[middle].t.Equals(value))
 				{
-					return num2;
+					return middle;
 				}
-				if (list[num2].t < value)
+				if (list[middle].t < value)
 				{
-					num = num2 + 1;
+					low = middle + 1;
 				}
 				else
 				{
-					num3 = num2 - 1;
+					high = middle - 1;
 				}
 			}
-			if (compareType == BezierPath.NodeFinder.CompareType.FirstGreaterOrEqual && list[num2].t < value)
+			if (compareType == BezierPath.NodeFinder.CompareType.FirstGreaterOrEqual && list[middle].t < value)
 			{
-				num2++;
+				middle++;
 			}
-			return Mathf.Min(list.Count - 1, num2);
+			return Mathf.Min(list.Count - 1, middle);
 		}
 
 		public int FindByDistance(List<BezierPath.Node> list, float value, BezierPath.NodeFinder.CompareType compareType)
 		{
-			int num = 0;
-			int num2 = 0;
-			int num3 = list.Count - 1;
-			while (num <= num3)
+			int low = 0;
+			int middle = 0;
+			int high = list.Count - 1;
+			while (low <= high)
 			{
-				num2 = (num + num3) / 2;
-				if (compareType == BezierPath.NodeFinder.CompareType.Equal && list[num2].distance.Equals(value))
+				middle = (low + high) / 2;
+				if (compareType == BezierPath.NodeFinder.CompareType.Equal && list[middle].distance.Equals(value))
 				{
-					return num2;
+					return middle;
 				}
-				if (list[num2].distance < value)
+				if (list[middle].distance < value)
 				{
-					num = num2 + 1;
+					low = middle + 1;
 				}
 				else
 				{
-					num3 = num2 - 1;
+					high = middle - 1;
 				}
 			}
-			if (compareType == BezierPath.NodeFinder.CompareType.FirstGreaterOrEqual && list[num2].distance < value)
+			if (compareType == BezierPath.NodeFinder.CompareType.FirstGreaterOrEqual && list[middle].distance < value)
 			{
-				num2++;
+				middle++;
 			}
-			return Mathf.Min(list.Count - 1, num2);
+			return Mathf.Min(list.Count - 1, middle);
 		}
 
 		public enum CompareType
