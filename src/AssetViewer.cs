@@ -325,9 +325,9 @@ public class AssetViewer : MonoBehaviour
                 scrollPosition = GUI.BeginScrollView(viewRectangle, scrollPosition, scrollRectangle, GUIStyle.none, GUI.skin.verticalScrollbar);
 
                 int index = 0;
-                foreach (var lesson in categories)
+                foreach (var category in categories)
                 {
-                    if (GUI.Button(optionRectangle, lesson))
+                    if (GUI.Button(optionRectangle, category))
                     {
                         showCategories = false;
                         categoryIndex = index;
@@ -376,9 +376,9 @@ public class AssetViewer : MonoBehaviour
             scrollPosition = GUI.BeginScrollView(viewRectangle, scrollPosition, scrollRectangle, GUIStyle.none, GUI.skin.verticalScrollbar);
 
             int index = 0;
-            foreach (var lesson in GetAssetsForSelectedCategory())
+            foreach (var asset in GetAssetsForSelectedCategory())
             {
-                if (GUI.Button(optionRectangle, lesson.name))
+                if (GUI.Button(optionRectangle, asset.name))
                 {
                     showAssets = false;
                     assetIndex = index;

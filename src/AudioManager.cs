@@ -517,9 +517,9 @@ public class AudioManager : MonoBehaviour
     
     public void AdjustVolumeIfPlaying(AudioClipId id, float target, float time = 0f)
     {
-        var playing = GetClipInfo(id);
+        var info = GetClipInfo(id);
         
-        if (!Application.isPlaying || playing == null)
+        if (!Application.isPlaying || info == null)
         {
             return;
         }

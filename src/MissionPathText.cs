@@ -129,17 +129,16 @@ public class MissionPathText : MonoBehaviour
 			// Extent of the character quad
 			Vector3 size = b - d;
 
-			float y = currentDistance - offsetAlongSpline + direction * charTextOffset.x;
-			float x = currentDistance - offsetAlongSpline + direction * (charTextOffset.x + size.x);
+			float startDistance = currentDistance - offsetAlongSpline + direction * charTextOffset.x;
+			float endDistance = currentDistance - offsetAlongSpline + direction * (charTextOffset.x + size.x);
 			
-			// Despite the names, these are path t values for the character's leading and trailing
-			// edges.
-			float disFromStart = pathToFollow.Path.GetTAtDistance(y);
-			float disFromEnd = pathToFollow.Path.GetTAtDistance(x);
+			// Path t values for the character's leading and trailing edges.
+			float startT = pathToFollow.Path.GetTAtDistance(startDistance);
+			float endT = pathToFollow.Path.GetTAtDistance(endDistance);
 			
-			a = pathToFollow.Path.GetPoint(disFromEnd) +
+			a = pathToFollow.Path.GetPoint(endT) +
 			    new Vector3(0, charTextOffset.y + sideOffset, 0);
-			d = pathToFollow.Path.GetPoint(disFromStart) +
+			d = pathToFollow.Path.GetPoint(startT) +
 			    new Vector3(0, charTextOffset.y + sideOffset, 0);
 
 			r = d + new Vector3(0, size.y, 0);

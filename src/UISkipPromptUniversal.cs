@@ -126,8 +126,8 @@ public class UISkipPromptUniversal : MonoBehaviour
         // Before Initialise, or without an action set, the current glyph is kept.
         if (stateController != null && stateController.glyphActionSet != null)
         {
-            var gii = stateController.glyphActionSet.GetGlyph("Skip");
-            glyphImage.sprite = ScriptableObjectSingleton<InputNameToGlyphMapping>.instance.GetGlyph(gii);
+            var inputName = stateController.glyphActionSet.GetGlyph("Skip");
+            glyphImage.sprite = ScriptableObjectSingleton<InputNameToGlyphMapping>.instance.GetGlyph(inputName);
             // Hides the image when no glyph is mapped.
             glyphImage.enabled = glyphImage.sprite != null;
 

@@ -443,8 +443,8 @@ namespace Coffee.UIExtensions
 
 			// With angle 0 the direction starts as (1, 0). Scaling x and normalizing keeps it (1,
 			// 0) for any positive rect.
-			const float rad90 = 0;
-			var shearDir = new Vector2(Mathf.Cos(rad90), Mathf.Sin(rad90));
+			const float angle = 0;
+			var shearDir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
 			shearDir.x *= (r.height / r.width);
 			shearDir = shearDir.normalized;
 
