@@ -268,11 +268,11 @@ public class ReliabilityBar : MonoBehaviour
     {
         // The labels only show if asked to and if they fit their band; an instant fade (duration
         // 0) is used to set alpha right away.
-        float alpha = show && CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt) ? 1 : 0;
-        float alpha1 = show && CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt) ? 1 : 0;
+        float warningAlpha = show && CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt) ? 1 : 0;
+        float neutralAlpha = show && CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt) ? 1 : 0;
 
-        tmpWarningRange.DOFade(alpha, 0);
-        tmpNeutralRange.DOFade(alpha1, 0);
+        tmpWarningRange.DOFade(warningAlpha, 0);
+        tmpNeutralRange.DOFade(neutralAlpha, 0);
     }
 
     public Tween TweenShowRanges(bool show, float _time = 0.5f)
@@ -280,17 +280,17 @@ public class ReliabilityBar : MonoBehaviour
         // Group alpha starts at the opposite of the requested state and fades to 1, while the
         // text itself fades to the target, so the texts decide what shows.
         float defAlpha = show ? 0 : 1;
-        float alpha = show && CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt) ? 1 : 0;
-        float alpha1 = show && CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt) ? 1 : 0;
+        float warningAlpha = show && CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt) ? 1 : 0;
+        float neutralAlpha = show && CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt) ? 1 : 0;
 
         warningRangeCg.alpha = defAlpha;
         neutralRangeCg.alpha = defAlpha;
 
         Sequence s = DOTween.Sequence();
-        s.Join(tmpWarningRange.DOFade(alpha, _time))
+        s.Join(tmpWarningRange.DOFade(warningAlpha, _time))
         .Join(warningRangeCg.DOFade(1, _time))
         .Join(neutralRangeCg.DOFade(1, _time))
-        .Join(tmpNeutralRange.DOFade(alpha1, _time)); 
+        .Join(tmpNeutralRange.DOFade(neutralAlpha, _time)); 
         
         return s;
     }
@@ -454,11 +454,11 @@ public class ReliabilityBar : MonoBehaviour
         s.onUpdate += () =>
         {
             // transparency
-            bool fits = CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt);
-            bool fits2 = CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt);
+            bool neutralFits = CheckLayoutFitsInParent(tmpNeutralRange, neutralRangeRt);
+            bool warningFits = CheckLayoutFitsInParent(tmpWarningRange, warningRangeRt);
 
-            warningRangeCg.alpha = fits2 ? 1 : 0;
-            neutralRangeCg.alpha = fits ? 1 : 0;
+            warningRangeCg.alpha = warningFits ? 1 : 0;
+            neutralRangeCg.alpha = neutralFits ? 1 : 0;
         };
 
         s.onComplete += () =>
