@@ -37,8 +37,7 @@ public class ImageInstancedMaterial : Image {
 	public override Material GetModifiedMaterial(Material baseMaterial) {
 		// Only uses the copy while playing; in the editor the shared material is left in place.
 		if (Application.isPlaying) {
-			var copy = copiedMaterial;
-			return base.GetModifiedMaterial(copy);
+			return base.GetModifiedMaterial(copiedMaterial);
 		} else {
 			return base.GetModifiedMaterial(baseMaterial);
 		}

@@ -84,8 +84,7 @@ public class MissionGameplayPopup : UIPopupElement
 		// The template only serves as the source for pooled copies, so it stays hidden. The pooler
 		// is created on the first call and reused after that.
 		this.buttonTemplate.gameObject.SetActive(false);
-		MonoBehaviourPooler<MissionGameplayPopup.ButtonData, MissionGameplayPopupButton> buttonPooler = this.buttonPooler;
-		this.buttonPooler = (((buttonPooler != null) ? buttonPooler : new MonoBehaviourPooler<MissionGameplayPopup.ButtonData, MissionGameplayPopupButton>(this.buttonTemplate, this.buttonParent, null, null)));
+		this.buttonPooler = this.buttonPooler ?? new MonoBehaviourPooler<MissionGameplayPopup.ButtonData, MissionGameplayPopupButton>(this.buttonTemplate, this.buttonParent, null, null);
 		// Clear followed by SetActive rebuilds the visible button set from this list on every
 		// call.
 		this.buttonPooler.Clear();

@@ -70,11 +70,10 @@ public class VehiclePartToggle : MonoBehaviour {
 	/// </summary>
 	public bool isEmpty {
 		set {
-			bool b = value;
-			if (moreInfoButtonDisableObject) moreInfoButtonDisableObject.gameObject.SetActive(!b);
-			if (levelTextSetter) levelTextSetter.gameObject.SetActive(!b);
-			if (vehicleModuleImage) vehicleModuleImage.gameObject.SetActive(!b);
-			if (b) isNew = false;
+			if (moreInfoButtonDisableObject) moreInfoButtonDisableObject.gameObject.SetActive(!value);
+			if (levelTextSetter) levelTextSetter.gameObject.SetActive(!value);
+			if (vehicleModuleImage) vehicleModuleImage.gameObject.SetActive(!value);
+			if (value) isNew = false;
 		}
 	}
 
