@@ -82,7 +82,7 @@ public class BezierPath : MonoBehaviour
 		{
 			BezierPath.Node item;
 			item = default(BezierPath.Node);
-			item.t = (float)i / (float)curveCount;
+			item.t = (float)i / curveCount;
 			item.distance = this.GetDistanceBetween(0, i);
 			this.nodes.Add(item);
 		}
@@ -273,13 +273,13 @@ public class BezierPath : MonoBehaviour
 		}
 		// Each curve gets an equal share of t, scaled linearly within it. Example with lengths 3
 		// and 5 at t=0.75: 3 + 5·0.5 = 5.5.
-		float tPerCurve = 1f / (float)this.CurveCount;
+		float tPerCurve = 1f / this.CurveCount;
 		float distance = 0f;
 		for (int i = 0; i < this.CurveCount; i++)
 		{
 			float distanceBetween = this.GetDistanceBetween(i, i + 1);
-			float curveStartT = (float)i * tPerCurve;
-			float curveEndT = (float)(i + 1) * tPerCurve;
+			float curveStartT = i * tPerCurve;
+			float curveEndT = (i + 1) * tPerCurve;
 			float curveSpanT = curveEndT - curveStartT;
 			float localT = (inT - curveStartT) / curveSpanT;
 			if (curveEndT > inT)
@@ -305,7 +305,7 @@ public class BezierPath : MonoBehaviour
 		BezierPath.Node node = this.nodes[Mathf.Max(0, index - 1)];
 		BezierPath.Node nextNode = this.nodes[index];
 		float curveDistance = nextNode.distance - node.distance;
-		float tPerCurve = 1f / (float)this.CurveCount;
+		float tPerCurve = 1f / this.CurveCount;
 		return node.distance + (inT - node.t) / tPerCurve * curveDistance;
 	}
 
@@ -319,7 +319,7 @@ public class BezierPath : MonoBehaviour
 		// Distance is capped at the path length. The epsilon test picks the first curve whose end
 		// reaches the distance.
 		distance = Mathf.Min(distance, this.GetPathDistance());
-		float tPerCurve = 1f / (float)this.CurveCount;
+		float tPerCurve = 1f / this.CurveCount;
 		float localT = 0f;
 		int curveIndex = 0;
 		float startDistance = 0f;
@@ -334,7 +334,7 @@ public class BezierPath : MonoBehaviour
 			}
 			startDistance += distanceBetween;
 		}
-		return Mathf.Clamp01(((float)curveIndex + localT) * tPerCurve);
+		return Mathf.Clamp01((curveIndex + localT) * tPerCurve);
 	}
 
 	private float GetTAtDistance_Precalculated(float distance)
@@ -353,7 +353,7 @@ public class BezierPath : MonoBehaviour
 		{
 			curveDistance = 1f;
 		}
-		float tPerCurve = 1f / (float)this.CurveCount;
+		float tPerCurve = 1f / this.CurveCount;
 		return node.t + (distance - node.distance) / curveDistance * tPerCurve;
 	}
 
@@ -365,7 +365,7 @@ public class BezierPath : MonoBehaviour
 	public float GetTBetween(float inT, int startNode, int endNode)
 	{
 		float totalDistance = this.nodes[endNode].distance - this.nodes[startNode].distance;
-		float tPerCurve = 1f / (float)this.CurveCount;
+		float tPerCurve = 1f / this.CurveCount;
 		float targetDistance = inT * totalDistance;
 		float localT = 0f;
 		int curveIndex = 0;
@@ -382,7 +382,7 @@ public class BezierPath : MonoBehaviour
 			}
 			startDistance += curveDistance;
 		}
-		return ((float)curveIndex + localT) * tPerCurve;
+		return (curveIndex + localT) * tPerCurve;
 	}
 
 	public Vector3 GetPoint(float t)
@@ -399,9 +399,9 @@ public class BezierPath : MonoBehaviour
 		{
 			// Example: with 3 curves, t=0.5 becomes 1.5, which is curve 1 (points 3 to 6) at local
 			// t 0.5.
-			t = Mathf.Clamp01(t) * (float)this.CurveCount;
+			t = Mathf.Clamp01(t) * this.CurveCount;
 			startIndex = (int)t;
-			t -= (float)startIndex;
+			t -= startIndex;
 			startIndex *= 3;
 		}
 		return base.transform.TransformPoint(Bezier.GetPoint(this.points[startIndex], this.points[startIndex + 1], this.points[startIndex + 2], this.points[startIndex + 3], t));
@@ -417,9 +417,9 @@ public class BezierPath : MonoBehaviour
 		}
 		else
 		{
-			t = Mathf.Clamp01(t) * (float)this.CurveCount;
+			t = Mathf.Clamp01(t) * this.CurveCount;
 			startIndex = (int)t;
-			t -= (float)startIndex;
+			t -= startIndex;
 			startIndex *= 3;
 		}
 		// Subtracting the transformed origin keeps rotation and scale but drops translation.

@@ -31,7 +31,7 @@ public class BezierRender : MonoBehaviour
 		this.lineRenderer.positionCount = this.lineResolution + 1;
 		for (int i = 0; i <= this.lineResolution; i++)
 		{
-			float t = (float)i / (float)this.lineResolution;
+			float t = (float)i / this.lineResolution;
 			this.lineRenderer.SetPosition(i, this.bezierPath.GetPoint(t));
 		}
 	}
@@ -52,7 +52,7 @@ public class BezierRender : MonoBehaviour
 		{
 			// Samples run from startT toward endT. If endT < startT the line is drawn backwards.
 			// Equal values collapse every point to one spot, which is how Clear hides the line.
-			float t = (float)i / (float)this.lineResolution * (endT - startT);
+			float t = (float)i / this.lineResolution * (endT - startT);
 			this.lineRenderer.SetPosition(i, this.bezierPath.GetPoint(startT + t));
 		}
 	}

@@ -302,7 +302,7 @@ public class LaunchVehiclePhysics : MonoBehaviour
         // Connectors fill the bottom slot first and the top slot second in hierarchy order;
         // earlier picks are kept across resets, so later connectors are only used if a slot is
         // empty.
-        foreach (var moduleView in ((Component)sceneController.VehicleContainer).GetComponentsInChildren<ModuleView>())
+        foreach (var moduleView in sceneController.VehicleContainer.GetComponentsInChildren<ModuleView>())
         {
             if (moduleView.HasType(ModuleView.EType.Booster) || moduleView.HasType(ModuleView.EType.Rocket))
             {

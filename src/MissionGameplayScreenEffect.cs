@@ -39,7 +39,7 @@ public class MissionGameplayScreenEffect : MonoBehaviour
 			{
 				if (this.playableDirector != null && this.playableDirector.playableGraph.IsValid())
 				{
-					this.playableDirector.playableGraph.GetRootPlayable(0).SetSpeed((double)value);
+					this.playableDirector.playableGraph.GetRootPlayable(0).SetSpeed(value);
 				}
 			}
 			catch (Exception ex)

@@ -15,7 +15,7 @@ namespace Ixrevio.Multiplatform
         private void Awake()
         {
             text = GetComponent<AutoLocalise>();
-            hasVariables = text != null && (bool) text.variables;
+            hasVariables = text != null && text.variables;
             if (!text)
             {
                 Debug.LogError(
