@@ -50,14 +50,14 @@ namespace Valrovel.Tutorial.Popups
 				return;
 			}
 			Rect rect = ((RectTransform)popupContainer.parent).rect;
-			float num = rect.width;
-			float num2 = rect.height;
+			float parentWidth = rect.width;
+			float parentHeight = rect.height;
 			Vector2 delta = default(Vector2);
-			bool flag = hideArrow;
+			bool arrowHidden = hideArrow;
 			EAlignment eAlignment = this.alignment;
 			if (eAlignment == EAlignment.Auto)
 			{
-				eAlignment = GetAutoAlignment(num, num2);
+				eAlignment = GetAutoAlignment(parentWidth, parentHeight);
 			}
 			float arrowRotation = 0f;
 			switch (eAlignment)
@@ -66,26 +66,26 @@ namespace Valrovel.Tutorial.Popups
 				popupContainer.pivot = new Vector2(1f, 0.5f);
 				// The anchor offset leaves room for the arrow; with the arrow hidden the popup
 				// sits flush to the target.
-				delta.x -= (flag ? 0f : element.AnchorOffset);
+				delta.x -= (arrowHidden ? 0f : element.AnchorOffset);
 				arrowRotation = -90f;
 				break;
 			case EAlignment.Right:
 				popupContainer.pivot = new Vector2(0f, 0.5f);
-				delta.x += (flag ? 0f : element.AnchorOffset);
+				delta.x += (arrowHidden ? 0f : element.AnchorOffset);
 				arrowRotation = 90f;
 				break;
 			case EAlignment.Above:
 				popupContainer.pivot = new Vector2(0.5f, 0f);
-				delta.y += (flag ? 0f : element.AnchorOffset);
+				delta.y += (arrowHidden ? 0f : element.AnchorOffset);
 				arrowRotation = 180f;
 				break;
 			case EAlignment.Below:
 				popupContainer.pivot = new Vector2(0.5f, 1f);
-				delta.y -= (flag ? 0f : element.AnchorOffset);
+				delta.y -= (arrowHidden ? 0f : element.AnchorOffset);
 				break;
 			// OnPosition centres the popup on the target and always hides the arrow.
 			case EAlignment.OnPosition:
-				flag = true;
+				arrowHidden = true;
 				popupContainer.pivot = new Vector2(0.5f, 0.5f);
 				break;
 			}
@@ -103,8 +103,8 @@ namespace Valrovel.Tutorial.Popups
 			popupContainer.anchoredPosition += delta;
 			// Delta now holds how far clamping moved the popup, so the arrow can be shifted back
 			// to keep pointing at the target.
-			popupContainer.anchoredPosition = EnsureOnScreen(popupContainer, num, num2, targetWidth, targetHeight, out delta);
-			if (flag)
+			popupContainer.anchoredPosition = EnsureOnScreen(popupContainer, parentWidth, parentHeight, targetWidth, targetHeight, out delta);
+			if (arrowHidden)
 			{
 				element.ArrowAnchor.gameObject.SetActive(false);
 			}
@@ -133,31 +133,31 @@ namespace Valrovel.Tutorial.Popups
 		/// </summary>
 		private Vector2 EnsureOnScreen(RectTransform rect, float parentWidth, float parentHeight, float targetWidth, float targetHeight, out Vector2 delta)
 		{
-			float num = -(parentWidth * rect.anchorMin.x) + targetWidth * rect.pivot.x + 16f;
-			float num2 = -(parentHeight * rect.anchorMin.y) + targetHeight * rect.pivot.y + 16f;
-			float num3 = (parentWidth * (1f - rect.anchorMax.x)) - targetWidth * (1f - rect.pivot.x) - 16f;
-			float num4 = (parentHeight * (1f - rect.anchorMax.y)) - targetHeight * (1f - rect.pivot.y) - 16f;
+			float minX = -(parentWidth * rect.anchorMin.x) + targetWidth * rect.pivot.x + 16f;
+			float minY = -(parentHeight * rect.anchorMin.y) + targetHeight * rect.pivot.y + 16f;
+			float maxX = (parentWidth * (1f - rect.anchorMax.x)) - targetWidth * (1f - rect.pivot.x) - 16f;
+			float maxY = (parentHeight * (1f - rect.anchorMax.y)) - targetHeight * (1f - rect.pivot.y) - 16f;
 			Vector2 anchoredPosition = rect.anchoredPosition;
 			delta = default(Vector2);
-			if (anchoredPosition.x < num)
+			if (anchoredPosition.x < minX)
 			{
-				delta.x = anchoredPosition.x - num;
-				anchoredPosition.x = num;
+				delta.x = anchoredPosition.x - minX;
+				anchoredPosition.x = minX;
 			}
-			else if (anchoredPosition.x > num3)
+			else if (anchoredPosition.x > maxX)
 			{
-				delta.x = anchoredPosition.x - num3;
-				anchoredPosition.x = num3;
+				delta.x = anchoredPosition.x - maxX;
+				anchoredPosition.x = maxX;
 			}
-			if (anchoredPosition.y < num2)
+			if (anchoredPosition.y < minY)
 			{
-				delta.y = anchoredPosition.y - num2;
-				anchoredPosition.y = num2;
+				delta.y = anchoredPosition.y - minY;
+				anchoredPosition.y = minY;
 			}
-			else if (anchoredPosition.y > num4)
+			else if (anchoredPosition.y > maxY)
 			{
-				delta.y = anchoredPosition.y - num4;
-				anchoredPosition.y = num4;
+				delta.y = anchoredPosition.y - maxY;
+				anchoredPosition.y = maxY;
 			}
 			return anchoredPosition;
 		}
@@ -170,21 +170,21 @@ namespace Valrovel.Tutorial.Popups
 		{
 			Vector2 anchorMax = targetRect.anchorMax;
 			Vector2 anchorMin = targetRect.anchorMin;
-			float num = -(width * anchorMin.x);
-			float num2 = -(height * anchorMin.y);
-			float num3 = width * anchorMax.x;
-			float num4 = height * anchorMax.y;
-			float num5 = Mathf.InverseLerp(num, num3, targetRect.anchoredPosition.x);
-			float value = Mathf.InverseLerp(num2, num4, targetRect.anchoredPosition.y);
-			if (num5 < 0.35f)
+			float left = -(width * anchorMin.x);
+			float bottom = -(height * anchorMin.y);
+			float right = width * anchorMax.x;
+			float top = height * anchorMax.y;
+			float horizontalFraction = Mathf.InverseLerp(left, right, targetRect.anchoredPosition.x);
+			float verticalFraction = Mathf.InverseLerp(bottom, top, targetRect.anchoredPosition.y);
+			if (horizontalFraction < 0.35f)
 			{
 				return EAlignment.Right;
 			}
-			if (num5 > 0.65f)
+			if (horizontalFraction > 0.65f)
 			{
 				return EAlignment.Left;
 			}
-			if (!(value < 0.5f))
+			if (!(verticalFraction < 0.5f))
 			{
 				return EAlignment.Below;
 			}

@@ -232,9 +232,9 @@ namespace Valrovel.Tutorial.Popups
 			{
 				return false;
 			}
-			bool flag = agency.notifications.Any((Data.Notification n) => n.turn == simulation.universe.turn && !n.resolved);
-			bool flag2 = clientViewer.HasMissionNotifications();
-			return flag || flag2;
+			bool hasTurnNotifications = agency.notifications.Any((Data.Notification n) => n.turn == simulation.universe.turn && !n.resolved);
+			bool hasMissionNotifications = clientViewer.HasMissionNotifications();
+			return hasTurnNotifications || hasMissionNotifications;
 		}
 
 		public void MarkAsFree(TutorialPopupElement element)
