@@ -48,12 +48,11 @@ namespace Valrovel.Tutorial.Popups
 				GameStats.Set("TutorialPopup", id);
 				if (gameStatsSend != null)
 				{
-					string[] array = gameStatsSend;
-					foreach (string value in array)
+					foreach (string statId in gameStatsSend)
 					{
-						if (!string.IsNullOrEmpty(value))
+						if (!string.IsNullOrEmpty(statId))
 						{
-							GameStats.Set("TutorialPopup", value);
+							GameStats.Set("TutorialPopup", statId);
 						}
 					}
 				}

@@ -28,19 +28,18 @@ namespace Valrovel.Tutorial.Popups
 
 		public void Send(Agency agency, Valrovel.View.Simulation simulation, Mission mission)
 		{
-			List<TutorialPopup> list = new List<TutorialPopup>();
-			TutorialPopup[] array = popupChain;
-			foreach (TutorialPopup tutorialPopup in array)
+			List<TutorialPopup> popups = new List<TutorialPopup>();
+			foreach (TutorialPopup tutorialPopup in popupChain)
 			{
 				if (tutorialPopup != null && tutorialPopup.popupData != null && tutorialPopup.popupData.IsValid(agency, simulation, mission))
 				{
-					list.Add(tutorialPopup);
+					popups.Add(tutorialPopup);
 				}
 			}
 			// The primary popup always goes first and is not checked again here; chain popups that
 			// fail are dropped, keeping their order.
-			list.Insert(0, primaryPopup);
-			TutorialPopupManager.ShowPopups(list);
+			popups.Insert(0, primaryPopup);
+			TutorialPopupManager.ShowPopups(popups);
 		}
 	}
 }
