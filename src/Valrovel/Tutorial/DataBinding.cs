@@ -18,17 +18,17 @@ namespace Valrovel.Tutorial
 				return;
 			}
 
-			List<BaseTutorialTooltipContext> list = tooltip.Context;
-			if (list == null)
+			List<BaseTutorialTooltipContext> contexts = tooltip.Context;
+			if (contexts == null)
 			{
 				return;
 			}
 
-			foreach (BaseTutorialTooltipContext item in list)
+			foreach (BaseTutorialTooltipContext context in contexts)
 			{
-				if (!(item == null))
+				if (!(context == null))
 				{
-					item.TryBindData(this);
+					context.TryBindData(this);
 				}
 			}
 		}
@@ -40,17 +40,17 @@ namespace Valrovel.Tutorial
 				return;
 			}
 
-			List<BaseTutorialTooltipContext> list = tooltip.Context;
-			if (list == null)
+			List<BaseTutorialTooltipContext> contexts = tooltip.Context;
+			if (contexts == null)
 			{
 				return;
 			}
 
-			foreach (BaseTutorialTooltipContext item in list)
+			foreach (BaseTutorialTooltipContext context in contexts)
 			{
-				if (item != null)
+				if (context != null)
 				{
-					item.TryBindData(this);
+					context.TryBindData(this);
 				}
 			}
 		}

@@ -44,10 +44,10 @@ namespace Valrovel.Tutorial.Tooltips
         {
             // A type that does not derive from BaseTutorialValidation yields null, which is still
             // added to the list.
-            Validation.BaseTutorialValidation item = ScriptableObject.CreateInstance(type) as Validation.BaseTutorialValidation;
-            validators.Add(item);
+            Validation.BaseTutorialValidation validator = ScriptableObject.CreateInstance(type) as Validation.BaseTutorialValidation;
+            validators.Add(validator);
 
-            return item;
+            return validator;
         }
 
         public void RemoveValidator(Validation.BaseTutorialValidation validator)
@@ -63,10 +63,10 @@ namespace Valrovel.Tutorial.Tooltips
         {
             // As with validators, a non-matching type adds a null entry; PopulateContent skips
             // null contexts.
-            BaseTutorialTooltipContext item = ScriptableObject.CreateInstance(type) as BaseTutorialTooltipContext;
-            tooltipContext.Add(item);
+            BaseTutorialTooltipContext context = ScriptableObject.CreateInstance(type) as BaseTutorialTooltipContext;
+            tooltipContext.Add(context);
 
-            return item;
+            return context;
         }
 
         public void RemoveContext(BaseTutorialTooltipContext instance)

@@ -44,16 +44,16 @@ namespace Valrovel.Tutorial.Tooltips
 			Material material = ((sliderImage is ImageInstancedMaterial) ? ((ImageInstancedMaterial)sliderImage).CustomMaterial : sliderImage.material);
 			// Both lower ranges take the failure chance, which collapses the warning band to
 			// nothing; failure 20 gives 0.2 for each.
-			float range = (float)autoresolve.FailureChance / 100f;
-			float range2 = (float)autoresolve.FailureChance / 100f;
+			float warningStart = (float)autoresolve.FailureChance / 100f;
+			float successStart = (float)autoresolve.FailureChance / 100f;
 			// Outstanding band starts at 100 minus its chance; an outstanding chance of 15 puts it
 			// at 0.85.
-			float range3 = (float)(100 - autoresolve.OutstandingChance) / 100f;
+			float outstandingStart = (float)(100 - autoresolve.OutstandingChance) / 100f;
 			if (material != null)
 			{
-				material.SetFloat(range2Prop, range);
-				material.SetFloat(range3Prop, range2);
-				material.SetFloat(range4Prop, range3);
+				material.SetFloat(range2Prop, warningStart);
+				material.SetFloat(range3Prop, successStart);
+				material.SetFloat(range4Prop, outstandingStart);
 			}
 			((Component)warningMarker).gameObject.SetActive(false);
 			((Component)successMarker).gameObject.SetActive(false);
@@ -65,9 +65,9 @@ namespace Valrovel.Tutorial.Tooltips
 				float width = markerParent.rect.width;
 				// Positions are a fraction of the parent width, so a 400 wide bar at 0.2 puts the
 				// marker at x = 80.
-				successMarker.anchoredPosition = new Vector2(width * range2, successMarker.anchoredPosition.y);
+				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
 				((Component)successMarker).gameObject.SetActive(true);
-				outstandingMarker.anchoredPosition = new Vector2(width * range3, outstandingMarker.anchoredPosition.y);
+				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
 				((Component)outstandingMarker).gameObject.SetActive(autoresolve.OutstandingChance > 0);
 			});
 			// Final Mars missions show the readiness sprite in place of payload reliability.
@@ -88,14 +88,14 @@ namespace Valrovel.Tutorial.Tooltips
 		public void Set(float positive, float negative)
 		{
 			Material material = ((sliderImage is ImageInstancedMaterial) ? ((ImageInstancedMaterial)sliderImage).CustomMaterial : sliderImage.material);
-			float range = negative / 100f;
-			float range2 = negative / 100f;
-			float range3 = (100f - positive) / 100f;
+			float warningStart = negative / 100f;
+			float successStart = negative / 100f;
+			float outstandingStart = (100f - positive) / 100f;
 			if (material != null)
 			{
-				material.SetFloat(range2Prop, range);
-				material.SetFloat(range3Prop, range2);
-				material.SetFloat(range4Prop, range3);
+				material.SetFloat(range2Prop, warningStart);
+				material.SetFloat(range3Prop, successStart);
+				material.SetFloat(range4Prop, outstandingStart);
 			}
 			((Component)warningMarker).gameObject.SetActive(false);
 			((Component)successMarker).gameObject.SetActive(false);
@@ -103,9 +103,9 @@ namespace Valrovel.Tutorial.Tooltips
 			MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, delegate
 			{
 				float width = markerParent.rect.width;
-				successMarker.anchoredPosition = new Vector2(width * range2, successMarker.anchoredPosition.y);
+				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
 				((Component)successMarker).gameObject.SetActive(true);
-				outstandingMarker.anchoredPosition = new Vector2(width * range3, outstandingMarker.anchoredPosition.y);
+				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
 				((Component)outstandingMarker).gameObject.SetActive(positive > 0f);
 			});
 			// Shown value is 100 minus negative, so negative 12.5 displays as 87.5%.
@@ -120,14 +120,14 @@ namespace Valrovel.Tutorial.Tooltips
 		{
 			Material material = ((sliderImage is ImageInstancedMaterial) ? ((ImageInstancedMaterial)sliderImage).CustomMaterial : sliderImage.material);
 			// Example: positive 10, neutral 50, negative 25 give ranges 0.15, 0.4 and 0.9.
-			float range = (100f - positive - neutral - negative) / 100f;
-			float range2 = (100f - positive - neutral) / 100f;
-			float range3 = (100f - positive) / 100f;
+			float warningStart = (100f - positive - neutral - negative) / 100f;
+			float successStart = (100f - positive - neutral) / 100f;
+			float outstandingStart = (100f - positive) / 100f;
 			if (material != null)
 			{
-				material.SetFloat(range2Prop, range);
-				material.SetFloat(range3Prop, range2);
-				material.SetFloat(range4Prop, range3);
+				material.SetFloat(range2Prop, warningStart);
+				material.SetFloat(range3Prop, successStart);
+				material.SetFloat(range4Prop, outstandingStart);
 			}
 			((Component)warningMarker).gameObject.SetActive(false);
 			((Component)successMarker).gameObject.SetActive(false);
@@ -135,11 +135,11 @@ namespace Valrovel.Tutorial.Tooltips
 			MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, delegate
 			{
 				float width = markerParent.rect.width;
-				warningMarker.anchoredPosition = new Vector2(width * range, warningMarker.anchoredPosition.y);
+				warningMarker.anchoredPosition = new Vector2(width * warningStart, warningMarker.anchoredPosition.y);
 				((Component)warningMarker).gameObject.SetActive(true);
-				successMarker.anchoredPosition = new Vector2(width * range2, successMarker.anchoredPosition.y);
+				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
 				((Component)successMarker).gameObject.SetActive(true);
-				outstandingMarker.anchoredPosition = new Vector2(width * range3, outstandingMarker.anchoredPosition.y);
+				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
 				((Component)outstandingMarker).gameObject.SetActive(positive > 0f);
 			});
 			// The label shows the rating passed in, rounded, not a value worked out from the

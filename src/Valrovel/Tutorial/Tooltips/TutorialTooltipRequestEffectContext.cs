@@ -21,24 +21,24 @@ namespace Valrovel.Tutorial.Tooltips
 			{
 				return string.Empty;
 			}
-			float value = mission.requestMissionType.GetValue(true, out var valueType);
+			float positiveValue = mission.requestMissionType.GetValue(true, out var positiveValueType);
 			// Multipliers are scaled to percent before rounding, so 0.25 shows as 25.
-			if (valueType == MissionTemplate.RequestMissionType.EValueType.Percentage)
+			if (positiveValueType == MissionTemplate.RequestMissionType.EValueType.Percentage)
 			{
-				value *= 100f;
+				positiveValue *= 100f;
 			}
-			float value2 = mission.requestMissionType.GetValue(false, out var valueType2);
-			if (valueType2 == MissionTemplate.RequestMissionType.EValueType.Percentage)
+			float negativeValue = mission.requestMissionType.GetValue(false, out var negativeValueType);
+			if (negativeValueType == MissionTemplate.RequestMissionType.EValueType.Percentage)
 			{
-				value2 *= 100f;
+				negativeValue *= 100f;
 			}
 			// Absolute values are used because the text supplies the sign.
 			args = new object[4]
 			{
 				"positiveValue",
-				MathUtility.RoundToInt(Mathf.Abs(value)),
+				MathUtility.RoundToInt(Mathf.Abs(positiveValue)),
 				"negativeValue",
-				MathUtility.RoundToInt(Mathf.Abs(value2))
+				MathUtility.RoundToInt(Mathf.Abs(negativeValue))
 			};
 			return $"Request_Type_{mission.requestMissionType.type}_Desc";
 		}

@@ -51,17 +51,17 @@ namespace Valrovel.Tutorial.Tooltips
 			{
 				// Assumes the id ends in a suffix as long as "_LimitX"; shorter ids make Substring
 				// throw.
-				string text = research.id.Substring(0, research.id.Length - "_LimitX".Length);
-				string value = "Name_" + text;
-				args = new object[2] { "building", value };
+				string buildingId = research.id.Substring(0, research.id.Length - "_LimitX".Length);
+				string nameKey = "Name_" + buildingId;
+				args = new object[2] { "building", nameKey };
 				break;
 			}
 			case BuildingTechNodeData _:
 			{
 				// A missing blueprint or effect gives a strength of 0 and does not fail.
 				int? effectStrength = Array.Find(sim.gamedata.blueprints, (Blueprint b) => b.id == research.id)?.effect?.strength;
-				int value2 = effectStrength ?? 0;
-				args = new object[2] { "value", value2 };
+				int strength = effectStrength ?? 0;
+				args = new object[2] { "value", strength };
 				break;
 			}
 			case EraNodeData _:

@@ -66,8 +66,8 @@ namespace Valrovel.Tutorial.Tooltips
 				// A negative endTurn is treated as no longer active.
 				if (scienceIncome.endTurn >= 0)
 				{
-					int num = Mathf.CeilToInt((float)scienceIncome.value * agency.scienceIncomeMultiplier);
-					num += new ValueModifier(EModifierSource.DiplomacyModifier, EModifierCalc.Percentage, num, modifier).ModifiedValue;
+					int income = Mathf.CeilToInt((float)scienceIncome.value * agency.scienceIncomeMultiplier);
+					income += new ValueModifier(EModifierSource.DiplomacyModifier, EModifierCalc.Percentage, income, modifier).ModifiedValue;
 					Mission mission = agency.missions.Find((Mission m) => m.guid == scienceIncome.missionGuid);
 					// Income whose mission is not found among the agency's missions is left out of
 					// every total.
@@ -75,11 +75,11 @@ namespace Valrovel.Tutorial.Tooltips
 					{
 						if (scienceIncome.context == mission.InstallationScienceContext())
 						{
-							InstallationScience += num;
+							InstallationScience += income;
 						}
 						else
 						{
-							MissionScience += num;
+							MissionScience += income;
 						}
 					}
 				}
@@ -91,16 +91,16 @@ namespace Valrovel.Tutorial.Tooltips
 		/// </summary>
 		private static float GetDiplomacyScienceModifier(Agency agency, Simulation sim)
 		{
-			float num = 0f;
-			foreach (Agency agency2 in sim.universe.agencies)
+			float total = 0f;
+			foreach (Agency otherAgency in sim.universe.agencies)
 			{
-				if (agency != agency2)
+				if (agency != otherAgency)
 				{
-					Data.Diplomacy diplomacy = sim.GetDiplomacy(agency, agency2);
-					num += sim.GetDiplomacyEffectPercentage(agency, agency2, diplomacy.status, DiplomaticEffects.EffectType.Research);
+					Data.Diplomacy diplomacy = sim.GetDiplomacy(agency, otherAgency);
+					total += sim.GetDiplomacyEffectPercentage(agency, otherAgency, diplomacy.status, DiplomaticEffects.EffectType.Research);
 				}
 			}
-			return num;
+			return total;
 		}
 	}
 }

@@ -77,12 +77,12 @@ namespace Valrovel.Tutorial.Tooltips
             if (TryGetSimulation(out var simulation))
             {
                 // The four values arrive in the order critical, negative, neutral, positive.
-                var (item1, item2, item3, item4) = simulation.GetLaunchChances(agency, mission, vehicle, conditions, out rating);
+                var (critical, negative, neutral, positive) = simulation.GetLaunchChances(agency, mission, vehicle, conditions, out rating);
                 
-                CriticalChance = item1;
-                NegativeChance = item2;
-                NeutralChance = item3;
-                PositiveChance = item4;
+                CriticalChance = critical;
+                NegativeChance = negative;
+                NeutralChance = neutral;
+                PositiveChance = positive;
             }
             else
             {

@@ -16,16 +16,16 @@ namespace Valrovel.Tutorial.Tooltips
 		/// </summary>
 		public override string GetWarningTag(out object[] args)
 		{
-			List<object> list = new List<object>();
+			List<object> argList = new List<object>();
 			foreach (MissionResourceModifier.Modifier item in modifier.modifiers)
 			{
 				if (item.type != MissionResourceModifier.Modifier.EType.None && item.type != MissionResourceModifier.Modifier.EType.Output)
 				{
-					list.Add(item.type.ToString().ToLowerInvariant() + "_value");
-					list.Add(item.amount);
+					argList.Add(item.type.ToString().ToLowerInvariant() + "_value");
+					argList.Add(item.amount);
 				}
 			}
-			args = list.ToArray();
+			args = argList.ToArray();
 			// The key is built from the resource name, so each resource needs its own
 			// "Tooltip_MissionGameplay_Resource_<name>_Warning" entry.
 			return "Tooltip_MissionGameplay_Resource_" + modifier.resourceName + "_Warning";
