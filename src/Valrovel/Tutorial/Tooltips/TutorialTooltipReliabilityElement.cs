@@ -55,9 +55,9 @@ namespace Valrovel.Tutorial.Tooltips
 				material.SetFloat(range3Prop, successStart);
 				material.SetFloat(range4Prop, outstandingStart);
 			}
-			((Component)warningMarker).gameObject.SetActive(false);
-			((Component)successMarker).gameObject.SetActive(false);
-			((Component)outstandingMarker).gameObject.SetActive(false);
+			warningMarker.gameObject.SetActive(false);
+			successMarker.gameObject.SetActive(false);
+			outstandingMarker.gameObject.SetActive(false);
 			// Marker placement waits two frames so the layout has given markerParent its real
 			// width; an earlier read could still see zero.
 			MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, delegate
@@ -66,9 +66,9 @@ namespace Valrovel.Tutorial.Tooltips
 				// Positions are a fraction of the parent width, so a 400 wide bar at 0.2 puts the
 				// marker at x = 80.
 				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
-				((Component)successMarker).gameObject.SetActive(true);
+				successMarker.gameObject.SetActive(true);
 				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
-				((Component)outstandingMarker).gameObject.SetActive(autoresolve.OutstandingChance > 0);
+				outstandingMarker.gameObject.SetActive(autoresolve.OutstandingChance > 0);
 			});
 			// Final Mars missions show the readiness sprite in place of payload reliability.
 			if (autoresolve.Mission.template.IsFinalMarsMission)
@@ -97,16 +97,16 @@ namespace Valrovel.Tutorial.Tooltips
 				material.SetFloat(range3Prop, successStart);
 				material.SetFloat(range4Prop, outstandingStart);
 			}
-			((Component)warningMarker).gameObject.SetActive(false);
-			((Component)successMarker).gameObject.SetActive(false);
-			((Component)outstandingMarker).gameObject.SetActive(false);
+			warningMarker.gameObject.SetActive(false);
+			successMarker.gameObject.SetActive(false);
+			outstandingMarker.gameObject.SetActive(false);
 			MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, delegate
 			{
 				float width = markerParent.rect.width;
 				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
-				((Component)successMarker).gameObject.SetActive(true);
+				successMarker.gameObject.SetActive(true);
 				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
-				((Component)outstandingMarker).gameObject.SetActive(positive > 0f);
+				outstandingMarker.gameObject.SetActive(positive > 0f);
 			});
 			// Shown value is 100 minus negative, so negative 12.5 displays as 87.5%.
 			reliabilityText.text = $"{100f - negative}% <size=28><sprite name=\"PayloadReliability\"></size>";
@@ -129,18 +129,18 @@ namespace Valrovel.Tutorial.Tooltips
 				material.SetFloat(range3Prop, successStart);
 				material.SetFloat(range4Prop, outstandingStart);
 			}
-			((Component)warningMarker).gameObject.SetActive(false);
-			((Component)successMarker).gameObject.SetActive(false);
-			((Component)outstandingMarker).gameObject.SetActive(false);
+			warningMarker.gameObject.SetActive(false);
+			successMarker.gameObject.SetActive(false);
+			outstandingMarker.gameObject.SetActive(false);
 			MonoBehaviourSingleton<CoroutineSingleton>.instance.Delay(2, delegate
 			{
 				float width = markerParent.rect.width;
 				warningMarker.anchoredPosition = new Vector2(width * warningStart, warningMarker.anchoredPosition.y);
-				((Component)warningMarker).gameObject.SetActive(true);
+				warningMarker.gameObject.SetActive(true);
 				successMarker.anchoredPosition = new Vector2(width * successStart, successMarker.anchoredPosition.y);
-				((Component)successMarker).gameObject.SetActive(true);
+				successMarker.gameObject.SetActive(true);
 				outstandingMarker.anchoredPosition = new Vector2(width * outstandingStart, outstandingMarker.anchoredPosition.y);
-				((Component)outstandingMarker).gameObject.SetActive(positive > 0f);
+				outstandingMarker.gameObject.SetActive(positive > 0f);
 			});
 			// The label shows the rating passed in, rounded, not a value worked out from the
 			// bands.

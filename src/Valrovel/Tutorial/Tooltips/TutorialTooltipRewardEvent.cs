@@ -72,7 +72,7 @@ namespace Valrovel.Tutorial.Tooltips
 		public TutorialTooltipData GetData()
 		{
 			// With no binding the enum default is used, so that member's tooltip is picked.
-			ERewardType rewardType = (ERewardType)(((Object)DataBinding != (Object)null) ? DataBinding.TryGetValue<ERewardType>() : default(ERewardType));
+			ERewardType rewardType = (DataBinding != null) ? DataBinding.TryGetValue<ERewardType>() : default(ERewardType);
 			return GetData(rewardType);
 		}
 
@@ -149,7 +149,7 @@ namespace Valrovel.Tutorial.Tooltips
 				TutorialTooltipData data = GetData();
 				if (!(data == null))
 				{
-					if ((Object)dataBinding != (Object)null)
+					if (dataBinding != null)
 					{
 						// The binding is filled from this object before Show reads it.
 						dataBinding.Bind(this);
@@ -183,9 +183,9 @@ namespace Valrovel.Tutorial.Tooltips
 				TutorialTooltipManager.Hide();
 				// Forwards the click to the parent handlers and then resets the event data so it
 				// is handled no further.
-				if ((Object)base.transform.parent != (Object)null && propagateEventUpHierarchy)
+				if (base.transform.parent != null && propagateEventUpHierarchy)
 				{
-					ExecuteEvents.ExecuteHierarchy(((Component)base.transform.parent).gameObject, eventData, ExecuteEvents.pointerClickHandler);
+					ExecuteEvents.ExecuteHierarchy(base.transform.parent.gameObject, eventData, ExecuteEvents.pointerClickHandler);
 					eventData.Reset();
 				}
 			}

@@ -44,7 +44,7 @@ namespace Valrovel.Tutorial.Tooltips
 		{
 			// The object stays hidden unless some content set hasContent.
 			rewardPooler.Clean();
-			((Component)this).gameObject.SetActive(hasContent);
+			gameObject.SetActive(hasContent);
 		}
 
 		public void SetContent(TutorialTooltipRewardsContext context)
