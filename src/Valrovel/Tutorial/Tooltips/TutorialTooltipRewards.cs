@@ -53,12 +53,10 @@ namespace Valrovel.Tutorial.Tooltips
 			{
 				return;
 			}
-			TutorialTooltipRewardsContext tutorialTooltipRewardsContext = context;
-			if (tutorialTooltipRewardsContext != null && tutorialTooltipRewardsContext is TutorialTooltipInstallationRewardsContext context2)
+			if (context != null && context is TutorialTooltipInstallationRewardsContext installationContext)
 			{
-				TutorialTooltipInstallationRewardsContext context3 = context2;
 				// OR keeps an earlier success when several contexts are given.
-				hasContent |= SetContent(context3);
+				hasContent |= SetContent(installationContext);
 			}
 		}
 
