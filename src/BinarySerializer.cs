@@ -876,23 +876,23 @@ public partial class BinarySerializer : MonoBehaviour
 		var d = BinarySerializerHelper.Get(data);
 
 		d.Get(out bool isCustom, "@IsCustom");
-		MissionResource mision = null;
+		MissionResource resource = null;
 		if (isCustom)
 		{
 			var mr = new CustomMissionResource();
-			mision = mr;
+			resource = mr;
 			mr.modifiers =
 				d.GetObjectArray<MissionResourceModifier.Modifier>("@modifiers");
 		}
 		else
 		{
-			mision = new MissionResource();
+			resource = new MissionResource();
 		}
 
-		d.Get(out mision.name, "@name");
-		d.Get(out mision.amount, "@amount");
+		d.Get(out resource.name, "@name");
+		d.Get(out resource.amount, "@amount");
 
-		return mision;
+		return resource;
 	}
 
 	private static byte[] CustomSerializeImpl(AstronautTrait ob, int objectReference)

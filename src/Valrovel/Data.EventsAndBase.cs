@@ -637,21 +637,21 @@ namespace Valrovel {
                     Refresh();
                 }
 
-                foreach (var intVector2 in building.Cells) {
+                foreach (var cell in building.Cells) {
                     // Layout doesn't have this cell
-                    if (!cellLookup.ContainsKey(intVector2)) {
+                    if (!cellLookup.ContainsKey(cell)) {
                         return false;
                     }
 
                     // Another building is placed in this cell
-                    if (!ignoreBuildingObjects && buildingLookup.TryGetValue(intVector2, out var building_foo) &&
-                        building != building_foo) {
+                    if (!ignoreBuildingObjects && buildingLookup.TryGetValue(cell, out var placedBuilding) &&
+                        building != placedBuilding) {
                         return false;
                     }
 
                     // A blocker is placed in this cell
-                    if (!ignoreBlockerObjects && blockerLookup.TryGetValue(intVector2, out var blocker_foo) &&
-                        blocker_foo.isActive) {
+                    if (!ignoreBlockerObjects && blockerLookup.TryGetValue(cell, out var placedBlocker) &&
+                        placedBlocker.isActive) {
                         return false;
                     }
                 }

@@ -100,10 +100,10 @@ namespace Valrovel
         /// </summary>
         public void UsedOnlyForAOTCodeGeneration()
         {
-            List<DiplomaticEffects> list2 = new List<DiplomaticEffects>();
-            Debug.Log($"Count: {list2.Count}");
-            List<DiplomaticEffectLocaliation> betterList22 = new List<DiplomaticEffectLocaliation>();
-            Debug.Log($"Count: {betterList22.Count}");
+            List<DiplomaticEffects> diplomaticEffects = new List<DiplomaticEffects>();
+            Debug.Log($"Count: {diplomaticEffects.Count}");
+            List<DiplomaticEffectLocaliation> localisations = new List<DiplomaticEffectLocaliation>();
+            Debug.Log($"Count: {localisations.Count}");
         }
         #region Nested
 
