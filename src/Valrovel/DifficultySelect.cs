@@ -172,14 +172,14 @@ namespace Valrovel
             }
 
             /// <summary>
-            /// value2 picks the auto-resolve index and defaults to 2.
+            /// autoresolveIndex picks the auto-resolve index and defaults to 2.
             /// </summary>
-            public void MatchAllDifficulties(int value1, int value2 = 2)
+            public void MatchAllDifficulties(int difficultyIndex, int autoresolveIndex = 2)
             {
-                aiDifficultyCarousel.SelectOption(value1, silent: false);
-                missionDifficultyCarousel.SelectOption(value1, silent: false);
-                resourceDifficultyCarousel.SelectOption(value1, silent: false);
-                autoresolveCarousel.SelectOption(value2, silent: false);
+                aiDifficultyCarousel.SelectOption(difficultyIndex, silent: false);
+                missionDifficultyCarousel.SelectOption(difficultyIndex, silent: false);
+                resourceDifficultyCarousel.SelectOption(difficultyIndex, silent: false);
+                autoresolveCarousel.SelectOption(autoresolveIndex, silent: false);
             }
 
             private void OnDifficultyHovered(OptionsScreenCarousel carousel, Data.EDifficulty difficulty)
