@@ -22,7 +22,7 @@ namespace Valrovel.View
         /// later option or background message can find it. A null or empty batch leaves everything
         /// untouched.
         /// </summary>
-        void enr(NetMessages.PopulateUniverseEvents @event)
+        void OnPopulateUniverseEvents(NetMessages.PopulateUniverseEvents @event)
         {
             if (@event.events == null || @event.events.Length == 0)
             {
@@ -55,7 +55,7 @@ namespace Valrovel.View
         /// event reference, removed from the pending list and recorded as happened before the
         /// chosen option's effects are applied.
         /// </summary>
-        void ens(NetMessages.EventOptionChosen @event)
+        void OnEventOptionChosen(NetMessages.EventOptionChosen @event)
         {
             NetMessages.EventOccurance newContext = universe.currentEvents.Find((e) => { return e.@event == @event.@event; });
             if (newContext != null && universe.currentEvents.Contains(newContext))
@@ -78,7 +78,7 @@ namespace Valrovel.View
         /// retired the same way as for a chosen option, then every background effect is applied in
         /// list order with the stored context.
         /// </summary>
-        void ent(NetMessages.EventBackground @event)
+        void OnEventBackground(NetMessages.EventBackground @event)
         {
             NetMessages.EventOccurance newContext = universe.currentEvents.Find((e) => { return e.@event == @event.@event; });
             if (newContext != null && universe.currentEvents.Contains(newContext))
@@ -100,7 +100,7 @@ namespace Valrovel.View
         /// The research id is resolved to its definition, and the tree node is stored separately
         /// from it.
         /// </summary>
-        void enu(NetMessages.AgencySetActiveResearch @event)
+        void OnAgencySetActiveResearch(NetMessages.AgencySetActiveResearch @event)
         {
             @event.agency.activeResearch = GetResearch(@event.research);
             @event.agency.ActiveResearchNode = @event.node;
@@ -115,7 +115,7 @@ namespace Valrovel.View
         /// time are fixed at this moment and funds are taken from the agency, or split with the
         /// partner on a joint mission.
         /// </summary>
-        void env(NetMessages.MissionPayloadBuildOrModify @event)
+        void OnMissionPayloadBuildOrModify(NetMessages.MissionPayloadBuildOrModify @event)
         {
             Agency agency = @event.agency;
             Mission mission = @event.agency.missions.Find(x => { return x.guid == @event.missionGuid; });
@@ -186,7 +186,7 @@ namespace Valrovel.View
         /// removed only while the payload is still being built, because a finished payload has no
         /// pending entry.
         /// </summary>
-        void enw(NetMessages.MissionPayloadScrap @event)
+        void OnMissionPayloadScrap(NetMessages.MissionPayloadScrap @event)
         {
             Mission mission = @event.agency.missions.Find(m => m.Payload != null && m.guid == @event.missionGuid);
             if (mission != null && mission.Payload != null)
@@ -218,7 +218,7 @@ namespace Valrovel.View
         /// new build. The pricing and timing work like the payload handler, but refits use fitting
         /// time and cost, and new builds use build time and cost.
         /// </summary>
-        void enx(NetMessages.MissionVehicleBuildOrModify @event)
+        void OnMissionVehicleBuildOrModify(NetMessages.MissionVehicleBuildOrModify @event)
         {
             Agency agency = @event.agency;
             Mission mission = @event.agency.missions.Find(x => { return x.guid == @event.missionGuid; });
@@ -306,7 +306,7 @@ namespace Valrovel.View
             }
         }
 
-        void eny(NetMessages.MissionVehicleScrap @event)
+        void OnMissionVehicleScrap(NetMessages.MissionVehicleScrap @event)
         {
             Mission mission = @event.agency.missions.Find(m => m.vehicle != null && m.guid == @event.missionGuid);
             if (mission != null)
@@ -319,7 +319,7 @@ namespace Valrovel.View
         /// Sets or changes a mission's crew, training and launch turn. The old crew are first
         /// released and unlinked from the mission, then the requested crew are linked.
         /// </summary>
-        void enz(NetMessages.MissionScheduleOrReschedule @event)
+        void OnMissionScheduleOrReschedule(NetMessages.MissionScheduleOrReschedule @event)
         {
             Agency agency = @event.agency;
             Mission mission = agency.missions.Find(x => { return x.guid == @event.missionGuid; });
@@ -466,7 +466,7 @@ namespace Valrovel.View
         /// mission never began, request offers are withdrawn where needed, and a joint mission
         /// costs diplomacy with the partner.
         /// </summary>
-        void eoa(NetMessages.MissionAbort @event)
+        void OnMissionAbort(NetMessages.MissionAbort @event)
         {
             Agency agency = @event.agency;
             Mission mission = agency.missions.Find(s => s.guid == @event.missionGuid);
@@ -567,7 +567,7 @@ namespace Valrovel.View
         /// Records a successful launch. It marks the mission Active and confirmed, sets the crew to
         /// Mission, levels up the vehicle parts and, outside replay, asks for a flight path.
         /// </summary>
-        void eob(NetMessages.MissionSucceedLaunch @event)
+        void OnMissionSucceedLaunch(NetMessages.MissionSucceedLaunch @event)
         {
             Mission mission = @event.agency.missions.Find(s => s.guid == @event.missionGuid);
 
@@ -649,7 +649,7 @@ namespace Valrovel.View
             }
         }
 
-        void eoc(NetMessages.MissionFailLaunch @event)
+        void OnMissionFailLaunch(NetMessages.MissionFailLaunch @event)
         {
             // add a say log on the failure
             Agency agency = @event.agency;
@@ -685,7 +685,7 @@ namespace Valrovel.View
         /// applies penalties. After that, request offers are withdrawn, the result is logged, and a
         /// Mars win can end the game.
         /// </summary>
-        void eod(NetMessages.MissionFinish @event)
+        void OnMissionFinish(NetMessages.MissionFinish @event)
         {
             Agency agency = @event.agency;
             // Uses First, so a guid that is not in the agency's list throws instead of being

@@ -178,7 +178,7 @@ namespace Valrovel.View {
             SetValidator<AgencyEndTurn>(AgencyEndTurn_Validate);
             history.Listen<AgencyEndTurn>(PerformAgencyEndTurn);
             history.Listen<AgencySetAI>(OnAgencySetAI);
-            history.Listen<AgencySetActiveResearch>(enu);
+            history.Listen<AgencySetActiveResearch>(OnAgencySetActiveResearch);
             history.Listen<AgencyCheat>(OnAgencyCheat);
             history.Listen<ChangeDifficulty>(OnChangeDifficulty);
             history.Listen<DiplomacyModify>(OnDiplomacyModify);
@@ -199,23 +199,23 @@ namespace Valrovel.View {
             history.Listen<VehicleDesignDelete>(OnVehicleDesignDelete);
 
             // events
-            history.Listen<PopulateUniverseEvents>(enr);
-            history.Listen<EventOptionChosen>(ens);
-            history.Listen<EventBackground>(ent);
+            history.Listen<PopulateUniverseEvents>(OnPopulateUniverseEvents);
+            history.Listen<EventOptionChosen>(OnEventOptionChosen);
+            history.Listen<EventBackground>(OnEventBackground);
 
             // missions
             history.Listen<MissionCreate>(OnMissionCreate);
-            history.Listen<MissionPayloadBuildOrModify>(env);
-            history.Listen<MissionPayloadScrap>(enw);
-            history.Listen<MissionVehicleBuildOrModify>(enx);
-            history.Listen<MissionVehicleScrap>(eny);
-            history.Listen<MissionScheduleOrReschedule>(enz);
-            history.Listen<MissionAbort>(eoa);
-            history.Listen<MissionSucceedLaunch>(eob);
-            history.Listen<MissionFailLaunch>(eoc);
+            history.Listen<MissionPayloadBuildOrModify>(OnMissionPayloadBuildOrModify);
+            history.Listen<MissionPayloadScrap>(OnMissionPayloadScrap);
+            history.Listen<MissionVehicleBuildOrModify>(OnMissionVehicleBuildOrModify);
+            history.Listen<MissionVehicleScrap>(OnMissionVehicleScrap);
+            history.Listen<MissionScheduleOrReschedule>(OnMissionScheduleOrReschedule);
+            history.Listen<MissionAbort>(OnMissionAbort);
+            history.Listen<MissionSucceedLaunch>(OnMissionSucceedLaunch);
+            history.Listen<MissionFailLaunch>(OnMissionFailLaunch);
             history.Listen<MissionTaskRestart>(OnMissionTaskRestart);
             history.Listen<MissionPhaseFinish>(OnMissionPhaseFinish);
-            history.Listen<MissionFinish>(eod);
+            history.Listen<MissionFinish>(OnMissionFinish);
             history.Listen<CreateMissionPath>(OnCreateMissionPath);
             history.Listen<DestroyMissionPath>(OnDestroyMissionPath);
             SetValidator<MissionRequest>(ValidateMissionRequest);
