@@ -51,8 +51,8 @@ namespace Valrovel.View
 			// below is built from result's base values. AI agencies scale by the AI difficulty
 			// setting and players by the resource difficulty setting, so the same mission can pay
 			// the two differently.
-			float value4 = (agency.isAI ? gamedata.rules.aiMissionRewardMultiplier.Get(universe.scenarioModification.aiDifficulty) : gamedata.rules.playerMissionRewardMultiplier.Get(universe.scenarioModification.resourceDifficulty));
-			result.ModifyAllBaseValues(value4);
+			float rewardMultiplier = (agency.isAI ? gamedata.rules.aiMissionRewardMultiplier.Get(universe.scenarioModification.aiDifficulty) : gamedata.rules.playerMissionRewardMultiplier.Get(universe.scenarioModification.resourceDifficulty));
+			result.ModifyAllBaseValues(rewardMultiplier);
 			// A joint mission halves every base reward before bonuses. All percentage bonuses
 			// after this point are therefore taken from the halved amount. For example, base funds
 			// 1000 with a 1.5 multiplier become 1500, then 750 here, and a 20% bonus adds 150.
@@ -82,7 +82,7 @@ namespace Valrovel.View
 				Mission.LaunchResult.LaunchEvent launchEvent = mission.launchResult.launchEvent;
 				foreach (Mission.LaunchResult.LaunchEvent.EventData eventData in launchEvent.eventDatas)
 				{
-					float num = (float)eventData.value;
+					float eventValue = (float)eventData.value;
 					string target = eventData.target;
 					// Launch events name their target as a string. Only "Science", "Funds" and
 					// "Support" are applied, and any other target is silently ignored.
@@ -92,17 +92,17 @@ namespace Valrovel.View
 						{
 							if (target == "Support")
 							{
-								result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseSupport, num, launchEvent.id));
+								result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseSupport, eventValue, launchEvent.id));
 							}
 						}
 						else
 						{
-							result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseFunds, num, launchEvent.id));
+							result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseFunds, eventValue, launchEvent.id));
 						}
 					}
 					else
 					{
-						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseScience, num, launchEvent.id));
+						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.LaunchEvent, EModifierCalc.Percentage, result.BaseScience, eventValue, launchEvent.id));
 					}
 				}
 			}
@@ -115,9 +115,9 @@ namespace Valrovel.View
 				case PlanetaryBody.Mercury:
 				case PlanetaryBody.Venus:
 				case PlanetaryBody.Mars:
-					foreach (AgencyTrait agencyTrait3 in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.InnerPlanetScienceBonus))
+					foreach (AgencyTrait agencyTrait in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.InnerPlanetScienceBonus))
 					{
-						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait3.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait3.value, agencyTrait3.id, agencyTrait3.ModifierPolarity));
+						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait.value, agencyTrait.id, agencyTrait.ModifierPolarity));
 					}
 					break;
 				case PlanetaryBody.Jupiter:
@@ -125,9 +125,9 @@ namespace Valrovel.View
 				case PlanetaryBody.Uranus:
 				case PlanetaryBody.Neptune:
 				case PlanetaryBody.Pluto:
-					foreach (AgencyTrait agencyTrait4 in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.OuterPlanetScienceBonus))
+					foreach (AgencyTrait agencyTrait in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.OuterPlanetScienceBonus))
 					{
-						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait4.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait4.value, agencyTrait4.id, agencyTrait4.ModifierPolarity));
+						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait.value, agencyTrait.id, agencyTrait.ModifierPolarity));
 					}
 					break;
 			}
@@ -135,9 +135,9 @@ namespace Valrovel.View
 			// Crewed Mission Bonuses
 			if (mission.template.minCrew > 0)
 			{
-				foreach (AgencyTrait agencyTrait6 in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.CrewedMissionScienceBonus))
+				foreach (AgencyTrait agencyTrait in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.CrewedMissionScienceBonus))
 				{
-					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait6.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait6.value, agencyTrait6.id, agencyTrait6.ModifierPolarity));
+					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, agencyTrait.isPercentageMultiplier ? EModifierCalc.Percentage : EModifierCalc.Zero, result.BaseScience, agencyTrait.value, agencyTrait.id, agencyTrait.ModifierPolarity));
 				}
 			}
 
@@ -200,25 +200,25 @@ namespace Valrovel.View
 			{
 				// Lucrative is not handled in this switch because its reward was already applied
 				// by replacing the base values at the top.
-				float value5 = requestMissionType.GetValue(true);
+				float requestBonus = requestMissionType.GetValue(true);
 				switch (requestMissionType.type)
 				{
 					case RequestMissionType.EType.Publicised:
-						result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseSupport, value5, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseSupport, requestBonus, requestMissionType.type.ToString()));
 						break;
 					case RequestMissionType.EType.ExperimentalPayload:
 					case RequestMissionType.EType.ExperimentalFuel:
-						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseScience, value5, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseScience, requestBonus, requestMissionType.type.ToString()));
 						break;
 					// Every Challenging tier applies the same percentage to all four rewards, so a
 					// higher tier differs only by the value returned above.
 					case RequestMissionType.EType.Challenging_1:
 					case RequestMissionType.EType.Challenging_2:
 					case RequestMissionType.EType.Challenging_3:
-						result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseFunds, value5, requestMissionType.type.ToString()));
-						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseScience, value5, requestMissionType.type.ToString()));
-						result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseSupport, value5, requestMissionType.type.ToString()));
-						result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseDiplomacy, value5, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseFunds, requestBonus, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseScience, requestBonus, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseSupport, requestBonus, requestMissionType.type.ToString()));
+						result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.RequestMission, EModifierCalc.Percentage, result.BaseDiplomacy, requestBonus, requestMissionType.type.ToString()));
 						break;
 				}
 			}
@@ -262,13 +262,13 @@ namespace Valrovel.View
 			// Request Mission Rewards Bonus
 			if (mission.IsRequestMission)
 			{
-				int num2 = GetAgencyBuildingEffectStrength(agency, Data.Effect.Type.Request_Mission_Boost);
-				if (num2 != 0)
+				int requestMissionBoost = GetAgencyBuildingEffectStrength(agency, Data.Effect.Type.Request_Mission_Boost);
+				if (requestMissionBoost != 0)
 				{
-					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, num2 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, num2 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, num2 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, num2 / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, requestMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, requestMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, requestMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, requestMissionBoost / 100f));
 				}
 			}
 
@@ -276,23 +276,23 @@ namespace Valrovel.View
 			if (mission.IsJointMission)
 			{
 
-				int num3 = GetAgencyBuildingEffectStrength(agency, Data.Effect.Type.Joint_Mission_Boost);
-				if (num3 != 0)
+				int jointMissionBoost = GetAgencyBuildingEffectStrength(agency, Data.Effect.Type.Joint_Mission_Boost);
+				if (jointMissionBoost != 0)
 				{
-					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, num3 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, num3 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, num3 / 100f));
-					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, num3 / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseFunds, jointMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseScience, jointMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseSupport, jointMissionBoost / 100f));
+					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.BuildingEffect, EModifierCalc.Percentage, result.BaseDiplomacy, jointMissionBoost / 100f));
 				}
 				// Each RewardsForJointMissions trait adds its value as a percentage to all four
 				// rewards. This happens on top of the building boost.
-				foreach (AgencyTrait agencyTrait9 in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.RewardsForJointMissions))
+				foreach (AgencyTrait agencyTrait in agency.GetAgencyTraits(AgencyTrait.EAgencyTrait.RewardsForJointMissions))
 				{
-					float value6 = agencyTrait9.value;
-					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseFunds, value6, agencyTrait9.id, agencyTrait9.ModifierPolarity));
-					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseScience, value6, agencyTrait9.id, agencyTrait9.ModifierPolarity));
-					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseSupport, value6, agencyTrait9.id, agencyTrait9.ModifierPolarity));
-					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseDiplomacy, value6, agencyTrait9.id, agencyTrait9.ModifierPolarity));
+					float traitValue = agencyTrait.value;
+					result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseFunds, traitValue, agencyTrait.id, agencyTrait.ModifierPolarity));
+					result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseScience, traitValue, agencyTrait.id, agencyTrait.ModifierPolarity));
+					result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseSupport, traitValue, agencyTrait.id, agencyTrait.ModifierPolarity));
+					result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.AgencyTrait, EModifierCalc.Percentage, result.BaseDiplomacy, traitValue, agencyTrait.id, agencyTrait.ModifierPolarity));
 				}
 
 				// Joint Diplomacy Bonus
@@ -309,17 +309,17 @@ namespace Valrovel.View
 
 				// Diplomacy crew traits are applied only here, so they pay out only on joint
 				// missions. The earlier crew loop handles just support, science and funds.
-				foreach (CrewMember crewMember3 in mission.astronauts)
+				foreach (CrewMember crewMember in mission.astronauts)
 				{
-					if (crewMember3.Trait.Type == AstronautTrait.EffectType.RewardModification)
+					if (crewMember.Trait.Type == AstronautTrait.EffectType.RewardModification)
 					{
-						RewardModifierTrait rewardModifierTrait3;
-						if ((rewardModifierTrait3 = (crewMember3.Trait as RewardModifierTrait)) != null)
+						RewardModifierTrait rewardModifierTrait;
+						if ((rewardModifierTrait = (crewMember.Trait as RewardModifierTrait)) != null)
 						{
-							RewardModifierTrait.TargetType target = rewardModifierTrait3.Target;
+							RewardModifierTrait.TargetType target = rewardModifierTrait.Target;
 							if (target == RewardModifierTrait.TargetType.Diplomacy)
 							{
-								result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseDiplomacy, (float)rewardModifierTrait3.Value, rewardModifierTrait3.LocalisationTag()));
+								result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseDiplomacy, (float)rewardModifierTrait.Value, rewardModifierTrait.LocalisationTag()));
 							}
 						}
 					}
