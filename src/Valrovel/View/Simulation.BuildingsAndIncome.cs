@@ -26,7 +26,7 @@ namespace Valrovel.View
 				// Example: strength 1, initial limit 1, two limit bonuses of 1 gives 3.
 				int strengthAdjustment = blueprint.effect.strength * (blueprint.initialBuildLimit + blueprint.limitDependencies.Sum(x => x.Value));
 				if (strengthAdjustment == 0) continue;
-				modifiers.Add(new ValueModifier(EModifierSource.BuildingEffect, (float)strengthAdjustment, (string)null, EPolarity.Positive, Agency.Type.None));
+				modifiers.Add(new ValueModifier(EModifierSource.BuildingEffect, strengthAdjustment, null, EPolarity.Positive, Agency.Type.None));
 			}
 
 			foreach (Data.AgencyTrait trait in agency.GetAgencyTraits(Data.AgencyTrait.EAgencyTrait.MissionSlots))

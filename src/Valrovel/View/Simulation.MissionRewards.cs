@@ -82,7 +82,7 @@ namespace Valrovel.View
 				Mission.LaunchResult.LaunchEvent launchEvent = mission.launchResult.launchEvent;
 				foreach (Mission.LaunchResult.LaunchEvent.EventData eventData in launchEvent.eventDatas)
 				{
-					float eventValue = (float)eventData.value;
+					float eventValue = eventData.value;
 					string target = eventData.target;
 					// Launch events name their target as a string. Only "Science", "Funds" and
 					// "Support" are applied, and any other target is silently ignored.
@@ -152,13 +152,13 @@ namespace Valrovel.View
 						switch (rewardModifierTrait.Target)
 						{
 							case RewardModifierTrait.TargetType.Support:
-								result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseSupport, (float)rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
+								result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseSupport, rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
 								break;
 							case RewardModifierTrait.TargetType.Science:
-								result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseScience, (float)rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
+								result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseScience, rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
 								break;
 							case RewardModifierTrait.TargetType.Funds:
-								result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseFunds, (float)rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
+								result.AddModifier(ModifiedMissionRewards.EReward.Funds, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseFunds, rewardModifierTrait.Value, crewMember.Trait.LocalisationTag()));
 								break;
 						}
 					}
@@ -173,10 +173,10 @@ namespace Valrovel.View
 					switch (constructionTraitEffect.Type)
 					{
 						case ConstructionTraitEffect.EType.ScienceReward:
-							result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.ConstructionTrait, EModifierCalc.Percentage, result.BaseScience, (float)constructionTraitEffect.Value, null, constructionTraitEffect.ModifierPolarity));
+							result.AddModifier(ModifiedMissionRewards.EReward.Science, new ValueModifier(EModifierSource.ConstructionTrait, EModifierCalc.Percentage, result.BaseScience, constructionTraitEffect.Value, null, constructionTraitEffect.ModifierPolarity));
 							break;
 						case ConstructionTraitEffect.EType.SupportReward:
-							result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.ConstructionTrait, EModifierCalc.Percentage, result.BaseSupport, (float)constructionTraitEffect.Value, null, constructionTraitEffect.ModifierPolarity));
+							result.AddModifier(ModifiedMissionRewards.EReward.Support, new ValueModifier(EModifierSource.ConstructionTrait, EModifierCalc.Percentage, result.BaseSupport, constructionTraitEffect.Value, null, constructionTraitEffect.ModifierPolarity));
 							break;
 					}
 				}
@@ -319,7 +319,7 @@ namespace Valrovel.View
 							RewardModifierTrait.TargetType target = rewardModifierTrait.Target;
 							if (target == RewardModifierTrait.TargetType.Diplomacy)
 							{
-								result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseDiplomacy, (float)rewardModifierTrait.Value, rewardModifierTrait.LocalisationTag()));
+								result.AddModifier(ModifiedMissionRewards.EReward.Diplomacy, new ValueModifier(EModifierSource.Crew, EModifierCalc.Percentage, result.BaseDiplomacy, rewardModifierTrait.Value, rewardModifierTrait.LocalisationTag()));
 							}
 						}
 					}

@@ -291,7 +291,7 @@ namespace Valrovel.View
             // The agency count is compared with the active scenario slots. UniverseStart is sent
             // only once that count is reached, and the agency messages yielded above have already
             // been applied by then.
-            if (universe.agencies.Count >= ((IEnumerable<Scenario.AgencySetup>)universe.scenario.agencies).Count(x => x.isActive))
+            if (universe.agencies.Count >= universe.scenario.agencies.Count(x => x.isActive))
             {
                 yield return new UniverseStart { universe = universe };
                 if (universe.scenarioModification.diplomacyGeneration == Scenario.DiplomacyGeneration.Random)
