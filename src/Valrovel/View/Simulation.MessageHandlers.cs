@@ -76,7 +76,7 @@ namespace Valrovel.View
         /// True only while no agency is flagged victorious, so a finish message is accepted only
         /// when the game has no winner yet; the event's own contents are not consulted.
         /// </summary>
-        bool IsVictorious(NetMessages.GameFinish @event)
+        bool HasNoVictorYet(NetMessages.GameFinish @event)
         {
             var victors = universe.agencies.All(x => !x.victorious);
             return victors;

@@ -220,7 +220,7 @@ namespace Valrovel.View {
             history.Listen<DestroyMissionPath>(OnDestroyMissionPath);
             SetValidator<MissionRequest>(ValidateMissionRequest);
             history.Listen<MissionRequest>(OnMissionRequest);
-            SetValidator<GameFinish>(IsVictorious);
+            SetValidator<GameFinish>(HasNoVictorYet);
             history.Listen<GameFinish>(OnGameFinish);
 
             // crew
