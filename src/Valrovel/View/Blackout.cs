@@ -68,12 +68,12 @@ namespace Valrovel.View
             tween = null;
             if (on)
             {
-                canvasGroup.alpha = 1;
+                canvasGroup.alpha = OnValue;
                 SetInteractable(true);
             }
             else
             {
-                canvasGroup.alpha = 0f;
+                canvasGroup.alpha = OffValue;
                 SetInteractable(false);
             }
         }
@@ -86,14 +86,14 @@ namespace Valrovel.View
             tween?.Kill();
             if (fadeIn)
             {
-                tween = canvasGroup.DOFade(1f, tweenTime);
+                tween = canvasGroup.DOFade(OnValue, tweenTime);
                 // Input is blocked as soon as the fade starts, not when it ends, and released at
                 // the start of a fade out.
                 SetInteractable(true);
             }
             else
             {
-                tween = canvasGroup.DOFade(0f, tweenTime);
+                tween = canvasGroup.DOFade(OffValue, tweenTime);
                 SetInteractable(false);
             }
 
@@ -108,12 +108,12 @@ namespace Valrovel.View
             tween?.Kill();
             if (fadeIn)
             {
-                tween = canvasGroup.DOFade(1f, time);
+                tween = canvasGroup.DOFade(OnValue, time);
                 SetInteractable(true);
             }
             else
             {
-                tween = canvasGroup.DOFade(0f, time);
+                tween = canvasGroup.DOFade(OffValue, time);
                 SetInteractable(false);
             }
 
@@ -188,7 +188,7 @@ namespace Valrovel.View
             tween?.Kill();
             SetInteractable(true);
             var tweenIn = DOTween.Sequence();
-            tweenIn.Append(canvasGroup.DOFade(1f, tweenTime));
+            tweenIn.Append(canvasGroup.DOFade(OnValue, tweenTime));
             tweenIn.AppendCallback(() =>
             {
                 // Input is released at full black, before the callback, so the callback's UI can
@@ -198,7 +198,7 @@ namespace Valrovel.View
             });
             // Holds full black for half the fade time, e.g. 0.5 s with tweenTime 1.
             tweenIn.AppendInterval(tweenTime / 2);
-            tweenIn.Append(canvasGroup.DOFade(0f, tweenTime));
+            tweenIn.Append(canvasGroup.DOFade(OffValue, tweenTime));
             tween = tweenIn;
         }
 
@@ -207,14 +207,14 @@ namespace Valrovel.View
             tween?.Kill();
             SetInteractable(true);
             var tweenIn = DOTween.Sequence();
-            tweenIn.Append(canvasGroup.DOFade(1f, time));
+            tweenIn.Append(canvasGroup.DOFade(OnValue, time));
             tweenIn.AppendCallback(() =>
             {
                 SetInteractable(false);
                 callback?.Invoke();
             });
             tweenIn.AppendInterval(time / 2);
-            tweenIn.Append(canvasGroup.DOFade(0f, time));
+            tweenIn.Append(canvasGroup.DOFade(OffValue, time));
             tween = tweenIn;
         }
 
