@@ -78,8 +78,7 @@ namespace Valrovel.View
         /// </summary>
         bool HasNoVictorYet(NetMessages.GameFinish @event)
         {
-            var victors = universe.agencies.All(x => !x.victorious);
-            return victors;
+            return universe.agencies.All(x => !x.victorious);
         }
 
         void OnAgencyCheat(NetMessages.AgencyCheat @event){
