@@ -620,8 +620,8 @@ namespace Valrovel.View
             {
                 // Payload reliability is floored at 1 percent, and each later phase adds a fixed
                 // step. For example, 85 percent at phase index 2 with a step of 0.05 gives 0.95.
-                float value1 = Mathf.Max(1, simulation.GetAgencyPayloadReliability(agency, mission, mission.vehicle)) / 100.0f;
-                value = value1 + (simulation.gamedata.rules.aiPayloadReliabiltyPhaseIncrement * mission.currentPhaseIndex);
+                float payloadReliability = Mathf.Max(1, simulation.GetAgencyPayloadReliability(agency, mission, mission.vehicle)) / 100.0f;
+                value = payloadReliability + (simulation.gamedata.rules.aiPayloadReliabiltyPhaseIncrement * mission.currentPhaseIndex);
             }
             float chanceIncrement = simulation.gamedata.rules.aiMissionSuccessChanceIncrement;
             chanceIncrement *= agency.missions.Count(x => x.GetStatsId() == mission.GetStatsId() && x.IsComplete && !x.IsSuccess);

@@ -346,7 +346,7 @@ namespace Valrovel.View
         /// </summary>
         private int BaseHasNewBuildings()
         {
-            var num = 0;
+            var newBuildingCount = 0;
 
             var sim = astroController.simulation;
             var baseTechTree = sim.GetTechTree(TechTree.Type.Base);
@@ -362,11 +362,11 @@ namespace Valrovel.View
                     && agency.HasCompletedResearch(research)
                     && !GameStats.HasEntry("BaseBuildingPurchaseElement", research.id))
                 {
-                    num++;
+                    newBuildingCount++;
                 }
             }
 
-            return num;
+            return newBuildingCount;
         }
 
         /// <summary>
