@@ -122,16 +122,16 @@ namespace Valrovel.View {
 		/// </summary>
 		private void SetRewards(Installation installation) {
 			this.rewardsPooler.FreeAll();
-			int num = 0;
+			int filledSlots = 0;
 			if (installation.data.support > 0 && this.rewardsPooler.Get().SetReward(installation.data.support, ERewardType.PR, null, null)) {
-				num++;
+				filledSlots++;
 			}
 			if (installation.data.science > 0 && this.rewardsPooler.Get().SetReward(installation.data.science, ERewardType.Science, null, null)) {
-				num++;
+				filledSlots++;
 			}
-			// num is counted only when SetReward returns true, so a rejected reward still leaves a
+			// A slot is counted only when SetReward returns true, so a rejected reward still leaves a
 			// slot to pad.
-			while (num++ < 3) {
+			while (filledSlots++ < 3) {
 				this.rewardsPooler.Get().SetEmpty();
 			}
 		}

@@ -195,23 +195,23 @@ namespace Valrovel.View
 					rewardValueInt = rewards.Funds;
 					return hasRewarded;
                 case ERewardType.Science:
-					bool hasRewarded2 = SetReward(rewards.Science, type, modifiers, otherAgency);
+					bool hasRewardedScience = SetReward(rewards.Science, type, modifiers, otherAgency);
 					rewardValueStr = Data.instance.FormatScience( rewards.Science, rewards.ScienceTurns, false, true );
 					rewardValueInt = rewards.Science;
-					return hasRewarded2;
+					return hasRewardedScience;
                 case ERewardType.Diplomacy:
-					bool hasRewarded3 = SetReward(rewards.Diplomacy, type, modifiers, otherAgency);
+					bool hasRewardedDiplomacy = SetReward(rewards.Diplomacy, type, modifiers, otherAgency);
 					rewardValueInt = rewards.Diplomacy;
 					diplomacy = GetDiplomacy(agency, otherAgency);
-					return hasRewarded3;
+					return hasRewardedDiplomacy;
                 case ERewardType.PR:
-					bool hasRewarded5 = SetReward(rewards.Support, type, modifiers, otherAgency);
+					bool hasRewardedSupport = SetReward(rewards.Support, type, modifiers, otherAgency);
 					rewardValueStr = Data.instance.FormatSupport( rewards.Support, false, true );
 					rewardValueInt = rewards.Support;
 					// Agency is bound again here because SetEmpty cleared it; the other types keep
 					// agency null.
 					this.agency = agency;
-					return hasRewarded5;
+					return hasRewardedSupport;
                 default:
                     Debug.LogError($"Unsupported type format: {type}");
                     return false;

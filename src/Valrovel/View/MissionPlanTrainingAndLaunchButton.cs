@@ -72,12 +72,12 @@ namespace Valrovel.View {
 			}
 			MissionPlanTrainingAndLaunchButton.StateMapping[] array2 = this.stateMapper;
 			for (int k = 0; k < array2.Length; k++) {
-				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping2 = array2[k];
-				if (state == stateMapping2.state) {
-					GameObject[] stateObjects2 = stateMapping2.stateObjects;
-					for (int l = 0; l < stateObjects2.Length; l++) {
-						GameObject gameObject2 = stateObjects2[l];
-						gameObject2.SetActive(true);
+				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping = array2[k];
+				if (state == stateMapping.state) {
+					GameObject[] stateObjects = stateMapping.stateObjects;
+					for (int l = 0; l < stateObjects.Length; l++) {
+						GameObject gameObject = stateObjects[l];
+						gameObject.SetActive(true);
 					}
 				}
 			}

@@ -215,13 +215,13 @@ namespace Valrovel.View
             {
                 // Exactly the mappers whose state matches are enabled; all others and their
                 // associated objects are disabled.
-                bool state2 = mapper.state == state;
-                mapper.screenElement.SetActive(state2);
+                bool isActive = mapper.state == state;
+                mapper.screenElement.SetActive(isActive);
                 if (mapper.associatedObjects != null)
                 {
                     foreach (GameObject gameObject in mapper.associatedObjects)
                     {
-                        gameObject.SetActive(state2);
+                        gameObject.SetActive(isActive);
                     }
                 }
             }

@@ -62,10 +62,10 @@ namespace Valrovel.View
             
             foreach (MissionSidebarToDoButton.StateMapping mapping in stateMapper)
             {
-                bool state2 = state == mapping.state;
+                bool isActive = state == mapping.state;
                 foreach (GameObject stateObject in mapping.stateObjects)
                 {
-                    stateObject.SetActive(state2);
+                    stateObject.SetActive(isActive);
                 }
             }
         }

@@ -209,37 +209,37 @@ namespace Valrovel.View
                 return;
             }
 
-            float num1 = 0.0f;
-            float num2 = 0.0f;
+            float panX = 0.0f;
+            float panY = 0.0f;
             if (mousePosition.x < MouseEdgeScrollRegionScaled.x)
             {
                 // Weight grows from 0 at the inner band edge to 1 at the screen edge, negative on
                 // the left/bottom. With a 19.2 px band, x = 4.8 gives -0.75.
-                num1 = -(1f - Mathf.InverseLerp(0.0f, MouseEdgeScrollRegionScaled.x, mousePosition.x));
+                panX = -(1f - Mathf.InverseLerp(0.0f, MouseEdgeScrollRegionScaled.x, mousePosition.x));
             }
 
             if (mousePosition.x > (screenWidth - MouseEdgeScrollRegionScaled.x))
             {
-                num1 = Mathf.InverseLerp(screenWidth - MouseEdgeScrollRegionScaled.x, screenWidth, mousePosition.x);
+                panX = Mathf.InverseLerp(screenWidth - MouseEdgeScrollRegionScaled.x, screenWidth, mousePosition.x);
             }
 
             if (mousePosition.y < MouseEdgeScrollRegionScaled.y)
             {
-                num2 = -(1f - Mathf.InverseLerp(0.0f, MouseEdgeScrollRegionScaled.y, mousePosition.y));
+                panY = -(1f - Mathf.InverseLerp(0.0f, MouseEdgeScrollRegionScaled.y, mousePosition.y));
             }
 
             if (mousePosition.y > (screenHeight - MouseEdgeScrollRegionScaled.y))
             {
-                num2 = Mathf.InverseLerp(screenHeight - MouseEdgeScrollRegionScaled.y, screenHeight, mousePosition.y);
+                panY = Mathf.InverseLerp(screenHeight - MouseEdgeScrollRegionScaled.y, screenHeight, mousePosition.y);
             }
 
             float edgePanningSensitivity = GetEdgePanningSensitivity();
-            num1 *= edgePanningSensitivity;
-            num2 *= edgePanningSensitivity;
+            panX *= edgePanningSensitivity;
+            panY *= edgePanningSensitivity;
 
 
             // Sensitivity can push the weight past 1, so each axis is clamped to [-1, 1].
-            PanDelta = new Vector2(Mathf.Clamp(num1, -1f, 1f), Mathf.Clamp(num2, -1f, 1f));
+            PanDelta = new Vector2(Mathf.Clamp(panX, -1f, 1f), Mathf.Clamp(panY, -1f, 1f));
 
             IsPanning = PanDelta.magnitude > Mathf.Epsilon;
         }

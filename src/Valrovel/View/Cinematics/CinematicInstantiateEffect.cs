@@ -200,10 +200,10 @@ namespace Valrovel.View.Cinematics
 					{
 						gameObject.SetActive(true);
 					}
-					CustomPivot component = booster.GetComponent<CustomPivot>();
-					if ((bool)component)
+					CustomPivot pivot = booster.GetComponent<CustomPivot>();
+					if ((bool)pivot)
 					{
-						booster.transform.localPosition = component.GetPositionOffset();
+						booster.transform.localPosition = pivot.GetPositionOffset();
 					}
 					SetFramingNodes(booster, booster);
 				}
@@ -305,9 +305,9 @@ namespace Valrovel.View.Cinematics
 					}
 					// All parts are shown before RefreshConnections, which runs after every load
 					// has finished.
-					foreach (GameObject gameObject2 in loadedObjects)
+					foreach (GameObject gameObject in loadedObjects)
 					{
-						gameObject2.SetActive(true);
+						gameObject.SetActive(true);
 					}
 					VehicleUtility.RefreshConnections(booster, upper, fair, connBottom, connTop, suppArray);
 					SetFramingNodes(booster, fair);

@@ -191,17 +191,17 @@ namespace Valrovel.View.VehicleDesigner
 				return;
 			}
 			ContractorUpgradeListItem<T> contractorUpgradeListItem = null;
-			bool flag = false;
+			bool found = false;
 			if (active != null)
 			{
-				I val = pooler.Active.FirstOrDefault((I i) => i.CompareData(active));
-				if (val != null && val.Data != null)
+				I match = pooler.Active.FirstOrDefault((I i) => i.CompareData(active));
+				if (match != null && match.Data != null)
 				{
-					contractorUpgradeListItem = val.Select();
-					flag = true;
+					contractorUpgradeListItem = match.Select();
+					found = true;
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				contractorUpgradeListItem = pooler.Active[0].Select();
 			}

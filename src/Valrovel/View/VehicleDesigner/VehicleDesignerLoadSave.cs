@@ -335,8 +335,8 @@ namespace Valrovel.View.VehicleDesigner
 		{
 			// Header 48, 108 per row and 16 of padding, capped at 564; for example 3 rows give 48
 			// + 324 + 16 = 388, and 5 rows give 604, capped to 564.
-			float num = 48f + 108f * (float)count + 16f;
-			listLayout.minHeight = Mathf.Min(num, 564f);
+			float height = 48f + 108f * (float)count + 16f;
+			listLayout.minHeight = Mathf.Min(height, 564f);
 		}
 
 		private void OverwriteDesign(Vehicle design)
@@ -394,37 +394,37 @@ namespace Valrovel.View.VehicleDesigner
 		/// </summary>
 		private void SetButtonBackgrounds(List<VehicleDesignerLoadSaveItem> buttons)
 		{
-			VehicleDesignerLoadSaveItem vehicleDesignerLoadSaveItem = null;
+			VehicleDesignerLoadSaveItem lastButton = null;
 			if (newDesignObject.activeSelf)
 			{
 				saveNewDesign.SetBackgroundColor(firstColor);
 				saveNewDesign.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Single);
 			}
-			int num = 0;
+			int rowCount = 0;
 			for (int i = 0; i < buttons.Count; i++)
 			{
-				VehicleDesignerLoadSaveItem vehicleDesignerLoadSaveItem2 = buttons[i];
-				if (num == 0)
+				VehicleDesignerLoadSaveItem button = buttons[i];
+				if (rowCount == 0)
 				{
-					vehicleDesignerLoadSaveItem2.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.First);
+					button.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.First);
 				}
 				else
 				{
-					vehicleDesignerLoadSaveItem2.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Middle);
+					button.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Middle);
 				}
-				vehicleDesignerLoadSaveItem2.SetBackgroundColor((num % 2 == 0) ? firstColor : secondColor);
-				num++;
-				vehicleDesignerLoadSaveItem = vehicleDesignerLoadSaveItem2;
+				button.SetBackgroundColor((rowCount % 2 == 0) ? firstColor : secondColor);
+				rowCount++;
+				lastButton = button;
 			}
-			if (vehicleDesignerLoadSaveItem != null)
+			if (lastButton != null)
 			{
-				if (num == 1)
+				if (rowCount == 1)
 				{
-					vehicleDesignerLoadSaveItem.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Single);
+					lastButton.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Single);
 				}
 				else
 				{
-					vehicleDesignerLoadSaveItem.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Last);
+					lastButton.SetBackgroundSprites(VehicleDesignerLoadSaveItem.ButtonPosition.Last);
 				}
 			}
 		}
