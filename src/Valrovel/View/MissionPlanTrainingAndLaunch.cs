@@ -31,9 +31,8 @@ namespace Valrovel.View {
 		/// The base initialiser is not called here. Only the mapped buttons are initialised.
 		/// </summary>
 		public override void AstroInitialise(Controller astroController) {
-			MissionPlanTrainingAndLaunch.ButtonMapping[] array = this.buttonMapper;
-			for (int i = 0; i < array.Length; i++) {
-				MissionPlanTrainingAndLaunch.ButtonMapping buttonMapping = array[i];
+			for (int i = 0; i < this.buttonMapper.Length; i++) {
+				MissionPlanTrainingAndLaunch.ButtonMapping buttonMapping = this.buttonMapper[i];
 				buttonMapping.button.AstroInitialise(astroController, base.Screen);
 			}
 		}
@@ -56,9 +55,8 @@ namespace Valrovel.View {
 				SetActive(false);
 				return;
 			}
-			MissionPlanTrainingAndLaunch.ButtonMapping[] array = this.buttonMapper;
-			for (int i = 0; i < array.Length; i++) {
-				MissionPlanTrainingAndLaunch.ButtonMapping buttonMapping = array[i];
+			for (int i = 0; i < this.buttonMapper.Length; i++) {
+				MissionPlanTrainingAndLaunch.ButtonMapping buttonMapping = this.buttonMapper[i];
 				buttonMapping.button.SetMission(mission);
 			}
 		}

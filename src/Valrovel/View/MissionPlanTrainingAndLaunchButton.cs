@@ -61,18 +61,16 @@ namespace Valrovel.View {
 		/// </summary>
 		private void SetState(Mission mission, MissionPlanTrainingAndLaunchButton.EState state) {
 			this.button.interactable = state == EState.Active;
-			MissionPlanTrainingAndLaunchButton.StateMapping[] array = this.stateMapper;
-			for (int i = 0; i < array.Length; i++) {
-				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping = array[i];
+			for (int i = 0; i < this.stateMapper.Length; i++) {
+				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping = this.stateMapper[i];
 				GameObject[] stateObjects = stateMapping.stateObjects;
 				for (int j = 0; j < stateObjects.Length; j++) {
 					GameObject gameObject = stateObjects[j];
 					gameObject.SetActive(false);
 				}
 			}
-			MissionPlanTrainingAndLaunchButton.StateMapping[] array2 = this.stateMapper;
-			for (int k = 0; k < array2.Length; k++) {
-				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping = array2[k];
+			for (int k = 0; k < this.stateMapper.Length; k++) {
+				MissionPlanTrainingAndLaunchButton.StateMapping stateMapping = this.stateMapper[k];
 				if (state == stateMapping.state) {
 					GameObject[] stateObjects = stateMapping.stateObjects;
 					for (int l = 0; l < stateObjects.Length; l++) {

@@ -397,7 +397,6 @@ namespace Valrovel.View
         {
             ClientViewer clientViewer = astroController.clientViewer;
             Mission mission = this.mission;
-            bool success2 = success;
             int spinnerLevelChange = 0;
             Action onContinue = () =>
             {
@@ -434,7 +433,7 @@ namespace Valrovel.View
             };
             bool isContinueActionAllowed = false;
             AutoresolveMission autoResolveMission = autoResolveRoll;
-            clientViewer.EnterMissionResultsContext(mission, success2, spinnerLevelChange, onContinue, isContinueActionAllowed, null, enterDefaultScene, autoResolveMission);
+            clientViewer.EnterMissionResultsContext(mission, success, spinnerLevelChange, onContinue, isContinueActionAllowed, null, enterDefaultScene, autoResolveMission);
         }
         
         AutoresolveMission IDataBinding<AutoresolveMission>.GetBinding()

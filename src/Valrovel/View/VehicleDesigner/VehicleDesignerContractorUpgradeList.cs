@@ -214,8 +214,7 @@ namespace Valrovel.View.VehicleDesigner
 			{
 				return;
 			}
-			ConstructionReportTraitEffect[] array = constructionReportTraits;
-			foreach (ConstructionReportTraitEffect constructionReportTraitEffect in array)
+			foreach (ConstructionReportTraitEffect constructionReportTraitEffect in constructionReportTraits)
 			{
 				constructionReportTraitEffect.gameObject.SetActive(value: false);
 			}
@@ -248,8 +247,7 @@ namespace Valrovel.View.VehicleDesigner
 			{
 				ContractorUpgradeListItem<Data.VehicleUpgrade>.MarkSelectedAsSeen();
 			}
-			ConstructionReportTraitEffect[] array = constructionReportTraits;
-			foreach (ConstructionReportTraitEffect constructionReportTraitEffect in array)
+			foreach (ConstructionReportTraitEffect constructionReportTraitEffect in constructionReportTraits)
 			{
 				constructionReportTraitEffect.gameObject.SetActive(value: false);
 			}
