@@ -218,7 +218,7 @@ namespace Valrovel.View
 
 		private void ScrapMission(Mission mission)
 		{
-			var popup = astroController.clientViewer.GetPopup(astroController.clientViewer.abortPopupElement, true, true) as AbortPopupElement;
+			var popup = astroController.clientViewer.GetPopup(astroController.clientViewer.abortPopupElement, true, true);
 			popup.Setup(mission, null, () =>
 			{
 				client.Send(new NetMessages.MissionAbort() { agency = agency, missionGuid = mission.guid });

@@ -335,7 +335,7 @@ namespace Valrovel.View
 
         private Vector2[] DrawForcedArcLine(Vector2 a, Vector2 b, Vector2 x, float yOffset)
             {
-            var centrePoint = (Vector2)CalculateArcCentrePosition(x, a, b);
+            var centrePoint = CalculateArcCentrePosition(x, a, b);
 
             centrePoint.y -= cornerRadius * 2;
             centrePoint.y += yOffset;
@@ -357,7 +357,7 @@ namespace Valrovel.View
 
         private Vector2[] DrawArcIfRequired(Vector2 a, Vector2 b, Vector2 c)
             {
-            var centrePoint = (Vector2)CalculateArcCentrePosition(a, b, c);
+            var centrePoint = CalculateArcCentrePosition(a, b, c);
 
             // The centre equals b only when no radius offset was applied, which means there is no
             // corner to round.

@@ -1060,7 +1060,7 @@ namespace Valrovel.View
 			}
 			else
 			{
-				Debug.LogError(string.Format("Unable to destroy path for mission: {0} path not found", (object)mission));
+				Debug.LogError(string.Format("Unable to destroy path for mission: {0} path not found", mission));
 			}
 		}
 

@@ -201,7 +201,7 @@ namespace Valrovel.View.Cinematics
 						gameObject.SetActive(true);
 					}
 					CustomPivot pivot = booster.GetComponent<CustomPivot>();
-					if ((bool)pivot)
+					if (pivot)
 					{
 						booster.transform.localPosition = pivot.GetPositionOffset();
 					}

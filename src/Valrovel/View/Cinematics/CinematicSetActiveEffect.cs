@@ -78,7 +78,7 @@ namespace Valrovel.View.Cinematics
 								this.Delay(1, delegate
 								{
 									Animator animator = moduleView.GetComponent<NestedPrefabs>().GetAnimator;
-									if ((bool)animator)
+									if (animator)
 									{
 										animator.Rebind();
 										animator.SetTrigger(MissionGameplayScene.PayloadAnimationTrigger.DeployInstant.ToString());

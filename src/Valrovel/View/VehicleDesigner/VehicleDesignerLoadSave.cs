@@ -335,7 +335,7 @@ namespace Valrovel.View.VehicleDesigner
 		{
 			// Header 48, 108 per row and 16 of padding, capped at 564; for example 3 rows give 48
 			// + 324 + 16 = 388, and 5 rows give 604, capped to 564.
-			float height = 48f + 108f * (float)count + 16f;
+			float height = 48f + 108f * count + 16f;
 			listLayout.minHeight = Mathf.Min(height, 564f);
 		}
 
