@@ -687,7 +687,7 @@ namespace Valrovel.View
             reliabilityBar.ShowRanges(true);
             SetTooltipInteractability(false);
 
-            var (first, two, three, four) = Sim.GetLaunchChances(agency, mission, launchConditions, out float showRating);
+            var (critical, negative, neutral, positive) = Sim.GetLaunchChances(agency, mission, launchConditions, out float showRating);
 
             Sequence sequence = DOTween.Sequence();
             sequence.Append(FadeFromBottom(launchOutlookRt, launchOutlookCg, 1f, 0f, 0.5f))
@@ -700,7 +700,7 @@ namespace Valrovel.View
                 .Join(FadeFromLeft(vehicleUpgradeRt, vehicleUpgradeCg, 1f, 0f, 0.5f))
                 .AppendInterval(0.5f)
                 .Append(DOTween.To(() => RatingAnimated, x => RatingAnimated = x, Mathf.Clamp(rating + launchConditions.Modifier, 1, 99), 1f));
-            sequence.Join(reliabilityBar.TweenSetup(first, two, three, four, 1f, true, mission.template.IsSoundingRocking));
+            sequence.Join(reliabilityBar.TweenSetup(critical, negative, neutral, positive, 1f, true, mission.template.IsSoundingRocking));
             sequence.onComplete += () =>
             {
                 footerCg.interactable = footerCg.blocksRaycasts = true;
@@ -961,9 +961,9 @@ namespace Valrovel.View
         private void SetupMissionOutlook(LaunchConditions conditions, float vehicleRating)
         {
             rating = MathUtility.RoundToInt(vehicleRating);
-            var (showFirst, showTwo, showThree, showFour) = Sim.GetLaunchChances(agency, mission, null, out _);
+            var (critical, negative, neutral, positive) = Sim.GetLaunchChances(agency, mission, null, out _);
 
-            reliabilityBar.Setup(showFirst, showTwo, showThree, showFour, true, mission.template.IsSoundingRocking);
+            reliabilityBar.Setup(critical, negative, neutral, positive, true, mission.template.IsSoundingRocking);
 
             // Localisation tags are built from the status enum name, so renaming a status needs a
             // matching tag.

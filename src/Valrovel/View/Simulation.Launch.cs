@@ -21,8 +21,6 @@ namespace Valrovel.View
         public List<Mission.LaunchResult.LaunchEvent> GenerateLaunchEvents(Agency agency, Mission mission, LaunchConditions conditions, out float vehicleRating)
         {
             // The tuple slots in order are critical, negative, neutral and positive.
-            // GetLaunchChances returns them with a different internal naming, so the positions
-            // matter.
             var (criticalChance, negativeChance, neutralChance, positiveChance) = GetLaunchChances(agency, mission, conditions, out vehicleRating);
             var launchEvents = new List<Mission.LaunchResult.LaunchEvent>();
             TryAddLaunchEventToList(mission, launchEvents, Mission.LaunchResult.LaunchEvent.Rating.Critical, criticalChance);
@@ -45,7 +43,7 @@ namespace Valrovel.View
             // keep the later quarter arithmetic within range.
             vehicleReliability = Mathf.Clamp(vehicleReliability, 1, 99);
 
-            float successMutiplier = 1, failureMultplier = 1;
+            float criticalMultiplier = 1, negativeMultiplier = 1;
             Data.VehicleUpgrade.Effect vUpgradeEffect = vehicle?.vehicleUpgrade?.effect;
             if (vUpgradeEffect != null)
             {
@@ -56,50 +54,50 @@ namespace Valrovel.View
                     case Data.VehicleUpgrade.Effect.EType.CriticalEventChance:
                         // CriticalEventChance scales the slot that is returned as the critical
                         // chance.
-                        successMutiplier = 1 + vUpgradeEffect.value;
+                        criticalMultiplier = 1 + vUpgradeEffect.value;
                         break;
                     case Data.VehicleUpgrade.Effect.EType.NegativeEventChance:
-                        failureMultplier = 1 + vUpgradeEffect.value;
+                        negativeMultiplier = 1 + vUpgradeEffect.value;
                         break;
                     case Data.VehicleUpgrade.Effect.EType.NoNegativeEvents:
-                        failureMultplier = 0;
+                        negativeMultiplier = 0;
                         break;
                 }
             }
 
             // Positive chance is a quarter of reliability. Example: reliability 80 gives 20.
-            int baseGoodChance = MathUtility.RoundToInt(vehicleReliability / 4);
+            int positiveChance = MathUtility.RoundToInt(vehicleReliability / 4);
             if (vUpgradeEffect != null && vUpgradeEffect.type == Data.VehicleUpgrade.Effect.EType.PositiveEventChance)
             {
-                baseGoodChance += MathUtility.RoundToInt(vUpgradeEffect.value * 100);
-                baseGoodChance = baseGoodChance > 100 ? 100 : baseGoodChance;
+                positiveChance += MathUtility.RoundToInt(vUpgradeEffect.value * 100);
+                positiveChance = positiveChance > 100 ? 100 : positiveChance;
             }
 
             // The critical base is a quarter of the unreliability, at least 1. Example:
             // reliability 80 gives 5.
-            int baseFailureChance = MathUtility.RoundToInt(Mathf.Max(1f, (100 - vehicleReliability) / 4f));
-            int goodChance = MathUtility.RoundToInt(baseFailureChance * successMutiplier);
+            int baseCriticalChance = MathUtility.RoundToInt(Mathf.Max(1f, (100 - vehicleReliability) / 4f));
+            int criticalChance = MathUtility.RoundToInt(baseCriticalChance * criticalMultiplier);
 
             // Caps positive plus critical at 100.
-            if (baseGoodChance + goodChance > 100)
-                goodChance = 100 - baseGoodChance;
+            if (positiveChance + criticalChance > 100)
+                criticalChance = 100 - positiveChance;
 
             // Negative is whatever remains after reliability and the critical base, scaled by the
             // failure multiplier; NoNegativeEvents sets it to 0. Example: 100 - (80 + 5) = 15.
-            int failureChance = MathUtility.RoundToInt(Mathf.Max(0f, (100 - (vehicleReliability + baseFailureChance)) * failureMultplier));
+            int negativeChance = MathUtility.RoundToInt(Mathf.Max(0f, (100 - (vehicleReliability + baseCriticalChance)) * negativeMultiplier));
 
             // Trims negative so the three non-neutral chances never go over 100.
-            if (failureChance + baseGoodChance + goodChance > 100)
-                failureChance = 100 - baseGoodChance - goodChance;
+            if (negativeChance + positiveChance + criticalChance > 100)
+                negativeChance = 100 - positiveChance - criticalChance;
 
             // Neutral takes the rest of the 100. Example: 100 - (20 + 15 + 5) = 60.
-            int neutralChance = MathUtility.RoundToInt(Mathf.Max(0, 100 - (baseGoodChance + failureChance + goodChance)));
+            int neutralChance = MathUtility.RoundToInt(Mathf.Max(0, 100 - (positiveChance + negativeChance + criticalChance)));
 
             if (vUpgradeEffect != null && vUpgradeEffect.type == Data.VehicleUpgrade.Effect.EType.NeutralToPositiveEvent)
             {
                 // NeutralToPositiveEvent moves the whole neutral share into the positive chance,
                 // so the total stays the same.
-                baseGoodChance += neutralChance;
+                positiveChance += neutralChance;
                 neutralChance = 0;
             }
 
@@ -110,7 +108,7 @@ namespace Valrovel.View
             if (agency.HasCheat(Cheat.AlwaysFailLaunches))
                 return new Tuple<int, int, int, int>(100, 0, 0, 0);
 
-            return new Tuple<int, int, int, int>(goodChance, failureChance, neutralChance, baseGoodChance);
+            return new Tuple<int, int, int, int>(criticalChance, negativeChance, neutralChance, positiveChance);
         }
         public Tuple<int, int, int, int> GetLaunchChances(Agency agency, Mission mission, LaunchConditions conditions, out float vehicleRating)
             => GetLaunchChances(agency, mission, mission.vehicle, conditions, out vehicleRating);
