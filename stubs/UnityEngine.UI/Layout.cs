@@ -123,7 +123,7 @@ namespace UnityEngine.UI
         public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
         public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 
-        // Flexible grids are taken as one row wide and as many rows as there are children.
+        // Flexible grids are taken as square: the square root of the child count, rounded up, wide.
         private int Columns(int count)
         {
             if (m_Constraint == Constraint.FixedColumnCount)
