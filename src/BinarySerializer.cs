@@ -28,18 +28,18 @@ public partial class BinarySerializer : MonoBehaviour
 
 	public static byte[] SerializeRoot(object ob)
 	{
-		// The type reflected over below is fixed, and slot 1 of the shared parameter array is
-		// always int, matching the (object, int objectReference) shape of every serializer. Slot 0
-		// is overwritten per lookup in Serialize, so these arrays are only touched under the lock.
-		BinarySerializerType = typeof(BinarySerializer);
-        typeParams = new Type[2];
-		typeParams[1] = typeof(int);
-
 		var watch = new Stopwatch();
 		watch.Start();
 
 		lock (@lock)
 		{
+			// The type reflected over below is fixed, and slot 1 of the shared parameter array is
+			// always int, matching the (object, int objectReference) shape of every serializer. Slot 0
+			// is overwritten per lookup in Serialize, so these arrays are only touched under the lock.
+			BinarySerializerType = typeof(BinarySerializer);
+			typeParams = new Type[2];
+			typeParams[1] = typeof(int);
+
 			frameStopwatch.Restart();
 
 			objectReferenceCount = 0;
@@ -102,15 +102,15 @@ public partial class BinarySerializer : MonoBehaviour
 
 	public static T UnserializeRoot<T>(byte[] data)
 	{
-		BinarySerializerType = typeof(BinarySerializer);
-        typeParams = new Type[2];
-		typeParams[1] = typeof(int);
-
 		var watch = new Stopwatch();
 		watch.Start();
 
 		lock (@lock)
 		{
+			BinarySerializerType = typeof(BinarySerializer);
+			typeParams = new Type[2];
+			typeParams[1] = typeof(int);
+
 			watch.Restart();
 
 			objectCreationCallbacks.Clear();
