@@ -434,7 +434,7 @@ public class BinarySerializerHelper
             //Key
             if (IsPrimitive(keyType))
             {
-                object ob = GetPrimitive();
+                object ob = GetPrimitive(null, keyType);
                 K key;
 
                 try
@@ -450,7 +450,7 @@ public class BinarySerializerHelper
                 //Val
                 if (IsPrimitive(valType))
                 {
-                    V val = (V)GetPrimitive();
+                    V val = (V)GetPrimitive(null, valType);
 
                     dictionary[key] = val;
                 }
@@ -474,7 +474,7 @@ public class BinarySerializerHelper
                 {
                     if (IsPrimitive(valType))
                     {
-                        V val = (V)GetPrimitive();
+                        V val = (V)GetPrimitive(null, valType);
 
                         BinarySerializer.Unserialize<K>(keyData, (k) =>
                         {
@@ -935,7 +935,7 @@ public class BinarySerializerHelper
 
         if (!CheckNextType(DataType.ObjectData))
         {
-            callback.Invoke((T)GetPrimitive());
+            callback.Invoke((T)GetPrimitive(null, typeof(T)));
             return;            
         }
 
@@ -1674,7 +1674,7 @@ public class BinarySerializerHelper
             return;
         }
 
-        Get(out object[] objs);
+        Get(out object[] objs, null, typeof(T));
 
         if (objs != null)
         {
@@ -1692,7 +1692,7 @@ public class BinarySerializerHelper
         }
     }
 
-    public void Get(out object[] val, string fieldName = null)
+    public void Get(out object[] val, string fieldName = null, Type elementType = null)
     {
         if (!CheckManifest(fieldName))
         {
@@ -1724,7 +1724,7 @@ public class BinarySerializerHelper
             }
             else
             {
-                val[i] = GetPrimitive();
+                val[i] = GetPrimitive(null, elementType);
             }           
         }
     }
@@ -1850,7 +1850,7 @@ public class BinarySerializerHelper
         }
     }
 
-    public object GetPrimitive(string fieldName = null)
+    public object GetPrimitive(string fieldName = null, Type primitiveType = null)
     {
         DataType type = GetBufferType();
 
@@ -1882,6 +1882,11 @@ public class BinarySerializerHelper
         else if (type == DataType.BoolData)
         {
             Get(out bool o, fieldName);
+            return o;
+        }
+        else if (type == DataType.VectorData && primitiveType == typeof(Vector2))
+        {
+            Get(out Vector2 o, fieldName);
             return o;
         }
         else if (type == DataType.VectorData)
