@@ -1,6 +1,7 @@
 using System.Linq;
 using Valrovel;
 using Valrovel.View;
+using Valrovel.Model.ConstructionTraits;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -113,6 +114,17 @@ public partial class GameTests
         ((IFooterData)crew).BackAction()();
         Assert.Contains(mission.astronauts, a => a.guid == assigned.guid);
         Assert.Equal(before, assigned.state);
+
+        // Built, the vehicle carries a trait; one for crews of different tiers adds nothing for two
+        // astronauts of one tier (this agency's recruits are all tier 0).
+        Assert.True(viewer.client.Send(new NetMessages.MissionVehicleBuildOrModify { agency = agency, missionGuid = mission.guid, vehicleDesign = mission.vehicle, immediate = true, isFree = true }, true));
+        CrewMember[] oneTier = { assigned, agency.astronautRecruitPool[0] };
+        Assert.Equal(oneTier[0].Trait.Level, oneTier[1].Trait.Level);
+        float Crewed() => simulation.GetAgencyVehicleReliability(agency, mission.vehicle, mission.launchRecommendation, mission.vehicle.contractor, mission.requestMissionType, oneTier, mission.mutatorEffects, mission.Payload, mission.missionTraining);
+        float withoutEffect = Crewed();
+        ConstructionTrait trait = mission.vehicle.ConstructionTrait;
+        mission.vehicle.ConstructionTrait = new ConstructionTrait(trait.Id, trait.Type, trait.Era, trait.Turn, trait.Weighting, trait.Effects.Append(new ConstructionTraitEffect(ConstructionTraitEffect.EType.CrewTiersDifferent, ConstructionTraitEffect.EPolarity.Positive, 50)).ToArray());
+        Assert.Equal(withoutEffect, Crewed());
     }
 
     /// <summary>A left click on a UI object, as the event system sends it.</summary>

@@ -684,9 +684,8 @@ namespace Valrovel
 						}	
 					}
 					
-					// Both this check and the next test the same CrewTiersDifferent effect: two or
-					// more distinct trait levels pass this one, a single shared level passes the
-					// next.
+					// Two or more distinct trait levels earn the CrewTiersDifferent bonus; a single
+					// shared level earns the CrewTiersSame bonus below.
 					if ( vehicle.ConstructionTrait.HasEffect(ConstructionTraitEffect.EType.CrewTiersDifferent, out effect) && astronauts.Count >= 2)
 					{
 						// Counts distinct trait levels: levels 1, 1, 2 give 2 and earn the bonus.
@@ -696,9 +695,8 @@ namespace Valrovel
 						}
 					}
 					
-					// With one shared level the bonus is added here instead, so any crew of two or
-					// more earns exactly one of the two bonuses.
-					if ( vehicle.ConstructionTrait.HasEffect(ConstructionTraitEffect.EType.CrewTiersDifferent, out effect) && astronauts.Count >= 2)
+					// With one shared level the CrewTiersSame bonus is added here instead.
+					if ( vehicle.ConstructionTrait.HasEffect(ConstructionTraitEffect.EType.CrewTiersSame, out effect) && astronauts.Count >= 2)
 					{
 						if (astronauts.Select(a => a.Trait.Level).Distinct().Count() == 1)
 						{
