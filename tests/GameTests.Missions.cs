@@ -45,11 +45,17 @@ public partial class GameTests
         ClientViewer viewer = controller.clientViewer;
         Agency agency = viewer.client.agency;
         // Requests come in era 1 once a milestone is done (research and missions are tested elsewhere).
+        // Their rewards are scaled by the reward fluctuation rule, here fixed at 1.5 for this game.
+        Data.Rules rules = Data.instance.rules;
+        (float rewardMin, float rewardMax) = (rules.requestMissionRewardFluctuationMin, rules.requestMissionRewardFluctuationMax);
+        rules.requestMissionRewardFluctuationMin = rules.requestMissionRewardFluctuationMax = 1.5f;
         Assert.True(viewer.client.Send(new NetMessages.AgencyCheat { agency = agency, cheat = Simulation.Cheat.StartEra1 }, true));
         Assert.True(controller.simulation.TryCheatMission(agency, "Artificial_Satellite", true));
         for (int i = 0; i < 60 && (agency.RequestMissionCount == 0 || agency.activeMilestoneChallenge == null); i++)
             EndTurnAnsweringEvents(controller);
+        (rules.requestMissionRewardFluctuationMin, rules.requestMissionRewardFluctuationMax) = (rewardMin, rewardMax);
         Data.RequestMissionData request = agency.missionRequests.Concat(agency.jointMissionRequests).First();
+        Assert.Equal(1.5f, request.templateInstance.variationData.rewardFluctuation);
 
         viewer.EnterMissionSelectContext(request.templateInstance.template.planetaryBody);
         Game.Pump(() => !controller.gameUI.IsProcessing);

@@ -254,7 +254,7 @@ namespace Valrovel
                     ruleValues         = tasks.Select(t => t.missionRulesVariations.Refresh(era, requestMissionType)).ToArray(),
                     rewardFluctuation  = UnityEngine.Random.Range(
                         Data.instance.rules.requestMissionRewardFluctuationMin, 
-                        Data.instance.rules.requestMissionRequirementsFluctuationMax),
+                        Data.instance.rules.requestMissionRewardFluctuationMax),
 
                     requirementFluctuations = tasks
                         .SelectMany(t => t.requirements)
