@@ -476,7 +476,7 @@ namespace Valrovel.View {
                         launchedMissions.Add(mission);
                     }
                 }
-                launchedMissions.Sort((a, b) => a.completionTurn.CompareTo(b.InstallationEndTurn));
+                launchedMissions.Sort((a, b) => a.InstallationEndTurn.CompareTo(b.InstallationEndTurn));
                 var lastMissionComplete = launchedMissions.LastOrDefault();
                 if (lastMissionComplete != null)
                 {
