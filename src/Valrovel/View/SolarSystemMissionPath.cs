@@ -383,8 +383,9 @@ namespace Valrovel.View
         }
 
         /// <summary>
-        /// Returns the fraction of the path reached at a turn: the progress point of the phase that
-        /// contains the turn, scaled by how far the turn is into that phase.
+        /// Returns the fraction of the path reached at a turn: from the previous phase's progress
+        /// point towards that of the phase that contains the turn, by how far the turn is into
+        /// that phase.
         /// </summary>
         public float GetPhaseProgress(int turn)
         {
@@ -398,6 +399,7 @@ namespace Valrovel.View
                 return 0;
 
             var result = 1f;
+            var previousResult = 0f;
             var previousProgressTurn = 0;
             var progressTurn = 0;
             for (int i = 0; i < this.missionTemplate.phases.Length; i++)
@@ -421,13 +423,14 @@ namespace Valrovel.View
                     break;
 
                 previousProgressTurn = progressTurn;
+                previousResult = result;
             }
 
-            // Example: phase spanning turns 3 to 8 at turn 5 gives 2/5 = 0.4 of its progress
-            // point.
+            // Example: phase spanning turns 3 to 8 at turn 5 gives 2/5 = 0.4 of the way from the
+            // previous phase's progress point to its own.
             var multiplier = (float)(turn - previousProgressTurn) / (progressTurn - previousProgressTurn);
 
-            return result * multiplier;
+            return previousResult + (result - previousResult) * multiplier;
         }
 
         private void OnDrawGizmosSelected()
