@@ -106,8 +106,8 @@ namespace Valrovel.View
         }
 
         /// <summary>
-        /// Checks go from least to most progressed; the order matters because later checks assume
-        /// earlier ones failed.
+        /// A running installation is checked first; the other checks go from least to most
+        /// progressed, and the order matters because later checks assume earlier ones failed.
         /// </summary>
         private EState GetState(Mission mission)
         {
@@ -117,6 +117,12 @@ namespace Valrovel.View
             }
 
             Mission.EState missionState = mission.missionState;
+
+            // Is this a running installation to decommission?
+            if (missionState == Mission.EState.InstallationActive)
+            {
+                return EState.Installation;
+            }
 
             // Is there no payload yet?
             if (mission.Payload == null)
@@ -160,8 +166,7 @@ namespace Valrovel.View
                 }
             }
 
-            // Installation is never returned here, so the decommission text is only used if
-            // GetState returns it.
+            // Installations were caught before the payload checks, so they never reach here.
             return EState.None;
         }
 
