@@ -22,6 +22,8 @@ public partial class GameTests
 
         viewer.EnterMissionReadyContext(mission);
         LaunchDayScreen day = controller.gameUI.GetElement<LaunchDayScreen>();
+        // The weather roll is the next draw: this seed rolls the top of its range, +10.
+        Random.InitState(81);
         Field<Button>(day, "continueButton").onClick.Invoke();
         // A skip pressed while the launch fades in does not undo the launch.
         Call(day, "DismissOrSkip");
@@ -31,6 +33,7 @@ public partial class GameTests
         Button next = Field<Button>(events, "continueButton");
         void Reach(LaunchEventsScreen.Mode mode) => Game.Pump(() => ModeOf(events) == (int)mode && Field<Tween>(events, "activeTween") == null, 5000, mode.ToString());
         Reach(LaunchEventsScreen.Mode.LaunchInspection);
+        Assert.Equal("LaunchConditions_Excellent", Field<AutoLocalise>(events, "conditionsText").tag, ignoreCase: true);
         string selected = Field<string>(events, "selectedEventId");
         Assert.NotNull(selected);
 

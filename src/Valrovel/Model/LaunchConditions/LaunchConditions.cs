@@ -23,6 +23,7 @@ namespace Valrovel.Model.LaunchConditions
         }
 
         private readonly float negativeConditionsModifier = 1f;
+        private readonly int roll;
         private readonly int upperRange;
         private readonly int lowerRange;
         private readonly int positiveUpperMargin;
@@ -42,10 +43,11 @@ namespace Valrovel.Model.LaunchConditions
                     return State.Average;
                 }
         
-                // Positive grades are measured down from upperRange. With upperRange 100 and
-                // margins 10 and 30, Excellent needs 90 or more and Good needs 70 or more.
-                if (Modifier >= upperRange - positiveUpperMargin) return State.Excellent;
-                if (Modifier >= upperRange - positiveLowerMargin) return State.Good;
+                // Positive grades are measured down from upperRange on the roll before it shrank.
+                // With upperRange 100 and margins 10 and 30, Excellent needs 90 or more and Good
+                // needs 70 or more.
+                if (roll >= upperRange - positiveUpperMargin) return State.Excellent;
+                if (roll >= upperRange - positiveLowerMargin) return State.Good;
 
                 // The stored negative roll was already scaled by conditionsModifier, so dividing
                 // by it grades the raw roll. The field keeps its default of 1 only until the
@@ -84,12 +86,12 @@ namespace Valrovel.Model.LaunchConditions
             // Range's int overload excludes its maximum, so the +1 makes upperRange reachable; the
             // result lies in [-lowerRange, upperRange].
             Modifier = UnityEngine.Random.Range(-lowerRange, upperRange + 1);
+            roll = Modifier;
 
             if (Modifier > 0)
             {
                 // Positive rolls shrink to a quarter, so 100 becomes 25 and 2 rounds to 0 (Unity
-                // rounds .5 to even). That makes Excellent and Good reachable only when their
-                // thresholds are within a quarter of upperRange.
+                // rounds .5 to even). Status grades the roll as it was.
                 Modifier = Mathf.RoundToInt(Modifier / 4F);
             }
 
