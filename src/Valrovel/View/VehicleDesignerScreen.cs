@@ -443,6 +443,7 @@ namespace Valrovel.View
             client.Send(new NetMessages.MissionVehicleScrap()
             {
                 agency = agency,
+                missionGuid = agency.missions.Find(m => m.vehicle == vehicle)?.guid,
             });
 
             DesignerState.CacheAvailableVehiclesAndDesigns();
