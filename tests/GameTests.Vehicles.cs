@@ -64,6 +64,20 @@ public partial class GameTests
         Assert.Equal("Booster_Small", mission.vehicle.booster.id);
         Assert.Equal("Upper_Small", mission.vehicle.upper.id);
         Assert.True(mission.Payload.IsReady);
+
+        // A crewed mission planned before its capsule is researched: its payload screen offers no
+        // payload, and its stats view still opens.
+        controller.clientViewer.EnterMissionSelectContext(Data.PlanetaryBody.Earth);
+        Game.Pump(() => !controller.gameUI.IsProcessing);
+        Click(Field<Toggle>(controller.gameUI.GetElement<MissionSelectSidebarScreen>().GetComponentsInChildren<MissionSelectSidebarToggle>(false).Single(t => t.Mission.template.id == "Crewed_Orbit"), "toggle"));
+        ConfirmButton(controller.gameUI.GetElement<MissionSidebarScreen>()).onClick.Invoke();
+        Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload);
+        plan.GetComponentInChildren<MissionPlanPayload>(true).buildEditButton.onClick.Invoke();
+        PayloadSelectScreen payloadScreen = controller.gameUI.GetElement<PayloadSelectScreen>();
+        Field<Button>(payloadScreen, "showStatsButton").onClick.Invoke();
+        Assert.Equal(PayloadSelectScreen.EView.Advanced, payloadScreen.View);
+        // The next-payload key then has nothing to step to.
+        Call(payloadScreen, "NextPayload");
     }
 
     [Fact]

@@ -118,7 +118,7 @@ namespace Valrovel.View.Payload
 
         public void NextPayload()
         {
-            if (currentPayloadIndex == maxPayloadIndex)
+            if (currentPayloadIndex >= maxPayloadIndex)
             {
                 return;
             }
@@ -133,7 +133,7 @@ namespace Valrovel.View.Payload
         {
             this.state = state;
             // With one payload this is 0 and with none it is -1; both hide the previous and next
-            // controls in RefreshPayload.
+            // controls in RefreshPayload, which is not run with none and no earlier choice.
             maxPayloadIndex = state.AvailablePayloads.Count - 1;
 
             currentPayloadIndex = 0;
@@ -147,7 +147,7 @@ namespace Valrovel.View.Payload
                 RefreshPayload(state);
                 RefreshVariant(state.TempPayload.SelectedVaration);
             }
-            else
+            else if (state.AvailablePayloads.Count > 0)
             {
                 state.UpdatePayload(state.AvailablePayloads[currentPayloadIndex]);
 
