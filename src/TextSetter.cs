@@ -99,6 +99,10 @@ public class TextSetter : MonoBehaviour
         {
             variables.OnChanged -= Refresh;
         }
+        if (group != null)
+        {
+            group.Remove(this);
+        }
     }
 
     /// <summary>

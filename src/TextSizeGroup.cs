@@ -21,6 +21,10 @@ public class TextSizeGroup : MonoBehaviour {
 		Refresh();
 	}
 
+	public void Remove (TextSetter text) {
+		texts.Remove(text);
+	}
+
 	#endregion
 
 	#region monobehaviour
