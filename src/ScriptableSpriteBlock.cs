@@ -47,6 +47,7 @@ public class ScriptableSpriteBlock : ScriptableObject
             // A transition whose target is not an Image is left unchanged, sprite state included.
             if(graphic is Image)
             {
+                additionalTransition.transitionType = Selectable.Transition.SpriteSwap;
                 (graphic as Image).sprite = normalSprite;
                 additionalTransition.spriteState = spriteBlock;
             }
