@@ -24,7 +24,17 @@ namespace Valrovel.View
 
             // Switching input device changes the glyphs, so the variables are rebuilt even when
             // the action set is the same.
-            ActiveInputDeviceTracker.instance.OnSourceSwitched += (source) => Refresh();
+            ActiveInputDeviceTracker.instance.OnSourceSwitched += OnSourceSwitched;
+        }
+
+        private void OnDestroy()
+        {
+            ActiveInputDeviceTracker.instance.OnSourceSwitched -= OnSourceSwitched;
+        }
+
+        private void OnSourceSwitched(ActiveInputDeviceTracker.SourceType source)
+        {
+            Refresh();
         }
 
         private void Update()
