@@ -21,8 +21,8 @@ namespace Valrovel.View.Elements
         public void Set(int rating)
         {
             rating = Mathf.Clamp(rating, 0, elements.Length);
-            // Skips repainting when the rating is unchanged; the two-value Set does not update
-            // this cache.
+            // Skips repainting when the rating is unchanged; the two-value Set clears this cache,
+            // so the next call repaints.
             if (rating == currentRating) return;
 
             var count = elements.Length;
@@ -60,6 +60,8 @@ namespace Valrovel.View.Elements
                 else
                     elements[i].color = delta > 0 ? increaseColor : decreaseColor;
             }
+
+            currentRating = -1;
         }
     }
 }
