@@ -74,9 +74,10 @@ public partial class GameTests
         Game.Pump(() => plan.MissionPlanState == MissionPlanScreen.EState.Payload);
         plan.GetComponentInChildren<MissionPlanPayload>(true).buildEditButton.onClick.Invoke();
         PayloadSelectScreen payloadScreen = controller.gameUI.GetElement<PayloadSelectScreen>();
+        // The next-payload key has nothing to step to, in either view.
+        Call(payloadScreen, "NextPayload");
         Field<Button>(payloadScreen, "showStatsButton").onClick.Invoke();
         Assert.Equal(PayloadSelectScreen.EView.Advanced, payloadScreen.View);
-        // The next-payload key then has nothing to step to.
         Call(payloadScreen, "NextPayload");
     }
 

@@ -85,7 +85,7 @@ namespace Valrovel.View.Payload
         
         public void NextPayload()
         {
-            if (currentPayloadIndex == maxPayloadIndex)
+            if (currentPayloadIndex >= maxPayloadIndex)
                 return;
             
             currentPayloadIndex++;
