@@ -201,17 +201,24 @@ namespace Valrovel.View
 				SolarSystemMusic = new ResumableAudioClip();
 			};
 
-			MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.OnSourceSwitched += (source) =>
+			MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.OnSourceSwitched += OnSourceSwitched;
+		}
+
+		private void OnSourceSwitched(ActiveInputDeviceTracker.SourceType source)
+		{
+			if (source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || source == ActiveInputDeviceTracker.SourceType.Controller)
 			{
-				if (source == ActiveInputDeviceTracker.SourceType.KeyboardAndMouse || source == ActiveInputDeviceTracker.SourceType.Controller)
-				{
-					SetNameTagsActive(true);
-				}
-				else
-				{
-					SetNameTagsActive(false);
-				}
-			};
+				SetNameTagsActive(true);
+			}
+			else
+			{
+				SetNameTagsActive(false);
+			}
+		}
+
+		private void OnDestroy()
+		{
+			MonoBehaviourSingleton<ActiveInputDeviceTracker>.instance.OnSourceSwitched -= OnSourceSwitched;
 		}
 		/// <summary>
 		/// Setting the body to None also makes controller navigation select nothing until a
