@@ -77,10 +77,13 @@ public partial class GameTests
         SaveLoad.Outcome? outcome = null;
         controller.clientViewer.SaveGame(info, o => outcome = o);
         Game.Pump(() => outcome != null);
+        // The save screen, as the pause screen opens it: delete, as its key does, before a save is listed.
+        LoadSaveGameScreen screen = controller.gameUI.GetElement<LoadSaveGameScreen>();
+        screen.EnterSaveContext();
+        Call(screen, "OnDelete");
 
         controller = TitleScreenShown();
         controller.gameUI.GetElement<TitleScreen>().LoadGame();
-        LoadSaveGameScreen screen = controller.gameUI.GetElement<LoadSaveGameScreen>();
         SavedGameItem Row() => screen.GetComponentsInChildren<SavedGameItem>().FirstOrDefault(r => r.Info.name == info.name);
         Game.Pump(() => Row() != null && !controller.gameUI.IsProcessing);
 

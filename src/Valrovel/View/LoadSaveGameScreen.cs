@@ -437,13 +437,13 @@ namespace Valrovel.View
 		}
 
 		/// <summary>
-		/// The New check reads current before validation, so it throws if nothing was selected.
+		/// current is validated before the New check reads it, so with nothing listed nothing happens.
 		/// </summary>
 		void OnDelete()
 		{
+			if (!ValidateCurrentSave()) return;
 			if (current.Info.type == SaveType.New)
 				return;
-			if (!ValidateCurrentSave()) return;
 			
 			var popup = clientViewer.GetPopup<GenericPopupElement>(clientViewer.genericPopupPrefab);
 			
