@@ -77,15 +77,33 @@ public partial class GameTests
         SaveLoad.Outcome? outcome = null;
         controller.clientViewer.SaveGame(info, o => outcome = o);
         Game.Pump(() => outcome != null);
-        // The save screen, as the pause screen opens it: delete, as its key does, before a save is listed.
+        // A save is named by the second it is made in: the player's next save comes a second later, with a name.
+        System.Threading.Thread.Sleep(1000);
+        SaveInfo named = controller.clientViewer.GenerateSaveInfo(SaveType.Normal, true);
+        named.displayName = "Moon base";
+        outcome = null;
+        controller.clientViewer.SaveGame(named, o => outcome = o);
+        Game.Pump(() => outcome != null);
+        System.Threading.Thread.Sleep(1000);
+        // The save screen, as the pause screen opens it a second later: delete, as its key does, before a save is listed.
         LoadSaveGameScreen screen = controller.gameUI.GetElement<LoadSaveGameScreen>();
         screen.EnterSaveContext();
         Call(screen, "OnDelete");
+        // The named save is overwritten.
+        Game.Pump(() => screen.GetComponentsInChildren<SavedGameItem>().Any(r => r.Info.Equals(named)) && !controller.gameUI.IsProcessing);
+        screen.Select(named, false);
+        Field<Button>(screen, "saveButton").onClick.Invoke();
+        Answer(controller, "load_save_button_overwrite");
+        Game.Pump(() => !Field<bool>(screen, "saveInProgress"));
+        SaveInfo overwritten = Field<System.Collections.Generic.List<SaveInfo>>(screen, "knownSaves").Last();
 
         controller = TitleScreenShown();
+        // The game started again reads the saves from their files.
+        Saves.saveInfoLookup.Clear();
         controller.gameUI.GetElement<TitleScreen>().LoadGame();
         SavedGameItem Row() => screen.GetComponentsInChildren<SavedGameItem>().FirstOrDefault(r => r.Info.name == info.name);
         Game.Pump(() => Row() != null && !controller.gameUI.IsProcessing);
+        Assert.Contains("Moon base", screen.GetComponentsInChildren<SavedGameItem>().Single(r => r.Info.name == overwritten.name).GetComponentsInChildren<TMP_Text>().Select(t => t.text));
 
         // The row: its game and save number, the agency and date, and the name made from its next mission.
         string[] row = Row().GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();

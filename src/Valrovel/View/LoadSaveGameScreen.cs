@@ -482,8 +482,8 @@ namespace Valrovel.View
 		void ConfirmOverwrite(SaveInfo previousInfo, SaveInfo newInfo) {
 			saveInProgress = true;
 			SaveListing();
+			newInfo.displayName = previousInfo.displayName;
 			astroController.clientViewer.SaveGame(newInfo, _ => {
-				newInfo.displayName = previousInfo.displayName;
 				RemoveSaveInfo(previousInfo);
 				Saves.Delete(previousInfo, __ => { });
 				AddSaveInfo(newInfo);
