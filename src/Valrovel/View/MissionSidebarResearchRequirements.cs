@@ -32,7 +32,8 @@ namespace Valrovel.View
 		}
 
 		/// <summary>
-		/// The mission is dereferenced here without a null check, unlike the sibling panels.
+		/// A null mission hides the buttons and leaves the description as it was, like the sibling
+		/// panels.
 		/// </summary>
 		public override void SetMission(Mission mission)
 		{
@@ -44,6 +45,9 @@ namespace Valrovel.View
                 // read their IsRequired, IsComplete and IsHidden state.
                 button.SetMission(mission, null);
 			}
+
+			if (mission == null)
+				return;
 
 			if (MissionControl.IsMissionScheduled(mission.templateInstance, mission.requestMissionContext, mission.requestMissionType))
             {
