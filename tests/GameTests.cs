@@ -155,6 +155,12 @@ public partial class GameTests
         Assert.True(controller.simulation.HasAgencyUnlockedMarsPreparation(agency));
         Assert.True(Cheat(Simulation.Cheat.ScheduleMarsMission));
         Mission final = agency.missions.Single(m => m.template.IsFinalMarsMission);
+        // Launched, the final mission shows its summary as the launch screen does: it adds no experience, so no readiness.
+        Assert.True(viewer.client.Send(new NetMessages.MissionSucceedLaunch { agency = agency, missionGuid = final.guid,
+            launchResult = new Mission.LaunchResult { launchEvent = new Mission.LaunchResult.LaunchEvent(), state = Mission.LaunchResult.State.Success } }, true));
+        viewer.EnterMissionResultsContext(final, true, 0, null, false);
+        MissionSummaryMarsReadiness readiness = Field<MissionSummaryMarsReadiness>(SummaryShown(controller), "marsReadiness");
+        Assert.Equal("+ 0%", Field<TextSetter>(readiness, "totalIncrease").text);
         Assert.True(Cheat(Simulation.Cheat.SucceedCurrentMissions));
 
         Assert.Equal(Mission.EState.Successful, final.missionState);

@@ -114,9 +114,10 @@ namespace Valrovel.View
             }
             else
             {
-                // This branch stores the raw experience value and leaves newExperienceValue from
-                // the previous Prepare. PrepareTotal reads that field either way.
+                // This branch stores the raw experience value, and newExperienceValue takes the
+                // current experience, so the total row's change holds no experience gain.
                 newExperience = agency.marsReadinessCurrent.experience.value;
+                newExperienceValue = agency.marsReadinessCurrent.experience.value;
                 experienceObject.SetActive(false);
             }
         }
